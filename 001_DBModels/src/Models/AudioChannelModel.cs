@@ -1,0 +1,42 @@
+using NorroVia.Models;
+using System.Runtime.Serialization;
+
+namespace DBModels.Models
+{
+    [DataContract]
+    public class AudioChannelModel : AudioSignalModel
+    {
+        public AudioChannelModel()
+            : base()
+        {
+            EqMdl = new NewEqualizerModel();
+            CmpMdl = new CompressorModel();
+        }
+
+        /// <summary>
+        /// Matches the 12 filters that NewEqualizerModel builds. The two counts are set separately,
+        /// so change them together.
+        /// </summary>
+        public const int STANDARD_FILTERS_NUMBER = 12;
+        public const int XOVER_FILTERS_NUMBER = 2;
+        
+        [DataMember]
+        public NewEqualizerModel EqMdl { get; set; }
+
+        [DataMember]
+        public CompressorModel CmpMdl { get; set; }
+
+        [DataMember]
+        public bool? Solo { get; set; }
+
+        [DataMember]
+        public byte Source { get; set; }
+
+        [DataMember]
+        public string Name { get; set; }
+
+        [DataMember]
+        public bool Locked { get; set; }
+
+    }
+}

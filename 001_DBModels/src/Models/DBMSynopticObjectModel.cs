@@ -1,0 +1,65 @@
+using NorroVia.Models;
+using DBModels.Helpers;
+using System;
+using System.Windows;
+using NorroVia.Helpers;
+using NorroVia.CommunicationData.Models;
+using System.Runtime.Serialization;
+using System.Reflection;
+using NorroVia.CommunicationData.Models.Commons;
+using DBModels.CommunicationData.Models;
+using NorroVia.CommunicationData.Models.Commands;
+using NorroVia.CommunicationData.Models.AnswerMsgs;
+using DBModels.Presenters;
+using DBModels.CommunicationData.Models.Commands;
+using DBModels.CommunicationData.Models.AnswerMsgs;
+using System.Windows.Threading;
+using DBModels.Views;
+using NorroVia.ViewModels;
+using NorroVia.Generic.FaultManagement;
+using NorroVia.Generic.Models;
+using DBModels.Models.Faults;
+using DBModels.Models.Panels;
+using DBModels.Models.Faults.myFaults;
+
+namespace DBModels.Models
+{
+    /// <summary>
+    /// Base for motorized arrays. None of its own properties has [DataMember], so the angle and
+    /// engine state are runtime values only.
+    /// </summary>
+    [DataContract]
+    internal class DBMSynopticObjectModel : DBSynopticObjectModel
+    {
+        public DBMSynopticObjectModel() : base()
+        {
+            
+        }
+
+        public double GoToAngle { get; set; }
+        // Fault Status
+        public byte EngineFaultStatus { get; set; }
+        // Fault Descriptor
+        public byte EngineFaultDescriptor { get; set; }
+        public bool EngineFault { get; set; }        
+        public bool EngineWarning { get; set; }
+        // Engine Status: enabled (set ON) or disabled (set OFF)
+        public byte EngineStatus { get; set; }
+        // EngineEnable: motors inhibit switch
+        public bool EngineEnable { get; set; }
+
+        public override Type PropertyViewType
+        {
+            get
+            {
+                // Loads the assembly for this instance's BrandID and TypeID. Unlike the box and
+                // sub helpers, the view name is fixed and has no per-type prefix. The result is
+                // null if that assembly has no such type.
+                String assemblyName = TypeDataSource.GetAssemblyName(BrandID, (ushort)TypeID);
+                Assembly assembly = TypeDataSource.GetAssembly(assemblyName);
+                return assembly.GetType("DBModels.Views.MMultiView");
+            }
+        }
+
+    }
+}

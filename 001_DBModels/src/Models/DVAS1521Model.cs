@@ -1,0 +1,56 @@
+using NorroVia.Models;
+using DBModels.Helpers;
+using System;
+using System.Windows;
+using NorroVia.Helpers;
+using NorroVia.CommunicationData.Models;
+using System.Runtime.Serialization;
+using NorroVia.CommunicationData.Models.Commons;
+using DBModels.CommunicationData.Models;
+using NorroVia.CommunicationData.Models.Commands;
+using NorroVia.CommunicationData.Models.AnswerMsgs;
+using DBModels.Presenters;
+using DBModels.CommunicationData.Models.Commands;
+using DBModels.CommunicationData.Models.AnswerMsgs;
+using System.Windows.Threading;
+using DBModels.Views;
+using NorroVia.ViewModels;
+using NorroVia.Generic.FaultManagement;
+using NorroVia.Generic.Models;
+using DBModels.Models.Faults;
+using DBModels.Models.Panels;
+using DBModels.Models.Faults.myFaults;
+
+namespace DBModels.Models
+{
+    [DataContract]
+    internal class DVAS1521Model: DBSubSynopticObjectModel
+    {
+        public DVAS1521Model()
+        {
+            // Largest Height among the subwoofer models here. It is assigned after the base
+            // constructor has run.
+            Height = 0.800;
+        }
+
+        /// <summary>
+        /// Tipo di View da utilizzare
+        /// </summary>
+        public override Type BasePropertyViewType
+        {
+            get
+            {
+                // Uses brand 0 and type 3 from the static fields below.
+                return DBSubSynopticObjectModel.getBasePropertyViewType(TypeBrand, TypeTypeID);
+            }
+        }
+
+        
+        /// <summary>
+        /// Static and not readonly, so every instance shares them.
+        /// </summary>
+        public static byte TypeBrand = 0;
+
+        public static ushort TypeTypeID = 3;
+    }
+}

@@ -1,0 +1,775 @@
+namespace DBModels.ViewModels
+{
+    using DBModels.Models;
+    using NorroVia;
+    using NorroVia.Models;
+    using NorroVia.ViewModels;    
+    using System;
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Diagnostics;
+    using System.Linq;
+    using System.Runtime.Serialization;
+
+    [DataContract()]
+    class DBSubSynopticObjectViewModel:DBSynopticObjectViewModel
+    {
+        protected DBSubSynopticObjectModel mdl;
+        #region constants
+
+        const byte XOVER_PRESET_SWITCH_INDEX = 0;
+        const byte DELAY_PRESET_SWITCH_INDEX = 1;
+        const byte PHASE_PRESET_SWITCH_INDEX = 2;
+
+        public const byte PHASE_INVERTED = (byte)0;
+        public const byte PHASE_NOT_INVERTED = (byte)0;
+
+        #endregion
+
+        #region initialization
+        /// <summary>
+        /// The index into this list is the value sent to the device.
+        /// </summary>
+        protected virtual string[] delayPresetArr
+        {
+            get
+            {
+                return new string[] { " 0mS", " 0.5mS", " 1mS", " 1.5mS", " 2mS", " 2.5mS", " 3mS", " 3.5mS", " 4mS", " 4.5mS" };
+            }
+        }
+
+        protected virtual string[] presetArr
+        {
+            get { return new string[] { "75Hz", "80Hz", "85Hz", "90Hz", "95Hz", "100Hz", "105Hz", "110Hz", "115Hz", "120Hz" }; }
+        }
+        /// <summary>
+        /// Indexed by PresetDelay, so it must stay aligned with delayPresetArr.
+        /// </summary>
+        double[] delayTimeArr = new double[] { 0.0, 0.5, 1.0, 1.5, 2.0, 2.5, 3.0, 3.5, 4.0, 4.5 };
+        /// <summary>
+        /// Needed by Activator.CreateInstance when preset lists of mixed selections are built.
+        /// </summary>
+        public DBSubSynopticObjectViewModel() { }
+        public DBSubSynopticObjectViewModel(DBSubSynopticObjectModel obj)
+            : base(obj)
+        {
+            mdl = obj;
+            // Set one second in the past so the window is already over when the object is created.
+            ignorePresetDelayTime = DateTime.Now.Subtract(new TimeSpan(0, 0, 1));
+            ignorePresetPhaseTime = DateTime.Now.Subtract(new TimeSpan(0,0,1));
+            SetStatusEvent += new SetStatusEventHandler(DBSubSynopticObjectViewModel_SetStatusEvent);
+
+            XoverOut = new AudioSignalViewModel(mdl.XoverOut, this);
+            Subwoofer1 = new AudioSignalViewModel(mdl.Subwoofer1, this);
+            Subwoofer2 = new AudioSignalViewModel(mdl.Subwoofer2, this);
+        }
+        ~DBSubSynopticObjectViewModel()
+        {
+            SetStatusEvent -= new SetStatusEventHandler(DBSubSynopticObjectViewModel_SetStatusEvent);
+        }
+        #endregion
+        private byte delayPresetPrev { get; set; }
+        private byte phasePresetPrev { get; set; }
+        public short SUB1Temperature
+        {
+            get { return mdl.SUB1Temperature; }
+            set
+            {
+                if (value != mdl.SUB1Temperature)
+                {
+                    mdl.SUB1Temperature = value;
+                    OnPropertyChanged("SUB1Temperature");
+                }
+            }
+        }
+        public short SUB2Temperature
+        {
+            get { return mdl.SUB2Temperature; }
+            set
+            {
+                if (value != mdl.SUB2Temperature)
+                {
+                    mdl.SUB2Temperature = value;
+                    OnPropertyChanged("SUB2Temperature");
+
+                }
+            }
+        }
+        void DBSubSynopticObjectViewModel_SetStatusEvent()
+        {
+            manageMutes(Subwoofer1.Mute, XoverOut.Mute, Subwoofer2.Mute);
+        }
+
+
+        #region outputs
+        public AudioSignalViewModel Subwoofer1 { get; set; }
+        public AudioSignalViewModel XoverOut { get; set; }
+        public AudioSignalViewModel Subwoofer2 { get; set; }
+
+        protected virtual void signalMute()
+        {
+            uint command_mask = 0;
+
+            // The signal mute drives both woofers. The crossover output follows only its own flag.
+            if (this.Signal.Mute == true)
+            {
+                Subwoofer1.Mute = true;
+                Subwoofer2.Mute = true;
+                command_mask |= Subwoofer1.MuteMask;
+                command_mask |= Subwoofer2.MuteMask;
+            }
+            else
+            {
+                Subwoofer1.Mute = false;
+                Subwoofer2.Mute = false;
+                
+            }
+            
+            if (XoverOutMute == true)
+            {
+                command_mask |= XoverOut.MuteMask;
+            }
+
+            // With a selection, the mute state is set on the outputs but no command is queued
+            // here.
+            if (Selection == null)
+            {
+                byte[] val = BitConverter.GetBytes((uint)command_mask);
+                // The mute command carries the whole mute state as a 4-byte mask in machine byte
+                // order, not a single output. That is why every setter rebuilds the mask from all
+                // three outputs.
+                GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, 16, val, 4, 0, 3, 1000, true, "set mute", null, mdl.Identity.Description));
+                Subwoofer1.MuteStartIgnore();
+                Subwoofer2.MuteStartIgnore();
+            }
+        }
+        //xover
+        public bool? XoverOutMute 
+        {
+            get { return XoverOut.Mute; }
+            set
+            {
+                // An unchanged value sends no command.
+                if (XoverOutMute != value)
+                {
+                    XoverOut.Mute = value;
+                    uint command_mask = 0;
+                    if (value == true)
+                        command_mask |= XoverOut.MuteMask;
+                    if (Subwoofer1Mute == true)
+                        command_mask |= Subwoofer1.MuteMask;
+                    if (Subwoofer2Mute == true)
+                        command_mask |= Subwoofer2.MuteMask;
+
+                    byte[] val = BitConverter.GetBytes((uint)command_mask);
+                    GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, 16, val, 4, 0, 3, 1000, true, "set mute", "xover", mdl.Identity.Description));
+                    XoverOut.MuteStartIgnore();
+                }
+            }
+        }
+
+        //woofers
+        public bool? SubwoofersMute
+        {
+            // Reads woofer 2 only. The setter keeps both woofers equal.
+            get { return Subwoofer2.Mute; }
+            set
+            {
+                if (SubwoofersMute != value)
+                {
+                    // Each setter queues its own command, so this sends two. Subwoofer2 is already
+                    // updated when Subwoofer1's mask is built, so the second command carries both
+                    // new states.
+                    Subwoofer2Mute = value;
+                    Subwoofer1Mute = value;
+                }
+            }
+        }
+
+        public bool? Subwoofer1Mute
+        {
+            get { return Subwoofer1.Mute; }
+            set
+            {
+                if (Subwoofer1Mute != value)
+                {
+                    Subwoofer1.Mute = value;
+                    uint command_mask = 0;
+
+                    
+                    if (value == true)
+                        command_mask |= Subwoofer1.MuteMask;
+
+                    if (XoverOutMute == true)
+                        command_mask |= XoverOut.MuteMask;
+
+                    if (Subwoofer2Mute == true)
+                        command_mask |= Subwoofer2.MuteMask;
+
+
+
+                    byte[] val = BitConverter.GetBytes((uint)command_mask);
+                    GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, 16, val, 4, 0, 3, 1000, true, "set mute", "woofer 1", mdl.Identity.Description));
+                    Subwoofer1.MuteStartIgnore();
+
+                }
+            }
+        }
+
+        public bool? Subwoofer2Mute
+        {
+            get { return Subwoofer2.Mute; }
+            set
+            {
+                if (Subwoofer2Mute != value)
+                {
+                    Subwoofer2.Mute = value;
+                    uint command_mask = 0;
+                    if (value == true)
+                        command_mask |= Subwoofer2.MuteMask;
+                    if (Subwoofer1Mute == true)
+                        command_mask |= Subwoofer1.MuteMask;
+                    if (XoverOutMute == true)
+                        command_mask |= XoverOut.MuteMask;
+
+                    byte[] val = BitConverter.GetBytes((uint)command_mask);
+                    GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, 16, val, 4, 0, 3, 1000, true, "set mute", "woofer 2", mdl.Identity.Description));
+                    Subwoofer2.MuteStartIgnore();
+                }
+            }
+        }
+        #endregion
+
+        private uint filterDelaySamples()
+        {
+            return 0;
+        }
+
+        public List<string> PresetList { get { return getPresetList(); } }
+        private List<string> getPresetList()
+        {
+            IEnumerable<string> ieret = presetArr.ToList<string>();
+            if (Selection != null)
+            {
+                // For mixed unit types, the list is the intersection of every type's presets. Each
+                // type must have a parameterless constructor for Activator.
+                IEnumerable<Type> ietyp = Selection.Select(vm => vm.GetType()).Distinct();
+                if (ietyp.Count() > 1)
+                {
+                    var act = (DBSubSynopticObjectViewModel)Activator.CreateInstance(ietyp.ToList()[0]);
+                    ieret = act.presetArr.ToList();
+                    foreach (var typ in ietyp)
+                    {
+                        List<string> asd = (Activator.CreateInstance(typ) as DBSubSynopticObjectViewModel).presetArr.ToList();
+                        ieret = ieret.Intersect(asd);
+                    }
+                }
+            }
+            return ieret.ToList();
+        }
+        public List<string> DelayPresetList { get { return delayPresetArr.ToList(); } }
+
+        protected DateTime ignorePresetDelayTime { get; set; }
+        protected DateTime ignorePresetPhaseTime { get; set; }
+
+
+        public object PresetItem
+        {
+            get
+            {
+                // 0xff means no single preset, for example when selected units disagree.
+                if (Preset == 0xff)
+                    return null;
+
+                return PresetList.ElementAt(Preset);
+            }
+            set
+            {
+                // IndexOf returns -1 for text not in the list, and the byte cast turns it into 255
+                // (0xff). The getter then reads that as "no preset" and returns null.
+                Preset = (byte)PresetList.IndexOf((string)value);
+            }
+        }
+
+
+        public int PresetDelayInt
+        {
+            get 
+            {
+                if (PresetDelay == 0xff)
+                    return -1;
+                else
+                    return PresetDelay;
+            }
+            // -1 cast to byte is 255 (0xff), the same value the getter turns back into -1.
+            set { PresetDelay = (byte)value; }                
+        }
+
+        public byte Preset
+        {
+            get { return mdl.Preset; }
+            set
+            {
+                if (value != mdl.Preset)
+                {
+                    // With a selection, the value is stored locally and copied to the selected
+                    // units. No command goes to the device from here.
+                    if (Selection != null)
+                    {
+                        ignorePresetTime = DateTime.Now.AddMilliseconds(400);
+                        mdl.Preset = value;
+                        OnPropertyChanged("Preset");
+                        OnPropertyChanged("PresetItem");
+
+
+                        MultiSelectionChange();
+                    }
+                    else
+                    {
+                        sendXoverPreset(value);
+                    }
+                }
+            }
+        }
+
+        public byte PresetDelay
+        {
+            get { return mdl.PresetDelay; }
+            set
+            {
+                if (value != mdl.PresetDelay)
+                {
+                    if (Selection != null)
+                    {
+                        ignorePresetDelayTime = DateTime.Now.AddMilliseconds(400);
+                        mdl.PresetDelay = value;
+                        OnPropertyChanged("PresetDelay");
+                        OnPropertyChanged("PresetDelayInt");
+                        
+                        MultiSelectionChange();
+                    }
+                    else
+                    {
+                        delayPresetPrev = mdl.PresetDelay;
+                        sendDelayPreset(value);
+                    }
+                    // The total delay depends on the delay preset, so it is announced after either
+                    // path.
+                    OnPropertyChanged("totDelay");
+                    GetEqCrc();
+                }
+            }
+        }
+
+
+        private uint presetDelaySamples
+        {
+            get
+            {
+                double tm= delayTimeArr[PresetDelay];
+                // Converts the delay preset to samples at 96 samples per ms. Index 3 is 1.5 ms,
+                // giving 144 samples, and index 9 is 4.5 ms, giving 432. An index of 0xff falls
+                // outside the table and throws, which CustomDelay catches.
+                return (uint)(tm * 96); // sample / mS
+            }
+        }
+
+        public byte PresetPhase
+        {
+            get { return mdl.PresetPhase; }
+            set
+            {
+                if (value != mdl.PresetPhase)
+                {
+                                       
+                    if (Selection != null)
+                    {
+                        mdl.PresetPhase = value;
+                        OnPropertyChanged("PresetPhase");
+                        ignorePresetPhaseTime = DateTime.Now.AddMilliseconds(400);
+                        
+                        MultiSelectionChange();
+                    }
+                    else
+                    {
+                        phasePresetPrev = mdl.PresetPhase;
+                        sendPhasePreset(value);
+                    }
+                    // The total phase depends on the phase preset.
+                    OnPropertyChanged("totPhase");
+                }
+            }
+        }
+
+
+        private void sendXoverPreset(byte value)
+        {
+            // An out-of-range index sends nothing. Raising the change again makes bound controls
+            // show the model value.
+            if (!validatePresetIndex(value, PresetList))
+            {
+                OnPropertyChanged("Preset");
+                OnPropertyChanged("PresetItem");
+                return;
+            }
+
+            // Saved before sending so that an error reported for this command can restore it.
+            presetPrev = mdl.Preset;
+
+            // The model changes only when the send succeeds. Otherwise the UI keeps showing the
+            // previous preset.
+            if (SendPreset(mdl, 39, value, new byte?(XOVER_PRESET_SWITCH_INDEX), "set xover preset"))
+            {
+                ignorePresetTime = DateTime.Now.AddMilliseconds(400);
+                mdl.Preset = value;
+                OnPropertyChanged("Preset");
+                OnPropertyChanged("PresetItem");
+                
+            }
+        }
+
+        private void sendDelayPreset(byte value)
+        {
+            if (!validatePresetIndex(value, DelayPresetList))
+            {
+                OnPropertyChanged("PresetDelay");
+                OnPropertyChanged("PresetDelayInt");
+                return;
+            }
+            delayPresetPrev = mdl.PresetDelay;
+            if (SendPreset(mdl, 39, value, new byte?(DELAY_PRESET_SWITCH_INDEX), "set delay preset"))
+            {
+                ignorePresetDelayTime = DateTime.Now.AddMilliseconds(400);
+                mdl.PresetDelay = value;
+                OnPropertyChanged("PresetDelay");
+                OnPropertyChanged("PresetDelayInt");
+            }
+        }
+
+        private void sendPhasePreset(byte value)
+        {
+            // Only 0 and 1 are valid phase presets.
+            if (value != 1 && value != 0)
+            {
+                OnPropertyChanged("PresetPhase");
+                return;
+            }
+            phasePresetPrev = mdl.PresetPhase;
+            if (SendPreset(mdl, 39, value, new byte?(PHASE_PRESET_SWITCH_INDEX), "set delay preset"))
+            {
+                ignorePresetPhaseTime = DateTime.Now.AddMilliseconds(400);
+                mdl.PresetPhase = value;
+                OnPropertyChanged("PresetPhase");
+            }
+        }
+        /// <summary>
+        /// Going offline resets the outputs to their initial, faulted state.
+        /// </summary>
+        public override void Offline()
+        {
+            init();
+        }
+        protected override void init()
+        {
+            base.init();
+
+            Subwoofer1.DBR = (ushort)0;
+            Subwoofer1.RMS = (ushort)1000;
+            Subwoofer1.Fault = true;
+            Subwoofer2.DBR = (ushort)0;
+            Subwoofer2.RMS = (ushort)1000;
+            Subwoofer2.Fault = true;
+
+            XoverOut.DBR = (ushort)0;
+            XoverOut.RMS = (ushort)1000;
+            XoverOut.Fault = true;
+            SUB1Temperature = 0;
+            SUB2Temperature = 0;
+            
+        }
+        public override bool AddMatchIconToImagesPanel
+        {
+            get { return false; }
+        }
+        /// <summary>
+        /// Copies preset values into the model without sending anything to the device.
+        /// </summary>
+        public override void MatchFrom(SynopticObjectModel _src)
+        {
+            base.MatchFrom(_src);
+            var src = _src as DBSubSynopticObjectModel;
+            if (src != null)
+            {
+                mdl.Preset = src.Preset;
+                OnPropertyChanged("Preset");
+                OnPropertyChanged("PresetItem");
+
+                mdl.PresetDelay = src.PresetDelay;
+                OnPropertyChanged("PresetDelay");
+                OnPropertyChanged("PresetDelayInt");
+                
+
+                mdl.PresetPhase = src.PresetPhase;
+                OnPropertyChanged("PresetPhase");
+                
+            }
+
+        }
+        public override void WriteMute()
+        {
+            signalMute();
+
+        }
+        public override void FireAllProperties()
+        {
+            base.FireAllProperties();
+
+            OnPropertyChanged("PresetItem");
+            OnPropertyChanged("PresetDelay");
+            OnPropertyChanged("PresetDelayInt");
+            OnPropertyChanged("PresetPhase");
+        }
+        public override void MatchWrite(SynopticObjectModel _src)
+        {
+            base.MatchWrite(_src);
+            var src = _src as DBSubSynopticObjectModel;
+            if (src != null)
+            {
+                if (Preset != src.Preset)
+                {
+                    // Sends this unit's own values wherever they differ from the source.
+                    sendXoverPreset(Preset);
+                }
+
+                if (PresetDelay != src.PresetDelay)
+                {
+                    sendDelayPreset(PresetDelay);
+                }
+
+                if (PresetPhase != src.PresetPhase)
+                {
+                    sendPhasePreset(PresetPhase);
+                }
+            }
+        }
+        public override void CopyFrom(SynopticObjectModel _src)
+        {
+            base.CopyFrom(_src);
+            var src = _src as DBSubSynopticObjectModel;
+            if (src != null)
+            {
+                {
+                    // Goes through the setters, so each value is either sent or copied to the
+                    // selection.
+                    Preset = src.Preset;
+                    PresetDelay = src.PresetDelay;
+                    PresetPhase = src.PresetPhase;
+                }
+            }
+        }
+
+        public override bool SetBridgeError(PDU pDU)
+        {
+            ushort embeddedCommand = pDU.EmbeddedCommand;
+            byte[] data = pDU.data;
+            switch (embeddedCommand)
+            {
+                case 39:
+                    if (data != null)
+                    {
+                        // The first data byte is the switch index sent with command 39. It selects
+                        // which preset to roll back to its value from before the send.
+                        switch (pDU.data[0])
+                        {
+                            case XOVER_PRESET_SWITCH_INDEX: //preset xover
+                                mdl.Preset = presetPrev;
+                                OnPropertyChanged("Preset");
+                                OnPropertyChanged("PresetItem");
+
+                                return true;
+
+                            case DELAY_PRESET_SWITCH_INDEX: //preset                            
+                                mdl.PresetDelay = delayPresetPrev;
+                                OnPropertyChanged("PresetDelay");
+                                OnPropertyChanged("PresetDelayInt");
+                                
+
+                                return true;
+
+                            case PHASE_PRESET_SWITCH_INDEX:
+                                mdl.PresetPhase = phasePresetPrev;
+                                OnPropertyChanged("PresetPhase");
+                                
+
+                                return true;
+                            default:
+                                return base.SetBridgeError(pDU);
+                        }
+                    }
+                    else
+                        return base.SetBridgeError(pDU);
+                default:
+                    return base.SetBridgeError(pDU);
+            }
+        }
+        public override uint totDelay
+        {
+            get
+            {
+                // The preset delay, in samples, is added to the base total. A 1 ms preset adds 96.
+                return base.totDelay+CustomDelay;
+            }
+            set
+            {
+                base.totDelay=value;                
+            }
+        }
+        public override bool totPhase
+        {
+            get
+            {
+                // The phase preset is 0 or 1. A 1 inverts the base polarity and a 0 leaves it as
+                // is.
+                return base.totPhase ^ CustomPhase;
+            }
+            set
+            {
+                base.totPhase = value;
+            }
+        }
+        public override bool CustomPhase
+        {
+            get
+            {
+                try
+                {
+                    // For a byte, any nonzero value gives true.
+                    return Convert.ToBoolean(PresetPhase);
+                }
+                catch
+                {
+                    return false;
+                }
+            }
+        }
+        public override uint CustomDelay
+        {
+            get
+            {
+                try
+                {
+                    return presetDelaySamples;
+                }
+                catch
+                {
+                    return 0;
+                }
+            }
+        }
+        public override void Signal_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.Signal_PropertyChanged(sender, e);
+
+            // A mute override rewrites the combined mute command for the woofers and crossover
+            // output.
+            if (e.PropertyName == "MuteOverrided")
+            {
+                signalMute();
+                Signal.MuteStartIgnore();
+            }
+            if (e.PropertyName == "Status")
+            {
+                Debug.WriteLine("Status " + base.Signal.Status.ToString());
+            }
+            if (e.PropertyName == "Fault")
+            {
+                Debug.WriteLine("Fault " + Signal.Fault.ToString());
+            }
+        }
+
+
+        public override void MultiSelectionChange()
+        {
+            base.MultiSelectionChange();
+
+            // The base update runs first. writeBlock is set while MultiSelectionUpdate writes the
+            // combined values back, so those writes are not pushed to the selection.
+            if (writeBlock) return;
+            // This keeps each unit's change events from running MultiSelectionUpdate while values
+            // are being copied.
+            readBackBlock = true;
+            foreach (DBSubSynopticObjectViewModel vm in Selection)
+            {
+                //presets
+                if (Preset != 0xff)
+                {
+                    // The index is found by text in each unit's own list, because list contents
+                    // can differ by type. Text that is missing there gives 0xff.
+                    vm.Preset = (byte)vm.PresetList.IndexOf((string)PresetItem);
+                }
+                if (PresetDelay != 0xff)
+                {
+                    vm.PresetDelay = PresetDelay;
+                }
+                {
+                    vm.PresetPhase = PresetPhase;
+
+                }
+
+            }
+            readBackBlock = false;
+        }
+
+        public override void MultiSelectionUpdate()
+        {
+            base.MultiSelectionUpdate();
+
+
+            // Assumes a non-empty selection.
+            DBSubSynopticObjectViewModel first = (DBSubSynopticObjectViewModel)Selection[0];
+
+            //presets
+            object pres = first.PresetItem;
+            byte ind = (byte)PresetList.IndexOf((string)pres);
+            byte del = first.PresetDelay;
+            byte phs = first.PresetPhase;
+            foreach (DBSubSynopticObjectViewModel vm in Selection)
+            {
+                if (vm.PresetItem != pres)
+                    ind = 0xff;
+
+                if (vm.PresetDelay != del)
+                    del = 0xff;
+
+                // Unlike preset and delay, a mixed phase falls back to 0, not 0xff.
+                if (vm.PresetPhase != phs)
+                    phs = 0;
+
+
+
+            }
+            // The three setters below see writeBlock and skip pushing values back out.
+            writeBlock = true;
+            Preset = ind;
+            PresetDelay = del;
+            PresetPhase = phs;
+            writeBlock = false;
+
+        }
+        protected override void vm_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.vm_PropertyChanged(sender, e);
+            if (e.PropertyName == "Preset" || e.PropertyName == "PresetDelay" || e.PropertyName == "PresetPhase")
+            {
+                // Only changes that come from outside the copy loop cause the combined values to
+                // be recomputed.
+                if (!readBackBlock)
+                {
+                    MultiSelectionUpdate();
+                }
+            }
+
+
+        }
+    }
+}

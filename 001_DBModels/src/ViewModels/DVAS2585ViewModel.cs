@@ -1,0 +1,834 @@
+using System;
+using System.Windows;
+using System.Windows.Media;
+using DBModels.Models;
+using NorroVia.Models;
+using NorroVia.ViewModels;
+
+namespace DBModels.ViewModels
+{
+	class DVAS2585ViewModel : DBSubSynopticObjectViewModel
+    {
+        const byte SUPER_CARDIOID_STATUS = 0;
+        const byte CARDIOID_STATUS = 1;
+        const byte HYPER_CARDIOID_STATUS = 2;
+
+        const byte STATE_EAS_RF_OUT_TFT = 0;
+        const byte STATE_EAS_RF_OUTPUT_AMP = 1;
+
+        #region rms and dbr anim demo values
+        System.UInt16[] demoVal_rms_INPUT = new ushort[] { 180, 100, 0, 80, 110, 50, 90, 0, 110, 120};    // signal (amp input)
+        System.UInt16[] demoVal_rms_WOOFER = new ushort[] { 180, 220, 0, 110, 140, 170, 320, 0, 110, 130 };  // sub1 (amp output woofer)
+        System.UInt16[] demoVal_rms_MID = new ushort[] { 300, 100, 8, 100, 110, 120, 90, 10, 160, 370 };    // sub2 (amp output mid)
+        System.UInt16[] demoVal_rms_DRIVER = new ushort[] { 0, 100, 240, 80, 120, 50, 160, 40, 110, 120 }; // xover (amp output driver)
+        System.UInt16[] demoVal_dbr_WOOFER = new ushort[] { 0, 0, 60, 40, 10, 0, 0, 70, 40, 10 };
+        System.UInt16[] demoVal_dbr_MID = new ushort[10]; // useless (0 since no dbr in amp)
+        System.UInt16[] demoVal_dbr_DRIVER = new ushort[] { 50, 30, 10, 0, 0, 0, 0, 0, 0, 0 };
+        #endregion
+
+        #region power demo values
+        System.UInt16[] demoVal_power_WOOFER = new ushort[] { 120, 120, 209 * 3, 209 * 3, 120 * 4, 120 * 4, 157 * 4, 157 * 4, 350, 350 };
+        System.UInt16[] demoVal_power_MID = new ushort[] { 115, 150, 150, 127, 127, 90, 90, 282, 282, 115 };
+        System.UInt16[] demoVal_power_DRIVER = new ushort[] { 312, 312, 212, 212, 127, 127, 165, 165, 196, 196 };
+        #endregion
+
+        #region status demo values
+        System.Byte[] demoVal_SUB1_STATUS = new byte[] { 1, 1, 4, 1, 1, 1, 1, 4, 1, 1 };
+        System.Byte[] demoVal_SUB2_STATUS = new byte[] { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 };
+        System.Byte[] demoVal_XOVER_STATUS = new byte[] { 4, 1, 1, 1, 1, 1, 1, 1, 1, 1 };
+        #endregion
+
+        #region temperature demo values
+        short demoVal_PSU_Temp = 91;
+        short demoVal_SUB1_Temp = 115;
+        short demoVal_SUB2_Temp = 107;
+        short demoVal_XOVER_Temp = 100;
+        #endregion
+
+        #region Constructors
+        public DVAS2585ViewModel() : base() { }
+
+        public DVAS2585ViewModel(DVAS2585Model mdl) : base(mdl) 
+        {
+			// assigns the appropriate dealegate
+            XoverOut.MyRmsDelegate = XoverOutRMSAssign;
+            XoverOut.MyDbrDelegate = XoverOutDBRAssign;
+
+			Subwoofer1.MyRmsDelegate = Subwoofer1RMSAssign;
+            Subwoofer1.MyDbrDelegate = Subwoofer1DBRAssign;
+
+			Subwoofer2.MyRmsDelegate = Subwoofer2RMSAssign;
+            Subwoofer2.MyDbrDelegate = Subwoofer2DBRAssign;
+
+			Signal.MyRmsDelegate = SignalRMSAssign;
+            Signal.MyDbrDelegate = SignalDBRAssign;
+
+			Subwoofer1.MuteOverride = true;
+            // Each output gets a different mute bit: Sub1 0x01, Sub2 0x02 and the crossover 0x04.
+            // The input has no mask.
+            Subwoofer1.MuteMask = 0x01;
+
+			XoverOut.MuteOverride = true;
+            XoverOut.MuteMask = 0x04;
+
+			Subwoofer2.MuteOverride = true;
+            Subwoofer2.MuteMask = 0x02;
+
+			Signal.MuteOverride = true;
+
+			Subwoofer1.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(Subwoofer1_PropertyChanged);
+            XoverOut.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(XoverOut_PropertyChanged);
+            Subwoofer2.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(Subwoofer2_PropertyChanged);
+			
+			detailMode = NorroVia.ViewModels.SynopticObjectViewModel.EDetailMode.ALL;
+
+            ignorePresetCardioidTime = System.DateTime.Now.Subtract(new System.TimeSpan(0, 0, 1));
+
+            // The step clocks start at now, so the first large rise already steps.
+            XoverRmsSmoothTime = System.DateTime.Now;
+            SignalRmsSmoothTime = System.DateTime.Now;
+            Subwoofer1RmsSmoothTime = System.DateTime.Now;
+            Subwoofer2RmsSmoothTime = System.DateTime.Now;
+            SignalDbrSmoothTime = System.DateTime.Now;
+            XoverDbrSmoothTime = System.DateTime.Now;
+            Subwoofer1DbrSmoothTime = System.DateTime.Now;
+            Subwoofer2DbrSmoothTime = System.DateTime.Now;
+
+			init();
+        }
+        #endregion
+
+        void Subwoofer1_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Status") OnPropertyChanged("SUB1LedBrush");
+            if (e.PropertyName == "Mute") OnPropertyChanged("Subwoofer1Mute");
+			if (e.PropertyName == "Mute") OnPropertyChanged("AmpStatusWFBrush");
+			if (e.PropertyName == "RMS") OnPropertyChanged("Subwoofer1RMS");
+			if (e.PropertyName == "DBR") OnPropertyChanged("Subwoofer1DBR");
+		}
+
+		/// <summary>
+		/// property changed on subwoofer 2.
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		void Subwoofer2_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+			if (e.PropertyName == "Status") OnPropertyChanged("SUB2LedBrush");
+			if (e.PropertyName == "Mute") OnPropertyChanged("SubwoofersMute");
+			if (e.PropertyName == "Mute") OnPropertyChanged("AmpStatusSUB2Brush");
+			if (e.PropertyName == "RMS") OnPropertyChanged("Subwoofer2RMS");
+			if (e.PropertyName == "DBR") OnPropertyChanged("Subwoofer2DBR");
+		}
+
+		/// <summary>
+		/// property changed on crossover output.
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		void XoverOut_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+			if (e.PropertyName == "Status") OnPropertyChanged("XOVERLedBrush");
+			if (e.PropertyName == "Mute") OnPropertyChanged("XoverOutMute");
+			if (e.PropertyName == "Mute") OnPropertyChanged("AmpStatusTWBrush");
+			if (e.PropertyName == "RMS") OnPropertyChanged("XoverOutRMS");
+			if (e.PropertyName == "DBR") OnPropertyChanged("XoverOutDBR");
+		}
+
+        #region rms and dbr mappings
+        public short SignalRMS
+        {
+            // Higher RMS gives a smaller value below Zero, truncated to short. For example, with
+            // Zero = 200 and RMS = 500, the result is 150.
+            get { return (short)(Signal.Zero - Signal.RMS * 0.1); }
+        }
+
+        public UInt16 Subwoofer1RMS
+        {
+            get { return (Subwoofer1.RMS); }
+        }
+
+        public System.Int16 XoverOutRMS
+        {
+            get { return (short)(XoverOut.Zero - XoverOut.RMS * 0.1); }
+        }
+
+        public UInt16 Subwoofer1DBR
+        {
+            get { return (Subwoofer1.DBR); }
+        }
+
+        public UInt16 XoverOutDBR
+        {
+            get { return (ushort)XoverOut.DBR; }
+        }
+		#endregion
+
+		#region status led brush
+		public System.Windows.Media.Brush XOVERLedBrush
+        {
+            get
+            {
+                // The status field is 3 bits, 0 to 7: 0 and 1 show black, 2 green, and 3 and above
+                // red. The demo values 1 and 4 therefore alternate between black and red.
+                if (XoverOut.Status < 2) return DBSynopticObjectViewModel.blackBrush;
+                else if (XoverOut.Status == 2) return DBSynopticObjectViewModel.greenBrush;
+                else return DBSynopticObjectViewModel.redBrush;
+            }
+        }
+        public Brush SUB2LedBrush
+        {
+            get
+            {
+                if (Subwoofer2.Status < 2) return DBSynopticObjectViewModel.blackBrush;
+                else if (Subwoofer2.Status == 2) return DBSynopticObjectViewModel.greenBrush;
+                else return DBSynopticObjectViewModel.redBrush;
+            }
+        }
+        public Brush SUB1LedBrush
+        {
+            get
+            {
+                if (Subwoofer1.Status < 2) return DBSynopticObjectViewModel.blackBrush;
+                else if (Subwoofer1.Status == 2) return DBSynopticObjectViewModel.greenBrush;
+                else return DBSynopticObjectViewModel.redBrush;
+            }
+        }
+        #endregion
+
+        #region Sub1 Power property
+        ushort sub1Power;
+        public ushort SUB1Power
+        {
+            get { return sub1Power; }
+            set
+            {
+                if (sub1Power != value)
+                {
+                    sub1Power = value;
+                    OnPropertyChanged("SUB1Power");
+                }
+            }
+        }
+        #endregion
+
+        #region Sub2 power property
+        ushort sub2Power;
+        public ushort SUB2Power
+        {
+            get
+            {
+                return sub2Power;
+            }
+            set
+            {
+                if (sub2Power != value)
+                {
+                    sub2Power = value;
+                    OnPropertyChanged("SUB2Power");
+                }
+            }
+        }
+        #endregion
+
+        #region XOVER power property
+        ushort xoverPower;
+        public ushort XOVERPower
+        {
+            get
+            {
+                return xoverPower;
+            }
+            set
+            {
+                if (xoverPower != value)
+                {
+                    xoverPower = value;
+                    OnPropertyChanged("XOVERPower");
+                }
+            }
+        }
+        #endregion
+
+        #region Driver Temperature Property
+        public System.Int16 XOVERTemperature
+        {
+            get
+            {
+                return mdl.XOVERTemperature;
+            }
+            set
+            {
+                if (value != mdl.XOVERTemperature)
+                {
+                    mdl.XOVERTemperature = value;
+                    OnPropertyChanged("XOVERTemperature");
+                }
+            }
+        }
+        #endregion
+
+        #region PSU Temperature Property
+        short psuTemperature;
+        public System.Int16 PsuTemperature
+        {
+            get
+            {
+                return psuTemperature;
+            }
+            set
+            {
+                if (value != psuTemperature)
+                {
+                    psuTemperature = value;
+                    OnPropertyChanged("PsuTemperature");
+                }
+            }
+        }
+        #endregion
+
+        bool bypass;
+        public Boolean Bypass
+        {
+            get { return bypass; }
+        }
+
+        byte statusEngine;
+        public byte StatusEngine
+        {
+            get
+            {
+                return statusEngine;
+            }
+            set
+            {
+                if (statusEngine != value)
+                {
+                    statusEngine = value;
+                    OnPropertyChanged("StatusEngine");
+                }
+            }
+        }
+
+        #region PresetCardioid Property
+        public byte PresetCardioid
+        {
+            get
+            {
+                return (mdl as DVAS2585Model).PresetCardioid;
+            }
+            set
+            {
+                if (PresetCardioid != value)
+                {
+                    (mdl as DVAS2585Model).PresetCardioid = value;
+                    // Only the three derived flags are raised, since the views bind to them.
+                    OnPropertyChanged("CardioidStatus");
+                    OnPropertyChanged("SuperCardioidStatus");
+                    OnPropertyChanged("HyperCardioidStatus");
+                }
+            }
+        }
+
+        System.DateTime ignorePresetCardioidTime;
+        public bool SuperCardioidStatus
+        {
+            get { return (PresetCardioid == SUPER_CARDIOID_STATUS); }
+            set
+            {
+                if (SuperCardioidStatus != value)
+                {
+                    // Online, the preset is only queued to the device; the flag follows once a
+                    // status packet reports the new value. Offline, the model changes directly.
+                    // Because any change from the current value, in either direction, selects this
+                    // preset, clearing a selected flag selects it again.
+                    if (IsOnlineMode) SetCardioidPreset(SUPER_CARDIOID_STATUS, "set super cardioid preset");
+                    else PresetCardioid = SUPER_CARDIOID_STATUS;
+                }
+            }
+        }
+
+        public bool CardioidStatus
+        {
+            get { return (PresetCardioid == CARDIOID_STATUS); }
+            set
+            {
+                if (CardioidStatus != value)
+                {
+                    if (IsOnlineMode) SetCardioidPreset(CARDIOID_STATUS, "set cardioid preset");
+                    else PresetCardioid = CARDIOID_STATUS;
+                }
+            }
+        }
+
+        public bool HyperCardioidStatus
+        {
+            get { return (PresetCardioid == HYPER_CARDIOID_STATUS); }
+            set
+            {
+                if (HyperCardioidStatus != value)
+                {
+                    if (IsOnlineMode) SetCardioidPreset(HYPER_CARDIOID_STATUS, "set hyper cardioid preset");
+                    else PresetCardioid = HYPER_CARDIOID_STATUS;
+                }
+            }
+        }
+
+        void SetCardioidPreset(byte preset, string description = null)
+        {
+            CommandModel c = new CommandModel();
+            // The second payload byte carries the preset, 0 to 2.
+            c.Embed(mdl.SlaveLine, mdl.SlaveID, 2, 39, new byte[] {4, preset}, 20, 0, 3, 1600, true, description, null, mdl.Identity.Description);
+            // The command is queued, not sent at once.
+            GetController().CommandQueue.Enqueue(c, false, false);
+        }
+        #endregion
+
+		#region demo mode method
+		/// <summary>
+		/// perform demo.
+		/// </summary>
+		public override void DemoStep()
+		{
+			psuOn = true;
+			OnPropertyChanged("PsuOn");
+			// Demo temperatures use the same +40 offset as the packets, so 91 shows as 51.
+			PsuTemperature = (short)(demoVal_PSU_Temp - 40);
+			SUB1Temperature = (short)(demoVal_SUB1_Temp - 40);
+			SUB2Temperature = (short)(demoVal_SUB2_Temp - 40);
+			XOVERTemperature = (short)(demoVal_XOVER_Temp - 40);
+
+			// Every demo array is indexed by demoIndex, which wraps at the length of
+			// demoVal_rms_INPUT. All of them therefore need at least that many entries, which is
+			// 10.
+			Signal.RMS = demoVal_rms_INPUT[demoIndex];
+			XoverOut.RMS = demoVal_rms_DRIVER[demoIndex];
+			Subwoofer2.RMS = demoVal_rms_MID[demoIndex];
+			Subwoofer1.RMS = demoVal_rms_WOOFER[demoIndex];
+
+			Subwoofer1.DBR = demoVal_dbr_WOOFER[demoIndex];
+			XoverOut.DBR = demoVal_dbr_DRIVER[demoIndex];
+			Subwoofer2.DBR = demoVal_dbr_MID[demoIndex];
+
+			Subwoofer1.Status = demoVal_SUB1_STATUS[demoIndex];
+			XoverOut.Status = demoVal_XOVER_STATUS[demoIndex];
+			Subwoofer2.Status = demoVal_SUB2_STATUS[demoIndex];
+
+			// Demo power values are assigned as they are, without the ×4 packet scaling.
+			XOVERPower = demoVal_power_DRIVER[demoIndex];
+			SUB1Power = demoVal_power_WOOFER[demoIndex];
+			SUB2Power = demoVal_power_MID[demoIndex];
+			demoIndex++;
+			if (demoIndex == demoVal_rms_INPUT.Length)
+				demoIndex = 0;
+		}
+		#endregion
+
+        // XOVER drive
+        UInt16 XoverRmsSmooth = 0;
+        UInt16 XoverDbrSmooth = 0;
+        System.DateTime XoverRmsSmoothTime;
+        System.DateTime XoverDbrSmoothTime;
+
+        /// <summary>
+        /// rms assignment on output crossover with smoothening.
+        /// </summary>
+        /// <param name="rms"></param>
+        /// <returns></returns>
+        UInt16 XoverOutRMSAssign(UInt16 rms)
+        {
+            System.DateTime now = System.DateTime.Now;
+            // A fall, or a rise of up to 20, is taken at once. A larger rise climbs 20 per call,
+            // at most once every 20 ms. From 100 towards 300, successive values are 120, 140 and
+            // so on, so the target is reached after ten steps and at least 180 ms. The sum is
+            // computed as int, so it cannot wrap.
+            if (rms <= XoverRmsSmooth + 20) XoverRmsSmooth = rms;
+            else if (now > XoverRmsSmoothTime)
+            {
+                // Stops short of 65535 so the ushort cannot wrap.
+                if (XoverRmsSmooth < 65535 - 20) XoverRmsSmooth += 20;
+                XoverRmsSmoothTime = System.DateTime.Now.AddMilliseconds(20);
+            }
+
+            return XoverRmsSmooth;
+        }
+
+        /// <summary>
+        /// DBR assign to output crossover with smoothening.
+        /// </summary>
+        /// <param name="dbr"></param>
+        /// <returns></returns>
+        UInt16 XoverOutDBRAssign(UInt16 dbr)
+        {
+            System.DateTime now = System.DateTime.Now;
+            // This is the mirror of the RMS smoothing: rises are taken at once, and falls drop by
+            // 5 at most every 20 ms. The subtraction is computed as int, so with a held value
+            // below 5 it goes negative and any reading is accepted.
+            if (dbr >= XoverDbrSmooth - 5) XoverDbrSmooth = dbr;
+            else if (now > XoverDbrSmoothTime)
+            {
+                // Clamps to 0 instead of letting the ushort wrap below zero.
+                if (XoverDbrSmooth > 5) XoverDbrSmooth -= 5;
+                else XoverDbrSmooth = 0;
+                XoverDbrSmoothTime = System.DateTime.Now.AddMilliseconds(20);
+            }
+
+            return XoverDbrSmooth;
+        }
+
+		// Sub1
+        UInt16 Subwoofer1RmsSmooth = 0;
+        UInt16 Subwoofer1DbrSmooth = 0;
+        System.DateTime Subwoofer1RmsSmoothTime;
+        System.DateTime Subwoofer1DbrSmoothTime;
+
+        /// <summary>
+        /// rms assignment on subwoofer 1 with smoothening.
+        /// </summary>
+        /// <param name="rms"></param>
+        /// <returns></returns>
+        UInt16 Subwoofer1RMSAssign(UInt16 rms)
+        {
+            System.DateTime now = System.DateTime.Now;
+            if (rms <= Subwoofer1RmsSmooth + 20) Subwoofer1RmsSmooth = rms;
+            else if (now > Subwoofer1RmsSmoothTime)
+            {
+                if (Subwoofer1RmsSmooth < 65535 - 20) Subwoofer1RmsSmooth += 20;
+                Subwoofer1RmsSmoothTime = System.DateTime.Now.AddMilliseconds(20);
+            }
+
+            return Subwoofer1RmsSmooth;
+        }
+
+        /// <summary>
+        /// DBR assign to subwoofer 1 with smoothening.
+        /// </summary>
+        /// <param name="dbr"></param>
+        /// <returns></returns>
+        UInt16 Subwoofer1DBRAssign(UInt16 dbr)
+        {
+            System.DateTime now = System.DateTime.Now;
+            if (dbr >= Subwoofer1DbrSmooth - 5) Subwoofer1DbrSmooth = dbr;
+            else if (now > Subwoofer1DbrSmoothTime)
+            {
+                if (Subwoofer1DbrSmooth > 5) Subwoofer1DbrSmooth -= 5;
+                else Subwoofer1DbrSmooth = 0;
+                Subwoofer1DbrSmoothTime = System.DateTime.Now.AddMilliseconds(20);
+            }
+
+            return Subwoofer1DbrSmooth;
+        }
+
+		// Sub2
+        UInt16 Subwoofer2RmsSmooth = 0;
+        UInt16 Subwoofer2DbrSmooth = 0;
+        System.DateTime Subwoofer2RmsSmoothTime;
+        System.DateTime Subwoofer2DbrSmoothTime;
+
+        /// <summary>
+        /// rms assignment on subwoofer 2 with smoothening.
+        /// </summary>
+        /// <param name="rms"></param>
+        /// <returns></returns>
+        UInt16 Subwoofer2RMSAssign(UInt16 rms)
+        {
+            System.DateTime now = System.DateTime.Now;
+            if (rms <= Subwoofer2RmsSmooth + 20) Subwoofer2RmsSmooth = rms;
+            else if (now > Subwoofer2RmsSmoothTime)
+            {
+                if (Subwoofer2RmsSmooth < 65535 - 20) Subwoofer2RmsSmooth += 20;
+                Subwoofer2RmsSmoothTime = System.DateTime.Now.AddMilliseconds(20);
+            }
+
+            return Subwoofer2RmsSmooth;
+        }
+
+        /// <summary>
+        /// DBR assign to subwoofer 2 with smoothening.
+        /// </summary>
+        /// <param name="dbr"></param>
+        /// <returns></returns>
+        UInt16 Subwoofer2DBRAssign(UInt16 dbr)
+        {
+            System.DateTime now = System.DateTime.Now;
+            if (dbr >= Subwoofer2DbrSmooth - 5) Subwoofer2DbrSmooth = dbr;
+            else if (now > Subwoofer2DbrSmoothTime)
+            {
+                if (Subwoofer2DbrSmooth > 5) Subwoofer2DbrSmooth -= 5;
+                else Subwoofer2DbrSmooth = 0;
+                Subwoofer2DbrSmoothTime = System.DateTime.Now.AddMilliseconds(20);
+            }
+
+            return Subwoofer2DbrSmooth;
+        }
+
+		// Signal
+        UInt16 SignalRmsSmooth = 0;
+        UInt16 SignalDbrSmooth = 0;
+        System.DateTime SignalRmsSmoothTime;
+        System.DateTime SignalDbrSmoothTime;
+
+        /// <summary>
+        /// rms assignment on signal input with smoothening.
+        /// </summary>
+        /// <param name="rms"></param>
+        /// <returns></returns>
+        UInt16 SignalRMSAssign(UInt16 rms)
+        {
+            System.DateTime now = System.DateTime.Now;
+            if (rms <= SignalRmsSmooth + 20) SignalRmsSmooth = rms;
+            else if (now > SignalRmsSmoothTime)
+            {
+                if (SignalRmsSmooth < 65535 - 20) SignalRmsSmooth += 20;
+                SignalRmsSmoothTime = System.DateTime.Now.AddMilliseconds(20);
+            }
+
+            return SignalRmsSmooth;
+        }
+
+        /// <summary>
+		/// DBR assign to input signal with smoothening.
+		/// </summary>
+		/// <param name="dbr"></param>
+		/// <returns></returns>
+		UInt16 SignalDBRAssign(UInt16 dbr)
+        {
+            System.DateTime now = System.DateTime.Now;
+
+            if (dbr >= SignalDbrSmooth - 5) SignalDbrSmooth = dbr;
+            else if (now > SignalDbrSmoothTime)
+            {
+                if (SignalDbrSmooth > 5) SignalDbrSmooth -= 5;
+                else SignalDbrSmooth = 0;
+                SignalDbrSmoothTime = System.DateTime.Now.AddMilliseconds(20);
+            }
+
+            return SignalDbrSmooth;
+        }
+
+        private int demoIndex;
+
+		#region data parsing method
+		/// <summary>
+		/// parsing of command with different state.
+		/// </summary>
+		/// <param name="data"></param>
+		public override void SetStatus(byte[] data)
+        {
+            int index = 0;
+            Int16 i; // 16-bit signed temp variable
+            // The first byte selects the packet layout. A STATE_EAS_RF_OUT_TFT packet needs at
+            // least 8 bytes and a STATE_EAS_RF_OUTPUT_AMP packet at least 30. A shorter buffer
+            // throws IndexOutOfRangeException partway through, leaving the fields read so far
+            // already applied. Any other state value updates only the input channel and the PSU
+            // flag.
+            byte state = data[index++];
+            byte d; // bit mask
+            bool psu;
+            UInt16 tempFwRev;
+            UInt16 tempDspRev;
+            byte tempPhase;
+            byte presetDelay;
+            byte presetIndex;
+            System.DateTime now = System.DateTime.Now;
+
+            // INPUT
+            Signal.FromBuffer(data, index);
+            index += 4;
+
+			// The PSU counts as on only while the input channel reports status 0.
+			psu = Signal.Status == 0;
+			if (psu != psuOn)
+			{
+				psuOn = psu;
+				OnPropertyChanged("PsuOn");
+			}
+			
+			switch (state)
+            {
+                case STATE_EAS_RF_OUT_TFT:
+                    //	Driver_Out status...
+                    {
+                        // Bits 7-5 hold the Sub1 status and bit 4 the Sub1 mute. Bits 3-1 hold the
+                        // Sub2 status and bit 0 the Sub2 mute.
+                        d = data[index++];
+                        Subwoofer1.Status = (Byte)((d & 0xe0) >> 5);
+                        Subwoofer1.Mute = (d & 0x10) == 0x10;
+						Subwoofer2.Status = (Byte)((d & 0x0e) >> 1);
+                        Subwoofer2.Mute = (d & 0x1) == 0x1;
+
+                    }
+
+                    //	Output_Out status
+                    {
+                        d = data[index++];
+                        XoverOut.Status = (Byte)((d & 0xe0) >> 5);
+                        XoverOut.Mute = (d & 0x10) == 0x10;
+
+                        // Bits 3-2 of the same byte hold the engine state, and bits 1-0 are kept
+                        // in d for the angle below.
+                        StatusEngine = (Byte)((d & 0xc)>>2);
+                    }
+                    //	TFT LCD Angle Indicator
+                    {
+                        // The angle is 10 bits wide: the low two bits of the previous byte are the
+                        // high part, and the next byte is the low part. For example, 0b10 followed
+                        // by 0x2C gives 0x22C, which is 556.
+                        i = (Int16)((d & 0x3) << 8);
+                        d = data[index++];
+                        i |= (Int16)d;
+                        Angle = i;
+                    }
+                    break;
+
+                case STATE_EAS_RF_OUTPUT_AMP:
+                    // DRIVER
+                    Subwoofer1.FromBuffer(data, index);
+
+                    index += 4;
+                    d = data[index++];
+                    // The power byte is in units of 4, so a byte of 200 shows as 800. The maximum
+                    // is 1020.
+                    SUB1Power = (ushort)(d * 4);
+                    d = data[index++];
+                    // Temperatures are sent with a +40 offset so they fit in an unsigned byte. A
+                    // byte of 100 is 60 and a byte of 0 is -40.
+                    SUB1Temperature = (short)(d - 40);
+
+                    // MID
+                    Subwoofer2.FromBuffer(data, index);
+                    index += 4;
+                    d = data[index++];
+                    SUB2Power = (ushort)(d * 4);
+                    d = data[index++];
+                    SUB2Temperature = (short)(d - 40);
+
+                    // CROSSOVER
+                    XoverOut.FromBuffer(data, index);
+                    index += 4;
+                    d = data[index++];
+                    XOVERPower = (ushort)(d * 4);
+                    d = data[index++];
+                    XOVERTemperature = (short)(d - 40);
+
+                    d = data[index++];
+                    StatusEngine = (byte)((d & 0xC0) >> 6);
+
+                    i = (Int16)((d & 0x3f) << 4);
+                    d = data[index++];
+                    i |= (Int16)((d & 0xf0) >> 4);
+
+                    presetDelay = (byte)(d & 0x0f);
+					// The device's delay preset is only taken once ignorePresetDelayTime has
+					// passed. Until then the local value stays as it is.
+					if (now > ignorePresetDelayTime && presetDelay != PresetDelay)
+					{
+						mdl.PresetDelay = presetDelay;
+						OnPropertyChanged("PresetDelay");
+						OnPropertyChanged("PresetDelayInt");
+					}
+
+					d = data[index++];
+					presetIndex = (byte)((d & 0xf0) >> 4);
+					// The preset index is the high nibble. Like the delay, it is ignored from the
+					// device until ignorePresetTime has passed.
+					if (now > ignorePresetTime && presetIndex != Preset)
+					{
+						mdl.Preset = presetIndex;
+						OnPropertyChanged("Preset");
+						OnPropertyChanged("PresetInt");
+					}
+
+					// The PSU temperature byte is split across two bytes: the low nibble of this
+					// byte, then the high nibble of the next. For example, 0x7 and 0x3 give 0x73 =
+					// 115, which is 75 after the offset.
+					i = (Int16)((d & 0x0f) << 4);
+                    d = data[index++];
+                    i |= (Int16)((d & 0xf0) >> 4);
+                    PsuTemperature = (Int16)(i - 40);
+
+                    // The firmware revision is 12 bits: the low nibble of the current byte, then
+                    // the whole next byte.
+                    tempFwRev = (UInt16)((d & 0x0f) << 8);
+                    d = data[index++];
+                    tempFwRev |= d;
+                    if (tempFwRev != FwRev) FwRev = tempFwRev;
+
+                    d = data[index++];
+                    // The DSP revision is 12 bits: a whole byte, then the high nibble of the next
+                    // byte.
+                    tempDspRev = (UInt16)(d << 4);
+                    d = data[index++];
+                    tempDspRev |= (UInt16)((d & 0xf0) >> 4);
+
+					tempPhase = (byte)((d & 0x8) >> 3);
+					if (now > ignorePresetPhaseTime && tempPhase != PresetPhase)
+					{
+						mdl.PresetPhase = (byte)tempPhase;
+						OnPropertyChanged("PresetPhase");
+					}
+					if (dspRev != tempDspRev)
+                    {
+                        dspRev = tempDspRev;
+                        OnPropertyChanged("DspRev");
+                    }
+
+                    MainPsuFault = (d & 0x8) == 0x8;
+                    DspFault = (d & 0x4) == 0x4;
+                    PresetCardioid = (byte)((d & 0x6) >> 1);
+                    break;
+				
+            }
+        }
+        #endregion
+
+		public override void CopyFrom(NorroVia.Models.SynopticObjectModel _src)
+		{
+			base.CopyFrom(_src);
+
+			// Inside this block, mdl is the pattern variable holding the source. It hides this
+			// object's model field.
+			if (_src is DVAS2585Model mdl)
+			{
+				// Goes through the PresetCardioid setter so the three cardioid flags are raised as
+				// well.
+				PresetCardioid = mdl.PresetCardioid;
+			}
+		}
+
+		public override void MatchWrite(NorroVia.Models.SynopticObjectModel _src)
+		{
+			base.MatchWrite(_src);
+
+			{
+				// Inside this block, mdl is the source. When the values differ, this object's own
+				// preset is queued to the device, not the source's. A preset outside 0-2 is still
+				// sent, with no description.
+				if (_src is DVAS2585Model mdl)
+				{
+					// Preset Cardioid
+					if (PresetCardioid != mdl.PresetCardioid)
+					{
+						string desc = null;
+						switch (PresetCardioid)
+						{
+							case SUPER_CARDIOID_STATUS: desc = "set super cardioid preset"; break;
+							case CARDIOID_STATUS: desc = "set cardioid preset"; break;
+							case HYPER_CARDIOID_STATUS: desc = "set hyper cardioid preset"; break;
+						}
+						SetCardioidPreset(PresetCardioid, desc);
+					}
+				}
+			}
+		}
+
+		public override void FireAllProperties()
+		{
+			base.FireAllProperties();
+			// The cardioid flags are derived from PresetCardioid, so they are raised here too.
+			OnPropertyChanged("CardioidStatus");
+			OnPropertyChanged("SuperCardioidStatus");
+			OnPropertyChanged("HyperCardioidStatus");
+		}
+	}
+}

@@ -1,0 +1,79 @@
+using System.Runtime.Serialization.Json;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
+using System.Windows.Input;
+using DBModels.Controls;
+using DBModels.Controls.Models;
+using DBModels.Interfaces;
+using DBModels.ViewModels;
+
+namespace DBModels.Views
+{
+	/// <summary>
+	/// Interaction logic for AC26NExtChn.xaml
+	/// </summary>
+	public partial class AC26NExtChn : UserControl
+	{
+		#region public methods
+		public AC26NExtChn( )
+		{
+			InitializeComponent();
+
+			DataContextChanged += AC26NExtChn_DataContextChanged;
+		}
+
+		#endregion
+
+		#region private methods
+
+		void AC26NExtChn_DataContextChanged( object sender, DependencyPropertyChangedEventArgs e )
+		{
+			var avm = DataContext as AudioChannelViewModel;
+
+			// A cleared or foreign DataContext attaches nothing.
+			if( avm == null )
+				return;
+
+			// Thumb drag events bubble up from the slider's inner thumb, so routed handlers on the
+			// slider pass each drag straight to the equalizer view model.
+			this.EqualizerGain.AddHandler( Thumb.DragStartedEvent, new DragStartedEventHandler( avm.EqVm.Thumb_DragStarted ) );
+			this.EqualizerGain.AddHandler( Thumb.DragDeltaEvent, new DragDeltaEventHandler( avm.EqVm.Thumb_DragDelta ) );
+			this.EqualizerGain.AddHandler( Thumb.DragCompletedEvent, new DragCompletedEventHandler( avm.EqVm.Thumb_DragCompleted ) );
+		}
+		
+		/// <summary>
+		/// Return commits the edited text to the bound source. For an UpDown the binding sits on
+		/// its inner TextBox. Other keys pass through untouched.
+		/// </summary>
+		private void TextBox_PreviewKeyDown( object sender, KeyEventArgs e )
+		{
+			UpDown ud = sender as UpDown;
+			TextBox cb = sender as TextBox;
+			BindingExpression be = null;
+			if( e.Key == Key.Return )
+			{
+				if( ud != null )
+					be = ud.TextBox.GetBindingExpression( TextBox.TextProperty );
+				if( cb != null )
+					be = cb.GetBindingExpression( TextBox.TextProperty );
+
+				if( be != null )
+					be.UpdateSource();
+			}
+		}
+
+		private void UserControl_Loaded( object sender, RoutedEventArgs e )
+		{
+
+		}
+
+		private void TextBox_MouseDoubleClick( object sender, MouseButtonEventArgs e )
+		{
+			( sender as TextBox ).SelectAll();
+		}
+
+		#endregion
+	}
+}
