@@ -16,8 +16,7 @@ namespace DSP2
         }
 
         /// <summary>
-        /// Only orders 2 and 4 are accepted; for order 2 the second section keeps its previous or
-        /// default pass-through values, which are still copied out here.
+        /// Only orders 2 and 4 are accepted; for order 2 the second section is pass-through.
         /// </summary>
         public void CalcCoeff(double fc, double samplingFreq, FilterModel.EFilterType filterType, int order,
             out double az01, out double az02, out double bz00, out double bz01, out double bz02, 
@@ -26,6 +25,7 @@ namespace DSP2
         {
             // Design must run first because the outputs are read from SOS after it has overwritten
             // the sections.
+            SOS[1] = new BiquadModel();
             Design(fc, filterType, order, samplingFreq);
 
             az01 = SOS[0].A1;
