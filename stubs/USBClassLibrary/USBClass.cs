@@ -1,6 +1,8 @@
 // Stand-in for the USB driver library (namespace USBClassLibrary) and for this machine's USB devices.
 // The devices are read from the text file named by the environment variable USBCLASS_DEVICES,
 // one a line: "VID PID CLASS [description]", VID and PID in hex. No variable or no file: no devices.
+// Device-change notification (RegisterForDeviceChange, the USBDeviceAttached/USBDeviceRemoved events)
+// never fires here: no device is plugged in or out while the program runs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,6 +16,21 @@ namespace USBClassLibrary
         {
             public string DeviceClass;
             public string DeviceDescription;
+        }
+
+        public class USBDeviceEventArgs : EventArgs
+        {
+        }
+
+        public delegate void USBDeviceEventHandler(object sender, USBDeviceEventArgs e);
+
+        public event USBDeviceEventHandler USBDeviceAttached;
+        public event USBDeviceEventHandler USBDeviceRemoved;
+
+        /// <summary>Registers the window for device-change messages; there are none here.</summary>
+        public bool RegisterForDeviceChange(bool register, IntPtr windowHandle)
+        {
+            return true;
         }
 
         static string DevicesFile

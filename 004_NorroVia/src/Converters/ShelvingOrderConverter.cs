@@ -1,6 +1,6 @@
 namespace NorroVia.Converters
 {
-    using NorroVia.Models.AlgorithmDataSource;
+    using static NorroVia.Models.AlgorithmDataSource;
     using System;
     using System.Globalization;
     using System.Windows.Data;

@@ -203,6 +203,13 @@ namespace NorroVia.Models
         /// command at data[4], after subnet id, slave address and two header bytes.
         /// </summary>
         public const int BridgedCommandOffset = 3;
+
+        /// <summary>
+        /// Commands SubnetModel.OpenSession treats apart: the SET_ID reply comes from the address
+        /// being assigned, and a raw system reset over RS232 is not logged as OK.
+        /// </summary>
+        public const ushort setId = CMD_SET_ID;
+        public const ushort Reset = CMD_RAW_SYSTEM_RESET;
         #endregion
 
         #region enum

@@ -1,6 +1,7 @@
 namespace NorroVia.Models
 {
     using System;
+    using System.Numerics;
     using NorroVia.Utils;
     using NorroVia.ViewModels;
 

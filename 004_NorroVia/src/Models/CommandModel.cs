@@ -10,6 +10,12 @@ namespace NorroVia.Models
     /// </summary>
     public class CommandModel
     {
+        /// <summary>
+        /// Data indexes of a multicast (command 13) request: [0, multicast address, 0, command
+        /// high, command low, payload...], as ToMulticast builds it.
+        /// </summary>
+        public enum DatagramEnum { P, SUB, Controller, Counter, Cmd, Arg1, Arg2, Arg3, Arg4 }
+
         private bool multicastToUnicast;
         private PDU pdu;
         private byte subnetId;

@@ -97,6 +97,20 @@ namespace NorroVia.Models
 
         [DataMember]
         public bool DisableSerialPortAutoConnect { get; set; }
+
+        /// <summary>
+        /// The stored flag inverted, so there is one flag for both names.
+        /// </summary>
+        public bool SerialPortAutoConnect
+        {
+            get { return !DisableSerialPortAutoConnect; }
+            set { DisableSerialPortAutoConnect = !value; }
+        }
+
+        /// <summary>
+        /// Always on, as Options2ViewModel shows it: status is not applied while commands wait.
+        /// </summary>
+        public bool InterlockRefresh { get { return true; } }
         
 
 

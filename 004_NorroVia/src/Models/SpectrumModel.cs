@@ -1,6 +1,3 @@
-using NorroVia.Command;
-using NorroVia.Services;
-using NorroVia.Controller;
 namespace NorroVia.Models
 {
     /// <summary>

@@ -11,9 +11,7 @@ namespace NorroVia.Models {
 	using System.Net.Sockets;
 	using NorroVia.Utils;
 	using System.Windows.Controls;
-	using NorroVia.Sv;
 	using Ionic.Zip;
-	using NorroVia.Nv;
 
 	public class SubnetModel : INotifyPropertyChanged {
 		private static object lockObject = new object();

@@ -741,7 +741,7 @@ namespace NorroVia.Models
                  synoptic.Remove(mdl);
                  
              }
-                 ((((App)App.Current).MainWindow.DataContext as NorroVia.ViewModels.SynopticViewModel).FireStringID());
+                 (((App)App.Current).MainWindow.DataContext as NorroVia.ViewModels.SynopticViewModel).FireStringID();
                  
 
          }

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 
 using NorroVia.Models;
 using NorroVia.ViewModels;
-using NorroVia.ViewModels.DeviceManager;
 
 using NorroVia.Commands;
 using NorroVia.Utils;

@@ -7,7 +7,6 @@ using NorroVia.Models;
 using NorroVia.Utils;
 using NorroVia.Views;
 using System.Windows.Controls.Primitives;
-using NorroVia.Dialogs;
 
 namespace NorroVia.ViewModels
 {

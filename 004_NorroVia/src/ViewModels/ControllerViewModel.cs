@@ -3713,6 +3713,7 @@ namespace NorroVia.ViewModels
                         State = EState.WAIT_FOR_REGISTRATION;
                         break;
                     case SynopticViewModel.ERegisterForceMode.REGISTER:
+                    {
                         var restartCmd = new CommandModel(8, 0, 0, 0, 0, 0, 0, 0);
                         if (target != null)
                         {
@@ -3722,6 +3723,7 @@ namespace NorroVia.ViewModels
                         CommandQueue.Enqueue(restartCmd, false, false);
                         State = EState.IDLE;
                         break;
+                    }
                 }
             }
         }

@@ -10,7 +10,6 @@ using System.Windows.Media.Animation;
 
 using NorroVia.Commands;
 using NorroVia.Models;
-using NorroVia.EqCanvas;
 using NorroVia.Utils;
 using NorroVia.Converters;
 using DSP2;

@@ -1,13 +1,10 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using NorroVia.Models;
-using DSP.SynopticObjects;
 using NorroVia.Commands;
 using System.Windows;
 using System.Windows.Controls;
-using NorroVia.Resources.Controls;
 using System.Windows.Controls.Primitives;
-using NorroVia.Resources.Controls.Designer;
 using NorroVia.Utils;
 
 namespace NorroVia.ViewModels

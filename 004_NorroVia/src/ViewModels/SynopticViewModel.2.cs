@@ -14,14 +14,8 @@ using Ionic.Zip;
 using NorroVia.Commands;
 using NorroVia.Converters;
 using NorroVia.Models;
-using NorroVia.ViewModels.Comm;
 using NorroVia.Views;
-using NorroVia.Views.AutoTestReport;
-using NorroVia.WinUsb;
 using Xceed.Wpf.AvalonDock.Layout;
-using NorroVia.Views.Wizard.Command;
-using NorroVia.Models.Router;
-using NorroVia.ViewModels.EvacViewModel;
 using NorroVia.Utils;
 
 namespace NorroVia.ViewModels
@@ -870,54 +864,6 @@ namespace NorroVia.ViewModels
         }
 
         #region Algo management
-
-        public ICommand AlgoNewMasterCommand
-        {
-            get
-            {
-                if (this.algoNewMasterCommand == null)
-                {
-                    this.algoNewMasterCommand = new DelegateCommand(() => this.AlgoNewMaster());
-                }
-                return this.algoNewMasterCommand;
-            }
-        }
-
-        public ICommand AlgoNewCurveCommand
-        {
-            get
-            {
-                if (this.algoNewCurveCommand == null)
-                {
-                    this.algoNewCurveCommand = new DelegateCommand(() => this.AlgoNewCurve());
-                }
-                return this.algoNewCurveCommand;
-            }
-        }
-
-        public ICommand AlgoNewTiltCommand
-        {
-            get
-            {
-                if (this.algoNewTiltCommand == null)
-                {
-                    this.algoNewTiltCommand = new DelegateCommand(() => this.AlgoNewTilt());
-                }
-                return this.algoNewTiltCommand;
-            }
-        }
-
-        public ICommand AlgoNewEqCommand
-        {
-            get
-            {
-                if (this.algoNewEqCommand == null)
-                {
-                    this.algoNewEqCommand = new DelegateCommand(() => this.AlgoNewEq());
-                }
-                return this.algoNewEqCommand;
-            }
-        }
 
         public ICommand EVACErrorEnableCommand
         {

@@ -12,7 +12,6 @@ using NorroVia.Utils;
 using NorroVia.Commands;
 using NorroVia.Properties;
 using NorroVia.Views;
-using NorroVia.Options;
 using Xceed.Wpf.AvalonDock.Layout;
 using Xceed.Wpf.AvalonDock.Layout.Serialization;
 using System.IO;

@@ -7,11 +7,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using NorroVia.Commands;
-using NorroVia.Controls.Synoptic;
 using NorroVia.Models;
 using NorroVia.Utils;
 using NorroVia.Views;
-using NorroVia.Translation;
 
 namespace NorroVia.ViewModels
 {

@@ -10,7 +10,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Markup;
 using NorroVia.Views;
-using WUNet;
 using System.Windows.Threading;
 using System.Threading.Tasks;
 using System.Windows.Resources;

@@ -29,7 +29,6 @@ namespace NorroVia.ViewModels
         #region Public Interface
 
         /*** UI properties ***/
-        public enum EEditStatus { select, zoom, rectsel, cut, copy, paste }
         #region layout management
 
 
@@ -244,7 +243,7 @@ namespace NorroVia.ViewModels
             // opens.
             get {
                 if (rfu == null)
-                    rfu = new RouterFirmwareUpgrade();
+                    rfu = new Utils.RouterFirmwareUpgrade();
                 
 
                 return  rfu; 

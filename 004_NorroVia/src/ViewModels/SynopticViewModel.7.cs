@@ -18,7 +18,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media.Imaging;
 using Microsoft.Win32;
-using WinUsbNetLib;
 using System.Net.Sockets;
 using System.Windows.Interop;
 using System.Drawing.Imaging;
@@ -1201,7 +1200,6 @@ namespace NorroVia.ViewModels
         #endregion
 
         #region
-        int maxZorder = 0;
         /// <summary>
         /// Asking again for the object already on top returns the same value, so the counter does
         /// not grow.

@@ -246,13 +246,12 @@ namespace NorroVia.ViewModels
         /// Flag to be set when setup is done. The device may not be configured at this time, meaning that the recfg button is on and the register impossible.
         ///  This flag will give a chance to continue even if recfg is still on.
         /// </summary>
-        public enum ERegisterForceMode { NONE, REGISTER_ONGOING, REGISTER_FORCED }
         /// <exclude/>
         public ERegisterForceMode registerForce;
 
         bool lockedSynoptic;
 
-        RouterFirmwareUpgrade     rfu;
+        Utils.RouterFirmwareUpgrade     rfu;
         DBModulesFirmwareUpgrade  mfu;
 
         /// <summary>
@@ -293,8 +292,6 @@ namespace NorroVia.ViewModels
         int prevWheel;
 
         bool showLogicId;
-
-        public enum EEditStatus : int { idle, obstructed, clear, micOpened, micOpenRestore };
 
         EEditStatus editStatus;
 

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using NorroVia.Converters;
 using NorroVia.ViewModels;
-using Xceed.Wpf.Toolkit.Primitives;
 using TextBox = System.Windows.Controls.TextBox;
 using System.Windows.Data;
 using NorroVia.UserControls;

@@ -8,14 +8,8 @@ using NorroVia.ViewModels;
 using System.IO;
 using System.Windows.Threading;
 using System.Reflection;
-using NorroVia.Models.TargetModel;
-using NorroVia.Watchers;
-using NorroVia.ViewModels.RecordableDataSources.DAQs;
 using NorroVia.Models;
-using NorroVia.Models.GroupModel;
-using NorroVia.ViewModels.RecordableDataSources;
-using NorroVia.Models.Recording;
-using NorroVia.Observables;
+using static NorroVia.Models.GroupModel;
 using System.ComponentModel;
 using System.Windows.Interop;
 

@@ -15,10 +15,8 @@ using System.Windows.Threading;
 using Xceed.Wpf.AvalonDock.Layout.Serialization;
 using Xceed.Wpf.AvalonDock;
 using System.IO;
-using NorroVia.Models.Pause;
 using NorroVia.Models;
-using NorroVia.Models.ApplicationModel;
-using NorroVia.Observables;
+using static NorroVia.Models.ApplicationModel;
 using NorroVia.Interfaces;
 
 namespace NorroVia.Views

@@ -6,7 +6,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using NorroVia.UserControls;
 using NorroVia.ViewModels;
-using NorroVia.DataAccess;
 
 namespace NorroVia.Views
 {

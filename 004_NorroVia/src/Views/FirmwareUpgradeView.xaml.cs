@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using DSP2;
-using NorroVia.DataAccess;
 
 namespace NorroVia.Views
 {

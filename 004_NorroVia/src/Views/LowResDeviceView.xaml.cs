@@ -6,7 +6,6 @@ using NorroVia.ViewModels;
 using System.Windows.Shell;
 using System.Windows.Media.Effects;
 using NorroVia.UserControls;
-using NorroVia.DataAccess;
 using System.Windows.Threading;
 
 

@@ -3,10 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit;
 using NorroVia.Interfaces;
-using NorroVia.Dsp;
-using Secs;
 using NorroVia.Models;
-using NorroVia.Utils.UDRecord;
 using NorroVia.Utils;
 using System.Net;
 

@@ -2,8 +2,6 @@ using System.Windows;
 using System.IO.Ports;
 using System;
 using NorroVia.Models;
-using Secs;
-using NorroVia.Utils.UDRecord;
 using System.Drawing;
 
 namespace NorroVia.Views

@@ -1,0 +1,245 @@
+using System;
+using System.Runtime.Serialization;
+using DBModels.Models;
+using NorroVia;
+using NorroVia.Models;
+using NorroVia.ViewModels;
+
+namespace DBModels.ViewModels
+{
+    /// <summary>
+    /// Base of the boxes with woofer, midrange and driver sections: their signals, powers and
+    /// temperatures as read by the subclass from the status frames, and the HPF and box presets.
+    /// </summary>
+    [DataContract]
+    internal class DorroFenSynopticObjectViewModel : DBSynopticObjectViewModel
+    {
+        /// <summary>
+        /// The HPF preset goes through the preset switch command 39 [switch, value], like the
+        /// subwoofers' crossover preset; the box preset through the bridge SET_PRESET 19 [value].
+        /// </summary>
+        const int SET_SWITCH_CMD = 39;
+        const int SET_PRESET_CMD = 19;
+        const byte HPF_PRESET_SWITCH_INDEX = 0;
+
+        protected DorroFenSynopticObjectModel mdl;
+
+        public DorroFenSynopticObjectViewModel(DorroFenSynopticObjectModel obj)
+            : base(obj)
+        {
+            mdl = obj;
+            ignoreHPFPresetTime = DateTime.Now;
+            ignorePresetTime = DateTime.Now;
+
+            Woofer = new AudioSignalViewModel(mdl.Woofer, this);
+            Midrange = new AudioSignalViewModel(mdl.Midrange, this);
+            Driver = new AudioSignalViewModel(mdl.Driver, this);
+
+            SetStatusEvent += new SetStatusEventHandler(DorroFenSynopticObjectViewModel_SetStatusEvent);
+            init();
+        }
+
+        void DorroFenSynopticObjectViewModel_SetStatusEvent()
+        {
+            manageMutes(Woofer.Mute, Midrange.Mute, Driver.Mute);
+        }
+
+        #region sections
+        public AudioSignalViewModel Woofer { get; set; }
+        public AudioSignalViewModel Midrange { get; set; }
+        public AudioSignalViewModel Driver { get; set; }
+
+        private ushort lfPower;
+        public ushort LFPower
+        {
+            get { return lfPower; }
+            set
+            {
+                if (lfPower != value)
+                {
+                    lfPower = value;
+                    OnPropertyChanged("LFPower");
+                }
+            }
+        }
+
+        private ushort mfPower;
+        public ushort MFPower
+        {
+            get { return mfPower; }
+            set
+            {
+                if (mfPower != value)
+                {
+                    mfPower = value;
+                    OnPropertyChanged("MFPower");
+                }
+            }
+        }
+
+        private ushort hfPower;
+        public ushort HFPower
+        {
+            get { return hfPower; }
+            set
+            {
+                if (hfPower != value)
+                {
+                    hfPower = value;
+                    OnPropertyChanged("HFPower");
+                }
+            }
+        }
+
+        public short LFTemperature
+        {
+            get { return mdl.LFTemperature; }
+            set
+            {
+                if (value != mdl.LFTemperature)
+                {
+                    mdl.LFTemperature = value;
+                    OnPropertyChanged("LFTemperature");
+                }
+            }
+        }
+
+        public short MFTemperature
+        {
+            get { return mdl.MFTemperature; }
+            set
+            {
+                if (value != mdl.MFTemperature)
+                {
+                    mdl.MFTemperature = value;
+                    OnPropertyChanged("MFTemperature");
+                }
+            }
+        }
+
+        public short HFTemperature
+        {
+            get { return mdl.HFTemperature; }
+            set
+            {
+                if (value != mdl.HFTemperature)
+                {
+                    mdl.HFTemperature = value;
+                    OnPropertyChanged("HFTemperature");
+                }
+            }
+        }
+
+        private short psuTemperature;
+        public short PsuTemperature
+        {
+            get { return psuTemperature; }
+            set
+            {
+                if (value != psuTemperature)
+                {
+                    psuTemperature = value;
+                    OnPropertyChanged("PsuTemperature");
+                }
+            }
+        }
+        #endregion
+
+        #region presets
+        /// <summary>
+        /// Like ignorePresetTime, for the HPF preset read from the status frames.
+        /// </summary>
+        protected DateTime ignoreHPFPresetTime { get; set; }
+        private byte hpfPresetPrev;
+
+        public byte HPFPreset
+        {
+            get { return mdl.HPFPreset; }
+        }
+
+        public byte Preset
+        {
+            get { return mdl.Preset; }
+        }
+
+        public int HPFPresetInt
+        {
+            get { return HPFPreset; }
+            set
+            {
+                byte preset = (byte)value;
+                if (preset == mdl.HPFPreset)
+                    return;
+                hpfPresetPrev = mdl.HPFPreset;
+                if (SendPreset(mdl, SET_SWITCH_CMD, preset, HPF_PRESET_SWITCH_INDEX, "set hpf preset"))
+                {
+                    ignoreHPFPresetTime = DateTime.Now.AddMilliseconds(400);
+                    mdl.HPFPreset = preset;
+                }
+                OnPropertyChanged("HPFPreset");
+                OnPropertyChanged("HPFPresetInt");
+            }
+        }
+
+        public int PresetInt
+        {
+            get { return Preset; }
+            set
+            {
+                byte preset = (byte)value;
+                if (preset == mdl.Preset)
+                    return;
+                presetPrev = mdl.Preset;
+                if (SendPreset(mdl, SET_PRESET_CMD, preset, null, "set preset"))
+                {
+                    ignorePresetTime = DateTime.Now.AddMilliseconds(400);
+                    mdl.Preset = preset;
+                }
+                OnPropertyChanged("Preset");
+                OnPropertyChanged("PresetInt");
+            }
+        }
+
+        /// <summary>
+        /// A refused preset goes back to its value from before the send.
+        /// </summary>
+        public override bool SetBridgeError(PDU pDU)
+        {
+            if (pDU.EmbeddedCommand == SET_SWITCH_CMD && pDU.data[0] == HPF_PRESET_SWITCH_INDEX)
+            {
+                mdl.HPFPreset = hpfPresetPrev;
+                OnPropertyChanged("HPFPreset");
+                OnPropertyChanged("HPFPresetInt");
+                return true;
+            }
+            if (pDU.EmbeddedCommand == SET_PRESET_CMD)
+            {
+                mdl.Preset = presetPrev;
+                OnPropertyChanged("Preset");
+                OnPropertyChanged("PresetInt");
+                return true;
+            }
+            return base.SetBridgeError(pDU);
+        }
+        #endregion
+
+        public override void Offline()
+        {
+            init();
+        }
+
+        protected override void init()
+        {
+            base.init();
+            foreach (AudioSignalViewModel section in new AudioSignalViewModel[] { Woofer, Midrange, Driver })
+            {
+                section.DBR = 0;
+                section.RMS = 1000;
+            }
+            LFTemperature = 0;
+            MFTemperature = 0;
+            HFTemperature = 0;
+            PsuTemperature = 0;
+        }
+    }
+}
