@@ -1,21 +1,9 @@
 using NorroVia.Models;
-using DBModels.Helpers;
 using System;
 using System.Windows;
-using NorroVia.Helpers;
-using NorroVia.CommunicationData.Models;
 using System.Runtime.Serialization;
 using NorroVia.ViewModels;
-using NorroVia.CommunicationData.Models.Commons;
-using DBModels.CommunicationData.Models;
-using NorroVia.CommunicationData.Models.Commands;
-using NorroVia.CommunicationData.Models.AnswerMsgs;
 
-using NorroVia.Generic.FaultManagement;
-using NorroVia.Generic.Models;
-using DBModels.Models.Faults;
-using DBModels.Models.Panels;
-using DBModels.Models.Faults.myFaults;
 
 namespace DBModels.Models
 {

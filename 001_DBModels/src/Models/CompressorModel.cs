@@ -1,6 +1,5 @@
 using NorroVia.Models;
 using System.Runtime.Serialization;
-using NorroVia.Helpers;
 
 namespace DBModels.Models
 {

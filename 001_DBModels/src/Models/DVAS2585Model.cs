@@ -1,25 +1,10 @@
 using NorroVia.Models;
-using DBModels.Helpers;
 using System;
 using System.Windows;
-using NorroVia.Helpers;
-using NorroVia.CommunicationData.Models;
 using System.Runtime.Serialization;
-using NorroVia.CommunicationData.Models.Commons;
-using DBModels.CommunicationData.Models;
-using NorroVia.CommunicationData.Models.Commands;
-using NorroVia.CommunicationData.Models.AnswerMsgs;
-using DBModels.Presenters;
-using DBModels.CommunicationData.Models.Commands;
-using DBModels.CommunicationData.Models.AnswerMsgs;
 using System.Windows.Threading;
 using DBModels.Views;
 using NorroVia.ViewModels;
-using NorroVia.Generic.FaultManagement;
-using NorroVia.Generic.Models;
-using DBModels.Models.Faults;
-using DBModels.Models.Panels;
-using DBModels.Models.Faults.myFaults;
 
 namespace DBModels.Models
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using NorroVia.ViewModels;
-using NorroVia.Win32;
 
 namespace DBModels.Models
 {

@@ -1,6 +1,5 @@
 using NorroVia.Models;
 using System;
-using NorroVia.Helpers;
 using System.Reflection;
 using System.Runtime.Serialization;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using NorroVia.Models;
 using System.Runtime.Serialization;
-using DBModels.CommunicationData.Models;
 
 namespace DBModels.Models
 {

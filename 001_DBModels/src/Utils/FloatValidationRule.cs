@@ -1,7 +1,7 @@
 using System.Windows.Controls;
 using System.Globalization;
 using System;
-using System.Windows.Forms;
+using System.Windows;
 
 namespace DBModels.Utils
 {
@@ -18,7 +18,7 @@ namespace DBModels.Utils
 			double temp;
 			string strErrorMessage = "";
 			string strTitle = "Flybar Message";
-			MessageBoxButtons sbButton = MessageBoxButtons.OK;
+			MessageBoxButton sbButton = MessageBoxButton.OK;
 
 			try
 			{

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Numerics;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
@@ -726,7 +727,7 @@ namespace DBModels.ViewModels
         private bool isFilterStable()
         {
             foreach (BiquadModel bqm in this.BiQuads)
-                if (Math.Abs(bqm.A2) < 1 && !(Math.Abs(bqm.A1) < 1 + bqm.A2))
+                if (!(Math.Abs(bqm.A2) < 1 && Math.Abs(bqm.A1) < 1 + bqm.A2))
                     return false;
             return true;
         }

@@ -189,7 +189,7 @@ namespace DBModels.ViewModels
         {
             // Version is set on the model type, not on mdl, so it is stamped just before each
             // write. eqLoad sets it back to 0 before reading.
-            XOversEqualizerModel.Version = (UInt16)XOversEqualizerModel.CURRENT_EQ_VERSION;
+            XOversEqualizerModel.Version = XOversEqualizerModel.CURRENT_EQ_VERSION;
             using (FileStream ff = File.Create(file))
             {
                 DataContractJsonSerializer dcs = new DataContractJsonSerializer(typeof(XOversEqualizerModel));

@@ -2,8 +2,6 @@ using System.Windows.Controls;
 using System.Windows;
 using DBModels.ViewModels;
 using DBModels.Utils;
-using DBModels.Device;
-using DBModels.Device.AC26N;
 using NorroVia.Converters;
 
 namespace DBModels.Views

@@ -1,4 +1,4 @@
-using DBModels.Controls;
+using NorroVia.UserControls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

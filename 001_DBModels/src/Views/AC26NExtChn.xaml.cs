@@ -4,8 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
-using DBModels.Controls;
-using DBModels.Controls.Models;
+using NorroVia.UserControls;
 using DBModels.Interfaces;
 using DBModels.ViewModels;
 

@@ -184,7 +184,7 @@ namespace DBModels.Views
             {
                 // One converter instance is shared by all eight gain bindings.
                 var gc = new GainConverter();
-                prop = DBModels.Controls.UpDown.ValueProperty;
+                prop = NorroVia.UserControls.UpDown.ValueProperty;
                 Utilities.SetFrameworkElementBinding(inp_A_audSig.ud_gain, prop, DataContext, "AudioChannelGain_InputA", gc, null, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
                 Utilities.SetFrameworkElementBinding(inp_B_audSig.ud_gain, prop, DataContext, "AudioChannelGain_InputB", gc, null, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
                 Utilities.SetFrameworkElementBinding(out_1_audSig.ud_gain, prop, DataContext, "AudioChannelGain_Output1", gc, null, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
@@ -206,7 +206,7 @@ namespace DBModels.Views
                 Utilities.SetFrameworkElementBinding(out_5_audSig.EqualizerGain, prop, DataContext, "AudioChannelGain_Output5");
                 Utilities.SetFrameworkElementBinding(out_6_audSig.EqualizerGain, prop, DataContext, "AudioChannelGain_Output6");
                 
-                prop = DBModels.Controls.UpDown.ValueProperty;
+                prop = NorroVia.UserControls.UpDown.ValueProperty;
                 // The UpDown is bound to the slider's Value with no converter. Edits go UpDown to
                 // slider to model, and the range of -40 to 10 applies to both.
                 Utilities.SetFrameworkElementBinding(inp_A_audSig.ud_gain, prop, inp_A_audSig.EqualizerGain, "Value", null, null, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
@@ -220,7 +220,7 @@ namespace DBModels.Views
             }
 
             var c4 = new DelayTimeConverter();
-            prop = DBModels.Controls.UpDown.ValueProperty;
+            prop = NorroVia.UserControls.UpDown.ValueProperty;
             // Time and distance boxes bind to the same AudioChannelDelay property through
             // different converters, so editing one updates the other through the model.
             Utilities.SetFrameworkElementBinding(inp_A_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_InputA", c4, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
@@ -235,7 +235,7 @@ namespace DBModels.Views
             // One converter instance is shared by all eight distance bindings, each with the same
             // frequency parameter.
             var c5 = new DelayDistanceConverter();
-            prop = DBModels.Controls.UpDown.ValueProperty;
+            prop = NorroVia.UserControls.UpDown.ValueProperty;
             Utilities.SetFrameworkElementBinding(inp_A_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_InputA", c5, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
             Utilities.SetFrameworkElementBinding(inp_B_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_InputB", c5, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
             Utilities.SetFrameworkElementBinding(out_1_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_Output1", c5, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);

@@ -549,7 +549,7 @@ namespace DBModels.Views
                     // Execute.
                     if ((this.DataContext as SynopticViewModel).DeleteSelectionCommand.CanExecute(this))
                     {
-                        (((SynopticViewModel)this.DataContext).DeleteSelectionCommand.Execute(this));
+                        ((SynopticViewModel)this.DataContext).DeleteSelectionCommand.Execute(this);
                     }
                 }
                 // Delete is consumed even when the command cannot execute. The DataGrid's own row

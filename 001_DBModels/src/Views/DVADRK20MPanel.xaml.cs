@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Update.Models;
-using NorroVia.Win32;
 using DBModels.ViewModels;
 
 namespace DBModels.Views

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Update.Models;
-using NorroVia.Win32;
 
 namespace DBModels.Views
 {

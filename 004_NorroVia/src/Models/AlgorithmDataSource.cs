@@ -24,6 +24,15 @@ namespace NorroVia.Models
             EQ,
         }
 
+        /// <summary>
+        /// Order of a shelving filter (ShelvingOrderConverter).
+        /// </summary>
+        public enum EShelvingOrder
+        {
+            e2ndOrder,
+            e4thOrder,
+        }
+
         private static List<AlgorithmModel> algoModelList = new List<AlgorithmModel>();
         public static List<AlgorithmModel> AlgoModelList { get { return algoModelList; } }        
 

@@ -224,5 +224,44 @@ namespace NorroVia.Properties
             get { return (bool)this["DHCP"]; }
             set { this["DHCP"] = value; }
         }
+        [UserScopedSetting]
+        [DefaultSettingValue("768")]
+        public double WindowHeight
+        {
+            get { return (double)this["WindowHeight"]; }
+            set { this["WindowHeight"] = value; }
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("1024")]
+        public double WindowWidth
+        {
+            get { return (double)this["WindowWidth"]; }
+            set { this["WindowWidth"] = value; }
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("0")]
+        public double WindowTop
+        {
+            get { return (double)this["WindowTop"]; }
+            set { this["WindowTop"] = value; }
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("0")]
+        public double WindowLeft
+        {
+            get { return (double)this["WindowLeft"]; }
+            set { this["WindowLeft"] = value; }
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("Normal")]
+        public System.Windows.WindowState WindowState
+        {
+            get { return (System.Windows.WindowState)this["WindowState"]; }
+            set { this["WindowState"] = value; }
+        }
     }
 }

@@ -25,8 +25,17 @@ namespace NorroVia.Utils
             public byte id { get; set; }
             [DataMember]
             public string name { get; set; }
-            [DataMember]
             public IPAddress ip { get; set; }
+
+            /// <summary>
+            /// The address is saved as text, since IPAddress cannot be serialized.
+            /// </summary>
+            [DataMember(Name = "ip")]
+            private string ipText
+            {
+                get { return ip == null ? null : ip.ToString(); }
+                set { ip = value == null ? null : IPAddress.Parse(value); }
+            }
 
             public MacNameElement(byte[] m, string n, byte _id, IPAddress _ip)
             {

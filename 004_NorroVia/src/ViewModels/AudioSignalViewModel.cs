@@ -6,8 +6,9 @@ namespace NorroVia.ViewModels
 {
     /// <summary>
     /// The signal of one channel of an object (owner): its level and state from the status frame,
-    /// and its mute. Setting Mute sends the mute command of the channel (MuteMask), unless
-    /// MuteOverride leaves the sending to the owner, which then gets "MuteOverrided".
+    /// and its mute. Setting Mute sends the mute command of the channel's bits (MuteMask; a channel
+    /// without bits sends nothing), unless MuteOverride leaves the sending to the owner, which then
+    /// gets "MuteOverrided".
     /// </summary>
     public class AudioSignalViewModel : ViewModelBase
     {
@@ -210,7 +211,7 @@ namespace NorroVia.ViewModels
         #region Mute
 
         /// <summary>
-        /// The bits of the mute command that this channel sets.
+        /// The bits of the mute command that this channel sets (the object's own signal: all).
         /// </summary>
         public uint MuteMask { get; set; }
 
@@ -232,10 +233,11 @@ namespace NorroVia.ViewModels
                     {
                         OnPropertyChanged("MuteOverrided");
                     }
-                    else
+                    else if (MuteMask != 0)
                     {
                         uint mask = (value == true) ? MuteMask : 0;
-                        owner.GetController().CommandQueue.Enqueue(new CommandModel(owner.Line, owner.ID, 4, 16, BitConverter.GetBytes(mask), 4, 0, 3, 1000, true, "set mute", null, owner.ObjectModel.Identity.Description));
+                        owner.GetController().CommandQueue.Enqueue(new CommandModel(owner.Line, owner.ID, 4, 16, BitConverter.GetBytes(mask),
+                            4, 0, 3, 1000, true, "set mute", null, owner.ObjectModel.Identity.Description));
                         MuteStartIgnore();
                     }
                 }

@@ -5115,7 +5115,7 @@ namespace NorroVia.ViewModels
             switch (ConnectionKind)
             {
                 case SubnetModel.EConnectionKind.CON_USB:
-                    return Vid == 0x2543 && Pid == 1;
+                    return Vid == 0x253B && Pid == 1;
                 case SubnetModel.EConnectionKind.CON_TCP:
                     return mdl.Model == 7 && mdl.Brand == 0x40;
                 default:
@@ -5125,7 +5125,7 @@ namespace NorroVia.ViewModels
 
         internal bool IsControl2()
         {
-            return Vid == 0x2543 && Pid == 2;
+            return Vid == 0x253B && Pid == 2;
         }
 
         internal bool IsOldControl8()

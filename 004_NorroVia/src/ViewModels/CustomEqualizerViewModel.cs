@@ -15,8 +15,8 @@ namespace NorroVia.ViewModels
     public class CustomEqualizerViewModel : EqualizerViewModel
     {
         public CustomEqualizerViewModel() : base() { }
-        public CustomEqualizerViewModel(EqualizerModel _mdl, bool _drawable = true, int _nf = 8, int _freqMin = 20, int _freqMax = 20000, bool _flag_lp_hp=true) :
-            base(_mdl, _drawable, _nf, _freqMin, _freqMax, _flag_lp_hp) { }
+        public CustomEqualizerViewModel(EqualizerModel _mdl, bool _drawable = true, int _nf = 8, int _freqMin = 20, int _freqMax = 20000, bool _flag_lp_hp=true, bool enableNotify = false) :
+            base(_mdl, _drawable, _nf, _freqMin, _freqMax, _flag_lp_hp, enableNotify) { }
 
         /// <summary>
         /// Gain/delay and store panels are hidden for custom equalizers.

@@ -13,6 +13,7 @@ using System.Windows.Controls.Primitives;
 using NorroVia.Converters;
 using DBModels.Utils;
 using NorroVia.ViewModels;
+using NorroVia.Views;
 
 
 namespace DBModels.Views
@@ -63,7 +64,7 @@ namespace DBModels.Views
             // The curve is drawn thicker or thinner depending on whether its filter is current.
             bnd.Path = new PropertyPath("IsCurrent");
             bnd.Mode = BindingMode.OneWay;
-            bnd.Converter = new ThicknessConverter();
+            bnd.Converter = new NorroVia.Converters.ThicknessConverter();
             plView.SetBinding(Polyline.StrokeThicknessProperty, bnd);
             bnd = new Binding();
             bnd.Source = bndSource;
@@ -106,7 +107,7 @@ namespace DBModels.Views
 
             FilterView fltView = new FilterView();
             fltView.DataContext = dc;
-            fltView.ZIndex = i;
+            fltView.zindex = i;
             fltView.filterCaption.Text = "Filter " + nn.ToString();
 
             Grid.SetRow(fltView, 0);
