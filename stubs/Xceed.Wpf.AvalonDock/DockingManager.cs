@@ -1,5 +1,6 @@
 // Stand-in for the docking library (xmlns http://schemas.xceed.com/wpf/xaml/avalondock): the DockingManager
-// shows the documents and anchorables of its layout as tabs; XmlLayoutSerializer writes the layout as XML.
+// shows the documents and anchorables of its layout as tabs, again whenever one is shown or hidden;
+// XmlLayoutSerializer writes the layout as XML.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -19,6 +20,11 @@ namespace Xceed.Wpf.AvalonDock
     {
         LayoutRoot layout;
 
+        public DockingManager()
+        {
+            LayoutContent.VisibilityChanged += Refresh;
+        }
+
         public LayoutRoot Layout
         {
             get { return layout; }
@@ -28,6 +34,10 @@ namespace Xceed.Wpf.AvalonDock
         /// <summary>Shows every visible content of the layout as one tab.</summary>
         public void Refresh()
         {
+            // The old tabs let go of the contents, which the new tabs take.
+            if (Content is TabControl old)
+                foreach (TabItem t in old.Items)
+                    t.Content = null;
             var tabs = new TabControl();
             if (layout != null)
                 foreach (LayoutContent c in layout.Descendents().OfType<LayoutContent>().Where(c => c.IsVisible))
@@ -60,27 +70,30 @@ namespace Xceed.Wpf.AvalonDock.Layout
     [ContentProperty("Content")]
     public abstract class LayoutContent
     {
+        internal static event System.Action VisibilityChanged;
+
         public string Title { get; set; }
         public string ContentId { get; set; }
         public object Content { get; set; }
         public bool CanClose { get; set; } = true;
         public bool IsVisible { get; set; } = true;
-    }
 
-    public class LayoutDocument : LayoutContent { }
-
-    public class LayoutAnchorable : LayoutContent
-    {
         public void Hide(bool cancelable = true)
         {
             IsVisible = false;
+            VisibilityChanged?.Invoke();
         }
 
         public void Show()
         {
             IsVisible = true;
+            VisibilityChanged?.Invoke();
         }
     }
+
+    public class LayoutDocument : LayoutContent { }
+
+    public class LayoutAnchorable : LayoutContent { }
 
     public static class LayoutExtensions
     {

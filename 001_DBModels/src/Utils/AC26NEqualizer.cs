@@ -65,7 +65,7 @@ namespace DBModels.Utils {
 			: this (eqVm.Index, eqVm.Line, eqVm.Id, eqVm.Freq,eqVm,eqVm.SOVM,sendEqDisabled) {
 		}
 
-		public void SendEq (ref NorroVia.ViewModels.SynopticObjectViewModel.EConfirm safe, byte[] _arg) {
+		public void SendEq (ref NorroVia.ViewModels.SynopticObjectViewModel.EConfirm safe, List<byte> _arg) {
 			//Eq Disabled and Eq Filters:
 			this.sendData_12EqFilters (ref safe);
 			// Both commands go into the same queue, data first.
@@ -80,7 +80,7 @@ namespace DBModels.Utils {
 
 			CommandModel cmd = new CommandModel ();
 			// The length field is one byte, so the payload must fit in 255 bytes.
-			cmd.Embed ((byte)Line, (byte)Id, (byte)PduCounter, (ushort)0x102E, pdu.data, OpsSource: NorroVia.ViewModels.SynopticObjectViewModel.Operator, WaitAnswerMs: 1600, logMess: "set peq filter data ", channelDescr: AC26NViewModel.ChannelIndexToString (Index), objDescr: sovm.ObjectModel.Identity.Description);
+			cmd.Embed ((byte)Line, (byte)Id, (byte)PduCounter, (ushort)0x102E, pdu.data, pcTimeout: 1600, description: "set peq filter data ", userDataLog: AC26NViewModel.ChannelIndexToString (Index), objName: sovm.ObjectModel.Identity.Description);
 			Sovm.GetController ().CommandQueue.Enqueue (cmd);
 		}
 
@@ -91,8 +91,8 @@ namespace DBModels.Utils {
 			setDescriptorBuffer_12EqFilter (pdu.data, ref PduCounter);
 
 			CommandModel cmd = new CommandModel ();
-			// Unlike the data command, this one requests a confirmed answer (SAFE_REQ_ANSWER).
-			cmd.Embed ((byte)Line, (byte)Id, (byte)PduCounter, (ushort)0x1033, pdu.data, OpsSource: NorroVia.ViewModels.SynopticObjectViewModel.Operator, WaitAnswerMs: 1600, safeType: (byte)NorroVia.ViewModels.SynopticObjectViewModel.EConfirm.SAFE_REQ_ANSWER, logMess: "set peq filter desc ", channelDescr: AC26NViewModel.ChannelIndexToString (Index), objDescr: sovm.ObjectModel.Identity.Description);
+			// Queued after the data command, as SendEq requires.
+			cmd.Embed ((byte)Line, (byte)Id, (byte)PduCounter, (ushort)0x1033, pdu.data, pcTimeout: 1600, description: "set peq filter desc ", userDataLog: AC26NViewModel.ChannelIndexToString (Index), objName: sovm.ObjectModel.Identity.Description);
 			Sovm.GetController ().CommandQueue.Enqueue (cmd);
 		}
 

@@ -61,7 +61,7 @@ namespace DBModels.Utils {
 			: this (xoeqVm.Line, xoeqVm.Id, xoeqVm.Freq, xoeqVm, xoeqVm.SOVM, sendEqDisabled, 0) {
 		}
 
-		public void SendEq(ref NorroVia.ViewModels.SynopticObjectViewModel.EConfirm safe, byte[] _arg) {
+		public void SendEq(ref NorroVia.ViewModels.SynopticObjectViewModel.EConfirm safe, List<byte> _arg) {
 			ushort chainIndex = 0;
 			// RefChnIndex 0 means every chain is sent; otherwise only that chain is sent.
 			if (RefChnIndex == 0) {
@@ -91,7 +91,7 @@ namespace DBModels.Utils {
 			CommandModel cmd = new CommandModel ();
 			// The length field is one byte, so the payload must stay within 255 bytes. No
 			// confirmation type is set here, unlike the descriptor.
-			cmd.Embed ((byte)Line, (byte)Id, (byte)PduCounter, (ushort)XOversEqualizerModel.SET_XOVER_FILTER_DATA_CMD, pdu.data, OpsSource: NorroVia.ViewModels.SynopticObjectViewModel.Operator, WaitAnswerMs: 1600, logMess: "set xover filter data ", channelDescr: AC26NViewModel.ChannelIndexToString (chnIndex), objDescr:sovm.ObjectModel.Identity.Description);
+			cmd.Embed ((byte)Line, (byte)Id, (byte)PduCounter, (ushort)XOversEqualizerModel.SET_XOVER_FILTER_DATA_CMD, pdu.data, pcTimeout: 1600, description: "set xover filter data ", userDataLog: AC26NViewModel.ChannelIndexToString (chnIndex), objName:sovm.ObjectModel.Identity.Description);
 			Sovm.GetController ().CommandQueue.Enqueue (cmd);
 		}
 
@@ -141,7 +141,7 @@ namespace DBModels.Utils {
 			setDescriptorBuffer_XOverFilter (pdu.data, ref PduCounter, chnIndex);
 
 			CommandModel cmd = new CommandModel ();
-			cmd.Embed ((byte)Line, (byte)Id, (byte)PduCounter, (ushort)XOversEqualizerModel.SET_XOVER_FILTER_DESCRIPTOR_CMD, pdu.data, OpsSource: NorroVia.ViewModels.SynopticObjectViewModel.Operator, WaitAnswerMs: 1600, safeType: (byte)NorroVia.ViewModels.SynopticObjectViewModel.EConfirm.SAFE_REQ_ANSWER, logMess: "set xover filter desc ", channelDescr: AC26NViewModel.ChannelIndexToString (chnIndex), objDescr: sovm.ObjectModel.Identity.Description);
+			cmd.Embed ((byte)Line, (byte)Id, (byte)PduCounter, (ushort)XOversEqualizerModel.SET_XOVER_FILTER_DESCRIPTOR_CMD, pdu.data, pcTimeout: 1600, description: "set xover filter desc ", userDataLog: AC26NViewModel.ChannelIndexToString (chnIndex), objName: sovm.ObjectModel.Identity.Description);
 			Sovm.GetController ().CommandQueue.Enqueue (cmd);
 		}
 

@@ -13,6 +13,7 @@ using DBModels.Utils;
 using DBModels.Views;
 using NorroVia;
 using NorroVia.Commands;
+using NorroVia.Models;
 
 namespace DBModels.ViewModels
 {

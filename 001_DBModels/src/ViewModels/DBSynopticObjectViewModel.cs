@@ -113,23 +113,27 @@ namespace DBModels.ViewModels
         #endregion
 
         /// <summary>
-        /// The device mute follows its outputs once they all agree; mixed states leave it alone.
+        /// The device mute shown follows its outputs once they all agree; mixed states leave it
+        /// alone. Only the display changes: the outputs' state came from the device.
         /// </summary>
         protected void manageMutes(bool? mute1, bool? mute2, bool? mute3)
         {
-            if (mute1.HasValue && mute1 == mute2 && mute2 == mute3 && Signal.Mute != mute1)
-                Signal.Mute = mute1;
+            if (mute1.HasValue && mute1 == mute2 && mute2 == mute3 && ObjectModel.Signal.Mute != mute1)
+            {
+                ObjectModel.Signal.Mute = mute1;
+                OnPropertyChanged("Mute");
+                OnPropertyChanged("MuteEx");
+            }
         }
 
         /// <summary>
-        /// The state of a device that does not answer: PSU off and an empty meter.
+        /// The state of a device that does not answer: PSU off and no signal.
         /// </summary>
         protected virtual void init()
         {
             psuOn = false;
             OnPropertyChanged("PsuOn");
-            Signal.DBR = 0;
-            Signal.RMS = 1000;
+            Signal.Init();
         }
 
         #region status

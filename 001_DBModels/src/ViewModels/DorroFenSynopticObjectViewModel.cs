@@ -205,7 +205,7 @@ namespace DBModels.ViewModels
         /// </summary>
         public override bool SetBridgeError(PDU pDU)
         {
-            if (pDU.EmbeddedCommand == SET_SWITCH_CMD && pDU.data[0] == HPF_PRESET_SWITCH_INDEX)
+            if (pDU.EmbeddedCommand == SET_SWITCH_CMD && pDU.data[pDU.EmbeddedDataIndex] == HPF_PRESET_SWITCH_INDEX)
             {
                 mdl.HPFPreset = hpfPresetPrev;
                 OnPropertyChanged("HPFPreset");
@@ -231,11 +231,9 @@ namespace DBModels.ViewModels
         protected override void init()
         {
             base.init();
-            foreach (AudioSignalViewModel section in new AudioSignalViewModel[] { Woofer, Midrange, Driver })
-            {
-                section.DBR = 0;
-                section.RMS = 1000;
-            }
+            Woofer.Init();
+            Midrange.Init();
+            Driver.Init();
             LFTemperature = 0;
             MFTemperature = 0;
             HFTemperature = 0;

@@ -39,10 +39,10 @@ namespace DBModels.Views
 
             if (vm != null)
                 (Application.Current as App).svm.Select(vm,
-                    isCtrlDown: false,
-                    isShiftDown: false,
-                    justRelease: false,
-                    isRightButton: false);
+                    false,
+                    false,
+                    false,
+                    false);
         }
     }
 }

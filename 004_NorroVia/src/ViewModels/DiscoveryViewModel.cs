@@ -271,6 +271,7 @@ namespace NorroVia.ViewModels
         /// </summary>
         public void Reregister()
         {
+            SynopticDataSource.PrepareToOnline();
             foreach (ControllerViewModel cvm in Attached())
             {
                 cvm.AbortRequested = false;

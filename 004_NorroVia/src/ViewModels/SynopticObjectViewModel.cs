@@ -1401,7 +1401,7 @@ namespace NorroVia.ViewModels
             }
         }
 
-        private void Signal_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        public virtual void Signal_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Mute")
             {

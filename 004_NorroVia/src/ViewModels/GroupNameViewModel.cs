@@ -1,0 +1,23 @@
+namespace NorroVia.ViewModels
+{
+    /// <summary>
+    /// The name of one group, as menus and group views show it.
+    /// </summary>
+    public class GroupNameViewModel : ViewModelBase
+    {
+        private string name;
+
+        public string Name
+        {
+            get { return name; }
+            set
+            {
+                if (value != name)
+                {
+                    name = value;
+                    OnPropertyChanged("Name");
+                }
+            }
+        }
+    }
+}
