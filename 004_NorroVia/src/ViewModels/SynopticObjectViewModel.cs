@@ -37,7 +37,9 @@ namespace NorroVia.ViewModels
         {
             ModeDefault = 0,
             ModeExpand = 1,
-            ModeStandAlone = 2
+            ModeStandAlone = 2,
+            ALL = 3,
+            Dimmer = 4
         };
 
         public enum EBrushes
@@ -2758,7 +2760,7 @@ namespace NorroVia.ViewModels
             }
         }
 
-        public enum EConfirm { YES, NO, UNK };
+        public enum EConfirm { YES, NO, UNK, CONFIRM0, CONFIRM1, SEND_ONLY, UNDO };
         public void SendCustomEq(bool forceSingle, ref EConfirm safe)
         {
             if (!ObjectModel.Identity.CustomEq)
