@@ -78,10 +78,9 @@ namespace NorroVia.Utils
                 return;
             }
             USBCheckDeviceConnectionDelegate del = new USBCheckDeviceConnectionDelegate(USBCheckDeviceConnection);
-            // BeginInvoke followed straight away by EndInvoke blocks the caller, so the WMI query
-            // still runs synchronously on this thread.
-            IAsyncResult aaa = del.BeginInvoke(null, "");
-            List<WMIManager.USBPortInfo> portList2 = del.EndInvoke(aaa);
+            // The WMI query runs synchronously on this thread (delegate BeginInvoke is not
+            // supported on .NET).
+            List<WMIManager.USBPortInfo> portList2 = del();
             if (portList2 == null)
             {
                 notyfyUSBDeviceAttached(sender, e);
@@ -121,10 +120,9 @@ namespace NorroVia.Utils
             }
 
             USBCheckDeviceConnectionDelegate del = new USBCheckDeviceConnectionDelegate(USBCheckDeviceConnection);
-            IAsyncResult aaa = del.BeginInvoke(null, "");
             // Unlike the attach path, there is no null check here, so a null port list would throw
             // in the loop below.
-            List<WMIManager.USBPortInfo> portList2 = del.EndInvoke(aaa);
+            List<WMIManager.USBPortInfo> portList2 = del();
 
             for (int i = 0; i < portList.Count; i++)
             {
