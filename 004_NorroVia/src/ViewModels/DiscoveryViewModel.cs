@@ -134,6 +134,9 @@ namespace NorroVia.ViewModels
             switch (e.PropertyName)
             {
                 case "State":
+                    // Back online after a TCP restart: the watchdog it turned off runs again.
+                    if (cvm.State == ControllerViewModel.EState.IDLE)
+                        udpWatchdogEnabled = true;
                     OnPropertyChanged("State");
                     OnPropertyChanged("IsOneOnline");
                     break;
@@ -614,7 +617,8 @@ namespace NorroVia.ViewModels
         }
 
         /// <summary>
-        /// The watchdog stays off until the stream is listened to again.
+        /// The watchdog stays off until the stream is listened to again or a controller is back
+        /// in IDLE.
         /// </summary>
         public void UdpWatchdogDisable()
         {
