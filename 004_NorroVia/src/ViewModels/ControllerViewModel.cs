@@ -1338,7 +1338,7 @@ namespace NorroVia.ViewModels
         {
             // A controller already attached over USB with the same MAC is not connected again over
             // Ethernet.
-            var CntrolAlreadyconnected = ((App)Application.Current).svm.DiscoveryVM.ConnectedControllers.FirstOrDefault(x => x.Mac.SequenceEqual(Mac));
+            var CntrolAlreadyconnected = ((App)Application.Current).svm.DiscoveryVM.ConnectedControllers.FirstOrDefault(x => x != this && x.Mac.SequenceEqual(Mac));
             if (CntrolAlreadyconnected != null)
                 if ((CntrolAlreadyconnected as ControllerViewModel).IsUsbDeviceAttached)
                 {
