@@ -28,7 +28,7 @@ namespace NorroVia.ViewModels
         /// Sends to both targets when both are set: first the synoptic object, then the channel
         /// delay equalizer with a freshly built filter header.
         /// </summary>
-        protected override void EqSend()
+        public override void EqSend()
         {
             if (SOVM != null)
             {
@@ -46,7 +46,7 @@ namespace NorroVia.ViewModels
                 GenEq.SendEq(ref confirm, CreateFilterHeader());
             }
         }
-        protected override void EqStore()
+        public override void EqStore()
         {
             if (SOVM != null)
                 SOVM.SaveCustomEq(false);
@@ -203,7 +203,7 @@ namespace NorroVia.ViewModels
         /// Copying sets disableSend and each filter's DisableSend so per-filter changes do not send
         /// one by one; a single EqSend follows once all filters are copied.
         /// </summary>
-        protected override void CopyFrom(NorroVia.Models.EqualizerModel m)
+        public override void CopyFrom(NorroVia.Models.EqualizerModel m)
         {
             disableSend = true;
             foreach (FilterViewModel f in Filters)

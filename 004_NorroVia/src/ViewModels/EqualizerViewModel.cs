@@ -243,14 +243,14 @@ namespace NorroVia.ViewModels
                 GenEq.SendEq(ref confirm, CreateFilterHeader());
         }
 
-        protected virtual void EqSend()
+        public virtual void EqSend()
         {
             if (SOVM != null)
                 SOVM.ScreenEqualizerChanged(false);
             send();
         }
 
-        protected virtual void EqStore()
+        public virtual void EqStore()
         {
             if (SOVM != null)
                 SOVM.SaveEq(false);
@@ -452,7 +452,7 @@ namespace NorroVia.ViewModels
         /// <summary>
         /// Takes every setting of m as edits, then sends once.
         /// </summary>
-        protected virtual void CopyFrom(EqualizerModel m)
+        public virtual void CopyFrom(EqualizerModel m)
         {
             disableSend = true;
             foreach (FilterViewModel f in filters)

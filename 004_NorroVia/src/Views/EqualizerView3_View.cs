@@ -1,4 +1,5 @@
 using NorroVia.Converters;
+using NorroVia.Models;
 using NorroVia.UserControls;
 using NorroVia.Utils;
 using NorroVia.ViewModels;
@@ -474,6 +475,33 @@ namespace NorroVia.Views {
 
         private void Button_Click(object sender, RoutedEventArgs e) {
             vm.Flatten();
+        }
+
+        /// <summary>
+        /// Load takes an equalizer file's settings as edits and sends them once; Save writes the
+        /// equalizer to a file; Send sends it and then asks the device to store it.
+        /// </summary>
+        private void LoadButton_Click(object sender, RoutedEventArgs e) {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
+            dialog.Filter = "Equalizer json file(*.rde) |*.rde";
+            dialog.InitialDirectory = App.GetMyDocPath();
+            if (dialog.ShowDialog() == true) {
+                vm.CopyFrom(SynopticDataSource.EqLoad(dialog.FileName));
+            }
+        }
+
+        private void SaveButton_Click(object sender, RoutedEventArgs e) {
+            Microsoft.Win32.SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog();
+            dialog.Filter = "Equalizer json file(*.rde) |*.rde";
+            dialog.InitialDirectory = App.GetMyDocPath();
+            if (dialog.ShowDialog() == true) {
+                SynopticDataSource.EqSave(dialog.FileName, vm);
+            }
+        }
+
+        private void SendButton_Click(object sender, RoutedEventArgs e) {
+            vm.EqSend();
+            vm.EqStore();
         }
 
         private void TextBox_PreviewKeyDown(object sender, KeyEventArgs e) {
