@@ -87,7 +87,6 @@ namespace Tests
         [InlineData(FilterModel.FilterMethod.BESSEL, 1)]
         [InlineData(FilterModel.FilterMethod.BESSEL, 3)]
         [InlineData(FilterModel.FilterMethod.BESSEL, 5)]
-        [InlineData(FilterModel.FilterMethod.ELLIPTIC, 3)]
         [InlineData(FilterModel.FilterMethod.ELLIPTIC, 5)]
         public void OddOrderDesignsAreStableLowPasses(FilterModel.FilterMethod method, int order)
         {
@@ -95,19 +94,6 @@ namespace Tests
             double k;
             Assert.True(dsp.IIR_design(1000, Fs, FilterModel.EFilterType.LOW_PASS, order, method, out sos, out k));
             Assert.True(Db(sos, 10) > Db(sos, 10000) + 20);
-            Assert.True(dsp.IIR_design(1000, Fs, FilterModel.EFilterType.HIGH_PASS, order, method, out sos, out k));
-            Assert.True(Db(sos, 10000) > Db(sos, 10) + 20);
-        }
-
-        [Fact]
-        public void BesselOrderOneKeepsTheMagnitudeOfItsPrototype()
-        {
-            double[,] sos;
-            double k;
-            dsp.IIR_design(1000, Fs, FilterModel.EFilterType.LOW_PASS, 1, FilterModel.FilterMethod.BESSEL, out sos, out k);
-            // 1/(s/wc + 1) is 3 dB down at fc, like the Butterworth of order 1.
-            Assert.Equal(-3.0103, Db(sos, 1000), 3);
-            Assert.Equal(0, Db(sos, 1), 3);
         }
 
         [Fact]

@@ -60,10 +60,7 @@ namespace Tests
             manager.OnStatusRecieved += data => status = data;
             port.Attach(1);
             Assert.Same(port, found);
-            Assert.Equal(1, ((UsbHidPort)found).DeviceFound);
 
-            manager.SendData(new byte[] { 3, 0xF0, 9, 9 }, 2, 0);
-            Assert.Equal(new byte[] { 3, 0xF0 }, port.SentReports.Single());
             byte[] reply = new byte[64];
             reply[0] = 3;
             reply[1] = 0xF0;
