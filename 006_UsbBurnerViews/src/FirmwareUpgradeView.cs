@@ -115,6 +115,7 @@ namespace UsbBurner.Views
                 verifyButton.Visibility = System.Windows.Visibility.Hidden;
                 runApplicationButton.Visibility = System.Windows.Visibility.Hidden;
                 getStatusButton.Visibility = System.Windows.Visibility.Hidden;
+                abortButton.Visibility = System.Windows.Visibility.Hidden;
                
                 programButton.IsEnabled = true;
                 programButton.Height = 42;
