@@ -67,5 +67,13 @@ namespace Tests
             port.ReceiveReport(reply);
             Assert.Same(reply, status);
         }
+
+        [Fact]
+        public void TheTitlesVersionCarriesNoCommitId()
+        {
+            // FirmwareUpgradeView.buildAppTitle shows this ProductVersion in the title and the message captions.
+            string location = typeof(UsbManager).Assembly.Location;
+            Assert.DoesNotContain("+", System.Diagnostics.FileVersionInfo.GetVersionInfo(location).ProductVersion);
+        }
     }
 }
