@@ -720,13 +720,23 @@ namespace UsbBurner.Views
                     programButton.IsEnabled = true;
                     verifyButton.IsEnabled = true;
 
+                    bool programmed = _fuState.FuState == UsbBurner.Utils.FirmwareUpgradeState.FUState.PROGRAM_DONE;
                     // IDLE is set before the end command is sent. After this pass the loop runs
                     // once more and then stops in the IDLE case.
                     _fuState.FuState = UsbBurner.Utils.FirmwareUpgradeState.FUState.IDLE;
                     Console.WriteLine("STATE idle1");
                     _usbManager.SendData(_dataBuffer, 2, _target);
 
-                    // In simplified mode the window closes as soon as the end command is queued.
+                    // After a successful programming the steps that complete the update are shown,
+                    // modal, so that the simplified mode's Close below does not close them too.
+                    if (programmed)
+                    {
+                        ConnectView connectView = new ConnectView();
+                        connectView.Owner = this;
+                        connectView.ShowDialog();
+                    }
+
+                    // In simplified mode the window closes once the end command is queued.
                     if (App.Args.Length > 0)
                     {
                         Close();
