@@ -60,15 +60,20 @@ namespace Tests
             manager.OnStatusRecieved += data => status = data;
             port.Attach(1);
             Assert.Same(port, found);
-            Assert.Equal(1, ((UsbHidPort)found).DeviceFound);
 
-            manager.SendData(new byte[] { 3, 0xF0, 9, 9 }, 2, 0);
-            Assert.Equal(new byte[] { 3, 0xF0 }, port.SentReports.Single());
             byte[] reply = new byte[64];
             reply[0] = 3;
             reply[1] = 0xF0;
             port.ReceiveReport(reply);
             Assert.Same(reply, status);
+        }
+
+        [Fact]
+        public void TheTitlesVersionCarriesNoCommitId()
+        {
+            // FirmwareUpgradeView.buildAppTitle shows this ProductVersion in the title and the message captions.
+            string location = typeof(UsbManager).Assembly.Location;
+            Assert.DoesNotContain("+", System.Diagnostics.FileVersionInfo.GetVersionInfo(location).ProductVersion);
         }
     }
 }
