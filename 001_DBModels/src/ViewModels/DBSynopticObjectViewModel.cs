@@ -8,6 +8,7 @@ using DBModels.Utils;
 using NorroVia;
 using NorroVia.Models;
 using NorroVia.ViewModels;
+using NorroVia.Views;
 
 namespace DBModels.ViewModels
 {
@@ -109,6 +110,48 @@ namespace DBModels.ViewModels
                     ((App)Application.Current).svm.AppNameByVersion(), MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                 return;
             Utilities.SendFactoryDefault(this);
+        }
+        #endregion
+
+        #region custom equalizer
+        /// <summary>
+        /// A custom equalizer is shared through the equalizer function of its id
+        /// (AlgorithmDataSource.GetAlgoEq): its name, multicast address and window are the
+        /// function's.
+        /// </summary>
+        protected override string getCustomEqName(int? id, CustomEqualizerModel custEq)
+        {
+            bool isEqCopied;
+            return AlgorithmDataSource.GetAlgoEq(id, custEq, out isEqCopied).Name;
+        }
+
+        protected override byte getCustomEqMulticastAddress(int? id, CustomEqualizerModel custEq)
+        {
+            bool isEqCopied;
+            return AlgorithmDataSource.GetAlgoEq(id, custEq, out isEqCopied).MulticastAddress;
+        }
+
+        protected override void resetCustomEq(int? id)
+        {
+            AlgorithmDataSource.ResetAlgoEq(id);
+        }
+
+        protected override void customEqNotifyChanged()
+        {
+            AlgorithmDataSource.NotifyChanged();
+        }
+
+        protected override void customEqDrawFilterLayer()
+        {
+            foreach (Window w in Application.Current.Windows)
+            {
+                AlgoEqView view = w as AlgoEqView;
+                if ((view != null) && (((AlgoEqViewModel)view.DataContext).ID == CustomEqId))
+                {
+                    view.DrawFilterLayer();
+                    break;
+                }
+            }
         }
         #endregion
 

@@ -5,14 +5,13 @@ namespace NorroVia.Models
     public partial class SynopticObjectModel
     {
         /// <summary>
-        /// A plain object shares its custom equalizer with no one: the equalizer given is its own,
-        /// wrapped in a view-model, and nothing is copied. Objects that share one override
-        /// SynopticObjectViewModel.getCustomEq.
+        /// The custom equalizer shared by the members of the equalizer function id, as
+        /// GroupDataSource.GetGroup gives a group's: when no function has this id, eq is copied
+        /// into a new one and isEqCopied tells so.
         /// </summary>
         public CustomEqualizerViewModel GetCustomEq(int? id, CustomEqualizerModel eq, out bool isEqCopied)
         {
-            isEqCopied = false;
-            return new CustomEqualizerViewModel(eq, false);
+            return AlgorithmDataSource.GetAlgoEq(id, eq, out isEqCopied).CustEq;
         }
     }
 }
