@@ -9,6 +9,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using NorroVia.Models;
+using NorroVia.Utils;
 using NorroVia.ViewModels;
 
 namespace NorroVia.Views
@@ -107,6 +108,12 @@ namespace NorroVia.Views
             }
             if (e.PropertyName == "Zoom" && IsLowRes() != lowRes)
                 SwitchAllObjects();
+            // A camera preset recalled sets the view point unannounced and raises only "Zoom".
+            if (e.PropertyName == "Zoom")
+            {
+                BindingOperations.GetBindingExpression(m_translate, TranslateTransform.XProperty).UpdateTarget();
+                BindingOperations.GetBindingExpression(m_translate, TranslateTransform.YProperty).UpdateTarget();
+            }
             // Menus are rebuilt with the new skin, or with the log entries once enabled.
             if (e.PropertyName == "RequestMenu" && svm.RequestMenu)
                 foreach (UserControl uc in views.Values)
@@ -157,10 +164,15 @@ namespace NorroVia.Views
             uc.Tag = sovm;
             sovm.UC = uc;
             sovm.ContainerView = this;
+            // The status icons (match, functions, ignore, bypass override, firmware, not synchronised).
+            sovm.UserControlCreated(uc);
             uc.SetBinding(Canvas.LeftProperty, new Binding("X") { Source = sovm });
             uc.SetBinding(Canvas.TopProperty, new Binding("Y") { Source = sovm });
             uc.SetBinding(Panel.ZIndexProperty, new Binding("ZOrder") { Source = sovm });
-            uc.MouseLeftButtonDown += View_MouseLeftButtonDown;
+            // A button over the tile marks the press handled: the tile is still selected and dragged.
+            uc.AddHandler(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(View_MouseLeftButtonDown), true);
+            uc.AddHandler(UIElement.MouseMoveEvent, new MouseEventHandler(View_MouseMove), true);
+            uc.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(View_MouseLeftButtonUp), true);
             uc.MouseRightButtonDown += View_MouseRightButtonDown;
             views[sovm] = uc;
             m_canvas.Children.Add(uc);
@@ -168,9 +180,9 @@ namespace NorroVia.Views
             // Objects created without a position (-1) go to the bottom of their column.
             if (sovm.X < 0 || sovm.Y < 0)
             {
-                int col = Column(sovm.ControllerID, sovm.Line);
-                sovm.X = ColumnX(col);
-                sovm.Y = ColumnBottom(col, sovm);
+                Point p = NextPos(sovm.ControllerID, sovm.Line, sovm);
+                sovm.X = p.X;
+                sovm.Y = p.Y;
             }
         }
 
@@ -220,28 +232,42 @@ namespace NorroVia.Views
 
         #region Columns and next device
         /// <summary>
-        /// One column per line, eight per controller.
+        /// The grid the layout snaps to, 0 when snapping is off.
         /// </summary>
-        static int Column(byte controllerId, byte line)
+        static ushort GridX
         {
-            return controllerId * SynopticDataSource.NUM_LINES + line;
+            get { return Options.SnapToGrid ? Options.GridX : (ushort)0; }
         }
 
-        static double ColumnX(int col)
+        static ushort GridY
         {
-            return col * Math.Max(Options.GridX, TypeDataSource.UCMaxWidth + GAP);
+            get { return Options.SnapToGrid ? Options.GridY : (ushort)0; }
         }
 
         /// <summary>
-        /// The y below the lowest object of the column, leaving out one object.
+        /// The columns of PositionManager: one per controller and line in use, in that order, each
+        /// as wide as its widest object.
         /// </summary>
-        double ColumnBottom(int col, SynopticObjectViewModel except)
+        void PositionsUpdate()
         {
-            double y = 0;
+            PositionManager.Reset();
             foreach (KeyValuePair<SynopticObjectViewModel, UserControl> kv in views)
-                if (kv.Key != except && kv.Key.Y >= 0 && Column(kv.Key.ControllerID, kv.Key.Line) == col)
-                    y = Math.Max(y, kv.Key.Y + ViewSize(kv.Value).Height + GAP);
-            return y;
+                PositionManager.Update(kv.Key.ControllerID, kv.Key.Line, ViewSize(kv.Value).Width);
+        }
+
+        /// <summary>
+        /// Where the next object of this controller and line goes: in its column, under the
+        /// objects already there, leaving out one object.
+        /// </summary>
+        Point NextPos(byte controllerId, byte line, SynopticObjectViewModel except)
+        {
+            PositionsUpdate();
+            PositionManager.Update(controllerId, line, 0);
+            PositionManager.Sort();
+            foreach (KeyValuePair<SynopticObjectViewModel, UserControl> kv in views)
+                if (kv.Key != except && kv.Key.ControllerID == controllerId && kv.Key.Line == line)
+                    PositionManager.GetHeight(controllerId, line, GAP, ViewSize(kv.Value).Height, GridY);
+            return new Point(PositionManager.GetWidth(controllerId, line, GAP, GridX), PositionManager.GetHeight(controllerId, line, GAP, 0, GridY));
         }
 
         /// <summary>
@@ -249,9 +275,9 @@ namespace NorroVia.Views
         /// </summary>
         public void UpdateNextDevicePos(byte prevCid, byte prevLine, byte currentControllerID, byte currentLine)
         {
-            int col = Column(currentControllerID, currentLine);
-            Canvas.SetLeft(m_nextDevice, ColumnX(col));
-            Canvas.SetTop(m_nextDevice, ColumnBottom(col, null));
+            Point p = NextPos(currentControllerID, currentLine, null);
+            Canvas.SetLeft(m_nextDevice, p.X);
+            Canvas.SetTop(m_nextDevice, p.Y);
             m_nextDevice.Visibility = Visibility.Visible;
         }
 
@@ -265,15 +291,12 @@ namespace NorroVia.Views
         /// </summary>
         public void Rearrange()
         {
-            foreach (IGrouping<int, SynopticObjectViewModel> column in views.Keys.GroupBy(x => Column(x.ControllerID, x.Line)))
+            PositionsUpdate();
+            PositionManager.Sort();
+            foreach (SynopticObjectViewModel sovm in views.Keys.OrderBy(x => x.ID))
             {
-                double y = 0;
-                foreach (SynopticObjectViewModel sovm in column.OrderBy(x => x.ID))
-                {
-                    sovm.X = ColumnX(column.Key);
-                    sovm.Y = y;
-                    y += ViewSize(views[sovm]).Height + GAP;
-                }
+                sovm.X = PositionManager.GetWidth(sovm.ControllerID, sovm.Line, GAP, GridX);
+                sovm.Y = PositionManager.GetHeight(sovm.ControllerID, sovm.Line, GAP, ViewSize(views[sovm]).Height, GridY);
             }
             svm.Changed = true;
             SnapGridDraw();
@@ -439,7 +462,22 @@ namespace NorroVia.Views
             drag = EDrag.OBJECTS;
             dragStart = e.GetPosition(m_canvas);
             startPos = svm.Selection.ToDictionary(x => x, x => new Point(x.X, x.Y));
-            CaptureMouse();
+        }
+
+        /// <summary>
+        /// A button pressed in a tile keeps the mouse and marks its moves and release handled; they
+        /// still drag the tile and end the click.
+        /// </summary>
+        void View_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.Handled)
+                Root_MouseMove(sender, e);
+        }
+
+        void View_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (e.Handled)
+                Root_MouseLeftButtonUp(sender, e);
         }
 
         void View_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
@@ -485,6 +523,10 @@ namespace NorroVia.Views
                     Vector d = e.GetPosition(m_canvas) - dragStart;
                     if (svm.LockedSynoptic || (!moved && d.Length < 3))
                         return;
+                    // The mouse is taken only once the drag starts, so a click reaches the tile's
+                    // own handlers.
+                    if (!moved)
+                        CaptureMouse();
                     moved = true;
                     // Status frames are skipped while objects move.
                     svm.move = true;
@@ -525,8 +567,8 @@ namespace NorroVia.Views
                     if (Options.SnapToGrid && Options.GridX > 0 && Options.GridY > 0)
                         foreach (SynopticObjectViewModel sovm in startPos.Keys)
                         {
-                            sovm.X = Math.Round(sovm.X / Options.GridX) * Options.GridX;
-                            sovm.Y = Math.Round(sovm.Y / Options.GridY) * Options.GridY;
+                            sovm.X = PositionManager.SnapToGridCenter(sovm.X, Options.GridX);
+                            sovm.Y = PositionManager.SnapToGridCenter(sovm.Y, Options.GridY);
                         }
                     svm.Changed = true;
                 }
