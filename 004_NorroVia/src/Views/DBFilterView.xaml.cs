@@ -1,8 +1,10 @@
 namespace NorroVia.Views {
+    using System;
     using System.Collections.Generic;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Data;
+    using NorroVia.Models;
     using NorroVia.ViewModels;
     using System.Windows.Documents;
     using System.Windows.Input;
@@ -15,6 +17,8 @@ namespace NorroVia.Views {
     public partial class DBFilterView : System.Windows.Controls.UserControl {
         public DBFilterView() {
             this.InitializeComponent();
+            filterTypeCombo.ItemsSource = Enum.GetValues(typeof(FilterModel.EFilterType));
+            filterOrderCombo.ItemsSource = Enum.GetValues(typeof(FilterModel.EFilterOrder));
         }
 
         /// <summary>

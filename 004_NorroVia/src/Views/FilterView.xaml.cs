@@ -4,6 +4,7 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using NorroVia.Models;
 using NorroVia.UserControls;
 using NorroVia.ViewModels;
 
@@ -27,6 +28,8 @@ namespace NorroVia.Views
         public FilterView()
         {
             this.InitializeComponent();
+            filterTypeCombo.ItemsSource = Enum.GetValues(typeof(FilterModel.EFilterType));
+            filterOrderCombo.ItemsSource = Enum.GetValues(typeof(FilterModel.EFilterOrder));
         }
 
         /// <summary>
