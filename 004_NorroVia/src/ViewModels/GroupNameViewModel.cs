@@ -16,8 +16,17 @@ namespace NorroVia.ViewModels
                 {
                     name = value;
                     OnPropertyChanged("Name");
+                    OnPropertyChanged("Title");
                 }
             }
+        }
+
+        /// <summary>
+        /// The title of the group's window.
+        /// </summary>
+        public string Title
+        {
+            get { return "Group " + name; }
         }
     }
 }
