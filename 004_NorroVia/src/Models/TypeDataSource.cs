@@ -123,6 +123,8 @@ namespace NorroVia.Models
             fileEntries2.Remove(targetDirectory + Path.DirectorySeparatorChar + "Ionic.Zip.dll");
             fileEntries2.Remove(targetDirectory + Path.DirectorySeparatorChar + "PresentationFramework.dll");
             fileEntries2.Remove(targetDirectory + Path.DirectorySeparatorChar + "Xceed.Wpf.Toolkit.dll");
+            // The program itself (NorroVia.dll on .NET) is not a plug-in.
+            fileEntries2.Remove(startupAsm);
 
             // Reset because the widest plugin view is recomputed over all types found.
             UCMaxWidth = 0;
