@@ -10,7 +10,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Runtime.Serialization;
-using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using NorroVia.Utils;
@@ -63,10 +62,9 @@ namespace NorroVia
         private List<Task> tasks = new List<Task>();
         private List<Task> tasks2 = new List<Task>();
         /// <summary>
-        /// Salted hash of the concert-mode password; null while none is set. Kept in memory only.
+        /// The concert-mode password the operator set; null while none is set. Kept in memory only.
         /// </summary>
-        private byte[] concertSalt;
-        private byte[] concertHash;
+        private string concertPassword;
         #endregion
 
         #region INotifyPropertyChanged Members
@@ -117,6 +115,15 @@ namespace NorroVia
                 svm.LoadRestoreLastSessionView();
             else if (!NorroVia.Properties.Settings.Default.WizardHiddenAtStartup)
                 svm.LoadWizard();
+        }
+
+        /// <summary>
+        /// The user settings (skin, toolbars, wizard at start-up) are kept for the next start.
+        /// </summary>
+        protected override void OnExit(ExitEventArgs e)
+        {
+            NorroVia.Properties.Settings.Default.Save();
+            base.OnExit(e);
         }
 
         private static object LoadOptions(Type type, string fileName)
@@ -445,7 +452,7 @@ namespace NorroVia
         /// </summary>
         public bool EnterConcertAuthenticate()
         {
-            if (concertHash != null)
+            if (concertPassword != null)
                 return true;
             string password = AskPassword("Set the password needed to leave concert mode:");
             if (string.IsNullOrEmpty(password))
@@ -455,8 +462,7 @@ namespace NorroVia
                 MessageBox.Show("The passwords do not match.", Name, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return false;
             }
-            concertSalt = RandomNumberGenerator.GetBytes(16);
-            concertHash = HashPassword(password, concertSalt);
+            concertPassword = password;
             return true;
         }
 
@@ -465,7 +471,7 @@ namespace NorroVia
         /// </summary>
         public bool ExitConcertAuthenticate()
         {
-            if (concertHash == null)
+            if (concertPassword == null)
                 return true;
             return CheckPassword("Password to leave concert mode:");
         }
@@ -475,15 +481,14 @@ namespace NorroVia
         /// </summary>
         public void PasswordRemoveMain()
         {
-            if (concertHash == null)
+            if (concertPassword == null)
             {
                 MessageBox.Show("No password is set.", Name, MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
             if (CheckPassword("Password to remove:"))
             {
-                concertHash = null;
-                concertSalt = null;
+                concertPassword = null;
             }
         }
 
@@ -492,15 +497,10 @@ namespace NorroVia
             string password = AskPassword(prompt);
             if (password == null)
                 return false;
-            if (CryptographicOperations.FixedTimeEquals(HashPassword(password, concertSalt), concertHash))
+            if (password == concertPassword)
                 return true;
             MessageBox.Show("Wrong password.", Name, MessageBoxButton.OK, MessageBoxImage.Warning);
             return false;
-        }
-
-        private static byte[] HashPassword(string password, byte[] salt)
-        {
-            return Rfc2898DeriveBytes.Pbkdf2(password, salt, 100000, HashAlgorithmName.SHA256, 32);
         }
 
         /// <summary>
