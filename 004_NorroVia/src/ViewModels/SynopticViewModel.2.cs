@@ -1208,7 +1208,7 @@ namespace NorroVia.ViewModels
 
             string pdfLocation = "file:///" + f.DirectoryName + Path.DirectorySeparatorChar + "docs" + Path.DirectorySeparatorChar + "NorroViaHelp.html";
 
-            Process.Start(pdfLocation);
+            Process.Start(new ProcessStartInfo(pdfLocation) { UseShellExecute = true });
         }
 
         private void HelpEthConnection()
@@ -1218,7 +1218,7 @@ namespace NorroVia.ViewModels
 
             string pdfLocation = "file:///" + f.DirectoryName + Path.DirectorySeparatorChar + "docs" + Path.DirectorySeparatorChar + "NorroVia" + " Ethernet Connection quick start guide.pdf";
 
-            Process.Start(pdfLocation);
+            Process.Start(new ProcessStartInfo(pdfLocation) { UseShellExecute = true });
         }
         private void HelpFwRelease()
         {
@@ -1227,7 +1227,7 @@ namespace NorroVia.ViewModels
 
             string pdfLocation = "file:///" + f.DirectoryName + Path.DirectorySeparatorChar + "docs" + Path.DirectorySeparatorChar + "NorroVia firmware release note.pdf";
 
-            Process.Start(pdfLocation);
+            Process.Start(new ProcessStartInfo(pdfLocation) { UseShellExecute = true });
         }
         private void QuickReference()
         {
@@ -1236,7 +1236,7 @@ namespace NorroVia.ViewModels
 
             string pdfLocation = "file:///" + f.DirectoryName + Path.DirectorySeparatorChar + "docs" + Path.DirectorySeparatorChar + "DVA Network 1.0 - Quick reference.pdf";
 
-            Process.Start(pdfLocation);
+            Process.Start(new ProcessStartInfo(pdfLocation) { UseShellExecute = true });
         }
         #endregion
     }

@@ -30,7 +30,7 @@ namespace NorroVia.ViewModels
             string DocFileName = "file:///" + path + System.IO.Path.DirectorySeparatorChar + "docs" + System.IO.Path.DirectorySeparatorChar
               + "DVA Network Reference Manual.pdf";
 
-            Process.Start(DocFileName);
+            Process.Start(new ProcessStartInfo(DocFileName) { UseShellExecute = true });
         }
         private void DVANInstallation()
         {
@@ -39,7 +39,7 @@ namespace NorroVia.ViewModels
             string DocFileName = "file:///" + path + System.IO.Path.DirectorySeparatorChar + "docs" + System.IO.Path.DirectorySeparatorChar
               + "DVA Network Installation Guide.pdf";
 
-            Process.Start(DocFileName);
+            Process.Start(new ProcessStartInfo(DocFileName) { UseShellExecute = true });
         }
         private void DVANDevice()
         {
@@ -48,7 +48,7 @@ namespace NorroVia.ViewModels
             string DocFileName = "file:///" + path + System.IO.Path.DirectorySeparatorChar + "docs" + System.IO.Path.DirectorySeparatorChar
               + "DVA Network Device Plugin.pdf";
 
-            Process.Start(DocFileName);
+            Process.Start(new ProcessStartInfo(DocFileName) { UseShellExecute = true });
         }
         #endregion
 

@@ -19,7 +19,7 @@ public partial class BugReporting : Window
     private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
     {
         // Passes the link's absolute URI to the shell, which opens it with the default handler.
-        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri));
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
 
     }
 }
