@@ -642,6 +642,10 @@ namespace NorroVia.ViewModels
                 if (value != requestMenu)
                 {
                     requestMenu = value; OnPropertyChanged("RequestMenu");
+                    // The menus have been rebuilt by the change just raised; clearing the request
+                    // lets the next one (SSERV, a group renamed) raise a change again.
+                    if (value)
+                        ContextMenuUpdate();
                        
                 }
                       }

@@ -713,6 +713,8 @@ namespace NorroVia.ViewModels
             obj.CommandBindings.Add(new CommandBinding(NorroViaCommands.PropertiesShowCommand, PropertiesShowExeceuted));
             obj.CommandBindings.Add(new CommandBinding(NorroViaCommands.IgnoreToggleCommand, IgnoreToggleExecuted, IgnoreToggleCanExecute));
             obj.CommandBindings.Add(new CommandBinding(NorroViaCommands.SiwtchToRegistered, SwitchToRegisteredExecuted, SwitchToRegisteredCanExecute));
+            obj.CommandBindings.Add(new CommandBinding(NorroViaCommands.LogReadCommand, (s, e) => LogTableView()));
+            obj.CommandBindings.Add(new CommandBinding(NorroViaCommands.LogResetCommand, (s, e) => LogTableErase()));
         }
     }
 
