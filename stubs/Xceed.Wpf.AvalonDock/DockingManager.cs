@@ -1,6 +1,6 @@
 // Stand-in for the docking library (xmlns http://schemas.xceed.com/wpf/xaml/avalondock): the DockingManager
 // shows the documents and anchorables of its layout as tabs, again whenever one is shown or hidden;
-// XmlLayoutSerializer writes the layout as XML.
+// XmlLayoutSerializer writes the layout as XML and reads it back, handing each content to LayoutSerializationCallback.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Xml;
+using System.Xml.Linq;
 using Xceed.Wpf.AvalonDock.Layout;
 
 [assembly: XmlnsDefinition("http://schemas.xceed.com/wpf/xaml/avalondock", "Xceed.Wpf.AvalonDock")]
@@ -112,9 +113,23 @@ namespace Xceed.Wpf.AvalonDock.Layout
 
 namespace Xceed.Wpf.AvalonDock.Layout.Serialization
 {
+    public class LayoutSerializationCallbackEventArgs : System.ComponentModel.CancelEventArgs
+    {
+        public LayoutSerializationCallbackEventArgs(LayoutContent model, object previousContent)
+        {
+            Model = model;
+            Content = previousContent;
+        }
+
+        public LayoutContent Model { get; private set; }
+        public object Content { get; set; }
+    }
+
     public class XmlLayoutSerializer
     {
         readonly DockingManager manager;
+
+        public event System.EventHandler<LayoutSerializationCallbackEventArgs> LayoutSerializationCallback;
 
         public XmlLayoutSerializer(DockingManager manager)
         {
@@ -130,6 +145,22 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
                 if (manager.Layout != null)
                     Write(xml, manager.Layout);
                 xml.WriteEndElement();
+            }
+        }
+
+        /// <summary>
+        /// Reads a layout written by Serialize: each content, with its saved title, ContentId and visibility, is
+        /// handed to LayoutSerializationCallback. The manager's layout is left as it is: the handler shows the panes.
+        /// </summary>
+        public void Deserialize(TextReader reader)
+        {
+            foreach (XElement e in XDocument.Load(reader).Descendants().Where(x => x.Attribute("ContentId") != null))
+            {
+                LayoutContent model = e.Name.LocalName == "LayoutDocument" ? new LayoutDocument() : new LayoutAnchorable();
+                model.Title = e.Attribute("Title").Value;
+                model.ContentId = e.Attribute("ContentId").Value;
+                model.IsVisible = bool.Parse(e.Attribute("IsVisible").Value);
+                LayoutSerializationCallback?.Invoke(this, new LayoutSerializationCallbackEventArgs(model, null));
             }
         }
 

@@ -141,6 +141,7 @@ namespace NorroVia.Views
 
             uc_synoptic.DataContext = this.DataContext;
 
+            LoadLayout();
         }
 
         private void MenuItem_PreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -485,6 +486,58 @@ namespace NorroVia.Views
                                 MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
+        }
+
+        /// <summary>
+        /// Shows again the panes that InterfaceLayout.cfg, written by SaveLayout at the last close,
+        /// records as visible. Without the file the layout stays as the XAML gives it.
+        /// </summary>
+        public void LoadLayout()
+        {
+            try
+            {
+                string lay = App.GetMyDocPath() + System.IO.Path.DirectorySeparatorChar + "InterfaceLayout.cfg";
+                if (!File.Exists(lay))
+                {
+                    return;
+                }
+                XmlLayoutSerializer layoutSerializer = new XmlLayoutSerializer(this.DockManager);
+                layoutSerializer.LayoutSerializationCallback += LayoutSerializer_LayoutSerializationCallback;
+
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(lay))
+                {
+                    layoutSerializer.Deserialize(reader);
+                }
+            }
+            catch (Exception e1)
+            {
+                string message = "Layout loading problem: " + e1.Message;
+                MessageBox.Show(message,
+                                ((App)Application.Current).svm.AppNameByVersion(),
+                                MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        /// <summary>
+        /// Each pane that was visible is shown again through its own setter or show method, which
+        /// creates its content.
+        /// </summary>
+        private void LayoutSerializer_LayoutSerializationCallback(object sender, LayoutSerializationCallbackEventArgs e)
+        {
+            SynopticViewModel svm = (this.DataContext as SynopticViewModel);
+            if (!e.Model.IsVisible)
+            {
+                return;
+            }
+            switch (e.Model.ContentId)
+            {
+                case "Summary": svm.SummaryViewVisible = true; break;
+                case "Properties": svm.PropertiesViewVisible = true; break;
+                case "outWindowView": svm.OutWindowShow(); break;
+                case "commMsgListView": svm.UICommLogOpen(); break;
+                case "cameraPresetView": svm.CameraPresetViewShow(); break;
+                case "AddObject": svm.AddObjectShow(); break;
+            }
         }
 
     }
