@@ -63,7 +63,9 @@ namespace NorroVia.ViewModels
 
         private void ArrangeExecute()
         {
-
+            DBMainView main = Application.Current.MainWindow as DBMainView;
+            if (main != null)
+                main.Rearrange();
         }
         #endregion
 

@@ -310,7 +310,10 @@ namespace NorroVia.Views
 
         #endregion
 
-        private void MenuItem_Click_1(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// Rearranges the objects in columns and fits them in view (File > Rearrange, ArrangeCommand).
+        /// </summary>
+        public void Rearrange()
         {
             uc_synoptic.Rearrange();
             uc_synoptic.ZoomFit();
