@@ -514,10 +514,8 @@ namespace NorroVia.Views
             }
             catch (Exception e1)
             {
-                string message = "Layout loading problem: " + e1.Message;
-                MessageBox.Show(message,
-                                ((App)Application.Current).svm.AppNameByVersion(),
-                                MessageBoxButton.OK, MessageBoxImage.Error);
+                // An unreadable file only leaves the panes closed; the start goes on.
+                ((App)Application.Current).Error("Layout loading problem: " + e1.Message);
             }
         }
 
