@@ -141,6 +141,7 @@ namespace NorroVia.Views
 
             uc_synoptic.DataContext = this.DataContext;
 
+            LoadLayout();
         }
 
         private void MenuItem_PreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -309,7 +310,10 @@ namespace NorroVia.Views
 
         #endregion
 
-        private void MenuItem_Click_1(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// Rearranges the objects in columns and fits them in view (File > Rearrange, ArrangeCommand).
+        /// </summary>
+        public void Rearrange()
         {
             uc_synoptic.Rearrange();
             uc_synoptic.ZoomFit();
@@ -485,6 +489,56 @@ namespace NorroVia.Views
                                 MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
+        }
+
+        /// <summary>
+        /// Shows again the panes that InterfaceLayout.cfg, written by SaveLayout at the last close,
+        /// records as visible. Without the file the layout stays as the XAML gives it.
+        /// </summary>
+        public void LoadLayout()
+        {
+            try
+            {
+                string lay = App.GetMyDocPath() + System.IO.Path.DirectorySeparatorChar + "InterfaceLayout.cfg";
+                if (!File.Exists(lay))
+                {
+                    return;
+                }
+                XmlLayoutSerializer layoutSerializer = new XmlLayoutSerializer(this.DockManager);
+                layoutSerializer.LayoutSerializationCallback += LayoutSerializer_LayoutSerializationCallback;
+
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(lay))
+                {
+                    layoutSerializer.Deserialize(reader);
+                }
+            }
+            catch (Exception e1)
+            {
+                // An unreadable file only leaves the panes closed; the start goes on.
+                ((App)Application.Current).Error("Layout loading problem: " + e1.Message);
+            }
+        }
+
+        /// <summary>
+        /// Each pane that was visible is shown again through its own setter or show method, which
+        /// creates its content.
+        /// </summary>
+        private void LayoutSerializer_LayoutSerializationCallback(object sender, LayoutSerializationCallbackEventArgs e)
+        {
+            SynopticViewModel svm = (this.DataContext as SynopticViewModel);
+            if (!e.Model.IsVisible)
+            {
+                return;
+            }
+            switch (e.Model.ContentId)
+            {
+                case "Summary": svm.SummaryViewVisible = true; break;
+                case "Properties": svm.PropertiesViewVisible = true; break;
+                case "outWindowView": svm.OutWindowShow(); break;
+                case "commMsgListView": svm.UICommLogOpen(); break;
+                case "cameraPresetView": svm.CameraPresetViewShow(); break;
+                case "AddObject": svm.AddObjectShow(); break;
+            }
         }
 
     }
