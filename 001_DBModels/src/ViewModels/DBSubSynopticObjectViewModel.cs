@@ -577,9 +577,10 @@ namespace DBModels.ViewModels
                 case 39:
                     if (data != null)
                     {
-                        // The first data byte is the switch index sent with command 39. It selects
-                        // which preset to roll back to its value from before the send.
-                        switch (pDU.data[0])
+                        // The first payload byte (after the bridge header) is the switch index sent
+                        // with command 39. It selects which preset to roll back to its value from
+                        // before the send.
+                        switch (pDU.data[pDU.EmbeddedDataIndex])
                         {
                             case XOVER_PRESET_SWITCH_INDEX: //preset xover
                                 mdl.Preset = presetPrev;
