@@ -62,6 +62,19 @@ namespace DBModels.ViewModels
             XoverOut = new AudioSignalViewModel(mdl.XoverOut, this);
             Subwoofer1 = new AudioSignalViewModel(mdl.Subwoofer1, this);
             Subwoofer2 = new AudioSignalViewModel(mdl.Subwoofer2, this);
+
+            Subwoofer1.MuteOverride = true;
+            // Each output gets a different mute bit: Sub1 0x01, Sub2 0x02 and the crossover 0x04.
+            // The input has no mask.
+            Subwoofer1.MuteMask = 0x01;
+
+            XoverOut.MuteOverride = true;
+            XoverOut.MuteMask = 0x04;
+
+            Subwoofer2.MuteOverride = true;
+            Subwoofer2.MuteMask = 0x02;
+
+            Signal.MuteOverride = true;
         }
         ~DBSubSynopticObjectViewModel()
         {

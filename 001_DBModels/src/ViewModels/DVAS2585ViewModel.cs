@@ -63,19 +63,6 @@ namespace DBModels.ViewModels
 			Signal.MyRmsDelegate = SignalRMSAssign;
             Signal.MyDbrDelegate = SignalDBRAssign;
 
-			Subwoofer1.MuteOverride = true;
-            // Each output gets a different mute bit: Sub1 0x01, Sub2 0x02 and the crossover 0x04.
-            // The input has no mask.
-            Subwoofer1.MuteMask = 0x01;
-
-			XoverOut.MuteOverride = true;
-            XoverOut.MuteMask = 0x04;
-
-			Subwoofer2.MuteOverride = true;
-            Subwoofer2.MuteMask = 0x02;
-
-			Signal.MuteOverride = true;
-
 			Subwoofer1.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(Subwoofer1_PropertyChanged);
             XoverOut.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(XoverOut_PropertyChanged);
             Subwoofer2.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(Subwoofer2_PropertyChanged);
