@@ -20,6 +20,8 @@ namespace DBModels.ViewModels
         const byte XOVER_PRESET_SWITCH_INDEX = 0;
         const byte DELAY_PRESET_SWITCH_INDEX = 1;
         const byte PHASE_PRESET_SWITCH_INDEX = 2;
+        const byte STATE_EAS_RF_OUT_TFT = 0;
+        const byte STATE_EAS_RF_OUTPUT_AMP = 1;
 
         public const byte PHASE_INVERTED = (byte)0;
         public const byte PHASE_NOT_INVERTED = (byte)0;
@@ -113,6 +115,296 @@ namespace DBModels.ViewModels
             manageMutes(Subwoofer1.Mute, XoverOut.Mute, Subwoofer2.Mute);
         }
 
+        #region Sub1 Power property
+        ushort sub1Power;
+        public ushort SUB1Power
+        {
+            get { return sub1Power; }
+            set
+            {
+                if (sub1Power != value)
+                {
+                    sub1Power = value;
+                    OnPropertyChanged("SUB1Power");
+                }
+            }
+        }
+        #endregion
+
+        #region Sub2 power property
+        ushort sub2Power;
+        public ushort SUB2Power
+        {
+            get
+            {
+                return sub2Power;
+            }
+            set
+            {
+                if (sub2Power != value)
+                {
+                    sub2Power = value;
+                    OnPropertyChanged("SUB2Power");
+                }
+            }
+        }
+        #endregion
+
+        #region XOVER power property
+        ushort xoverPower;
+        public ushort XOVERPower
+        {
+            get
+            {
+                return xoverPower;
+            }
+            set
+            {
+                if (xoverPower != value)
+                {
+                    xoverPower = value;
+                    OnPropertyChanged("XOVERPower");
+                }
+            }
+        }
+        #endregion
+
+        #region Driver Temperature Property
+        public System.Int16 XOVERTemperature
+        {
+            get
+            {
+                return mdl.XOVERTemperature;
+            }
+            set
+            {
+                if (value != mdl.XOVERTemperature)
+                {
+                    mdl.XOVERTemperature = value;
+                    OnPropertyChanged("XOVERTemperature");
+                }
+            }
+        }
+        #endregion
+
+        #region PSU Temperature Property
+        short psuTemperature;
+        public System.Int16 PsuTemperature
+        {
+            get
+            {
+                return psuTemperature;
+            }
+            set
+            {
+                if (value != psuTemperature)
+                {
+                    psuTemperature = value;
+                    OnPropertyChanged("PsuTemperature");
+                }
+            }
+        }
+        #endregion
+
+        byte statusEngine;
+        public byte StatusEngine
+        {
+            get
+            {
+                return statusEngine;
+            }
+            set
+            {
+                if (statusEngine != value)
+                {
+                    statusEngine = value;
+                    OnPropertyChanged("StatusEngine");
+                }
+            }
+        }
+
+        #region data parsing method
+        /// <summary>
+        /// parsing of command with different state.
+        /// </summary>
+        /// <param name="data"></param>
+        public override void SetStatus(byte[] data)
+        {
+            int index = 0;
+            Int16 i; // 16-bit signed temp variable
+            // The first byte selects the packet layout. A STATE_EAS_RF_OUT_TFT packet needs at
+            // least 8 bytes and a STATE_EAS_RF_OUTPUT_AMP packet at least 30. A shorter buffer
+            // throws IndexOutOfRangeException partway through, leaving the fields read so far
+            // already applied. Any other state value updates only the input channel and the PSU
+            // flag.
+            byte state = data[index++];
+            byte d; // bit mask
+            bool psu;
+            UInt16 tempFwRev;
+            UInt16 tempDspRev;
+            byte tempPhase;
+            byte presetDelay;
+            byte presetIndex;
+            System.DateTime now = System.DateTime.Now;
+
+            // INPUT
+            Signal.FromBuffer(data, index);
+            index += 4;
+
+            // The PSU counts as on only while the input channel reports status 0.
+            psu = Signal.Status == 0;
+            if (psu != psuOn)
+            {
+                psuOn = psu;
+                OnPropertyChanged("PsuOn");
+            }
+            
+            switch (state)
+            {
+                case STATE_EAS_RF_OUT_TFT:
+                    //  Driver_Out status...
+                    {
+                        // Bits 7-5 hold the Sub1 status and bit 4 the Sub1 mute. Bits 3-1 hold the
+                        // Sub2 status and bit 0 the Sub2 mute.
+                        d = data[index++];
+                        Subwoofer1.Status = (Byte)((d & 0xe0) >> 5);
+                        Subwoofer1.Mute = (d & 0x10) == 0x10;
+                        Subwoofer2.Status = (Byte)((d & 0x0e) >> 1);
+                        Subwoofer2.Mute = (d & 0x1) == 0x1;
+
+                    }
+
+                    //  Output_Out status
+                    {
+                        d = data[index++];
+                        XoverOut.Status = (Byte)((d & 0xe0) >> 5);
+                        XoverOut.Mute = (d & 0x10) == 0x10;
+
+                        // Bits 3-2 of the same byte hold the engine state, and bits 1-0 are kept
+                        // in d for the angle below.
+                        StatusEngine = (Byte)((d & 0xc)>>2);
+                    }
+                    //  TFT LCD Angle Indicator
+                    {
+                        // The angle is 10 bits wide: the low two bits of the previous byte are the
+                        // high part, and the next byte is the low part. For example, 0b10 followed
+                        // by 0x2C gives 0x22C, which is 556.
+                        i = (Int16)((d & 0x3) << 8);
+                        d = data[index++];
+                        i |= (Int16)d;
+                        Angle = i;
+                    }
+                    break;
+
+                case STATE_EAS_RF_OUTPUT_AMP:
+                    // DRIVER
+                    Subwoofer1.FromBuffer(data, index);
+
+                    index += 4;
+                    d = data[index++];
+                    // The power byte is in units of 4, so a byte of 200 shows as 800. The maximum
+                    // is 1020.
+                    SUB1Power = (ushort)(d * 4);
+                    d = data[index++];
+                    // Temperatures are sent with a +40 offset so they fit in an unsigned byte. A
+                    // byte of 100 is 60 and a byte of 0 is -40.
+                    SUB1Temperature = (short)(d - 40);
+
+                    // MID
+                    Subwoofer2.FromBuffer(data, index);
+                    index += 4;
+                    d = data[index++];
+                    SUB2Power = (ushort)(d * 4);
+                    d = data[index++];
+                    SUB2Temperature = (short)(d - 40);
+
+                    // CROSSOVER
+                    XoverOut.FromBuffer(data, index);
+                    index += 4;
+                    d = data[index++];
+                    XOVERPower = (ushort)(d * 4);
+                    d = data[index++];
+                    XOVERTemperature = (short)(d - 40);
+
+                    d = data[index++];
+                    StatusEngine = (byte)((d & 0xC0) >> 6);
+
+                    i = (Int16)((d & 0x3f) << 4);
+                    d = data[index++];
+                    i |= (Int16)((d & 0xf0) >> 4);
+
+                    presetDelay = (byte)(d & 0x0f);
+                    // The device's delay preset is only taken once ignorePresetDelayTime has
+                    // passed. Until then the local value stays as it is.
+                    if (now > ignorePresetDelayTime && presetDelay != PresetDelay)
+                    {
+                        mdl.PresetDelay = presetDelay;
+                        OnPropertyChanged("PresetDelay");
+                        OnPropertyChanged("PresetDelayInt");
+                    }
+
+                    d = data[index++];
+                    presetIndex = (byte)((d & 0xf0) >> 4);
+                    // The preset index is the high nibble. Like the delay, it is ignored from the
+                    // device until ignorePresetTime has passed.
+                    if (now > ignorePresetTime && presetIndex != Preset)
+                    {
+                        mdl.Preset = presetIndex;
+                        OnPropertyChanged("Preset");
+                        OnPropertyChanged("PresetInt");
+                    }
+
+                    // The PSU temperature byte is split across two bytes: the low nibble of this
+                    // byte, then the high nibble of the next. For example, 0x7 and 0x3 give 0x73 =
+                    // 115, which is 75 after the offset.
+                    i = (Int16)((d & 0x0f) << 4);
+                    d = data[index++];
+                    i |= (Int16)((d & 0xf0) >> 4);
+                    PsuTemperature = (Int16)(i - 40);
+
+                    // The firmware revision is 12 bits: the low nibble of the current byte, then
+                    // the whole next byte.
+                    tempFwRev = (UInt16)((d & 0x0f) << 8);
+                    d = data[index++];
+                    tempFwRev |= d;
+                    if (tempFwRev != FwRev) FwRev = tempFwRev;
+
+                    d = data[index++];
+                    // The DSP revision is 12 bits: a whole byte, then the high nibble of the next
+                    // byte.
+                    tempDspRev = (UInt16)(d << 4);
+                    d = data[index++];
+                    tempDspRev |= (UInt16)((d & 0xf0) >> 4);
+
+                    tempPhase = (byte)((d & 0x8) >> 3);
+                    if (now > ignorePresetPhaseTime && tempPhase != PresetPhase)
+                    {
+                        mdl.PresetPhase = (byte)tempPhase;
+                        OnPropertyChanged("PresetPhase");
+                    }
+                    if (dspRev != tempDspRev)
+                    {
+                        dspRev = tempDspRev;
+                        OnPropertyChanged("DspRev");
+                    }
+
+                    MainPsuFault = (d & 0x8) == 0x8;
+                    DspFault = (d & 0x4) == 0x4;
+                    setPresetCardioid((byte)((d & 0x6) >> 1));
+                    break;
+                
+            }
+
+            onSetStatusEvent();
+        }
+
+        /// <summary>
+        /// Bits 2-1 of the last amplifier status byte; only the DVAS2585 has a cardioid preset.
+        /// </summary>
+        protected virtual void setPresetCardioid(byte preset)
+        {
+        }
+        #endregion
 
         #region outputs
         public AudioSignalViewModel Subwoofer1 { get; set; }

@@ -11,7 +11,7 @@ namespace DBModels.ViewModels
 {
     class DVAT8ViewModel : DorroFenSynopticObjectViewModel
     {
-        public DVAT8ViewModel(DVAT8Model mdl) : 
+        public DVAT8ViewModel(DorroFenSynopticObjectModel mdl) : 
             base(mdl)
         {
         }
