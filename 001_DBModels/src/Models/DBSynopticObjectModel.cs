@@ -1,3 +1,4 @@
+using System;
 using NorroVia.Models;
 using System.Runtime.Serialization;
 
@@ -21,6 +22,18 @@ namespace DBModels.Models
         {
             get;
             set;
+        }
+
+        /// <summary>
+        /// The detail view of a device is its &lt;Model&gt;Panel where the plug-in has one (e.g.
+        /// DVAS30Panel), else the host's default.
+        /// </summary>
+        public override Type DetailViewType
+        {
+            get
+            {
+                return GetType().Assembly.GetType("DBModels.Views." + GetType().Name.Replace("Model", "Panel")) ?? base.DetailViewType;
+            }
         }
     }
 }

@@ -40,8 +40,9 @@ namespace NorroVia.ViewModels
             DetailViewOpen(sovm, obj);
         }
         /// <summary>
-        /// Each detail mode opens the view differently: a detail window with an equalizer column,
-        /// inline expansion on the diagram, or a bare window sized by the view model.
+        /// Each detail mode opens the view differently: a detail window with an equalizer column
+        /// (also ALL), inline expansion on the diagram, or a bare window sized by the view model
+        /// (also Dimmer).
         /// </summary>
         public void DetailViewOpen(SynopticObjectViewModel sovm, UserControl obj = null)
         {
@@ -50,6 +51,7 @@ namespace NorroVia.ViewModels
             switch (sovm.detailMode)
             {
                 case SynopticObjectViewModel.EDetailMode.ModeDefault:
+                case SynopticObjectViewModel.EDetailMode.ALL:
                     if (sovm.DetailView != null)
                     { sovm.DetailView.Activate();
                     }
@@ -169,6 +171,7 @@ namespace NorroVia.ViewModels
                         break;
                     }
                 case SynopticObjectViewModel.EDetailMode.ModeStandAlone:
+                case SynopticObjectViewModel.EDetailMode.Dimmer:
                     if (sovm.DetailView != null)
                     { sovm.DetailView.Activate();
                     }
