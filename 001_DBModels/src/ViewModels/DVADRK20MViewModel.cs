@@ -487,8 +487,15 @@ namespace DBModels.ViewModels
             return doubles;
         }
 
+        /// <summary>
+        /// Performing a shape is one go-to move of the engine to the shape's angle in degrees, its
+        /// first number. The demo timer hands the next shape only once the engine is halted again,
+        /// so one move is all that a shape can send, and no stop is needed before it.
+        /// </summary>
         private void performShape(double[] shape)
         {
+            GoToAngle = shape[0];
+            manageEngineGoTo();
         }
 
         #endregion
