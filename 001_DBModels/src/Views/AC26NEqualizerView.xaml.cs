@@ -13,7 +13,6 @@ using System.ComponentModel;
 using System.IO;
 using DBModels.ViewModels;
 using DBModels.Converters;
-using NorroVia.Views;
 using ColorIsCurrentConverter = DBModels.Converters.ColorIsCurrentConverter;
 using System.Windows.Controls.Primitives;
 
@@ -117,7 +116,7 @@ namespace DBModels.Views
             FilterView filterView = new FilterView();
             filterView.DataContext = dc;
             // Column 0 holds the buttons, so filter i goes in column i+1 and is captioned from 1.
-            filterView.zindex = i + 1;
+            filterView.ZIndex = i + 1;
             filterView.filterCaption.Text = "Filter " + (i + 1);
             Grid.SetRow(filterView, 0);
             Grid.SetRowSpan(filterView, 6);

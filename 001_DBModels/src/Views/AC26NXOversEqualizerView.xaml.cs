@@ -13,7 +13,6 @@ using System.Windows.Controls.Primitives;
 using NorroVia.Converters;
 using DBModels.Utils;
 using NorroVia.ViewModels;
-using NorroVia.Views;
 
 
 namespace DBModels.Views
@@ -107,7 +106,7 @@ namespace DBModels.Views
 
             FilterView fltView = new FilterView();
             fltView.DataContext = dc;
-            fltView.zindex = i;
+            fltView.ZIndex = i;
             fltView.filterCaption.Text = "Filter " + nn.ToString();
 
             Grid.SetRow(fltView, 0);
