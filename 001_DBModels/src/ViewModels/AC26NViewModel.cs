@@ -404,7 +404,10 @@ namespace DBModels.ViewModels
             if (id == 1)
             {
                 foreach (AudioChannelViewModel ch in AudioChannelsVm)
+                {
                     ch.SetStatus(data, ref index);
+                    ch.UIUpdateSignalRMS();
+                }
                 Fault = AudioChannelsVm.Any(ch => ch.Fault);
             }
             onSetStatusEvent();
