@@ -450,6 +450,9 @@ namespace DBModels.ViewModels
 
         private void send(int cmd, byte[] data, string desc)
         {
+            if (RWflag == false)
+                return;
+
             CommandModel c = new CommandModel();
             c.Embed(Line, ID, (byte)data.Length, (ushort)cmd, data, 20, 0, 3, 1600, true, desc, null, ObjectModel.Identity.Description);
             GetController().CommandQueue.Enqueue(c);
