@@ -113,8 +113,10 @@ namespace DBModels.ViewModels
 
         public override void Thumb_DragCompleted(object sender, DragCompletedEventArgs e)
         {
-            OnPropertyChanged("ReqSend");
+            // The end of the drag first lets the equalizer send again (DisableSend), so that the
+            // request is sent and not dropped.
             base.Thumb_DragCompleted(sender, e);
+            OnPropertyChanged("ReqSend");
         }
     }
 }
