@@ -6,7 +6,6 @@ using System.Windows.Media;
 using DBModels.Converters;
 using DBModels.ViewModels;
 using DBModels.Utils;
-using NorroVia.Converters;
 
 namespace DBModels.Views
 {
