@@ -346,6 +346,32 @@ namespace DBModels.ViewModels
             sendMutes();
         }
 
+        /// <summary>
+        /// A loaded workspace gives the device its saved settings: the channels (with their
+        /// equalizers and compressors), the crossover, the input source, the digital out
+        /// configuration and in pad, the name and the mute. They are shown, not sent.
+        /// </summary>
+        public override void CopyFrom(SynopticObjectModel _src)
+        {
+            base.CopyFrom(_src);
+            AC26NModel src = _src as AC26NModel;
+            if (src != null)
+            {
+                for (int c = 0; c < AC26NModel.AUDIO_CHANNELS_COUNT; c++)
+                    AudioChannelsVm[c].CopyFrom(src.AudioChannelsMdl[c]);
+                XOsEqVm.CopyFrom(src.XOversEqMdl);
+                mdl.InputSource = src.InputSource;
+                mdl.DigOutConf = src.DigOutConf;
+                mdl.DigInPad = src.DigInPad;
+                mdl.Mute = src.Mute;
+                Name = src.Name;
+                OnPropertyChanged("IntInputSource");
+                OnPropertyChanged("IntDigOutConf");
+                OnPropertyChanged("IntDigInPad");
+                OnPropertyChanged("Mute");
+            }
+        }
+
         public bool Locked
         {
             get { return mdl.Locked; }

@@ -223,6 +223,24 @@ namespace DBModels.ViewModels
         }
         #endregion
 
+        /// <summary>
+        /// A loaded workspace gives the box its saved presets. They are shown, not sent.
+        /// </summary>
+        public override void CopyFrom(SynopticObjectModel _src)
+        {
+            base.CopyFrom(_src);
+            DorroFenSynopticObjectModel src = _src as DorroFenSynopticObjectModel;
+            if (src != null)
+            {
+                mdl.HPFPreset = src.HPFPreset;
+                mdl.Preset = src.Preset;
+                OnPropertyChanged("HPFPreset");
+                OnPropertyChanged("HPFPresetInt");
+                OnPropertyChanged("Preset");
+                OnPropertyChanged("PresetInt");
+            }
+        }
+
         public override void Offline()
         {
             init();
