@@ -1,6 +1,8 @@
 using System;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
@@ -102,7 +104,7 @@ namespace DBModels.ViewModels
 
         private NewEqualizerViewModel eq(int c)
         {
-            return AudioChannelsVm[c].EqVm;
+            return shown.AudioChannelsVm[c].EqVm;
         }
 
         /// <summary>
@@ -209,74 +211,114 @@ namespace DBModels.ViewModels
         #endregion
 
         #region channel strip
-        public float? AudioChannelGain_InputA { get { return eq(0).Gain; } set { eq(0).Gain = value; } }
-        public float? AudioChannelGain_InputB { get { return eq(1).Gain; } set { eq(1).Gain = value; } }
-        public float? AudioChannelGain_Output1 { get { return eq(2).Gain; } set { eq(2).Gain = value; } }
-        public float? AudioChannelGain_Output2 { get { return eq(3).Gain; } set { eq(3).Gain = value; } }
-        public float? AudioChannelGain_Output3 { get { return eq(4).Gain; } set { eq(4).Gain = value; } }
-        public float? AudioChannelGain_Output4 { get { return eq(5).Gain; } set { eq(5).Gain = value; } }
-        public float? AudioChannelGain_Output5 { get { return eq(6).Gain; } set { eq(6).Gain = value; } }
-        public float? AudioChannelGain_Output6 { get { return eq(7).Gain; } set { eq(7).Gain = value; } }
+        public float? AudioChannelGain_InputA { get { return eq(0).Gain; } set { if (!toSelection(value)) eq(0).Gain = value; } }
+        public float? AudioChannelGain_InputB { get { return eq(1).Gain; } set { if (!toSelection(value)) eq(1).Gain = value; } }
+        public float? AudioChannelGain_Output1 { get { return eq(2).Gain; } set { if (!toSelection(value)) eq(2).Gain = value; } }
+        public float? AudioChannelGain_Output2 { get { return eq(3).Gain; } set { if (!toSelection(value)) eq(3).Gain = value; } }
+        public float? AudioChannelGain_Output3 { get { return eq(4).Gain; } set { if (!toSelection(value)) eq(4).Gain = value; } }
+        public float? AudioChannelGain_Output4 { get { return eq(5).Gain; } set { if (!toSelection(value)) eq(5).Gain = value; } }
+        public float? AudioChannelGain_Output5 { get { return eq(6).Gain; } set { if (!toSelection(value)) eq(6).Gain = value; } }
+        public float? AudioChannelGain_Output6 { get { return eq(7).Gain; } set { if (!toSelection(value)) eq(7).Gain = value; } }
 
-        public uint? AudioChannelDelay_InputA { get { return eq(0).Delay; } set { eq(0).Delay = value; } }
-        public uint? AudioChannelDelay_InputB { get { return eq(1).Delay; } set { eq(1).Delay = value; } }
-        public uint? AudioChannelDelay_Output1 { get { return eq(2).Delay; } set { eq(2).Delay = value; } }
-        public uint? AudioChannelDelay_Output2 { get { return eq(3).Delay; } set { eq(3).Delay = value; } }
-        public uint? AudioChannelDelay_Output3 { get { return eq(4).Delay; } set { eq(4).Delay = value; } }
-        public uint? AudioChannelDelay_Output4 { get { return eq(5).Delay; } set { eq(5).Delay = value; } }
-        public uint? AudioChannelDelay_Output5 { get { return eq(6).Delay; } set { eq(6).Delay = value; } }
-        public uint? AudioChannelDelay_Output6 { get { return eq(7).Delay; } set { eq(7).Delay = value; } }
+        public uint? AudioChannelDelay_InputA { get { return eq(0).Delay; } set { if (!toSelection(value)) eq(0).Delay = value; } }
+        public uint? AudioChannelDelay_InputB { get { return eq(1).Delay; } set { if (!toSelection(value)) eq(1).Delay = value; } }
+        public uint? AudioChannelDelay_Output1 { get { return eq(2).Delay; } set { if (!toSelection(value)) eq(2).Delay = value; } }
+        public uint? AudioChannelDelay_Output2 { get { return eq(3).Delay; } set { if (!toSelection(value)) eq(3).Delay = value; } }
+        public uint? AudioChannelDelay_Output3 { get { return eq(4).Delay; } set { if (!toSelection(value)) eq(4).Delay = value; } }
+        public uint? AudioChannelDelay_Output4 { get { return eq(5).Delay; } set { if (!toSelection(value)) eq(5).Delay = value; } }
+        public uint? AudioChannelDelay_Output5 { get { return eq(6).Delay; } set { if (!toSelection(value)) eq(6).Delay = value; } }
+        public uint? AudioChannelDelay_Output6 { get { return eq(7).Delay; } set { if (!toSelection(value)) eq(7).Delay = value; } }
 
-        public bool? AudioChannelInvertedPhase_InputA { get { return eq(0).InvertedPhase; } set { eq(0).InvertedPhase = value; } }
-        public bool? AudioChannelInvertedPhase_InputB { get { return eq(1).InvertedPhase; } set { eq(1).InvertedPhase = value; } }
-        public bool? AudioChannelInvertedPhase_Output1 { get { return eq(2).InvertedPhase; } set { eq(2).InvertedPhase = value; } }
-        public bool? AudioChannelInvertedPhase_Output2 { get { return eq(3).InvertedPhase; } set { eq(3).InvertedPhase = value; } }
-        public bool? AudioChannelInvertedPhase_Output3 { get { return eq(4).InvertedPhase; } set { eq(4).InvertedPhase = value; } }
-        public bool? AudioChannelInvertedPhase_Output4 { get { return eq(5).InvertedPhase; } set { eq(5).InvertedPhase = value; } }
-        public bool? AudioChannelInvertedPhase_Output5 { get { return eq(6).InvertedPhase; } set { eq(6).InvertedPhase = value; } }
-        public bool? AudioChannelInvertedPhase_Output6 { get { return eq(7).InvertedPhase; } set { eq(7).InvertedPhase = value; } }
+        public bool? AudioChannelInvertedPhase_InputA { get { return eq(0).InvertedPhase; } set { if (!toSelection(value)) eq(0).InvertedPhase = value; } }
+        public bool? AudioChannelInvertedPhase_InputB { get { return eq(1).InvertedPhase; } set { if (!toSelection(value)) eq(1).InvertedPhase = value; } }
+        public bool? AudioChannelInvertedPhase_Output1 { get { return eq(2).InvertedPhase; } set { if (!toSelection(value)) eq(2).InvertedPhase = value; } }
+        public bool? AudioChannelInvertedPhase_Output2 { get { return eq(3).InvertedPhase; } set { if (!toSelection(value)) eq(3).InvertedPhase = value; } }
+        public bool? AudioChannelInvertedPhase_Output3 { get { return eq(4).InvertedPhase; } set { if (!toSelection(value)) eq(4).InvertedPhase = value; } }
+        public bool? AudioChannelInvertedPhase_Output4 { get { return eq(5).InvertedPhase; } set { if (!toSelection(value)) eq(5).InvertedPhase = value; } }
+        public bool? AudioChannelInvertedPhase_Output5 { get { return eq(6).InvertedPhase; } set { if (!toSelection(value)) eq(6).InvertedPhase = value; } }
+        public bool? AudioChannelInvertedPhase_Output6 { get { return eq(7).InvertedPhase; } set { if (!toSelection(value)) eq(7).InvertedPhase = value; } }
 
-        public bool? AudioChannelMute_InputA { get { return AudioChannelsVm[0].Mute; } set { setChannelMute(0, value); } }
-        public bool? AudioChannelMute_InputB { get { return AudioChannelsVm[1].Mute; } set { setChannelMute(1, value); } }
-        public bool? AudioChannelMute_Output1 { get { return AudioChannelsVm[2].Mute; } set { setChannelMute(2, value); } }
-        public bool? AudioChannelMute_Output2 { get { return AudioChannelsVm[3].Mute; } set { setChannelMute(3, value); } }
-        public bool? AudioChannelMute_Output3 { get { return AudioChannelsVm[4].Mute; } set { setChannelMute(4, value); } }
-        public bool? AudioChannelMute_Output4 { get { return AudioChannelsVm[5].Mute; } set { setChannelMute(5, value); } }
-        public bool? AudioChannelMute_Output5 { get { return AudioChannelsVm[6].Mute; } set { setChannelMute(6, value); } }
-        public bool? AudioChannelMute_Output6 { get { return AudioChannelsVm[7].Mute; } set { setChannelMute(7, value); } }
+        public bool? AudioChannelMute_InputA { get { return shown.AudioChannelsVm[0].Mute; } set { if (!toSelection(value)) setChannelMute(0, value); } }
+        public bool? AudioChannelMute_InputB { get { return shown.AudioChannelsVm[1].Mute; } set { if (!toSelection(value)) setChannelMute(1, value); } }
+        public bool? AudioChannelMute_Output1 { get { return shown.AudioChannelsVm[2].Mute; } set { if (!toSelection(value)) setChannelMute(2, value); } }
+        public bool? AudioChannelMute_Output2 { get { return shown.AudioChannelsVm[3].Mute; } set { if (!toSelection(value)) setChannelMute(3, value); } }
+        public bool? AudioChannelMute_Output3 { get { return shown.AudioChannelsVm[4].Mute; } set { if (!toSelection(value)) setChannelMute(4, value); } }
+        public bool? AudioChannelMute_Output4 { get { return shown.AudioChannelsVm[5].Mute; } set { if (!toSelection(value)) setChannelMute(5, value); } }
+        public bool? AudioChannelMute_Output5 { get { return shown.AudioChannelsVm[6].Mute; } set { if (!toSelection(value)) setChannelMute(6, value); } }
+        public bool? AudioChannelMute_Output6 { get { return shown.AudioChannelsVm[7].Mute; } set { if (!toSelection(value)) setChannelMute(7, value); } }
 
-        public bool? AudioChannelSolo_InputA { get { return AudioChannelsVm[0].Solo; } set { setChannelSolo(0, value); } }
-        public bool? AudioChannelSolo_InputB { get { return AudioChannelsVm[1].Solo; } set { setChannelSolo(1, value); } }
-        public bool? AudioChannelSolo_Output1 { get { return AudioChannelsVm[2].Solo; } set { setChannelSolo(2, value); } }
-        public bool? AudioChannelSolo_Output2 { get { return AudioChannelsVm[3].Solo; } set { setChannelSolo(3, value); } }
-        public bool? AudioChannelSolo_Output3 { get { return AudioChannelsVm[4].Solo; } set { setChannelSolo(4, value); } }
-        public bool? AudioChannelSolo_Output4 { get { return AudioChannelsVm[5].Solo; } set { setChannelSolo(5, value); } }
-        public bool? AudioChannelSolo_Output5 { get { return AudioChannelsVm[6].Solo; } set { setChannelSolo(6, value); } }
-        public bool? AudioChannelSolo_Output6 { get { return AudioChannelsVm[7].Solo; } set { setChannelSolo(7, value); } }
+        public bool? AudioChannelSolo_InputA { get { return shown.AudioChannelsVm[0].Solo; } set { if (!toSelection(value)) setChannelSolo(0, value); } }
+        public bool? AudioChannelSolo_InputB { get { return shown.AudioChannelsVm[1].Solo; } set { if (!toSelection(value)) setChannelSolo(1, value); } }
+        public bool? AudioChannelSolo_Output1 { get { return shown.AudioChannelsVm[2].Solo; } set { if (!toSelection(value)) setChannelSolo(2, value); } }
+        public bool? AudioChannelSolo_Output2 { get { return shown.AudioChannelsVm[3].Solo; } set { if (!toSelection(value)) setChannelSolo(3, value); } }
+        public bool? AudioChannelSolo_Output3 { get { return shown.AudioChannelsVm[4].Solo; } set { if (!toSelection(value)) setChannelSolo(4, value); } }
+        public bool? AudioChannelSolo_Output4 { get { return shown.AudioChannelsVm[5].Solo; } set { if (!toSelection(value)) setChannelSolo(5, value); } }
+        public bool? AudioChannelSolo_Output5 { get { return shown.AudioChannelsVm[6].Solo; } set { if (!toSelection(value)) setChannelSolo(6, value); } }
+        public bool? AudioChannelSolo_Output6 { get { return shown.AudioChannelsVm[7].Solo; } set { if (!toSelection(value)) setChannelSolo(7, value); } }
 
-        public string AudioChannelName_InputA { get { return AudioChannelsVm[0].Name; } set { AudioChannelsVm[0].Name = value; } }
-        public string AudioChannelName_InputB { get { return AudioChannelsVm[1].Name; } set { AudioChannelsVm[1].Name = value; } }
-        public string AudioChannelName_Output1 { get { return AudioChannelsVm[2].Name; } set { AudioChannelsVm[2].Name = value; } }
-        public string AudioChannelName_Output2 { get { return AudioChannelsVm[3].Name; } set { AudioChannelsVm[3].Name = value; } }
-        public string AudioChannelName_Output3 { get { return AudioChannelsVm[4].Name; } set { AudioChannelsVm[4].Name = value; } }
-        public string AudioChannelName_Output4 { get { return AudioChannelsVm[5].Name; } set { AudioChannelsVm[5].Name = value; } }
-        public string AudioChannelName_Output5 { get { return AudioChannelsVm[6].Name; } set { AudioChannelsVm[6].Name = value; } }
-        public string AudioChannelName_Output6 { get { return AudioChannelsVm[7].Name; } set { AudioChannelsVm[7].Name = value; } }
+        public string AudioChannelName_InputA { get { return shown.AudioChannelsVm[0].Name; } set { if (!toSelection(value)) AudioChannelsVm[0].Name = value; } }
+        public string AudioChannelName_InputB { get { return shown.AudioChannelsVm[1].Name; } set { if (!toSelection(value)) AudioChannelsVm[1].Name = value; } }
+        public string AudioChannelName_Output1 { get { return shown.AudioChannelsVm[2].Name; } set { if (!toSelection(value)) AudioChannelsVm[2].Name = value; } }
+        public string AudioChannelName_Output2 { get { return shown.AudioChannelsVm[3].Name; } set { if (!toSelection(value)) AudioChannelsVm[3].Name = value; } }
+        public string AudioChannelName_Output3 { get { return shown.AudioChannelsVm[4].Name; } set { if (!toSelection(value)) AudioChannelsVm[4].Name = value; } }
+        public string AudioChannelName_Output4 { get { return shown.AudioChannelsVm[5].Name; } set { if (!toSelection(value)) AudioChannelsVm[5].Name = value; } }
+        public string AudioChannelName_Output5 { get { return shown.AudioChannelsVm[6].Name; } set { if (!toSelection(value)) AudioChannelsVm[6].Name = value; } }
+        public string AudioChannelName_Output6 { get { return shown.AudioChannelsVm[7].Name; } set { if (!toSelection(value)) AudioChannelsVm[7].Name = value; } }
 
-        public int IntAudioChannelSource_Output1 { get { return AudioChannelsVm[2].Source; } set { setChannelSource(2, value); } }
-        public int IntAudioChannelSource_Output2 { get { return AudioChannelsVm[3].Source; } set { setChannelSource(3, value); } }
-        public int IntAudioChannelSource_Output3 { get { return AudioChannelsVm[4].Source; } set { setChannelSource(4, value); } }
-        public int IntAudioChannelSource_Output4 { get { return AudioChannelsVm[5].Source; } set { setChannelSource(5, value); } }
-        public int IntAudioChannelSource_Output5 { get { return AudioChannelsVm[6].Source; } set { setChannelSource(6, value); } }
-        public int IntAudioChannelSource_Output6 { get { return AudioChannelsVm[7].Source; } set { setChannelSource(7, value); } }
+        public int IntAudioChannelSource_Output1 { get { return shown.AudioChannelsVm[2].Source; } set { if (!toSelection(value)) setChannelSource(2, value); } }
+        public int IntAudioChannelSource_Output2 { get { return shown.AudioChannelsVm[3].Source; } set { if (!toSelection(value)) setChannelSource(3, value); } }
+        public int IntAudioChannelSource_Output3 { get { return shown.AudioChannelsVm[4].Source; } set { if (!toSelection(value)) setChannelSource(4, value); } }
+        public int IntAudioChannelSource_Output4 { get { return shown.AudioChannelsVm[5].Source; } set { if (!toSelection(value)) setChannelSource(5, value); } }
+        public int IntAudioChannelSource_Output5 { get { return shown.AudioChannelsVm[6].Source; } set { if (!toSelection(value)) setChannelSource(6, value); } }
+        public int IntAudioChannelSource_Output6 { get { return shown.AudioChannelsVm[7].Source; } set { if (!toSelection(value)) setChannelSource(7, value); } }
+        #endregion
+
+        #region multi selection
+        /// <summary>
+        /// The multi view's own object stands for no device: there an edit is set, through the same
+        /// property, on every selected device, which sends it, and nothing is sent from here; the
+        /// view shows the first selected device. False outside the multi view.
+        /// </summary>
+        private bool toSelection(object value, [CallerMemberName] string property = null)
+        {
+            if (Selection == null)
+                return false;
+            readBackBlock = true;
+            foreach (AC26NViewModel vm in Selection)
+                typeof(AC26NViewModel).GetProperty(property).SetValue(vm, value);
+            readBackBlock = false;
+            OnPropertyChanged(property);
+            return true;
+        }
+
+        /// <summary>
+        /// The device whose settings the view shows: in the multi view the first selected one.
+        /// </summary>
+        private AC26NViewModel shown
+        {
+            get { return Selection != null ? (AC26NViewModel)Selection[0] : this; }
+        }
+
+        /// <summary>
+        /// A change of a selected device (passed on by the multi manager) is shown in the multi
+        /// view too.
+        /// </summary>
+        protected override void vm_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.vm_PropertyChanged(sender, e);
+            if (!readBackBlock)
+                OnPropertyChanged(e.PropertyName);
+        }
         #endregion
 
         #region device
         public int IntInputSource
         {
-            get { return mdl.InputSource; }
+            get { return shown.mdl.InputSource; }
             set
             {
+                if (toSelection(value))
+                    return;
                 if (mdl.InputSource != value)
                 {
                     mdl.InputSource = (byte)value;
@@ -288,9 +330,11 @@ namespace DBModels.ViewModels
 
         public int IntDigOutConf
         {
-            get { return mdl.DigOutConf; }
+            get { return shown.mdl.DigOutConf; }
             set
             {
+                if (toSelection(value))
+                    return;
                 if (mdl.DigOutConf != value)
                 {
                     mdl.DigOutConf = (byte)value;
@@ -302,9 +346,11 @@ namespace DBModels.ViewModels
 
         public int IntDigInPad
         {
-            get { return mdl.DigInPad; }
+            get { return shown.mdl.DigInPad; }
             set
             {
+                if (toSelection(value))
+                    return;
                 if (mdl.DigInPad != value)
                 {
                     mdl.DigInPad = (byte)value;
@@ -316,9 +362,11 @@ namespace DBModels.ViewModels
 
         public string Name
         {
-            get { return mdl.Name; }
+            get { return shown.mdl.Name; }
             set
             {
+                if (toSelection(value))
+                    return;
                 if (mdl.Name != value)
                 {
                     mdl.Name = value;
@@ -329,9 +377,11 @@ namespace DBModels.ViewModels
 
         public override bool? Mute
         {
-            get { return mdl.Mute; }
+            get { return shown.mdl.Mute; }
             set
             {
+                if (toSelection(value))
+                    return;
                 if (mdl.Mute != value)
                 {
                     mdl.Mute = value;

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Runtime.Serialization;
 using DBModels.Models;
 using NorroVia;
@@ -170,6 +171,16 @@ namespace DBModels.ViewModels
                 byte preset = (byte)value;
                 if (preset == mdl.HPFPreset)
                     return;
+                // With a selection (the multi view), the value is kept here and set on every
+                // selected box, as the subs' Preset does.
+                if (Selection != null)
+                {
+                    mdl.HPFPreset = preset;
+                    OnPropertyChanged("HPFPreset");
+                    OnPropertyChanged("HPFPresetInt");
+                    MultiSelectionChange();
+                    return;
+                }
                 hpfPresetPrev = mdl.HPFPreset;
                 if (SendPreset(mdl, SET_SWITCH_CMD, preset, HPF_PRESET_SWITCH_INDEX, "set hpf preset"))
                 {
@@ -189,6 +200,14 @@ namespace DBModels.ViewModels
                 byte preset = (byte)value;
                 if (preset == mdl.Preset)
                     return;
+                if (Selection != null)
+                {
+                    mdl.Preset = preset;
+                    OnPropertyChanged("Preset");
+                    OnPropertyChanged("PresetInt");
+                    MultiSelectionChange();
+                    return;
+                }
                 presetPrev = mdl.Preset;
                 if (SendPreset(mdl, SET_PRESET_CMD, preset, null, "set preset"))
                 {
@@ -198,6 +217,55 @@ namespace DBModels.ViewModels
                 OnPropertyChanged("Preset");
                 OnPropertyChanged("PresetInt");
             }
+        }
+
+        /// <summary>
+        /// Sets the multi view's presets on every selected box; writeBlock is set while
+        /// MultiSelectionUpdate shows the selection's own values.
+        /// </summary>
+        public override void MultiSelectionChange()
+        {
+            base.MultiSelectionChange();
+            if (writeBlock)
+                return;
+            readBackBlock = true;
+            foreach (DorroFenSynopticObjectViewModel vm in Selection)
+            {
+                if (HPFPreset != 0xff)
+                    vm.HPFPresetInt = HPFPresetInt;
+                if (Preset != 0xff)
+                    vm.PresetInt = PresetInt;
+            }
+            readBackBlock = false;
+        }
+
+        /// <summary>
+        /// The multi view shows the selected boxes' presets, 0xff where they differ.
+        /// </summary>
+        public override void MultiSelectionUpdate()
+        {
+            base.MultiSelectionUpdate();
+            DorroFenSynopticObjectViewModel first = (DorroFenSynopticObjectViewModel)Selection[0];
+            byte hpf = first.HPFPreset;
+            byte pres = first.Preset;
+            foreach (DorroFenSynopticObjectViewModel vm in Selection)
+            {
+                if (vm.HPFPreset != hpf)
+                    hpf = 0xff;
+                if (vm.Preset != pres)
+                    pres = 0xff;
+            }
+            writeBlock = true;
+            HPFPresetInt = hpf;
+            PresetInt = pres;
+            writeBlock = false;
+        }
+
+        protected override void vm_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.vm_PropertyChanged(sender, e);
+            if ((e.PropertyName == "HPFPreset" || e.PropertyName == "Preset") && !readBackBlock)
+                MultiSelectionUpdate();
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace DBModels.Views
     public partial class DBSubSynopticObjectMultiView : UserControl
     {
         /// <summary>
-        /// The XAML holds only an empty grid, so this view draws nothing itself.
+        /// The common crossover, delay and phase presets of a selection of subs.
         /// </summary>
         public DBSubSynopticObjectMultiView()
         {

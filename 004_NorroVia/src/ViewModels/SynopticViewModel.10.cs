@@ -563,9 +563,13 @@ namespace NorroVia.ViewModels
             }
         }
 
+        /// <summary>
+        /// The selection's own properties view, else the one of its family (the subs' and the
+        /// boxes' common presets).
+        /// </summary>
         public Type SelectedViewType
         {
-            get { return Selection.Count == 0 ? null : Selection[0].ObjectModel.PropertyViewType; }
+            get { return Selection.Count == 0 ? null : Selection[0].ObjectModel.PropertyViewType ?? Selection[0].ObjectModel.BasePropertyViewType; }
         }
 
         public Type SelectedViewModelType
