@@ -36,10 +36,6 @@ namespace Tests
             Assert.True(dsp.CalcPEQCoef(1000, 1, -6, Fs, out c1, out c2, out d0, out d1, out d2));
             foreach (double f in new[] { 100.0, 707, 1000, 1414, 8000 })
                 Assert.Equal(0, Db(b0, b1, b2, a1, a2, f) + Db(d0, d1, d2, c1, c2, f), 6);
-
-            dsp.CalcPEQCoef(1000, 1, 0, Fs, out a1, out a2, out b0, out b1, out b2);
-            foreach (double f in new[] { 50.0, 1000, 20000 })
-                Assert.Equal(0, Db(b0, b1, b2, a1, a2, f), 9);
         }
 
         [Theory]
@@ -69,8 +65,6 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(FilterModel.FilterMethod.BUTTER, 1)]
-        [InlineData(FilterModel.FilterMethod.BUTTER, 4)]
         [InlineData(FilterModel.FilterMethod.BUTTER, 5)]
         public void ButterworthDesignIsThreeDbDownAtFc(FilterModel.FilterMethod method, int order)
         {

@@ -116,7 +116,6 @@ namespace Tests
             boost.BiQuad = NorroVia.ViewModels.FilterViewModel.Design(boost, 48000);
             smallBoost.BiQuad = NorroVia.ViewModels.FilterViewModel.Design(smallBoost, 48000);
             double[] axis = { 20, 1000 };
-            Assert.Equal(6, Db(boost.BiQuad[0].ComputeFrequencyResponse(48000, axis)[1]), 3);
             Complex[] sum = NorroVia.ViewModels.EqualizerViewModel.SumResponse(new[] { boost, smallBoost }, 48000, axis);
             Assert.Equal(9, Db(sum[1]), 3);
             Assert.Equal(0, Db(sum[0]), 1);

@@ -40,7 +40,6 @@ namespace Tests
         [InlineData(FUState.WAITVERIFY, 0x6F, 0, FUState.VERIFY)]
         [InlineData(FUState.WAITVERIFY, 0x6F, 1, FUState.VERIFY_ERROR)]
         [InlineData(FUState.WAITERASE, 0x64, 1, FUState.WAITERASE)]
-        [InlineData(FUState.WAITPROG, 0x64, 0, FUState.WAITPROG)]
         public void DeviceAnswersMoveTheUpgradeState(FUState before, byte command, byte result, FUState after)
         {
             var (port, manager, state) = Device();

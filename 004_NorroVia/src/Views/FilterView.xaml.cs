@@ -4,7 +4,6 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using NorroVia.Models;
 using NorroVia.UserControls;
 using NorroVia.ViewModels;
 
@@ -28,8 +27,6 @@ namespace NorroVia.Views
         public FilterView()
         {
             this.InitializeComponent();
-            filterTypeCombo.ItemsSource = Enum.GetValues(typeof(FilterModel.EFilterType));
-            filterOrderCombo.ItemsSource = Enum.GetValues(typeof(FilterModel.EFilterOrder));
         }
 
         /// <summary>
