@@ -38,6 +38,14 @@ namespace DBModels.Views
             RatioThumb.DragStarted += new System.Windows.Controls.Primitives.DragStartedEventHandler(vm.Thumb_DragStarted);
             RatioThumb.DragDelta += new System.Windows.Controls.Primitives.DragDeltaEventHandler(vm.Thumb_DragDelta);
             RatioThumb.DragCompleted += new System.Windows.Controls.Primitives.DragCompletedEventHandler(vm.Thumb_DragCompleted);
+
+            ThresholdThumb2.DragStarted += new System.Windows.Controls.Primitives.DragStartedEventHandler(vm.Thumb_DragStarted);
+            ThresholdThumb2.DragDelta += new System.Windows.Controls.Primitives.DragDeltaEventHandler(vm.Thumb_DragDelta);
+            ThresholdThumb2.DragCompleted += new System.Windows.Controls.Primitives.DragCompletedEventHandler(vm.Thumb_DragCompleted);
+
+            RatioThumb2.DragStarted += new System.Windows.Controls.Primitives.DragStartedEventHandler(vm.Thumb_DragStarted);
+            RatioThumb2.DragDelta += new System.Windows.Controls.Primitives.DragDeltaEventHandler(vm.Thumb_DragDelta);
+            RatioThumb2.DragCompleted += new System.Windows.Controls.Primitives.DragCompletedEventHandler(vm.Thumb_DragCompleted);
         }
 
         void setGraphCurvePoints()

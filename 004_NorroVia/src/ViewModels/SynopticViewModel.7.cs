@@ -1319,6 +1319,7 @@ namespace NorroVia.ViewModels
             {
                 Model.BackgroundImage = true;
                 BackgroundImagePath = fileDialog.FileName;
+                OnPropertyChanged("BackgroundImage");
             }
         }
         #region check

@@ -134,10 +134,11 @@ namespace NorroVia.Views
                 l = "dark";
             }
 
-            // The resulting name must match a MenuItem x:Name (light or dark), otherwise m is null
-            // and the next line throws.
-            MenuItem m = (MenuItem)this.FindName(l);
-            m.IsChecked = true;
+            // The resulting name is a MenuItem x:Name (light or dark) for the shipped skins; a
+            // skin loaded from another file checks no item.
+            MenuItem m = this.FindName(l) as MenuItem;
+            if (m != null)
+                m.IsChecked = true;
 
             uc_synoptic.DataContext = this.DataContext;
 

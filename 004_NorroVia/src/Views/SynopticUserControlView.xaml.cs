@@ -39,6 +39,8 @@ namespace NorroVia.Views
         Point viewPointStart;
         SynopticObjectViewModel dragObject;
         bool dragObjectWasSelected;
+        /// <summary>A control in the tile took the press: the click and the selection are its own.</summary>
+        bool innerPress;
         bool moved;
         Dictionary<SynopticObjectViewModel, Point> startPos = new Dictionary<SynopticObjectViewModel, Point>();
         List<SynopticObjectViewModel> bandBase = new List<SynopticObjectViewModel>();
@@ -169,7 +171,8 @@ namespace NorroVia.Views
             uc.SetBinding(Canvas.LeftProperty, new Binding("X") { Source = sovm });
             uc.SetBinding(Canvas.TopProperty, new Binding("Y") { Source = sovm });
             uc.SetBinding(Panel.ZIndexProperty, new Binding("ZOrder") { Source = sovm });
-            // A button over the tile marks the press handled: the tile is still selected and dragged.
+            // A button in the tile marks the press handled: it keeps its click, and a drag still
+            // moves the tile.
             uc.AddHandler(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(View_MouseLeftButtonDown), true);
             uc.AddHandler(UIElement.MouseMoveEvent, new MouseEventHandler(View_MouseMove), true);
             uc.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(View_MouseLeftButtonUp), true);
@@ -447,8 +450,11 @@ namespace NorroVia.Views
             if (svm.EditStatus != SynopticViewModel.EEditStatus.select)
                 return;
             SynopticObjectViewModel sovm = (SynopticObjectViewModel)((UserControl)sender).Tag;
+            // A button that loses the focus drops its press, and its click with it.
+            innerPress = e.Handled;
             e.Handled = true;
-            Focus();
+            if (!innerPress)
+                Focus();
             if (e.ClickCount == 2)
             {
                 sovm.OpenDetailCommand.Execute(null);
@@ -456,7 +462,8 @@ namespace NorroVia.Views
             }
             bool ctrl = (Keyboard.Modifiers & ModifierKeys.Control) != 0;
             dragObjectWasSelected = sovm.Selected;
-            svm.Select(sovm, ctrl, false, false, false);
+            if (!innerPress)
+                svm.Select(sovm, ctrl, false, false, false);
             dragObject = sovm;
             moved = false;
             drag = EDrag.OBJECTS;
@@ -526,7 +533,15 @@ namespace NorroVia.Views
                     // The mouse is taken only once the drag starts, so a click reaches the tile's
                     // own handlers.
                     if (!moved)
+                    {
+                        // A drag from a button selects the tile as a plain press would have.
+                        if (innerPress)
+                        {
+                            svm.Select(dragObject, (Keyboard.Modifiers & ModifierKeys.Control) != 0, false, false, false);
+                            startPos = svm.Selection.ToDictionary(x => x, x => new Point(x.X, x.Y));
+                        }
                         CaptureMouse();
+                    }
                     moved = true;
                     // Status frames are skipped while objects move.
                     svm.move = true;
@@ -573,10 +588,11 @@ namespace NorroVia.Views
                     svm.Changed = true;
                 }
                 // A plain click ends with the clicked object alone selected; a control-click on
-                // an object already selected deselects it.
-                else if (!ctrl)
+                // an object already selected deselects it. A click on a button in the tile leaves
+                // the selection to the button.
+                else if (!ctrl && !innerPress)
                     svm.Select(dragObject, false, false, true, false);
-                else if (dragObjectWasSelected)
+                else if (dragObjectWasSelected && !innerPress)
                     svm.Select(dragObject, true, false, true, false);
                 svm.move = false;
             }
