@@ -323,7 +323,6 @@ namespace NorroVia.ViewModels
             SynopticObjectViewModel nsovm = CreateFromRegistered(registered, x, y);
             if (IsConnected)
                 nsovm.MatchWrite(registered);
-            AlgorithmDataSource.DeleteEmptyAlgos();
             sovm_SummaryFiring();
         }
 
@@ -351,16 +350,7 @@ namespace NorroVia.ViewModels
 
         public void MatchedPlusViewShow()
         {
-            foreach (Window w in Application.Current.Windows)
-                if (w.GetType() == typeof(MatchedPlusWindowView))
-                {
-                    w.Activate();
-                    return;
-                }
-            MatchedPlusWindowView win = new MatchedPlusWindowView();
-            win.DataContext = new MatchedPlusViewModel { MatchedPlusObjects = SynopticDataSource.RegisteredObjects.Where(x => x.Matched == SynopticObjectModel.EMatchStatus.NOT_MATCHED_PLUS).ToList() };
-            win.Owner = Application.Current.MainWindow;
-            win.Show();
+            WindowShow<MatchedPlusWindowView>(() => new MatchedPlusViewModel { MatchedPlusObjects = SynopticDataSource.RegisteredObjects.Where(x => x.Matched == SynopticObjectModel.EMatchStatus.NOT_MATCHED_PLUS).ToList() });
         }
         #endregion
 
@@ -474,8 +464,7 @@ namespace NorroVia.ViewModels
             // Leaving the group releases it when this was its last member; the flat equalizer
             // that follows is not sent to a device the object no longer stands for.
             sovm.SendEqDisabled = true;
-            if (sovm.Group != 0)
-                sovm.Group = 0;
+            sovm.Group = 0;
             AlgorithmDataSource.RemoveObject(sovm);
             SynopticDataSource.Remove(sovm.UniqueId);
         }
@@ -488,7 +477,6 @@ namespace NorroVia.ViewModels
             SelectionClear();
             foreach (SynopticObjectViewModel sovm in deleted)
                 RemoveObject(sovm);
-            AlgorithmDataSource.DeleteEmptyAlgos();
             RefreshSlaveNumber();
             sovm_SummaryFiring();
         }

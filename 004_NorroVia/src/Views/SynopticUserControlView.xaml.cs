@@ -103,6 +103,9 @@ namespace NorroVia.Views
 
         void svm_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            // Only these two concern the canvas; the controller thread raises many others.
+            if (e.PropertyName != "Zoom" && e.PropertyName != "RequestMenu")
+                return;
             if (!Dispatcher.CheckAccess())
             {
                 Dispatcher.BeginInvoke(new Action(() => svm_PropertyChanged(sender, e)));
