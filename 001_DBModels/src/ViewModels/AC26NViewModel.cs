@@ -524,16 +524,6 @@ namespace DBModels.ViewModels
             }
         }
 
-        private void send(int cmd, byte[] data, string desc)
-        {
-            if (RWflag == false)
-                return;
-
-            CommandModel c = new CommandModel();
-            c.Embed(Line, ID, (byte)data.Length, (ushort)cmd, data, 20, 0, 3, 1600, true, desc, null, ObjectModel.Identity.Description);
-            GetController().CommandQueue.Enqueue(c);
-        }
-
         /// <summary>
         /// Reads the equalizers, the crossover and the compressors back from the device.
         /// </summary>
@@ -822,7 +812,7 @@ namespace DBModels.ViewModels
             byte[] data = new byte[1 + AC26NModel.PRESET_NAME_LEN];
             data[0] = p.Index;
             Encoding.ASCII.GetBytes(name).CopyTo(data, 1);
-            send(AC26NModel.STORE_ADV_PRESET_CMD, data, "store preset");
+            Send(mdl, AC26NModel.STORE_ADV_PRESET_CMD, data, "store preset");
             presets[p.Index] = new PresetInfo(p.Index, name);
         }
 
@@ -841,17 +831,15 @@ namespace DBModels.ViewModels
         /// </summary>
         public void ShowLockUnlockPasswordView()
         {
-            AC26NPasswordView view = new AC26NPasswordView();
-            view.Title = (Locked ? "Unlock " : "Lock ") + Description;
-            view.Owner = Application.Current.MainWindow;
-            if (view.ShowDialog() == true)
+            string text = ((App)Application.Current).AskPassword("Password:", (Locked ? "Unlock " : "Lock ") + Description, 8);
+            if (text != null)
             {
                 byte[] password = new byte[8];
-                Encoding.ASCII.GetBytes(view.Password).CopyTo(password, 0);
+                Encoding.ASCII.GetBytes(text).CopyTo(password, 0);
                 if (Locked)
-                    send(AC26NModel.UNLOCK_PROCESSOR_PW8_CMD, password, "unlock processor");
+                    Send(mdl, AC26NModel.UNLOCK_PROCESSOR_PW8_CMD, password, "unlock processor");
                 else
-                    send(AC26NModel.LOCK_PROCESSOR_PW8_CMD, password, "lock processor");
+                    Send(mdl, AC26NModel.LOCK_PROCESSOR_PW8_CMD, password, "lock processor");
             }
         }
         #endregion

@@ -90,10 +90,19 @@ namespace DBModels.ViewModels
         /// </summary>
         public bool SendPreset(DBSynopticObjectModel mdl, int cmd, byte value, byte? switchIndex, string desc)
         {
+            byte[] data = switchIndex.HasValue ? new byte[] { switchIndex.Value, value } : new byte[] { value };
+            return Send(mdl, cmd, data, desc);
+        }
+
+        /// <summary>
+        /// Sends a command with its data through the bridge. False when writing is off or the
+        /// queue did not take the command.
+        /// </summary>
+        protected bool Send(DBSynopticObjectModel mdl, int cmd, byte[] data, string desc)
+        {
             if (RWflag == false)
                 return false;
 
-            byte[] data = switchIndex.HasValue ? new byte[] { switchIndex.Value, value } : new byte[] { value };
             CommandModel c = new CommandModel();
             c.Embed(mdl.SlaveLine, mdl.SlaveID, (byte)data.Length, (ushort)cmd, data, 20, 0, 3, 1600, true, desc, null, mdl.Identity.Description);
             GetController().CommandQueue.Enqueue(c);
@@ -164,8 +173,7 @@ namespace DBModels.ViewModels
             if (mute1.HasValue && mute1 == mute2 && mute2 == mute3 && ObjectModel.Signal.Mute != mute1)
             {
                 ObjectModel.Signal.Mute = mute1;
-                OnPropertyChanged("Mute");
-                OnPropertyChanged("MuteEx");
+                FireMute();
             }
         }
 

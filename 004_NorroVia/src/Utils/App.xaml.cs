@@ -504,11 +504,12 @@ namespace NorroVia
         }
 
         /// <summary>
-        /// Modal password prompt; returns null when cancelled.
+        /// Modal password prompt, titled with the program's name unless a title is given; returns
+        /// null when cancelled. A maxLength of 0 sets no limit.
         /// </summary>
-        private string AskPassword(string prompt)
+        public string AskPassword(string prompt, string title = null, int maxLength = 0)
         {
-            PasswordBox box = new PasswordBox { Margin = new Thickness(8), MinWidth = 240 };
+            PasswordBox box = new PasswordBox { Margin = new Thickness(8), MinWidth = 240, MaxLength = maxLength };
             Button ok = new Button { Content = "OK", IsDefault = true, Width = 75, Margin = new Thickness(8) };
             Button cancel = new Button { Content = "Cancel", IsCancel = true, Width = 75, Margin = new Thickness(8) };
             StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
@@ -519,7 +520,7 @@ namespace NorroVia
             panel.Children.Add(box);
             panel.Children.Add(buttons);
             Window w = new Window();
-            w.Title = Name;
+            w.Title = title ?? Name;
             w.Content = panel;
             w.SizeToContent = SizeToContent.WidthAndHeight;
             w.ResizeMode = ResizeMode.NoResize;
