@@ -15,7 +15,6 @@ namespace USBClassLibrary
         public struct DeviceProperties
         {
             public string DeviceClass;
-            public string DeviceDescription;
         }
 
         public class USBDeviceEventArgs : EventArgs
@@ -65,7 +64,6 @@ namespace USBClassLibrary
                 if (Match(line, vid, pid, out fields))
                 {
                     dp.DeviceClass = fields[2];
-                    dp.DeviceDescription = fields.Length > 3 ? fields[3] : "";
                     return true;
                 }
             }

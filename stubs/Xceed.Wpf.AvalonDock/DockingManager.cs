@@ -54,7 +54,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
     public abstract class LayoutElement
     {
         public List<object> Children { get; } = new List<object>();
-        public DockingManager Manager { get; set; }
     }
 
     public class LayoutRoot : LayoutElement { }

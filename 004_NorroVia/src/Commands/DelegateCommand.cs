@@ -79,10 +79,5 @@ namespace NorroVia.Commands
         {
             _executeMethod(parameter == null ? default(T) : (T)Convert.ChangeType(parameter, typeof(T)));
         }
-
-        public void RaiseCanExecuteChanged()
-        {
-            CommandManager.InvalidateRequerySuggested();
-        }
     }
 }

@@ -59,8 +59,8 @@ namespace NorroVia
         private ControllerViewModel.EState state = ControllerViewModel.EState.IDLE;
         private SubnetModel.EConnectionKind connectionKind;
         private WinUsbManagerModel winUsbManager = new WinUsbManagerModel();
-        private List<Task> tasks = new List<Task>();
-        private List<Task> tasks2 = new List<Task>();
+        private int taskCount = -1;
+        private int task2Count = -1;
         /// <summary>
         /// The concert-mode password the operator set; null while none is set. Kept in memory only.
         /// </summary>
@@ -291,27 +291,19 @@ namespace NorroVia
         #region Tasks and messages
 
         /// <summary>
-        /// Keeps a controller's main task; returns its index.
+        /// Counts a controller's main task; returns its index, which the callers log.
         /// </summary>
         public int AddTask(Task task)
         {
-            lock (tasks)
-            {
-                tasks.Add(task);
-                return tasks.Count - 1;
-            }
+            return System.Threading.Interlocked.Increment(ref taskCount);
         }
 
         /// <summary>
-        /// Keeps a read task of a USB or serial link; returns its index.
+        /// Counts a read task of a USB or serial link; returns its index, which the callers log.
         /// </summary>
         public int AddTask2(Task task)
         {
-            lock (tasks2)
-            {
-                tasks2.Add(task);
-                return tasks2.Count - 1;
-            }
+            return System.Threading.Interlocked.Increment(ref task2Count);
         }
 
         public void Message(string msg)
