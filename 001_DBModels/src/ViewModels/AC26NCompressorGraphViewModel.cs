@@ -1036,8 +1036,11 @@ namespace DBModels.ViewModels
         public void QUpdate(double newVal, double oldVal)
         {
             double diffDBY = (newVal - oldVal) * _height / (_dBymax - _dBymin);
+            if (diffDBY > 0)
+                this.CenterY1 -= diffDBY;
             this.CenterY0 -= diffDBY;
-            this.CenterY1 -= diffDBY;
+            if (diffDBY <= 0)
+                this.CenterY1 -= diffDBY;
             this.Y1Max -= diffDBY;
             this.Y1Min -= diffDBY;
             this.Y2Max -= diffDBY;
