@@ -551,6 +551,8 @@ namespace DBModels.ViewModels
 
             this.CMPthreshold = val5;
             this.CMPratio = val6;
+            this.CMPthreshold2 = val7;
+            this.CMPratio2 = val8;
             this.CMPattack = val;
             this.CMPrelease = val2;
             this.CMPhold = val3;
@@ -651,13 +653,23 @@ namespace DBModels.ViewModels
             if ((bool)openFileDialog.ShowDialog() == true)
             {
                 Mouse.OverrideCursor = Cursors.Wait;
-                var file = openFileDialog.FileName;
-                var res = cmpLoad(file);
-                this.CopyFrom(res);
-                // CopyFrom sends only through Disabled, so the loaded preset is pushed here in one
-                // go.
-                this.CmpSend();
-                Mouse.OverrideCursor = null;
+                try
+                {
+                    var file = openFileDialog.FileName;
+                    var res = cmpLoad(file);
+                    this.CopyFrom(res);
+                    // CopyFrom sends only through Disabled, so the loaded preset is pushed here in one
+                    // go.
+                    this.CmpSend();
+                }
+                catch (SerializationException)
+                {
+                    System.Windows.MessageBox.Show("The selected file is not a valid compressor preset.");
+                }
+                finally
+                {
+                    Mouse.OverrideCursor = null;
+                }
             }
         }
 
