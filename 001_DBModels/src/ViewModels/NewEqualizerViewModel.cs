@@ -143,7 +143,17 @@ namespace DBModels.ViewModels
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 string fname = dlg.FileName;
-                NewEqualizerModel eq = eqLoad(fname);
+                NewEqualizerModel eq;
+                try
+                {
+                    eq = eqLoad(fname);
+                }
+                catch (Exception ex)
+                {
+                    Mouse.OverrideCursor = null;
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
                 CopyFrom(eq);
                 EqSend2();
                 Mouse.OverrideCursor = null;
