@@ -134,7 +134,17 @@ namespace DBModels.ViewModels
             {
                 string file = dlg.FileName;
                 // A loaded file is copied in and sent to the device at once, not only shown.
-                XOversEqualizerModel _mdl = eqLoad(file);
+                XOversEqualizerModel _mdl;
+                try
+                {
+                    _mdl = eqLoad(file);
+                }
+                catch (Exception ex)
+                {
+                    Mouse.OverrideCursor = null;
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
 
                 CopyFrom(_mdl);
 
