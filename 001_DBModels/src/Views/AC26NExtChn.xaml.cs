@@ -29,6 +29,14 @@ namespace DBModels.Views
 
 		void AC26NExtChn_DataContextChanged( object sender, DependencyPropertyChangedEventArgs e )
 		{
+			var oldAvm = e.OldValue as AudioChannelViewModel;
+			if( oldAvm != null )
+			{
+				this.EqualizerGain.RemoveHandler( Thumb.DragStartedEvent, new DragStartedEventHandler( oldAvm.EqVm.Thumb_DragStarted ) );
+				this.EqualizerGain.RemoveHandler( Thumb.DragDeltaEvent, new DragDeltaEventHandler( oldAvm.EqVm.Thumb_DragDelta ) );
+				this.EqualizerGain.RemoveHandler( Thumb.DragCompletedEvent, new DragCompletedEventHandler( oldAvm.EqVm.Thumb_DragCompleted ) );
+			}
+
 			var avm = DataContext as AudioChannelViewModel;
 
 			// A cleared or foreign DataContext attaches nothing.
