@@ -413,7 +413,7 @@ namespace DBModels.Views
                 dataview.SortDescriptions.Add(new SortDescription("Line", ListSortDirection.Ascending));
                 dataview.SortDescriptions.Add(new SortDescription("ID", ListSortDirection.Ascending));
 
-                if ((this.DataContext as SynopticViewModel).BandLimitFlag == 1)
+                if ((this.DataContext as SynopticViewModel).CardioidFlag == 1)
                 {
                     GroupStyle groupStyle = new GroupStyle();
                     groupStyle.ContainerStyle = FindResource("GroupHeaderStyleDescriptor") as Style;
