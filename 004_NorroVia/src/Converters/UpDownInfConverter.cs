@@ -30,8 +30,8 @@ namespace NorroVia.Converters
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // "-inf" cannot be parsed back and throws here, and any other text is parsed with the
-            // current culture.
-            return Double.Parse((string)value);
+            // same en-GB culture that Convert formats with.
+            return Double.Parse((string)value, new CultureInfo("en-GB", false));
         }
     }
 }
