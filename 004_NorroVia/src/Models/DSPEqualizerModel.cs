@@ -222,13 +222,13 @@ namespace NorroVia.Models
         {
             for (int i = 0; i < 8; i++)
             {
-                // Writes the descriptor as inactive, then sets IsActive back to true, so the model
-                // ends active even if it was inactive before.
+                // Writes the descriptor as inactive, then restores IsActive to its prior value.
                 if (Disabled)
                 {
+                    bool wasActive = filters[i].IsActive;
                     filters[i].IsActive = false;
                     filters[i].ToBufferDescr(data, ref index);
-                    filters[i].IsActive = true;
+                    filters[i].IsActive = wasActive;
                 }
                 else
                 {
@@ -278,8 +278,9 @@ namespace NorroVia.Models
         }
 
         /// <summary>
-        /// Reads from offset 5, skipping a 5-byte header; any failure, including a zero gain that
-        /// gives -infinity or a NaN gain, resets the whole equalizer to defaults.
+        /// Reads from offset 5, skipping a 5-byte header. A linear 0, the hard mute that ToBuffer
+        /// writes for a Gain at or below GAIN_MIN, reads back as GAIN_MIN; any failure, including
+        /// an infinite or NaN gain, resets the whole equalizer to defaults.
         /// </summary>
         public virtual void FromBuffer(byte[] data, double fs)
         {
@@ -301,8 +302,12 @@ namespace NorroVia.Models
                 {
                     gaindB = (float)(20 * Math.Log10(gain));
                 }
+                if (gain == 0)
+                {
+                    gaindB = GAIN_MIN;
+                }
 
-                if (!float.IsNaN(gaindB))
+                if (!float.IsNaN(gaindB) && !float.IsInfinity(gaindB))
                 {
                     Gain = gaindB;
                 }
@@ -393,9 +398,10 @@ namespace NorroVia.Models
             {
                 if (Disabled)
                 {
+                    bool wasActive = filter.IsActive;
                     filter.IsActive = false;
                     filter.ToBufferDescr(data, ref index);
-                    filter.IsActive = true;
+                    filter.IsActive = wasActive;
                     // While disabled, a neutral PEQ record stands in for each filter's
                     // coefficients, but the descriptor is still the real one.
                     FilterModel tempFilterModel = new FilterModel(4000, FilterModel.EFilterType.PEQ);
