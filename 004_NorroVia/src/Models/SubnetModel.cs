@@ -636,8 +636,7 @@ namespace NorroVia.Models {
 		private void RSR232ReceivePacket(byte _b) {
 			if (this.RxLock == false) {
 				switch (this._decodingState) {
-				// rxId is not rewound here. The transmit routines zero it before each request, so
-				// a reply lands at index 0.
+				// rxId is rewound at each start marker, so every frame lands at index 0.
 				case EDecodingState.RESET:
 					if (_b == 2) {
 						this._decodingState = EDecodingState.STXSTUFFING;
@@ -646,6 +645,7 @@ namespace NorroVia.Models {
 				case EDecodingState.STXSTUFFING:
 					if (_b == 2) {
 						this._decodingState = EDecodingState.STXRECEIVED;
+						this.rxId = 0;
 					}
 					else {
 						this._decodingState = EDecodingState.RESET;
@@ -798,6 +798,7 @@ namespace NorroVia.Models {
 				case EDecodingState.STXSTUFFING:
 					if (_b == 2) {
 						this._decodingState = EDecodingState.STXRECEIVED;
+						this.rxId = 0;
 					}
 					else {
 						this._decodingState = EDecodingState.RESET;
