@@ -327,7 +327,19 @@ namespace NorroVia.UserControls
             // raise EndDial.
             if (IsEnabled && IsMouseCaptured)
             {
+                move = false;
                 this.ReleaseMouseCapture();
+                RaiseEndDialEvent();
+            }
+        }
+
+        protected override void OnLostMouseCapture(MouseEventArgs e)
+        {
+            base.OnLostMouseCapture(e);
+
+            // A capture lost before the button is released still ends the drag.
+            if (move)
+            {
                 move = false;
                 RaiseEndDialEvent();
             }
