@@ -220,6 +220,7 @@ namespace NorroVia.ViewModels
             // Calculating the distance of source traveling inside the PCS streamer.
             // (Modeled as a circle, where the longer the path the less curvature it has)
             int axisN = ObjList.Count / GroupBy;
+            if (ObjList.Count % GroupBy > 0) axisN++;
             double sideLen = Distance * axisN;
             double distanceInsideTheStreamer = maxDist -
                   (Math.Sqrt(Math.Abs(
