@@ -155,6 +155,10 @@ namespace NorroVia.ViewModels
                 AlgorithmDataSource.EAlgoKind kind = (AlgorithmDataSource.EAlgoKind)algoKind;
                 if (AlgorithmDataSource.AlgoViewModelList.Count > 0)
                 {
+                    if (object.ReferenceEquals(this.algoDynamicList, AlgorithmDataSource.AlgoViewModelList))
+                    {
+                        this.algoDynamicList = new ObservableCollection<AlgorithmViewModel>();
+                    }
                     algoDynamicList.Clear();
                     foreach (AlgorithmViewModel avm in AlgorithmDataSource.AlgoViewModelList)
                     {
