@@ -388,7 +388,7 @@ namespace NorroVia.ViewModels
         }
         private void ObjDown()
         {
-            if (ObjCurrent < ObjList.Count - 1)
+            if (ObjCurrent > -1 && ObjCurrent < ObjList.Count - 1)
             {
                 mdl.ObjList.Move(ObjCurrent, ObjCurrent + 1);
                 ObjList.Move(ObjCurrent, ObjCurrent + 1);
@@ -548,13 +548,12 @@ namespace NorroVia.ViewModels
                     if (App.Option.EqFilterLive == true)
                     {
                         // The user is asked once per delete. After a Yes, safe becomes YES and the
-                        // rest of the sends go ahead without asking. A No returns immediately,
-                        // which leaves the model list and the algorithm in place while the view
-                        // list is already cleared.
+                        // rest of the sends go ahead without asking. A No rebuilds the view list and
+                        // returns, which leaves both lists and the algorithm in place.
                         if ((Application.Current as App).Option.EqSendConfirm == true && safe == SynopticObjectViewModel.EConfirm.UNK)
                         {
                             MessageBoxResult answer = MessageBox.Show("Confirm the sending of the Eq command?", (Application.Current as App).svm.AppNameByVersion(), MessageBoxButton.YesNo, MessageBoxImage.Question);
-                            if (answer == MessageBoxResult.No) { return; }
+                            if (answer == MessageBoxResult.No) { UpdateViewModels(); return; }
                             safe = SynopticObjectViewModel.EConfirm.YES;
                         }
                         sendEqManagement(sobj, ref safe);
