@@ -391,7 +391,7 @@ namespace NorroVia.ViewModels
         }
 
         /// <summary>
-        /// svm.Wait stays set until the reply handler opens the dialog.
+        /// svm.Wait stays set until the reply handler opens the dialog, or clears it when the read fails.
         /// </summary>
         internal void RouterNetConfigShow()
         {
@@ -422,6 +422,7 @@ namespace NorroVia.ViewModels
     PDU receive, ControllerViewModel sender, SynopticObjectModel target)
         {
             var queryName = false;
+            recvm = null;
             switch (i)
             {
                 case ApplicationModel.EApplicationReply.OK:
@@ -478,6 +479,11 @@ namespace NorroVia.ViewModels
                     // The name arrives zero-padded, and the padding is removed here.
                     recvm.ControllerName = str.Replace("\0", String.Empty);
                     break;
+            }
+            if (recvm == null)
+            {
+                ((App)Application.Current).svm.Wait = false;
+                return;
             }
             RouterEthernetConfigView View = new RouterEthernetConfigView();
             if (sender.IsControlNameSupported())
@@ -1463,6 +1469,10 @@ namespace NorroVia.ViewModels
                     ((App)Application.Current).Log.Log("Maximum number of reconnect attempts reached. Please Check the network status", KindStringPair.EKind.WARNING);
                     this.reconnectNumber = 0;
                     this.buttonPressed = false;
+                    lock (reconnectLock)
+                    {
+                        reconnecting = false;
+                    }
                 }
             }
             catch (Exception e)
@@ -1601,10 +1611,8 @@ namespace NorroVia.ViewModels
                                     break;
                                 }
                             }
+                            Network.SetFree();
                         }
-
-
-                        Network.SetFree();
                     }
                     catch (Exception)
                     {
@@ -1815,7 +1823,15 @@ namespace NorroVia.ViewModels
 
         public void WriteCallback(IAsyncResult ar)
         {
-            stream.EndWrite(ar);
+            try
+            {
+                stream.EndWrite(ar);
+            }
+            catch (Exception e)
+            {
+                ((App)Application.Current).Log.Log("TCP write callback exception:" + e.ToString(), KindStringPair.EKind.DEBUG);
+                TcpStatusChanged();
+            }
         }
 
         internal void RxBufferConnect(Byte[] _rxFrame)
@@ -2837,6 +2853,7 @@ namespace NorroVia.ViewModels
 
                     if (identityModel.HasAdvancedCapability)
                     {
+                        cmd = new CommandModel();
                         model.StartupAddFeature(16);
                         cmd.Embed(subnetId, (byte)(slaveId + 1), 1, (ushort)224, new byte[] { 0 }, 20, 0, 3, 1600);
                         cmd.UserFunc = StartupAdvCap;
@@ -3160,6 +3177,8 @@ namespace NorroVia.ViewModels
                         break;
                     case ApplicationModel.EApplicationReply.OK:
                         ManageRegStatus(status);
+                        if (nextState != EState.GET_NUM && this.nextState == EState.GET_NUM)
+                            State = nextState;
                         end = true;
                         Thread.Sleep(1000);
                         break;
