@@ -217,8 +217,8 @@ namespace NorroVia.ViewModels
         }
 
         /// <summary>
-        /// CURVE and TILT need every member to be a SUB with RWflag set; MASTER only looks at the
-        /// first member's RWflag, once per remaining member.
+        /// CURVE and TILT need every member to be a SUB with RWflag set; MASTER needs every
+        /// member to have RWflag set.
         /// </summary>
         private bool CheckAlgoFilter(AlgorithmDataSource.EAlgoKind akind)
         {
@@ -244,14 +244,9 @@ namespace NorroVia.ViewModels
             }
 
             // Filter the objests that are not read/write
-            var mobj = idList[0];
-            // The loop checks mobj, the first member, on every pass, so a one-member group returns
-            // true without testing RWflag.
-            for (Int32 i = 1; i < idList.Count; i++)
-            {
-                if (!mobj.RWflag)
+            foreach (var item in idList)
+                if (!item.RWflag)
                     return false;
-            }
             return true;
         }
 
@@ -330,8 +325,10 @@ namespace NorroVia.ViewModels
             get
             {
                 // The first member of the group is cached in SOVM; an empty group leaves it null
-                // and the next line throws.
+                // and reads as the mixed state.
                 SOVM = SOVM ?? (Application.Current as App).svm.SynopticObjects.FirstOrDefault(x => x.Group == GroupID);
+                if (SOVM == null)
+                    return null;
 
                 // A null result means the members are mixed, some muted and some not.
                 return SOVM.ContainerViewModel.IsGroupMuted(SOVM);
@@ -397,7 +394,8 @@ namespace NorroVia.ViewModels
             else
             {
                 SOVM = (Application.Current as App).svm.SynopticObjects.FirstOrDefault(x => x.Group == GroupID);
-                SOVM.ContainerViewModel.SendGroupMute(SOVM, _mute.Value, multicastAddress);
+                if (SOVM != null)
+                    SOVM.ContainerViewModel.SendGroupMute(SOVM, _mute.Value, multicastAddress);
             }
         }
 
