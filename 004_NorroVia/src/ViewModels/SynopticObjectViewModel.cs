@@ -3400,9 +3400,15 @@ namespace NorroVia.ViewModels
                     }
                     catch (Exception)
                     {
-                        fuf.Close();
-                        firmwareUpgradeFile.Close();
-                        firmwareUpgradeFile.Dispose();
+                        if (fuf != null)
+                        {
+                            fuf.Close();
+                        }
+                        if (firmwareUpgradeFile != null)
+                        {
+                            firmwareUpgradeFile.Close();
+                            firmwareUpgradeFile.Dispose();
+                        }
                     }
                 }
             }
@@ -3856,13 +3862,13 @@ namespace NorroVia.ViewModels
             {
                 return false;
             }
+            prev = now;
             FrameCount++;
             if (ContainerViewModel != null)
             {
                 if (ContainerViewModel.IsFpsActive)
                 {
                     Elapsed += delta.TotalMilliseconds;
-                    prev = now;
                     // Frames per second over the total elapsed time. For example, 50 frames in
                     // 2000 ms gives 25.
                     FPS = (Int32)(((double)1000 * FrameCount) / Elapsed);
