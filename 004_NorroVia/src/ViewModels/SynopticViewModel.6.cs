@@ -874,7 +874,9 @@ namespace NorroVia.ViewModels
                         return null;
                 }
             }
-            // If no module belongs to algoEq, first stays null and this dereference throws.
+            // If no module belongs to algoEq, there is no shared mute state and null is returned.
+            if (first == null)
+                return null;
             return first.Mute;
         }
 
