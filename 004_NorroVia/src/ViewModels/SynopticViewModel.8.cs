@@ -656,7 +656,7 @@ namespace NorroVia.ViewModels
                     throw (new Exception("null obj in ReadEqDesc, obj retrieve"));
                 }
 
-                Mouse.OverrideCursor = null;
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => Mouse.OverrideCursor = null));
             }
         }
 
