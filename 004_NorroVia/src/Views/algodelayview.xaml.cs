@@ -75,7 +75,7 @@ public partial class AlgoDelayView : Window
             ud_delayMeters.DragStartedEvent +=
                     new System.Windows.Controls.Primitives.DragStartedEventHandler(AlgorithmViewModel.dragStarted);
             ud_delayMeters.DragCompletedEvent += new System.Windows.Controls.Primitives.DragCompletedEventHandler(
-                        AlgorithmViewModel.gainDragCompleted);
+                        AlgorithmViewModel.delayDragCompleted);
             ud_delayMeters.Tag = avm;
         }
     }
