@@ -174,7 +174,7 @@ namespace UsbBurner.Views
                 this.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFF2F2F2"));
 
                 filePath = App.Args[0];
-                winTitle = App.Args[2];
+                winTitle = App.Args.Length > 2 ? App.Args[2] : appTitle;
                 if (App.Args.Length == 5)
                 {
                     txtFile = App.Args[4];
@@ -552,7 +552,7 @@ namespace UsbBurner.Views
                         }
 
                         // messaggio finale alla fine di un programma
-                        if (App.Args.Length > 0) d = App.Args[2];
+                        if (App.Args.Length > 0) d = winTitle;
                         else d = appTitle;
 
                         Console.WriteLine(a);
@@ -673,6 +673,9 @@ namespace UsbBurner.Views
                         (System.Windows.Threading.DispatcherPriority.SystemIdle, (Delegate)(new firmwareUpgradeChunkDelegate(firmwareUpgradeChunk)));
                     break;
                 case UsbBurner.Utils.FirmwareUpgradeState.FUState.ABORT:
+                    openButton.IsEnabled = true;
+                    programButton.IsEnabled = true;
+                    verifyButton.IsEnabled = true;
                     _fuState.FuState = UsbBurner.Utils.FirmwareUpgradeState.FUState.IDLE;
                     Console.WriteLine("STATE idle0");
 
@@ -684,6 +687,9 @@ namespace UsbBurner.Views
                     _fuState.FuState = UsbBurner.Utils.FirmwareUpgradeState.FUState.IDLE;
                     Console.WriteLine("STATE idle0");
                     devInfoListBox.Items.Add("Verify not Completed");
+                    openButton.IsEnabled = true;
+                    programButton.IsEnabled = true;
+                    verifyButton.IsEnabled = true;
                     MessageBox.Show("Device not Successfully Verified", appTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     this.Dispatcher.BeginInvoke
                         (System.Windows.Threading.DispatcherPriority.SystemIdle, (Delegate)(new firmwareUpgradeChunkDelegate(firmwareUpgradeChunk)));
