@@ -343,7 +343,7 @@ namespace NorroVia.ViewModels
                     return false;
                 }
                 // Curve and tilt need every selected object to be a sub with RWflag set; other
-                // kinds only check the first selected object.
+                // kinds need every selected object to have RWflag set.
                 if (akind == AlgorithmDataSource.EAlgoKind.CURVE || akind == AlgorithmDataSource.EAlgoKind.TILT)
                 {
                     foreach (SynopticObjectViewModel sovm in svm.Selection)
@@ -355,10 +355,12 @@ namespace NorroVia.ViewModels
                     }
                     return true;
                 }
-                SynopticObjectViewModel selObj = svm.Selection[0];
-                if (selObj.RWflag == false)
+                foreach (SynopticObjectViewModel sovm in svm.Selection)
                 {
-                    return false;
+                    if (sovm.RWflag == false)
+                    {
+                        return false;
+                    }
                 }
                 return true;
 
