@@ -213,6 +213,16 @@ namespace NorroVia.UserControls {
       }
     }
 
+    private void value_tb_LostMouseCapture(object sender, MouseEventArgs e) {
+      // A capture lost before the button is released still ends the drag.
+      if (move) {
+        move = false;
+        tooltip.IsOpen = false;
+        DragCompletedEventHandler handler = DragCompletedEvent;
+        if (handler != null) handler(this, new DragCompletedEventArgs(0, 0, false));
+      }
+    }
+
     private void value_tb_PreviewMouseUp(object sender, MouseButtonEventArgs e) {
       move = false;
       Mouse.Capture(null);

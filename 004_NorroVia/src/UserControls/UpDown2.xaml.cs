@@ -229,6 +229,20 @@ namespace NorroVia.UserControls
             }
         }
 
+        private void value_tb_LostMouseCapture(object sender, MouseEventArgs e)
+        {
+            // A capture lost before the button is released still ends the drag.
+            if (move)
+            {
+                move = false;
+                tooltip.IsOpen = false;
+                if (DragCompletedEvent != null)
+                {
+                    DragCompletedEvent(this, new DragCompletedEventArgs(0, 0, false));
+                }
+            }
+        }
+
         private void value_tb_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
             move = false;
