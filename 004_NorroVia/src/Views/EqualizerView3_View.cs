@@ -486,7 +486,12 @@ namespace NorroVia.Views {
             dialog.Filter = "Equalizer json file(*.rde) |*.rde";
             dialog.InitialDirectory = App.GetMyDocPath();
             if (dialog.ShowDialog() == true) {
-                vm.CopyFrom(SynopticDataSource.EqLoad(dialog.FileName));
+                try {
+                    vm.CopyFrom(SynopticDataSource.EqLoad(dialog.FileName));
+                }
+                catch (Exception ex) {
+                    MessageBox.Show(ex.Message);
+                }
             }
         }
 
