@@ -122,6 +122,47 @@ namespace Tests
         }
 
         [Fact]
+        public void AMutedOrDisabledEqualizerKeepsItsSettingsThroughTheDevice()
+        {
+            var muted = new EqualizerModel { Gain = EqualizerModel.GAIN_MIN };
+            muted.Filters[3].Freq = 500;
+            byte[] data = new byte[1000];
+            int index = 5;
+            muted.ToBufferDescr(data, ref index, 48000);
+            var read = new EqualizerModel();
+            read.FromBuffer(data, 48000);
+            Assert.Equal((EqualizerModel.GAIN_MIN, 500), (read.Gain, read.Filters[3].Freq));
+
+            var disabled = new EqualizerModel { Disabled = true };
+            disabled.Filters[3].IsActive = false;
+            disabled.Filters[4].IsActive = true;
+            index = 5;
+            disabled.ToBufferDescr(data, ref index, 48000);
+            Assert.Equal((false, true), (disabled.Filters[3].IsActive, disabled.Filters[4].IsActive));
+        }
+
+        [Fact]
+        public void FunctionListsLeaveTheFunctionsInPlace()
+        {
+            var master = new NorroVia.ViewModels.AlgorithmViewModel(new AlgorithmModel { Kind = AlgorithmDataSource.EAlgoKind.MASTER }, null);
+            AlgorithmDataSource.AlgoViewModelList.Add(master);
+            var list = new NorroVia.ViewModels.AlgoListViewModel();
+            list.SetAlgoDynamicList(null);
+            list.SetAlgoDynamicList(AlgorithmDataSource.EAlgoKind.CURVE);
+            Assert.Contains(master, AlgorithmDataSource.AlgoViewModelList);
+            list.Cleanup();
+            AlgorithmDataSource.AlgoViewModelList.Remove(master);
+
+            // With no member selected, moving down changes nothing.
+            master.Model.ObjList.Add(new ObjRefModel(1));
+            master.Model.ObjList.Add(new ObjRefModel(2));
+            master.UpdateViewModels();
+            master.ObjCurrent = -1;
+            master.ObjDownCommand.Execute(null);
+            Assert.Equal(new ushort[] { 1, 2 }, master.Model.ObjList.Select(o => o.UniqueId));
+        }
+
+        [Fact]
         public void StatusRecordGivesTheSignalOfAChannel()
         {
             // zero 10, RMS 0x155, DBR 0x1AB, status 5, mute and fault set
