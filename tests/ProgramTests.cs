@@ -45,7 +45,7 @@ namespace Tests
 
         (int code, string output) DevList(params string[] args)
         {
-            return Mono("002_DevList/bin/Debug/net48/DevList.exe", new Dictionary<string, string> { { "USBCLASS_DEVICES", Path.Combine(dir, "devices") } }, args);
+            return Mono("DevList/bin/Debug/net48/DevList.exe", new Dictionary<string, string> { { "USBCLASS_DEVICES", Path.Combine(dir, "devices") } }, args);
         }
 
         [Fact]
@@ -75,7 +75,7 @@ namespace Tests
                 File.WriteAllText(Path.Combine(key, "values.xml"), "<values>\n<value name=\"87654321DCBA10FE32547698BADCFE10\"\ntype=\"string\"/>\n</values>");
             }
             var env = new Dictionary<string, string> { { "MONO_REGISTRY_PATH", dir }, { "MSIEXEC_LOG", Path.Combine(dir, "msiexec.log") } };
-            return Mono("005_RegUtils/bin/Debug/net48/RegUtils.exe", env, args);
+            return Mono("RegUtils/bin/Debug/net48/RegUtils.exe", env, args);
         }
 
         [Fact]
