@@ -14,8 +14,7 @@ namespace DBModels.Models
         }
 
         /// <summary>
-        /// Matches the 12 filters that NewEqualizerModel builds. The two counts are set separately,
-        /// so change them together.
+        /// The number of filters that NewEqualizerModel builds.
         /// </summary>
         public const int STANDARD_FILTERS_NUMBER = 12;
         public const int XOVER_FILTERS_NUMBER = 2;

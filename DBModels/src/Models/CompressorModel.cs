@@ -52,16 +52,15 @@ namespace DBModels.Models
         /// </summary>
         public CompressorModel()
         {
-            // Ratio 1 in both stages means no gain reduction until changed. Hold and Ratio use
-            // literals equal to HOLD_TIME_DEFAULT and RATIO_x_DEFAULT. PostGain and Disabled keep
-            // 0 and false.
+            // Ratio 1 in both stages means no gain reduction until changed. PostGain and Disabled
+            // keep 0 and false.
             Attack = ATTACK_TIME_DEFAULT;
             Release = RELEASE_TIME_DEFAULT;
-            Hold = 0;
+            Hold = HOLD_TIME_DEFAULT;
             Threshold = THRESHOLD_1_DEFAULT;
-            Ratio = 1;
+            Ratio = RATIO_1_DEFAULT;
             Threshold2 = THRESHOLD_2_DEFAULT;
-            Ratio2 = 1;
+            Ratio2 = RATIO_2_DEFAULT;
         }
 
         [DataMember]

@@ -44,17 +44,16 @@ namespace DBModels.Models
 
             Filters = new List<NewFilterModel>();
 
-            int n_new_filt = 12;
             double exp_curr = Math.Log10(20);
             double exp_max = Math.Log10(20e3);
             // k = 10^(3/12) ≈ 1.778, a quarter decade, so 12 steps span 20 Hz to 20 kHz. The first
             // filter sits at half of 20·k, about 17.8 Hz. The rest fall near 31, 56, 100, 177 and
             // so on up to 10000 Hz.
-            double k = Math.Pow(10, (exp_max - exp_curr) / n_new_filt);
+            double k = Math.Pow(10, (exp_max - exp_curr) / AudioChannelModel.STANDARD_FILTERS_NUMBER);
             double passage = 20 * k / 2; //First filter freq
 
 
-            for (int i = 0; i < n_new_filt; i++)
+            for (int i = 0; i < AudioChannelModel.STANDARD_FILTERS_NUMBER; i++)
             {
              // Only the stored value is truncated to int. passage keeps full precision, so the
              // steps do not drift.

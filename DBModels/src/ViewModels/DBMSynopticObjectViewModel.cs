@@ -138,8 +138,7 @@ namespace DBModels.ViewModels
 
         private void launchEngineStop()
             {
-            // Stop sends move type 0, which is the same value as ENGINE_MOVE_TYPE_STOP.
-            byte[] value = BitConverter.GetBytes((Int16)0);
+            byte[] value = BitConverter.GetBytes((Int16)ENGINE_MOVE_TYPE_STOP);
             GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, (byte)2, CMD_ENGINE_MOVE, value, 4, 0, 3, 1000, true, "stop engine move", null, Mdl.Identity.Description), false, false);
             }
 

@@ -443,7 +443,7 @@ namespace DBModels.ViewModels
                 // The mute command carries the whole mute state as a 4-byte mask in machine byte
                 // order, not a single output. That is why every setter rebuilds the mask from all
                 // three outputs.
-                GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, 16, val, 4, 0, 3, 1000, true, "set mute", null, mdl.Identity.Description));
+                GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, ApplicationModel.CMD_SET_MUTE, val, 4, 0, 3, 1000, true, "set mute", null, mdl.Identity.Description));
                 Subwoofer1.MuteStartIgnore();
                 Subwoofer2.MuteStartIgnore();
             }
@@ -467,7 +467,7 @@ namespace DBModels.ViewModels
                         command_mask |= Subwoofer2.MuteMask;
 
                     byte[] val = BitConverter.GetBytes((uint)command_mask);
-                    GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, 16, val, 4, 0, 3, 1000, true, "set mute", "xover", mdl.Identity.Description));
+                    GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, ApplicationModel.CMD_SET_MUTE, val, 4, 0, 3, 1000, true, "set mute", "xover", mdl.Identity.Description));
                     XoverOut.MuteStartIgnore();
                 }
             }
@@ -514,7 +514,7 @@ namespace DBModels.ViewModels
 
 
                     byte[] val = BitConverter.GetBytes((uint)command_mask);
-                    GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, 16, val, 4, 0, 3, 1000, true, "set mute", "woofer 1", mdl.Identity.Description));
+                    GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, ApplicationModel.CMD_SET_MUTE, val, 4, 0, 3, 1000, true, "set mute", "woofer 1", mdl.Identity.Description));
                     Subwoofer1.MuteStartIgnore();
 
                 }
@@ -538,7 +538,7 @@ namespace DBModels.ViewModels
                         command_mask |= XoverOut.MuteMask;
 
                     byte[] val = BitConverter.GetBytes((uint)command_mask);
-                    GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, 16, val, 4, 0, 3, 1000, true, "set mute", "woofer 2", mdl.Identity.Description));
+                    GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, ApplicationModel.CMD_SET_MUTE, val, 4, 0, 3, 1000, true, "set mute", "woofer 2", mdl.Identity.Description));
                     Subwoofer2.MuteStartIgnore();
                 }
             }

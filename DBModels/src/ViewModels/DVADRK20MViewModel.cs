@@ -301,7 +301,7 @@ namespace DBModels.ViewModels
 
                     // A nonzero descriptor hides both labels but leaves the blink timers running.
                     // A label shows again only on the next up or down EngineStatus change.
-                    if (value != 0)
+                    if (value != ENGINE_FAULT_DESCRIPTOR_NO_ERROR)
                     {
                         LblUpVisibility = Visibility.Hidden;
                         LblDownVisibility = Visibility.Hidden;
@@ -835,8 +835,8 @@ namespace DBModels.ViewModels
             EngineFaultStatus = (byte)((temp & 0x30) >> 4);
             // Fault status 1 sets both EngineFault and EngineWarning; 2 and 3 set EngineFault
             // alone.
-            EngineFault = EngineFaultStatus != 0;
-            EngineWarning = EngineFaultStatus == 1;
+            EngineFault = EngineFaultStatus != ENGINE_FAULT_STATUS_OK;
+            EngineWarning = EngineFaultStatus == ENGINE_FAULT_STATUS_WARNING;
             // The angle is a 10-bit two's complement value, range -512..511. Byte 0 gives bits 0-1
             // and byte 1 gives bits 2-9.
             short new_angle = (short)((temp & 0xc0) >> 6);

@@ -203,7 +203,7 @@ namespace DBModels.ViewModels
             data.CopyTo(pdu.data, dataIndex);
             dataIndex += data.Length;
             CommandModel cmd = new CommandModel();
-            cmd.Embed(Line, Id, (byte)dataIndex, (ushort)4148, pdu.data, (byte)ObjectModel.EDescriptorAccessType.SET_GET, 0, (byte)EMsgType.CMD_INFO, 1600, true, "get peq filter desc ", AC26NViewModel.ChannelIndexToString(Index), sovm.ObjectModel.Identity.Description);
+            cmd.Embed(Line, Id, (byte)dataIndex, (ushort)NewEqualizerModel.GET_12EQ_FILTER_DESCRIPTOR_CMD, pdu.data, (byte)ObjectModel.EDescriptorAccessType.SET_GET, 0, (byte)EMsgType.CMD_INFO, 1600, true, "get peq filter desc ", AC26NViewModel.ChannelIndexToString(Index), sovm.ObjectModel.Identity.Description);
             sovm.GetController().CommandQueue.Enqueue(cmd,false);
         }
         private NewEqualizerModel eqLoad(string file)

@@ -254,7 +254,7 @@ namespace DBModels.ViewModels
 
             CommandModel cmd = new CommandModel();
 
-            cmd.Embed(Line, Id, (byte)dataIndex, 4164, pdu.data, 20, 0, 3, 1600, true, "get xover filter desc ", AC26NViewModel.ChannelIndexToString(chnIndex), sovm.ObjectModel.Identity.Description);
+            cmd.Embed(Line, Id, (byte)dataIndex, XOversEqualizerModel.GET_XOVER_FILTER_DESCRIPTOR_CMD, pdu.data, 20, 0, 3, 1600, true, "get xover filter desc ", AC26NViewModel.ChannelIndexToString(chnIndex), sovm.ObjectModel.Identity.Description);
 
             sovm.GetController().CommandQueue.Enqueue(cmd, false, false);
         }
