@@ -95,11 +95,11 @@ namespace DBModels.ViewModels
 
             this.IsActivated = isActivated;
 
-            // Graph axes run -72..30 on X and THRESHOLD_MINIMUM_VALUE..THRESHOLD_MAXIMUM_VALUE on
-            // Y, with 6 dB ticks. DBXmin and DBXmax also bound the gain table in
-            // calculatePointGains, so they set the payload size.
+            // Both graph axes run THRESHOLD_MINIMUM_VALUE..THRESHOLD_MAXIMUM_VALUE, with 6 dB
+            // ticks. DBXmin and DBXmax also bound the gain table in calculatePointGains, so they
+            // set the payload size.
             this.GraphVm = new AC26NCompressorGraphViewModel(this);
-            this.GraphVm.DBXmax = 30;
+            this.GraphVm.DBXmax = THRESHOLD_MAXIMUM_VALUE;
             this.GraphVm.DBXmin = THRESHOLD_MINIMUM_VALUE;
             this.GraphVm.DBYmin = THRESHOLD_MINIMUM_VALUE;
             this.GraphVm.DBYmax = THRESHOLD_MAXIMUM_VALUE;
@@ -516,17 +516,16 @@ namespace DBModels.ViewModels
         /// </summary>
         private void setValuesAsDefault()
         {
-            // Ratio 1 makes every gain-table point 0 dB. The threshold -18, ratio 1, attack 20,
-            // release 100, hold 0 and makeup gain 0 equal what the send helpers substitute while
-            // Disabled.
-            this.CMPthreshold2 = THRESHOLD_MINIMUM_VALUE;
-            this.CMPthreshold = -18f;
-            this.CMPratio2 = 1f;
-            this.CMPratio = 1f;
-            this.CMPattack = ATTACK_TIME_LARGECHANGE_VALUE;
-            this.CMPrelease = RELEASE_TIME_LARGECHANGE_VALUE;
-            this.CMPhold = HOLD_TIME_MINIMUM_VALUE;
-            this.CMPPostGain = POSTGAIN_MINIMUM_VALUE;
+            // Ratio 1 makes every gain-table point 0 dB. Apart from threshold 2, the send helpers
+            // substitute these same defaults while Disabled.
+            this.CMPthreshold2 = CompressorModel.THRESHOLD_2_DEFAULT;
+            this.CMPthreshold = CompressorModel.THRESHOLD_1_DEFAULT;
+            this.CMPratio2 = CompressorModel.RATIO_2_DEFAULT;
+            this.CMPratio = CompressorModel.RATIO_1_DEFAULT;
+            this.CMPattack = CompressorModel.ATTACK_TIME_DEFAULT;
+            this.CMPrelease = CompressorModel.RELEASE_TIME_DEFAULT;
+            this.CMPhold = CompressorModel.HOLD_TIME_DEFAULT;
+            this.CMPPostGain = CompressorModel.POSTGAIN_DEFAULT;
         }
 
         /// <summary>
@@ -836,7 +835,7 @@ namespace DBModels.ViewModels
             }
             else
             {
-                val = ATTACK_TIME_LARGECHANGE_VALUE;
+                val = CompressorModel.ATTACK_TIME_DEFAULT;
             }
             // Example: a 20 ms attack gives 8690 / 20 = 434.5. At Fs 48000 the divisor is 4.34 ×
             // 48000 = 208320, so about 0.00209 is sent.
@@ -854,7 +853,7 @@ namespace DBModels.ViewModels
             }
             else
             {
-                val = RELEASE_TIME_LARGECHANGE_VALUE;
+                val = CompressorModel.RELEASE_TIME_DEFAULT;
             }
             // Example: a 100 ms release gives 86.9. Divided by 96 × 48000 = 4608000, that sends
             // about 1.89e-5.
@@ -872,7 +871,7 @@ namespace DBModels.ViewModels
             }
             else
             {
-                val = 0;
+                val = CompressorModel.HOLD_TIME_DEFAULT;
             }
             // Hold in samples: at Fs 48000, a 500 ms hold gives 48000 × 500 / 1000 = 24000. The
             // cast truncates fractions.
@@ -889,7 +888,7 @@ namespace DBModels.ViewModels
             }
             else
             {
-                res = POSTGAIN_MINIMUM_VALUE;
+                res = CompressorModel.POSTGAIN_DEFAULT;
             }
             // The gain is halved before GetLinearValue, so a 40 dB makeup gain is passed in as 20.
             res = Utilities.GetLinearValue(res / 2f);
@@ -1040,7 +1039,7 @@ namespace DBModels.ViewModels
             }
             else
             {
-                val = ATTACK_TIME_LARGECHANGE_VALUE;
+                val = CompressorModel.ATTACK_TIME_DEFAULT;
             }
             res = (UInt16)(val * ATTACK_TIME_TICKFREQUENCY_VALUE);
             return res;
@@ -1056,7 +1055,7 @@ namespace DBModels.ViewModels
             }
             else
             {
-                val = RELEASE_TIME_LARGECHANGE_VALUE;
+                val = CompressorModel.RELEASE_TIME_DEFAULT;
             }
             res = (UInt16)(val * ATTACK_TIME_TICKFREQUENCY_VALUE);
             return res;
@@ -1072,7 +1071,7 @@ namespace DBModels.ViewModels
             }
             else
             {
-                val = HOLD_TIME_MINIMUM_VALUE;
+                val = CompressorModel.HOLD_TIME_DEFAULT;
             }
             res = (UInt16)(val * ATTACK_TIME_TICKFREQUENCY_VALUE);
             return res;
@@ -1088,7 +1087,7 @@ namespace DBModels.ViewModels
             } 
             else
             {
-                val = POSTGAIN_MINIMUM_VALUE;
+                val = CompressorModel.POSTGAIN_DEFAULT;
             }
             // Signed hundredths of a dB: 40 becomes 4000.
             res = (Int16)(val * 100f);
@@ -1105,7 +1104,7 @@ namespace DBModels.ViewModels
             }
             else
             {
-                val = -18f;
+                val = CompressorModel.THRESHOLD_1_DEFAULT;
             }
             // Signed hundredths of a dB: -72 becomes -7200 and 30 becomes 3000. While Disabled,
             // both thresholds send -18.
@@ -1123,7 +1122,7 @@ namespace DBModels.ViewModels
             }
             else
             {
-                val = 1f;
+                val = CompressorModel.RATIO_1_DEFAULT;
             }
             // Unsigned hundredths: ratio 50 becomes 5000, and 1.234 becomes 123 after truncation.
             res = (UInt16)(val * 100f);

@@ -28,21 +28,21 @@ namespace DBModels.Views
             var vm = DataContext as CompressorViewModel;
             if (vm == null) return;
 
-                timeAttSlider.Minimum = 1;
-                timeAttSlider.Maximum = 200;
-                timeAttSlider.LargeChange = 20;
-                timeAttSlider.TickFrequency = 10;
+                timeAttSlider.Minimum = CompressorViewModel.ATTACK_TIME_MINIMUM_VALUE;
+                timeAttSlider.Maximum = CompressorViewModel.ATTACK_TIME_MAXIMUM_VALUE;
+                timeAttSlider.LargeChange = CompressorViewModel.ATTACK_TIME_LARGECHANGE_VALUE;
+                timeAttSlider.TickFrequency = CompressorViewModel.ATTACK_TIME_TICKFREQUENCY_VALUE;
 
-                timeRelSlider.Minimum = 1;
-                timeRelSlider.Maximum = 1000;
-                timeRelSlider.LargeChange = 100;
-                timeRelSlider.TickFrequency = 100;
+                timeRelSlider.Minimum = CompressorViewModel.RELEASE_TIME_MINIMUM_VALUE;
+                timeRelSlider.Maximum = CompressorViewModel.RELEASE_TIME_MAXIMUM_VALUE;
+                timeRelSlider.LargeChange = CompressorViewModel.RELEASE_TIME_LARGECHANGE_VALUE;
+                timeRelSlider.TickFrequency = CompressorViewModel.RELEASE_TIME_TICKFREQUENCY_VALUE;
 
                 // Hold can go to 0 while attack and release stop at 1.
-                HoldTimeSlider.Minimum = 0;
-                HoldTimeSlider.Maximum = 1000;
-                HoldTimeSlider.LargeChange = 100;
-                HoldTimeSlider.TickFrequency = 100;
+                HoldTimeSlider.Minimum = CompressorViewModel.HOLD_TIME_MINIMUM_VALUE;
+                HoldTimeSlider.Maximum = CompressorViewModel.HOLD_TIME_MAXIMUM_VALUE;
+                HoldTimeSlider.LargeChange = CompressorViewModel.HOLD_TIME_LARGECHANGE_VALUE;
+                HoldTimeSlider.TickFrequency = CompressorViewModel.HOLD_TIME_TICKFREQUENCY_VALUE;
         }
 
         /// <summary>

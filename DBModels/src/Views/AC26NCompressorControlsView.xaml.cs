@@ -28,27 +28,27 @@ namespace DBModels.Views
             if (vm == null) return;
 
                 // Threshold spans -72 to +30 dBu in 6 dB steps, 17 ticks.
-                thrSlider.Minimum = -72;
-                thrSlider.Maximum = 30;
-                thrSlider.LargeChange = 6;
-                thrSlider.TickFrequency = 6;
+                thrSlider.Minimum = CompressorViewModel.THRESHOLD_MINIMUM_VALUE;
+                thrSlider.Maximum = CompressorViewModel.THRESHOLD_MAXIMUM_VALUE;
+                thrSlider.LargeChange = CompressorViewModel.THRESHOLD_LARGECHANGE_VALUE;
+                thrSlider.TickFrequency = CompressorViewModel.THRESHOLD_TICKFREQUENCY_VALUE;
                 thrSlider.UMA = "";
                 thrSlider.Tag = "";
 
                 thrUdTxt.Text = "dBu";
 
                 // Ratio starts at 1, i.e. 1:1.
-                ratioSlider.Minimum = 1;
-                ratioSlider.Maximum = 50;
-                ratioSlider.LargeChange = 2;
-                ratioSlider.TickFrequency = 2;
+                ratioSlider.Minimum = CompressorViewModel.RATIO_MINIMUM_VALUE;
+                ratioSlider.Maximum = CompressorViewModel.RATIO_MAXIMUM_VALUE;
+                ratioSlider.LargeChange = CompressorViewModel.RATIO_LARGECHANGE_VALUE;
+                ratioSlider.TickFrequency = CompressorViewModel.RATIO_TICKFREQUENCY_VALUE;
 
                 ratioUdTxt.Text = ":1";
 
-                postGainSlider.Minimum = 0;
-                postGainSlider.Maximum = 40;
-                postGainSlider.LargeChange = 2;
-                postGainSlider.TickFrequency = 2;
+                postGainSlider.Minimum = CompressorViewModel.POSTGAIN_MINIMUM_VALUE;
+                postGainSlider.Maximum = CompressorViewModel.POSTGAIN_MAXIMUM_VALUE;
+                postGainSlider.LargeChange = CompressorViewModel.POSTGAIN_LARGECHANGE_VALUE;
+                postGainSlider.TickFrequency = CompressorViewModel.POSTGAIN_TICKFREQUENCY_VALUE;
                 postGainSlider.UMA = "";
                 postGainSlider.Tag = "";
 
