@@ -50,15 +50,15 @@ namespace DBModels.Models
             // filter sits at half of 20·k, about 17.8 Hz. The rest fall near 31, 56, 100, 177 and
             // so on up to 10000 Hz.
             double k = Math.Pow(10, (exp_max - exp_curr) / AudioChannelModel.STANDARD_FILTERS_NUMBER);
-            double passage = 20 * k / 2; //First filter freq
+            double freq = 20 * k / 2; //First filter freq
 
 
             for (int i = 0; i < AudioChannelModel.STANDARD_FILTERS_NUMBER; i++)
             {
-             // Only the stored value is truncated to int. passage keeps full precision, so the
+             // Only the stored value is truncated to int. freq keeps full precision, so the
              // steps do not drift.
-             Filters.Add(new Models.NewFilterModel((int)passage));
-             passage = k * passage;
+             Filters.Add(new Models.NewFilterModel((int)freq));
+             freq = k * freq;
             }
 
             Disabled = false;

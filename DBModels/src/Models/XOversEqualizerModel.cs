@@ -53,10 +53,10 @@ namespace DBModels.Models {
 			// Ratio between neighbouring frequencies: 10^(3/12) ≈ 1.778, three decades split into
 			// 12 steps.
 			double decExpIncr = Math.Pow (10, (maxDec-minDec)/xoverFiltsCount);
-			double synId;
+			double freq;
 			// The first frequency is 10 × 1.778 ≈ 17.78. Filter i gets 10 × 1.778^(i+1), so the
 			// last one lands near 10000, not 20000.
-			synId = 20 * decExpIncr / 2;
+			freq = 20 * decExpIncr / 2;
 			ushort chainIndex = 1;
 			for (byte i = 0; i < xoverFiltsCount; i++) {
 				// Each even i opens a new pair, so filters 0 and 1 share chain index 2, up to 7
@@ -84,11 +84,10 @@ namespace DBModels.Models {
 				orderList.Add (new NewFilterModel.SFilterOrder () {Id = NewFilterModel.EFilterOrder.FOURTH_ORDER, Value = "24 dB/oct"});
 				orderList.Add (new NewFilterModel.SFilterOrder () {Id = NewFilterModel.EFilterOrder.EIGHTH_ORDER, Value = "48 dB/oct"});
 				// The frequency is truncated to int, so 17.78 becomes 17.
-				Filters.Add (new NewFilterModel ((int)(synId), typeList, orderList, NewFilterModel.EFilterType.DISABLED, 
+				Filters.Add (new NewFilterModel ((int)(freq), typeList, orderList, NewFilterModel.EFilterType.DISABLED, 
 					stype, NewFilterModel.EFilterOrder.SECOND_ORDER, sShape, 0, 1.0f, false, false, mType, chainIndex, true));
 
-				//frequency value
-				synId *= decExpIncr;
+				freq *= decExpIncr;
 			}
 		}
 

@@ -114,7 +114,7 @@ namespace DBModels.Utils {
 
 			#region Maximum Binding
 			RmsSignalVumeterPropertiesConverter _propConv = new RmsSignalVumeterPropertiesConverter ();
-			string _sourceType = "Source";
+			string sourcePath = "Source";
 			// Maximum is "24,0" for both CMP and EXT; only the minimum differs between them.
 			depProp = ProgressBar.MaximumProperty;
 			switch (vT) {
@@ -131,7 +131,7 @@ namespace DBModels.Utils {
 			}
 			// Maximum and minimum bind to Source alone, with the threshold pair as the converter
 			// parameter.
-			Utilities.SetFrameworkElementBinding (prgBar, depProp, dataContext, _sourceType, _propConv, param, mode: BindingMode.OneWay);
+			Utilities.SetFrameworkElementBinding (prgBar, depProp, dataContext, sourcePath, _propConv, param, mode: BindingMode.OneWay);
 			#endregion Maximum Binding
 
 			#region Minimum Binding
@@ -148,7 +148,7 @@ namespace DBModels.Utils {
 				default:
 					break;
 			}
-			Utilities.SetFrameworkElementBinding (prgBar, depProp, dataContext, _sourceType, _propConv, param, mode: BindingMode.OneWay);
+			Utilities.SetFrameworkElementBinding (prgBar, depProp, dataContext, sourcePath, _propConv, param, mode: BindingMode.OneWay);
 			#endregion Minimum Binding
 		}
 	}

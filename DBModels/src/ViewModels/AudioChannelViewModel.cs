@@ -210,31 +210,31 @@ namespace DBModels.ViewModels
         /// </summary>
         public void SetStatus(Byte[] data, ref int i)
         {
-            int count = i + 3;
+            int pos = i + 3;
 
-            Zero = (byte)((data[count] & 0xF8) >> 3);//Zero (20dB) 0-16 (Rezolution ==5/2dB, 16==-40dBFS)
+            Zero = (byte)((data[pos] & 0xF8) >> 3);//Zero (20dB) 0-16 (Rezolution ==5/2dB, 16==-40dBFS)
 
             // RMS is 11 bits: the low 3 bits of data[i+3] above all of data[i+2]. For example,
             // 0x2B and 0x10 give Zero 5 and RMS 3*256+16 = 784.
-            UInt16 l = (ushort)((data[count--] & 0x07) << 8); l |= (data[count--]);                     //RMS level
+            UInt16 l = (ushort)((data[pos--] & 0x07) << 8); l |= (data[pos--]);                     //RMS level
             RMS = l;
 
             // DBR is 9 bits: data[i+1] shifted left one, plus the top bit of data[i].
-            DBR = (UInt16)(data[count--] << 1); DBR |= (ushort)((data[count] & 0x80) >> 7);    //Dynamic Range
+            DBR = (UInt16)(data[pos--] << 1); DBR |= (ushort)((data[pos] & 0x80) >> 7);    //Dynamic Range
 
-            Status = (byte)((data[count] & 0x70) >> 4);//Status 0-none, 1-silence, 2-inhibited, 3-defected, 4-RFI
+            Status = (byte)((data[pos] & 0x70) >> 4);//Status 0-none, 1-silence, 2-inhibited, 3-defected, 4-RFI
 
-            Nullable<bool> m = ((data[count] & 0x08) == 0x08);//Mute Enable
+            Nullable<bool> m = ((data[pos] & 0x08) == 0x08);//Mute Enable
             if (Mute != m)
                 Mute = m;
 
-            Fault = ((data[count] & 0x04) == 0x04);//Compressor error
+            Fault = ((data[pos] & 0x04) == 0x04);//Compressor error
 
-            GP1 = ((data[count] & 0x02) == 0x02);//Peak Limit 
+            GP1 = ((data[pos] & 0x02) == 0x02);//Peak Limit 
 
-            GP2 = ((data[count] & 0x01) == 0x01);//Signal Present
+            GP2 = ((data[pos] & 0x01) == 0x01);//Signal Present
 
-            Byte _source = (byte)((data[count--] & 0x0C) >> 2);//source -0=None, 1=Analog, 2 =dPCM, 3 =MPEG
+            Byte _source = (byte)((data[pos--] & 0x0C) >> 2);//source -0=None, 1=Analog, 2 =dPCM, 3 =MPEG
             if (Source != _source)
                 Source = _source;
 

@@ -535,27 +535,27 @@ namespace DBModels.ViewModels
         /// </summary>
         public void LoadValuesFromDescriptors(int dataIndex, Byte[] data)
         {
-            float val = getAttackTimeFromDescriptor(ref dataIndex, data);
-            float val2 = getReleaseTimeFromDescriptor(ref dataIndex, data);
-            float val3 = getHoldTimeFromDescriptor(ref dataIndex, data);
-            float val4 = getPostGainFromDescriptor(ref dataIndex, data);
-            float val5 = getThresholdFromDescriptor(ref dataIndex, data);
-            float val6 = getRatioFromDescriptor(ref dataIndex, data);
-            float val7 = getThreshold2FromDescriptor(ref dataIndex, data);
-            float val8 = getRatio2FromDescriptor(ref dataIndex, data);
+            float attack = getAttackTimeFromDescriptor(ref dataIndex, data);
+            float release = getReleaseTimeFromDescriptor(ref dataIndex, data);
+            float hold = getHoldTimeFromDescriptor(ref dataIndex, data);
+            float postGain = getPostGainFromDescriptor(ref dataIndex, data);
+            float threshold = getThresholdFromDescriptor(ref dataIndex, data);
+            float ratio = getRatioFromDescriptor(ref dataIndex, data);
+            float threshold2 = getThreshold2FromDescriptor(ref dataIndex, data);
+            float ratio2 = getRatio2FromDescriptor(ref dataIndex, data);
 
             // DisableSend stops the setters below from sending straight back values that just came
             // from the device.
             this.DisableSend = true;
 
-            this.CMPthreshold = val5;
-            this.CMPratio = val6;
-            this.CMPthreshold2 = val7;
-            this.CMPratio2 = val8;
-            this.CMPattack = val;
-            this.CMPrelease = val2;
-            this.CMPhold = val3;
-            this.CMPPostGain = val4;
+            this.CMPthreshold = threshold;
+            this.CMPratio = ratio;
+            this.CMPthreshold2 = threshold2;
+            this.CMPratio2 = ratio2;
+            this.CMPattack = attack;
+            this.CMPrelease = release;
+            this.CMPhold = hold;
+            this.CMPPostGain = postGain;
 
             this.DisableSend = false;
         }
@@ -904,10 +904,10 @@ namespace DBModels.ViewModels
         private void calculatePointGains(Byte[] data, ref int i)
         {
             float x = 0;
-            float poinsStep = THRESHOLD_TICKFREQUENCY_VALUE / 2;
+            float pointsStep = THRESHOLD_TICKFREQUENCY_VALUE / 2;
             Byte[] bytes;
             float gain = 0.0f;
-            for (x = graphVm.DBXmin; x <= graphVm.DBXmax; x += poinsStep)
+            for (x = graphVm.DBXmin; x <= graphVm.DBXmax; x += pointsStep)
             {
                 if (!this.Disabled)
                 {

@@ -565,8 +565,8 @@ namespace DBModels.ViewModels
                     ieret = act.presetArr.ToList();
                     foreach (var typ in ietyp)
                     {
-                        List<string> asd = (Activator.CreateInstance(typ) as DBSubSynopticObjectViewModel).presetArr.ToList();
-                        ieret = ieret.Intersect(asd);
+                        List<string> typePresets = (Activator.CreateInstance(typ) as DBSubSynopticObjectViewModel).presetArr.ToList();
+                        ieret = ieret.Intersect(typePresets);
                     }
                 }
             }

@@ -496,13 +496,11 @@ namespace DBModels.ViewModels
 		{
 			base.CopyFrom(_src);
 
-			// Inside this block, mdl is the pattern variable holding the source. It hides this
-			// object's model field.
-			if (_src is DVAS2585Model mdl)
+			if (_src is DVAS2585Model src)
 			{
 				// Goes through the PresetCardioid setter so the three cardioid flags are raised as
 				// well.
-				PresetCardioid = mdl.PresetCardioid;
+				PresetCardioid = src.PresetCardioid;
 			}
 		}
 
@@ -511,13 +509,12 @@ namespace DBModels.ViewModels
 			base.MatchWrite(_src);
 
 			{
-				// Inside this block, mdl is the source. When the values differ, this object's own
-				// preset is queued to the device, not the source's. A preset outside 0-2 is still
-				// sent, with no description.
-				if (_src is DVAS2585Model mdl)
+				// When the values differ, this object's own preset is queued to the device, not the
+				// source's. A preset outside 0-2 is still sent, with no description.
+				if (_src is DVAS2585Model src)
 				{
 					// Preset Cardioid
-					if (PresetCardioid != mdl.PresetCardioid)
+					if (PresetCardioid != src.PresetCardioid)
 					{
 						string desc = null;
 						switch (PresetCardioid)

@@ -109,10 +109,10 @@ namespace DBModels.ViewModels
                     // PSU temperature spans two bytes: the low nibble here and the high nibble of
                     // the next. For example, 0x3 and 0x7 give 0x37 = 55, which is 15 after the
                     // offset.
-                    byte t2 = (byte)((chs & 0x0F) << 4);
+                    byte psuTemp = (byte)((chs & 0x0F) << 4);
                     chs = data[index++];
-                    t2 |= (byte)((chs & 0xF0)>>4);
-                    PsuTemperature = (Int16)(t2-40);
+                    psuTemp |= (byte)((chs & 0xF0)>>4);
+                    PsuTemperature = (Int16)(psuTemp-40);
 
                     // Firmware is 12 bits: the low nibble, then the whole next byte. For example,
                     // 0x2 and 0x15 give 0x215.
@@ -124,12 +124,12 @@ namespace DBModels.ViewModels
                     chs = data[index++];
                     // dspRev is 12 bits, a whole byte followed by the high nibble of the next.
                     // Bits 3 and 2 of that last byte are the PSU and DSP faults.
-                    UInt16 year = (UInt16)(chs << 4);
+                    UInt16 dspRevision = (UInt16)(chs << 4);
                     chs = data[index++];
-                    year |=(UInt16)((chs & 0xF0) >> 4);
-                    if (dspRev != year)
+                    dspRevision |=(UInt16)((chs & 0xF0) >> 4);
+                    if (dspRev != dspRevision)
                     {
-                        dspRev = year;
+                        dspRev = dspRevision;
                         OnPropertyChanged("DspRev");
                     }
                     MainPsuFault = ((chs & 0x08) == 0x08) ? true : false;

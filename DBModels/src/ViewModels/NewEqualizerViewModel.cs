@@ -679,15 +679,15 @@ namespace DBModels.ViewModels
 
         public void ToBuffer(byte[] data, ref int index)
         {
-            float ip;
+            float linearGain;
             byte[] fbytes;
             // Gain in dB becomes a linear factor 10^(Gain / 20). For example, 0 dB gives 1.0 and
             // -6 dB gives about 0.501. Phase inversion is carried as a negative factor. Gain must
             // have a value.
-            ip = (float)Math.Pow((double)10.0, ((float)Gain / 20.0));
+            linearGain = (float)Math.Pow((double)10.0, ((float)Gain / 20.0));
             if (InvertedPhase == true)
-                ip = -ip;
-            fbytes = BitConverter.GetBytes(ip);
+                linearGain = -linearGain;
+            fbytes = BitConverter.GetBytes(linearGain);
             data[index++] = fbytes[0];
             data[index++] = fbytes[1];
             data[index++] = fbytes[2];

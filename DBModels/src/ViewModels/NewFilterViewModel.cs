@@ -628,10 +628,10 @@ namespace DBModels.ViewModels
             // Bandwidth is in octaves. It is turned into a width in radians, 2^(Bw/2) - 2^(-Bw/2)
             // times w0. At Bw = 1 that factor is 0.7071, and at 1 kHz and 96 kHz (w0 = 0.0654) the
             // width is about 0.0463 rad.
-            double sinw0 = (Math.Pow(2, 0.5 * Bw) - Math.Pow(2, -0.5 * Bw)) * w0;
+            double bwRad = (Math.Pow(2, 0.5 * Bw) - Math.Pow(2, -0.5 * Bw)) * w0;
             double A = Math.Pow(10, Gain / 20);
 
-            double al = (1 - Math.Sin(sinw0)) / Math.Cos(sinw0);
+            double al = (1 - Math.Sin(bwRad)) / Math.Cos(bwRad);
             // A cut (A < 1) uses al2, which is built from al and 1/A, in place of al. This keeps
             // the cut the mirror of a boost with the same bandwidth.
             double al2 = (1 - (1 / A) + (al * (1 + (1 / A)))) / (1 + (1 / A) + (al * (1 - (1 / A))));

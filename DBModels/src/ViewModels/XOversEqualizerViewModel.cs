@@ -274,21 +274,21 @@ namespace DBModels.ViewModels
         /// </summary>
         protected override void sendGenEq(ref SynopticObjectViewModel.EConfirm safe)
         {
-            XOversEqualizerViewModel chOEq = new XOversEqualizerViewModel(new XOversEqualizerModel());
+            XOversEqualizerViewModel sendVm = new XOversEqualizerViewModel(new XOversEqualizerModel());
 
             if (Disabled == false)
             {
-                chOEq.mdl.CopyFrom(mdl);
+                sendVm.mdl.CopyFrom(mdl);
 
-                chOEq.Freq = GenEq.Fs;
+                sendVm.Freq = GenEq.Fs;
             }
-            chOEq.RecalcAllFilterCoef(GenEq.Fs);
+            sendVm.RecalcAllFilterCoef(GenEq.Fs);
 
-            AC26NXOversEqualizer crov = GenEq as AC26NXOversEqualizer;
+            AC26NXOversEqualizer genEq = GenEq as AC26NXOversEqualizer;
 
-            chOEq.GenEq = new AC26NXOversEqualizer(crov.Line, crov.Id, crov.Fs, chOEq, crov.Sovm, crov.SendEqDisabled, 0);
+            sendVm.GenEq = new AC26NXOversEqualizer(genEq.Line, genEq.Id, genEq.Fs, sendVm, genEq.Sovm, genEq.SendEqDisabled, 0);
 
-            chOEq.GenEq.SendEq(ref safe, null);
+            sendVm.GenEq.SendEq(ref safe, null);
         }
 
         public bool Disabled
