@@ -13,10 +13,10 @@ namespace DBModels.Views
         public AC26NEditPointView()
         {
             InitializeComponent();
-            this.DataContextChanged += NEditPointView_DataContextChanged;
+            this.DataContextChanged += AC26NEditPointView_DataContextChanged;
         }
 
-        private void NEditPointView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void AC26NEditPointView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Runs on every DataContext change; a null context or any other type leaves the thumbs
             // untouched.

@@ -95,7 +95,7 @@ namespace DBModels.Views
 
             return _pl;
         }
-        void test1(int i)
+        void addFilterViews(int i)
         {
             var fltView = createFilterView(this.eqVm.Filters[i], i);
             this.controlGrid.Children.Add(fltView);
@@ -103,7 +103,7 @@ namespace DBModels.Views
             var plView = createFilterPolylineView(this.eqVm.Filters[i].Points, this.eqVm.Filters[i]);
             _curveList.Add(plView);
 
-            var epView = createFilfterEditPointView(this.eqVm.Filters[i], i);
+            var epView = createFilterEditPointView(this.eqVm.Filters[i], i);
             _editPointList.Add(epView);
 
             //filter가 추가될 때 마다 각 필터의 view는 propertyChanged리스너를 갈아줘야한다
@@ -124,7 +124,7 @@ namespace DBModels.Views
             return filterView;
         }
 
-        private AC26NEditPointView createFilfterEditPointView(NewFilterViewModel fltVm, int i)
+        private AC26NEditPointView createFilterEditPointView(NewFilterViewModel fltVm, int i)
         {
             Binding bind = new Binding();
             // 1
@@ -336,7 +336,7 @@ namespace DBModels.Views
             {
                 var ScaleX = eqVm.GraphData.ScaleX;
                 var freq = eqVm.GraphData.Spectrum.FreqMax;
-                var num = Double.MaxValue;
+                var lastLabelLeft = Double.MaxValue;
                 while (freq >= eqVm.GraphData.Spectrum.FreqMin)
                 {
                     var line = new Line();
@@ -373,16 +373,15 @@ namespace DBModels.Views
                     lbl.Foreground = Brushes.Gray;
 
                     var left = (line.X1 - rt.Width / 2);
-                    // Labels are placed right to left. num holds the left edge of the last placed
-                    // label, and a label is drawn only if its right edge ends before that, so
-                    // overlapping labels are skipped. Starting at MaxValue means the first label
-                    // is always drawn.
-                    if (num > left + rt.Width)
+                    // Labels are placed right to left, and a label is drawn only if its right edge
+                    // ends before lastLabelLeft, so overlapping labels are skipped. Starting at
+                    // MaxValue means the first label is always drawn.
+                    if (lastLabelLeft > left + rt.Width)
                     {
                         Canvas.SetLeft(lbl, line.X1 - rt.Width / 2);
                         Canvas.SetTop(lbl, line.Y2);
                         graph.Children.Add(lbl);
-                        num = left;
+                        lastLabelLeft = left;
                     }
 
                 }
@@ -431,8 +430,8 @@ namespace DBModels.Views
             _editPointList = new List<AC26NEditPointView>();
 
             // These brushes are static and shared by every converter instance. They must be set
-            // before test1 creates bindings that use them, and application resources override the
-            // defaults when present.
+            // before addFilterViews creates bindings that use them, and application resources
+            // override the defaults when present.
             ColorIsCurrentConverter.current = new SolidColorBrush(Colors.Blue);
             ColorIsCurrentConverter.notCurrent = new SolidColorBrush(Colors.Gray);
 
@@ -454,7 +453,7 @@ namespace DBModels.Views
                 {
                     // Dispatcher.Invoke runs the delegate and waits for it to finish, so the
                     // captured loop variable is read before the loop advances it.
-                    test1(i);
+                    addFilterViews(i);
                 }));
             }
 

@@ -57,14 +57,14 @@ namespace DBModels.Views
 		private void TextBox_PreviewKeyDown( object sender, KeyEventArgs e )
 		{
 			UpDown ud = sender as UpDown;
-			TextBox cb = sender as TextBox;
+			TextBox txb = sender as TextBox;
 			BindingExpression be = null;
 			if( e.Key == Key.Return )
 			{
 				if( ud != null )
 					be = ud.TextBox.GetBindingExpression( TextBox.TextProperty );
-				if( cb != null )
-					be = cb.GetBindingExpression( TextBox.TextProperty );
+				if( txb != null )
+					be = txb.GetBindingExpression( TextBox.TextProperty );
 
 				if( be != null )
 					be.UpdateSource();

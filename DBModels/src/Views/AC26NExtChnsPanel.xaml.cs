@@ -21,7 +21,7 @@ namespace DBModels.Views
             // Source combos are filled before any DataContext arrives, so the SelectedIndex
             // bindings always find items to select.
             setComponent();
-            DataContextChanged += AC26NCmpChnsPanel_DataContextChanged;
+            DataContextChanged += AC26NExtChnsPanel_DataContextChanged;
             Loaded += AC26NExtChnsPanel_Loaded;
         }
 
@@ -89,7 +89,7 @@ namespace DBModels.Views
         /// Rebuilds every binding on each DataContext change. Order matters: channel contexts
         /// first, then slider ranges, then bindings.
         /// </summary>
-        private void AC26NCmpChnsPanel_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void AC26NExtChnsPanel_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // A null or other-typed DataContext leaves the bindings from the previous model in
             // place.
@@ -219,31 +219,31 @@ namespace DBModels.Views
                 Utilities.SetFrameworkElementBinding(out_6_audSig.ud_gain, prop, out_6_audSig.EqualizerGain, "Value", null, null, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
             }
 
-            var c4 = new DelayTimeConverter();
+            var delayTimeConv = new DelayTimeConverter();
             prop = NorroVia.UserControls.UpDown.ValueProperty;
             // Time and distance boxes bind to the same AudioChannelDelay property through
             // different converters, so editing one updates the other through the model.
-            Utilities.SetFrameworkElementBinding(inp_A_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_InputA", c4, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
-            Utilities.SetFrameworkElementBinding(inp_B_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_InputB", c4, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
-            Utilities.SetFrameworkElementBinding(out_1_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_Output1", c4, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
-            Utilities.SetFrameworkElementBinding(out_2_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_Output2", c4, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
-            Utilities.SetFrameworkElementBinding(out_3_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_Output3", c4, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
-            Utilities.SetFrameworkElementBinding(out_4_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_Output4", c4, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
-            Utilities.SetFrameworkElementBinding(out_5_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_Output5", c4, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
-            Utilities.SetFrameworkElementBinding(out_6_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_Output6", c4, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(inp_A_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_InputA", delayTimeConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(inp_B_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_InputB", delayTimeConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(out_1_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_Output1", delayTimeConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(out_2_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_Output2", delayTimeConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(out_3_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_Output3", delayTimeConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(out_4_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_Output4", delayTimeConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(out_5_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_Output5", delayTimeConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(out_6_audSig.ud_delay, prop, DataContext, "AudioChannelDelay_Output6", delayTimeConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
 
             // One converter instance is shared by all eight distance bindings, each with the same
             // frequency parameter.
-            var c5 = new DelayDistanceConverter();
+            var delayDistanceConv = new DelayDistanceConverter();
             prop = NorroVia.UserControls.UpDown.ValueProperty;
-            Utilities.SetFrameworkElementBinding(inp_A_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_InputA", c5, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
-            Utilities.SetFrameworkElementBinding(inp_B_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_InputB", c5, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
-            Utilities.SetFrameworkElementBinding(out_1_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_Output1", c5, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
-            Utilities.SetFrameworkElementBinding(out_2_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_Output2", c5, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
-            Utilities.SetFrameworkElementBinding(out_3_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_Output3", c5, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
-            Utilities.SetFrameworkElementBinding(out_4_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_Output4", c5, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
-            Utilities.SetFrameworkElementBinding(out_5_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_Output5", c5, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
-            Utilities.SetFrameworkElementBinding(out_6_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_Output6", c5, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(inp_A_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_InputA", delayDistanceConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(inp_B_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_InputB", delayDistanceConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(out_1_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_Output1", delayDistanceConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(out_2_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_Output2", delayDistanceConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(out_3_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_Output3", delayDistanceConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(out_4_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_Output4", delayDistanceConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(out_5_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_Output5", delayDistanceConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
+            Utilities.SetFrameworkElementBinding(out_6_audSig.ud_delayMeters, prop, DataContext, "AudioChannelDelay_Output6", delayDistanceConv, convPar, UpdateSourceTrigger.Default, false, true, BindingMode.TwoWay);
 
             prop = ToggleButton.IsCheckedProperty;
             Utilities.SetFrameworkElementBinding(inp_A_audSig.invPhsButton, prop, DataContext, "AudioChannelInvertedPhase_InputA");

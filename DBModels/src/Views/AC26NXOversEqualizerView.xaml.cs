@@ -73,7 +73,7 @@ namespace DBModels.Views
             plView.SetBinding(Polyline.StrokeProperty, bnd);
 
             // The curve is shown only through IsVisibleMultiConverter combining IsVisible and
-            // IsActivated. The same rule drives the handle in createFilfterEditPointView.
+            // IsActivated. The same rule drives the handle in createFilterEditPointView.
             MultiBinding mbVis = new MultiBinding();
             Binding bnd1 = new Binding();
             bnd1.Source = bndSource;
@@ -122,7 +122,7 @@ namespace DBModels.Views
             return fltView;
         }
 
-        private AC26NEditPointView createFilfterEditPointView(DBModels.ViewModels.NewFilterViewModel fltVm, int i, IValueConverter IConv)
+        private AC26NEditPointView createFilterEditPointView(DBModels.ViewModels.NewFilterViewModel fltVm, int i, IValueConverter IConv)
         {
             Binding bnd = new Binding();
             DBModels.ViewModels.AC26NEditPointViewModel epvm = new DBModels.ViewModels.AC26NEditPointViewModel();
@@ -221,7 +221,6 @@ namespace DBModels.Views
             int j = -1;
             i = 0;
             int row = 2;
-            IValueConverter IConvCurve, IConvEP;
             TextBlock txtBlock;
             foreach (DBModels.ViewModels.NewFilterViewModel fltVm in xosEqVm.Filters)
             {
@@ -235,11 +234,9 @@ namespace DBModels.Views
                 // darker when not. The curve gets IConv2, which is bright in both states.
                 IConv1.Current = new SolidColorBrush(cs1[j]);
                 IConv1.NotCurrent = new SolidColorBrush(cs2[j]);
-                IConvCurve = IConv1;
                 IConv2 = new DBModels.Converters.ColorIsCurrentConverter();
                 IConv2.Current = new SolidColorBrush(cs1[j]);
                 IConv2.NotCurrent = IConv2.Current;
-                IConvEP = IConv2;
                 if (i % 2 == 0)
                 {
                     // One header per output, written only for the first filter of each pair. Rows
@@ -251,13 +248,13 @@ namespace DBModels.Views
                 Grid mygrid = null;
                 mygrid = controlGrid;
 
-                FilterView filterView = this.createFilterView(fltVm, i, IConvCurve);
+                FilterView filterView = this.createFilterView(fltVm, i, IConv1);
 
                 mygrid.Children.Add(filterView);
-                Polyline pl = createFilterPolylineView(fltVm.Points, fltVm, IConvEP);
+                Polyline pl = createFilterPolylineView(fltVm.Points, fltVm, IConv2);
                 curveList.Add(pl);
 
-                AC26NEditPointView editPointView = createFilfterEditPointView(fltVm, i, IConvCurve);
+                AC26NEditPointView editPointView = createFilterEditPointView(fltVm, i, IConv1);
                 editPointList.Add(editPointView);
                 fltVm.PropertyChanged += new PropertyChangedEventHandler(fltVm_PropertyChanged);
 

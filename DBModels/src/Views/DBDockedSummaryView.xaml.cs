@@ -457,7 +457,7 @@ namespace DBModels.Views
         {
             DataGridRow row = (DataGridRow)sender;
         }
-        private void Test(object sender, System.Windows.RoutedEventArgs e)
+        private void DataGridCell_Selected(object sender, System.Windows.RoutedEventArgs e)
         {
             // The cell's Selected event bubbles up to the row and the grid. Marking it handled
             // keeps handlers higher up that ignore handled events from seeing cell selections.

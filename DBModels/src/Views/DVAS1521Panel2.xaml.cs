@@ -14,7 +14,7 @@ namespace DBModels.Views
             InitializeComponent();
         }
 
-        private void DVAS15Panel2_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void DVAS1521Panel2_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
 
         }

@@ -20,7 +20,7 @@ namespace DBModels.Views
         /// The debug window opens only when the app's Cheat flag is set. It shares this view's
         /// DataContext. Show is non-modal, so each double-click opens another window.
         /// </summary>
-        private void DVAS15Panel2_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void DVAS1521Panel2_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             var cheat = (Application.Current as NorroVia.App).Cheat;
             if (cheat)
