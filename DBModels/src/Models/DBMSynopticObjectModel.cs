@@ -40,7 +40,7 @@ namespace DBModels.Models
                 // Loads the assembly for this instance's BrandID and TypeID. Unlike the box and
                 // sub helpers, the view name is fixed and has no per-type prefix. The result is
                 // null if that assembly has no such type.
-                String assemblyName = TypeDataSource.GetAssemblyName(BrandID, (ushort)TypeID);
+                String assemblyName = TypeDataSource.GetAssemblyName(BrandID, TypeID);
                 Assembly assembly = TypeDataSource.GetAssembly(assemblyName);
                 return assembly.GetType("DBModels.Views.MMultiView");
             }

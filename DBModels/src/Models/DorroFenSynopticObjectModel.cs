@@ -72,7 +72,7 @@ namespace DBModels.Models
         protected static Type GetBasePropertyViewType(byte BrandID, ushort TypeID)
         {
             String preFix = "";
-            String assemblyName = TypeDataSource.GetAssemblyName(BrandID, (ushort)TypeID);
+            String assemblyName = TypeDataSource.GetAssemblyName(BrandID, TypeID);
             Assembly assembly = TypeDataSource.GetAssembly(assemblyName);
 
             TypeDataSource.TypeData foundItem = TypeDataSource.GetSpecificModelType(BrandID, TypeID);

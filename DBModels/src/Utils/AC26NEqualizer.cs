@@ -80,7 +80,7 @@ namespace DBModels.Utils {
 
 			CommandModel cmd = new CommandModel ();
 			// The length field is one byte, so the payload must fit in 255 bytes.
-			cmd.Embed ((byte)Line, (byte)Id, (byte)PduCounter, (ushort)NewEqualizerModel.SET_12EQ_FILTER_DATA_CMD, pdu.data, pcTimeout: 1600, description: "set peq filter data ", userDataLog: AC26NViewModel.ChannelIndexToString (Index), objName: sovm.ObjectModel.Identity.Description);
+			cmd.Embed (Line, Id, (byte)PduCounter, (ushort)NewEqualizerModel.SET_12EQ_FILTER_DATA_CMD, pdu.data, pcTimeout: 1600, description: "set peq filter data ", userDataLog: AC26NViewModel.ChannelIndexToString (Index), objName: sovm.ObjectModel.Identity.Description);
 			Sovm.GetController ().CommandQueue.Enqueue (cmd);
 		}
 
@@ -92,7 +92,7 @@ namespace DBModels.Utils {
 
 			CommandModel cmd = new CommandModel ();
 			// Queued after the data command, as SendEq requires.
-			cmd.Embed ((byte)Line, (byte)Id, (byte)PduCounter, (ushort)NewEqualizerModel.SET_12EQ_FILTER_DESCRIPTOR_CMD, pdu.data, pcTimeout: 1600, description: "set peq filter desc ", userDataLog: AC26NViewModel.ChannelIndexToString (Index), objName: sovm.ObjectModel.Identity.Description);
+			cmd.Embed (Line, Id, (byte)PduCounter, (ushort)NewEqualizerModel.SET_12EQ_FILTER_DESCRIPTOR_CMD, pdu.data, pcTimeout: 1600, description: "set peq filter desc ", userDataLog: AC26NViewModel.ChannelIndexToString (Index), objName: sovm.ObjectModel.Identity.Description);
 			Sovm.GetController ().CommandQueue.Enqueue (cmd);
 		}
 

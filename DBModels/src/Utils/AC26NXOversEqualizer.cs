@@ -91,7 +91,7 @@ namespace DBModels.Utils {
 			CommandModel cmd = new CommandModel ();
 			// The length field is one byte, so the payload must stay within 255 bytes. No
 			// confirmation type is set here, unlike the descriptor.
-			cmd.Embed ((byte)Line, (byte)Id, (byte)PduCounter, (ushort)XOversEqualizerModel.SET_XOVER_FILTER_DATA_CMD, pdu.data, pcTimeout: 1600, description: "set xover filter data ", userDataLog: AC26NViewModel.ChannelIndexToString (chnIndex), objName:sovm.ObjectModel.Identity.Description);
+			cmd.Embed (Line, Id, (byte)PduCounter, (ushort)XOversEqualizerModel.SET_XOVER_FILTER_DATA_CMD, pdu.data, pcTimeout: 1600, description: "set xover filter data ", userDataLog: AC26NViewModel.ChannelIndexToString (chnIndex), objName:sovm.ObjectModel.Identity.Description);
 			Sovm.GetController ().CommandQueue.Enqueue (cmd);
 		}
 
@@ -141,7 +141,7 @@ namespace DBModels.Utils {
 			setDescriptorBuffer_XOverFilter (pdu.data, ref PduCounter, chnIndex);
 
 			CommandModel cmd = new CommandModel ();
-			cmd.Embed ((byte)Line, (byte)Id, (byte)PduCounter, (ushort)XOversEqualizerModel.SET_XOVER_FILTER_DESCRIPTOR_CMD, pdu.data, pcTimeout: 1600, description: "set xover filter desc ", userDataLog: AC26NViewModel.ChannelIndexToString (chnIndex), objName: sovm.ObjectModel.Identity.Description);
+			cmd.Embed (Line, Id, (byte)PduCounter, (ushort)XOversEqualizerModel.SET_XOVER_FILTER_DESCRIPTOR_CMD, pdu.data, pcTimeout: 1600, description: "set xover filter desc ", userDataLog: AC26NViewModel.ChannelIndexToString (chnIndex), objName: sovm.ObjectModel.Identity.Description);
 			Sovm.GetController ().CommandQueue.Enqueue (cmd);
 		}
 

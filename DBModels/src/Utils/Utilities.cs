@@ -22,7 +22,7 @@ namespace DBModels.Utils {
 			//Response to Factory Default
 			int cmd = 0xF0;
 			CommandModel cmdModel = new CommandModel ();
-			cmdModel.Embed ((byte)sovm.ObjectModel.SlaveLine, (byte)sovm.ObjectModel.SlaveID, (byte)0x0, (ushort)cmd, null, pcTimeout: 1600, description: "set factory default", objName: sovm.ObjectModel.Identity.Description);
+			cmdModel.Embed (sovm.ObjectModel.SlaveLine, sovm.ObjectModel.SlaveID, (byte)0x0, (ushort)cmd, null, pcTimeout: 1600, description: "set factory default", objName: sovm.ObjectModel.Identity.Description);
 			(System.Windows.Application.Current as App).svm.GetController (sovm.ObjectModel.SlaveControllerID).CommandQueue.Enqueue (cmdModel);
 		}
 

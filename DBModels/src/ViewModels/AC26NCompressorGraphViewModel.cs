@@ -940,7 +940,7 @@ namespace DBModels.ViewModels
             this.X1Min = 0;
             this.Y1Min = 0;
             this.Y1Max = this.Height;
-            CenterX1 = dBToPointX((float)_cmpVm.CMPthreshold, this.Width, this.Height);
+            CenterX1 = dBToPointX(_cmpVm.CMPthreshold, this.Width, this.Height);
             CenterY1 = this.Height - this.CenterX1 * this.m2;
             this.Y2Min = 0;
             // With width and height 300, P1 at x 200, y 100 and ratio 4, m2 becomes 0.25. P2 then
@@ -951,7 +951,7 @@ namespace DBModels.ViewModels
             this.X0Min = 0d;
             this.Y0Min = 0d;
             this.Y0Max = this.Height;
-            CenterX0 = dBToPointX((float)_cmpVm.CMPthreshold2, this.Width, this.Height);
+            CenterX0 = dBToPointX(_cmpVm.CMPthreshold2, this.Width, this.Height);
             CenterY0 = this.Height - this.CenterX0 * this.m1;
             this.X3Min = 0;
             m3Update(_cmpVm.CMPratio2, 1);

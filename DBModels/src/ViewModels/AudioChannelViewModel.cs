@@ -247,25 +247,25 @@ namespace DBModels.ViewModels
             // Passes on the originating tool so subscribers know which tool is dragging. Does
             // nothing when there are no subscribers.
             if (AudioToolDragCompletedEvent != null)
-               AudioToolDragCompletedEvent((object)audTool, sender, e);
+               AudioToolDragCompletedEvent(audTool, sender, e);
         }
 
         private void audioTool_ThumbDragDeltaEvent(Object audTool, object sender, System.Windows.Controls.Primitives.DragDeltaEventArgs e)
         {
             if (AudioToolDragDeltaEvent != null)
-              AudioToolDragDeltaEvent((object)audTool, sender, e);
+              AudioToolDragDeltaEvent(audTool, sender, e);
         }
 
         private void audioTool_ThumbDragStartedEvent(Object audTool, object sender, System.Windows.Controls.Primitives.DragStartedEventArgs e)
         {
             if (AudioToolDragStartedEvent != null)
-                        AudioToolDragStartedEvent((object)audTool, sender, e);
+                        AudioToolDragStartedEvent(audTool, sender, e);
         }
 
         private void audioTool_ThumbDragTimerTickEvent(Object audTool, object sender, EventArgs e)
         {
             if (AudioToolTickEvent != null)
-                        AudioToolTickEvent((object)audTool, sender, e);
+                        AudioToolTickEvent(audTool, sender, e);
         }
 
         public void CopyFrom(AudioChannelModel src)
@@ -303,7 +303,7 @@ namespace DBModels.ViewModels
         public override void UIUpdateSignalRMS()
         {
             // For example, Zero 5 and RMS 784 give 5 - 78.4 = -73.4.
-            SignalRMS = (double)(Zero - RMS * .1);
+            SignalRMS = Zero - RMS * .1;
         } 
         #endregion
     }

@@ -372,23 +372,23 @@ namespace DBModels.ViewModels
         /// </summary>
         void graphVm_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName is String && (String)e.PropertyName == "CenterX1")
+            if (e.PropertyName == "CenterX1")
             {
                 Double thres = this.GraphVm.XCoordTransform(this.GraphVm.CenterX1);
                 this.CMPthreshold = (float)thres;
             }
-            if (e.PropertyName is String && (String)e.PropertyName == "m2")
+            if (e.PropertyName == "m2")
             {
                 // The ratio is the slope quotient m1 / m2; slopes 1 and 0.25 give 4.
                 Double ratio = this.GraphVm.m1 / this.GraphVm.m2;
                 this.CMPratio = (float)ratio;
             }
-            if (e.PropertyName is String && (String)e.PropertyName == "CenterX0")
+            if (e.PropertyName == "CenterX0")
             {
                 Double thres = this.GraphVm.XCoordTransform(this.GraphVm.CenterX0);
                 this.CMPthreshold2 = (float)thres;
             }
-            if (e.PropertyName is String && (String)e.PropertyName == "m3")
+            if (e.PropertyName == "m3")
             {
                 // m3 over m1, the reverse order of ratio 1.
                 Double ratio = this.GraphVm.m3 / this.GraphVm.m1;

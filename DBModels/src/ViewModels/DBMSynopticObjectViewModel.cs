@@ -164,7 +164,7 @@ namespace DBModels.ViewModels
             param = param | Convert.ToInt32(GoToAngle * 10) << 6;
             // This move is sent as a 4-byte int, while stop, up and down send a 2-byte Int16.
             // BitConverter uses the machine's byte order.
-            byte[] value = BitConverter.GetBytes((int)param);
+            byte[] value = BitConverter.GetBytes(param);
             GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, (byte)2, CMD_ENGINE_MOVE, value, 4, 0, 3, 1000, true, "goto engine move", null, Mdl.Identity.Description), false, false);
 
             }

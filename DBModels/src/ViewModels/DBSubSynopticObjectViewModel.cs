@@ -379,7 +379,7 @@ namespace DBModels.ViewModels
                     tempPhase = (byte)((d & 0x8) >> 3);
                     if (now > ignorePresetPhaseTime && tempPhase != PresetPhase)
                     {
-                        mdl.PresetPhase = (byte)tempPhase;
+                        mdl.PresetPhase = tempPhase;
                         OnPropertyChanged("PresetPhase");
                     }
                     if (dspRev != tempDspRev)
@@ -439,7 +439,7 @@ namespace DBModels.ViewModels
             // here.
             if (Selection == null)
             {
-                byte[] val = BitConverter.GetBytes((uint)command_mask);
+                byte[] val = BitConverter.GetBytes(command_mask);
                 // The mute command carries the whole mute state as a 4-byte mask in machine byte
                 // order, not a single output. That is why every setter rebuilds the mask from all
                 // three outputs.
@@ -466,7 +466,7 @@ namespace DBModels.ViewModels
                     if (Subwoofer2Mute == true)
                         command_mask |= Subwoofer2.MuteMask;
 
-                    byte[] val = BitConverter.GetBytes((uint)command_mask);
+                    byte[] val = BitConverter.GetBytes(command_mask);
                     GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, ApplicationModel.CMD_SET_MUTE, val, 4, 0, 3, 1000, true, "set mute", "xover", mdl.Identity.Description));
                     XoverOut.MuteStartIgnore();
                 }
@@ -513,7 +513,7 @@ namespace DBModels.ViewModels
 
 
 
-                    byte[] val = BitConverter.GetBytes((uint)command_mask);
+                    byte[] val = BitConverter.GetBytes(command_mask);
                     GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, ApplicationModel.CMD_SET_MUTE, val, 4, 0, 3, 1000, true, "set mute", "woofer 1", mdl.Identity.Description));
                     Subwoofer1.MuteStartIgnore();
 
@@ -537,7 +537,7 @@ namespace DBModels.ViewModels
                     if (XoverOutMute == true)
                         command_mask |= XoverOut.MuteMask;
 
-                    byte[] val = BitConverter.GetBytes((uint)command_mask);
+                    byte[] val = BitConverter.GetBytes(command_mask);
                     GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, ApplicationModel.CMD_SET_MUTE, val, 4, 0, 3, 1000, true, "set mute", "woofer 2", mdl.Identity.Description));
                     Subwoofer2.MuteStartIgnore();
                 }

@@ -144,7 +144,7 @@ namespace DBModels.ViewModels
 
         public UInt16 XoverOutDBR
         {
-            get { return (ushort)XoverOut.DBR; }
+            get { return XoverOut.DBR; }
         }
 		#endregion
 

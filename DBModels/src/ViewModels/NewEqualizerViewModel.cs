@@ -684,7 +684,7 @@ namespace DBModels.ViewModels
             // Gain in dB becomes a linear factor 10^(Gain / 20). For example, 0 dB gives 1.0 and
             // -6 dB gives about 0.501. Phase inversion is carried as a negative factor. Gain must
             // have a value.
-            linearGain = (float)Math.Pow((double)10.0, ((float)Gain / 20.0));
+            linearGain = (float)Math.Pow(10.0, ((float)Gain / 20.0));
             if (InvertedPhase == true)
                 linearGain = -linearGain;
             fbytes = BitConverter.GetBytes(linearGain);

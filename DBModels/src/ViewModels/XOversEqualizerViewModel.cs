@@ -128,8 +128,7 @@ namespace DBModels.ViewModels
             Mouse.OverrideCursor = Cursors.Wait;
             OpenFileDialog dlg = new OpenFileDialog();
             dlg.Filter = "X-Overs Equalizer json file(*.rdx) |*.rdx";
-            string str = App.GetMyDocPath();
-            dlg.InitialDirectory = str;
+            dlg.InitialDirectory = App.GetMyDocPath();
             if(dlg.ShowDialog() == true)
             {
                 string file = dlg.FileName;
@@ -158,8 +157,7 @@ namespace DBModels.ViewModels
             Mouse.OverrideCursor = Cursors.Wait;
             SaveFileDialog dlg = new SaveFileDialog();
             dlg.Filter = "X-Overs Equalizer json file(*.rdx) |*.rdx";
-            string str = App.GetMyDocPath();
-            dlg.InitialDirectory = str;
+            dlg.InitialDirectory = App.GetMyDocPath();
             if (dlg.ShowDialog() == true)
             {
                 string file = dlg.FileName;
@@ -248,9 +246,8 @@ namespace DBModels.ViewModels
             int dataIndex = 0;
 
             byte[] bb = BitConverter.GetBytes(chnIndex);
-            int sz = bb.Length;
             bb.CopyTo(pdu.data, dataIndex);
-            dataIndex += sz;
+            dataIndex += bb.Length;
 
             CommandModel cmd = new CommandModel();
 
@@ -487,8 +484,7 @@ namespace DBModels.ViewModels
             type |= (NewFilterModel.EXoverFilterType)data[dataIndex];
             dataIndex += 2;
 
-            NewFilterModel.EXoverFilterType t = type;
-            switch (t)
+            switch (type)
             {
                 case NewFilterModel.EXoverFilterType.HPF_LR_12dB:
                     ftype = NewFilterModel.EFilterType.HIGH_PASS;
@@ -601,7 +597,7 @@ namespace DBModels.ViewModels
             textBlock.TextAlignment = TextAlignment.Center;
             textBlock.Margin = new Thickness(1.0, 0.0, 1.0, 0.0);
             textBlock.Width = System.Double.NaN;
-            textBlock.Height = double.Parse("18");
+            textBlock.Height = 18;
 
             // StartPoint is at the top and EndPoint at the bottom, so stopColor (offset 0) shows
             // at the top and startColor (offset 1) at the bottom.

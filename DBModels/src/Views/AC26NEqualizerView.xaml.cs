@@ -437,14 +437,12 @@ namespace DBModels.Views
 
             if (Application.Current.Resources.Contains("SelectedFilterBrush"))
             {
-                var selectedFilterBrush = (Brush)Application.Current.FindResource("SelectedFilterBrush");
-                ColorIsCurrentConverter.current = selectedFilterBrush;
+                ColorIsCurrentConverter.current = (Brush)Application.Current.FindResource("SelectedFilterBrush");
             }
 
             if (Application.Current.Resources.Contains("UnselectedFilterBrush"))
             {
-                var unselectedFilterBrush = (Brush)Application.Current.FindResource("UnselectedFilterBrush");
-                ColorIsCurrentConverter.notCurrent = unselectedFilterBrush;
+                ColorIsCurrentConverter.notCurrent = (Brush)Application.Current.FindResource("UnselectedFilterBrush");
             }
 
             for (var i = 0; i < this.eqVm.Filters.Count; i++)
@@ -463,8 +461,7 @@ namespace DBModels.Views
             _result.StrokeThickness = 3;
             if (Application.Current.Resources.Contains("FilterResultBrush"))
             {
-                var resultStroke = (Brush)Application.Current.FindResource("FilterResultBrush");
-                _result.Stroke = resultStroke;
+                _result.Stroke = (Brush)Application.Current.FindResource("FilterResultBrush");
             }
         }
 

@@ -126,15 +126,14 @@ namespace DBModels.Views
             out_5_audSig.EqualizerGain.Tag = (byte)6;
             out_6_audSig.EqualizerGain.Tag = (byte)7;
             
-            // The model property is cast directly, so it must hold a Brush or the cast throws.
-            inp_A_audSig.chnBorder.Background = (Brush)model.InChnBackground;
-            inp_B_audSig.chnBorder.Background = (Brush)model.InChnBackground;
-            out_1_audSig.chnBorder.Background = (Brush)model.OutChnBackground;
-            out_2_audSig.chnBorder.Background = (Brush)model.OutChnBackground;
-            out_3_audSig.chnBorder.Background = (Brush)model.OutChnBackground;
-            out_4_audSig.chnBorder.Background = (Brush)model.OutChnBackground;
-            out_5_audSig.chnBorder.Background = (Brush)model.OutChnBackground;
-            out_6_audSig.chnBorder.Background = (Brush)model.OutChnBackground;
+            inp_A_audSig.chnBorder.Background = model.InChnBackground;
+            inp_B_audSig.chnBorder.Background = model.InChnBackground;
+            out_1_audSig.chnBorder.Background = model.OutChnBackground;
+            out_2_audSig.chnBorder.Background = model.OutChnBackground;
+            out_3_audSig.chnBorder.Background = model.OutChnBackground;
+            out_4_audSig.chnBorder.Background = model.OutChnBackground;
+            out_5_audSig.chnBorder.Background = model.OutChnBackground;
+            out_6_audSig.chnBorder.Background = model.OutChnBackground;
 
             // The slider range must be set before the gain binding further down. With the default
             // RangeBase range of 0 to 1, a bound value such as -12 would be coerced to 0 as soon

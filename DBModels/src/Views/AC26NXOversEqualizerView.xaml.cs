@@ -45,10 +45,9 @@ namespace DBModels.Views
 
         private void Reset()
         {
-            int ctrr = controlGrid.Children.Count;
             // Keeps the first five children of controlGrid and removes all the rest. RemoveRange
             // throws if fewer than five children exist.
-            controlGrid.Children.RemoveRange(5, ctrr-5);
+            controlGrid.Children.RemoveRange(5, controlGrid.Children.Count-5);
         }
 
 
@@ -202,14 +201,12 @@ namespace DBModels.Views
             thumbList = new List<Thumb>();
             editPointList = new List<AC26NEditPointView>();
 
-            Brush resbrush = null;
             // The default not-current brush, replaced by the "UnselectedFilterBrush" application
             // resource when it is defined.
             ColorIsCurrentConverter.notCurrent = new SolidColorBrush(Colors.BlueViolet);
             if (Application.Current.Resources.Contains("UnselectedFilterBrush"))
             {
-                resbrush = (Brush)Application.Current.FindResource("UnselectedFilterBrush");
-                ColorIsCurrentConverter.notCurrent = resbrush;
+                ColorIsCurrentConverter.notCurrent = (Brush)Application.Current.FindResource("UnselectedFilterBrush");
             }
 
             Color[] cs1 = new Color[] { Colors.Red, (Color)ColorConverter.ConvertFromString("#FF03FF03"), Colors.Blue, Colors.Fuchsia, Colors.Aqua, Colors.DarkOrange };
@@ -245,12 +242,10 @@ namespace DBModels.Views
                     row++;
                     controlGrid2.Children.Add(txtBlock);
                 }
-                Grid mygrid = null;
-                mygrid = controlGrid;
 
                 FilterView filterView = this.createFilterView(fltVm, i, IConv1);
 
-                mygrid.Children.Add(filterView);
+                controlGrid.Children.Add(filterView);
                 Polyline pl = createFilterPolylineView(fltVm.Points, fltVm, IConv2);
                 curveList.Add(pl);
 
@@ -268,8 +263,7 @@ namespace DBModels.Views
             // defined.
             if (Application.Current.Resources.Contains("FilterResultBrush"))
             {
-                resbrush = (Brush)Application.Current.FindResource("FilterResultBrush");
-                result.Stroke = resbrush;
+                result.Stroke = (Brush)Application.Current.FindResource("FilterResultBrush");
             }
         }
 
@@ -354,9 +348,9 @@ namespace DBModels.Views
                 // Every handle is reset to z 0 and the current one is raised to 1. This keeps it
                 // above overlapping handles so it receives the drag.
                 foreach (AC26NEditPointView epv in editPointList)
-                    Panel.SetZIndex((UIElement) epv, 0);
+                    Panel.SetZIndex(epv, 0);
                 if (fltVm.IsCurrent)
-                    Panel.SetZIndex((UIElement) editPointList[fltVm.Index], 1);
+                    Panel.SetZIndex(editPointList[fltVm.Index], 1);
             }
         }
 
@@ -551,8 +545,8 @@ namespace DBModels.Views
         {
             if (vm.MinFreq > 0)
             {
-                ((ViewModelBase)vm).PropertyChanged -= vm_PropertyChanged;
-                ((ViewModelBase)vm).PropertyChanged += vm_PropertyChanged;
+                vm.PropertyChanged -= vm_PropertyChanged;
+                vm.PropertyChanged += vm_PropertyChanged;
                 ViewModels.XOversEqualizerViewModel vm_tmp = new ViewModels.XOversEqualizerViewModel();
                 vm_tmp.RecalcAllFilters();
                 vm_tmp.DrawResult();
@@ -571,7 +565,7 @@ namespace DBModels.Views
         {
             if (vm.MinFreq > 0)
             {
-                ((ViewModelBase)vm).PropertyChanged -= vm_PropertyChanged;
+                vm.PropertyChanged -= vm_PropertyChanged;
             }
         }
 
@@ -590,7 +584,7 @@ namespace DBModels.Views
                 // overlay is redrawn without it.
                 if (vm != null && vm.Group == 0)
                 {
-                    ((ViewModelBase)vm).PropertyChanged -= vm_PropertyChanged;
+                    vm.PropertyChanged -= vm_PropertyChanged;
                     DrawFilterLayer();
                 }
             }
