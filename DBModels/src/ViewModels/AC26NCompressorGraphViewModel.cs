@@ -1,4 +1,3 @@
-#region - 3.10.40.09 Use AC26NCompressorGraphViewModel in NetworkController
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -1213,4 +1212,3 @@ namespace DBModels.ViewModels
         }
     }
 }
-#endregion - 3.10.40.09 Use AC26NCompressorGraphViewModel in NetworkController
