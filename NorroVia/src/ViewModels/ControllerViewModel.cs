@@ -629,12 +629,12 @@ namespace NorroVia.ViewModels
 
         public bool ReconnectAllowed
         {
-            get { return buttonPressed; }
+            get { return reconnectAllowed; }
             set
             {
-                if (value != buttonPressed)
+                if (value != reconnectAllowed)
                 {
-                    buttonPressed = value;
+                    reconnectAllowed = value;
                 }
             }
         }
@@ -711,7 +711,7 @@ namespace NorroVia.ViewModels
         private bool abortReq;
 
         protected bool isInEdit;
-        protected bool buttonPressed;
+        protected bool reconnectAllowed;
         protected bool previouslyAttached;
         #region temporary membres
         private int[] tempObjPerLine = new int[8];
@@ -1331,9 +1331,9 @@ namespace NorroVia.ViewModels
             tcpStopRequested = true;
             disconnecting = true;
             TcpStatusChanged();
-            var svm = (App)Application.Current;
+            var app = (App)Application.Current;
             State = ControllerViewModel.EState.STOP;
-            svm.Log.Log("req stop tcp connection", KindStringPair.EKind.DEBUG);
+            app.Log.Log("req stop tcp connection", KindStringPair.EKind.DEBUG);
             keepAliveRunning = false;
             TcpClient.Close();
 
@@ -1377,7 +1377,7 @@ namespace NorroVia.ViewModels
 
                 TcpStatusChanged();
 
-                var svm = (App)Application.Current;
+                var app = (App)Application.Current;
                 if (NetInterfaceManager.UseThis)
                 {
                     // Port 0 lets the OS choose the local port; only the local address is fixed to
@@ -1392,7 +1392,7 @@ namespace NorroVia.ViewModels
                 try
                 {
                     // Balanced by the WaitCountDec in ConnectCallback.
-                    svm.svm.WaitCountInc();
+                    app.svm.WaitCountInc();
                     ConnectStartDelegate();
                 }
                 catch (Exception)
@@ -1468,7 +1468,7 @@ namespace NorroVia.ViewModels
                 {
                     ((App)Application.Current).Log.Log("Maximum number of reconnect attempts reached. Please Check the network status", KindStringPair.EKind.WARNING);
                     this.reconnectNumber = 0;
-                    this.buttonPressed = false;
+                    this.reconnectAllowed = false;
                     lock (reconnectLock)
                     {
                         reconnecting = false;
@@ -2564,28 +2564,28 @@ namespace NorroVia.ViewModels
             }
             if (i == ApplicationModel.EApplicationReply.OK)
             {
-                var tmp = new byte[255];
-                var tmp2 = new byte[255];
+                var status = new byte[255];
+                var payload = new byte[255];
                 if (ConnectionKind == SubnetModel.EConnectionKind.CON_RS232)
                 {
-                    System.Array.Copy(receive.data, 0, tmp2, 0, 255);
+                    System.Array.Copy(receive.data, 0, payload, 0, 255);
                 }
                 else
                 {
                     // Non-RS232 replies carry a 5-byte header before the status payload.
-                    System.Array.Copy(receive.data, 5, tmp2, 0, 250);
+                    System.Array.Copy(receive.data, 5, payload, 0, 250);
                 }
 
                 var k = 0;
                 k = 0;
-                // Leading bytes with the top bit set are skipped, so tmp[0] is the status type.
-                // For example, 0x81, 0x82, 0x00 gives k = 2 and tmp[0] = 0x00. If all 250 bytes
-                // have the bit set, tmp stays all zero and reads as type 0.
+                // Leading bytes with the top bit set are skipped, so status[0] is the status type.
+                // For example, 0x81, 0x82, 0x00 gives k = 2 and status[0] = 0x00. If all 250 bytes
+                // have the bit set, status stays all zero and reads as type 0.
                 for (; k < 250; k++)
                 {
-                    if ((tmp2[k] & 0x80) != 0x80) break;
+                    if ((payload[k] & 0x80) != 0x80) break;
                 }
-                System.Array.Copy(tmp2, k, tmp, 0, 250 - k);
+                System.Array.Copy(payload, k, status, 0, 250 - k);
 
                 // check that status is valid
                 SynopticObjectModel obj = target;
@@ -2611,7 +2611,7 @@ namespace NorroVia.ViewModels
 
                 if (!(target.NeedsExtendedStatusOnStartup()))
                 {
-                    var tipo = tmp[0];
+                    var tipo = status[0];
                     switch (tipo)
                     {
                         // Type 0 is the normal status, the only accepted answer for objects that
@@ -2620,7 +2620,7 @@ namespace NorroVia.ViewModels
                             // Normal Status
                             var current = obj.ViewModelCreate();
                             current.InitStatus();
-                            current.SetStatus(tmp);
+                            current.SetStatus(status);
                             obj.StartupResetFeature(4);
                             break;
                         default:
@@ -2650,7 +2650,7 @@ namespace NorroVia.ViewModels
                 }
                 else // needs extended status on startup
                 {
-                    var tipo = tmp[0];
+                    var tipo = status[0];
                     switch (tipo)
                     {
                         // Type 0x01 is the only accepted answer when the extended status is
@@ -2658,15 +2658,15 @@ namespace NorroVia.ViewModels
                         case 0x01: // Extended Status
                             var current = obj.ViewModelCreate();
                             current.InitStatus();
-                            current.SetStatus(tmp);
+                            current.SetStatus(status);
                             obj.StartupResetFeature(4);
 
-                            SynopticObjectViewModel coso = ((App)Application.Current).svm.GetObjectById(slave, line, ID);
-                            if (coso != null)
-                                if (coso.detailMode == SynopticObjectViewModel.EDetailMode.ModeExpand && coso.ExpansionVisibility == System.Windows.Visibility.Visible)
+                            SynopticObjectViewModel shownObject = ((App)Application.Current).svm.GetObjectById(slave, line, ID);
+                            if (shownObject != null)
+                                if (shownObject.detailMode == SynopticObjectViewModel.EDetailMode.ModeExpand && shownObject.ExpansionVisibility == System.Windows.Visibility.Visible)
                                     return; //If arc_connection route, skip setting the extended status verbose byte [9F] in order to retieve envelopes and arc currents. 
-                            if (coso != null)
-                                if (coso.DetailView != null)
+                            if (shownObject != null)
+                                if (shownObject.DetailView != null)
                                     return; //if show xleds is open, skip setting verbose byte, otherwise remote control AND show xledstoggle will not work.
 
                             // Startup turned verbose on (0x01) before the first status read; here
@@ -2799,13 +2799,13 @@ namespace NorroVia.ViewModels
                 if (ConnectionKind == SubnetModel.EConnectionKind.CON_RS232)
                 {
                     #region rs232
-                    var getNumChannels = new CommandModel((ushort)43, subnetId, (byte)(slaveId + 1), 1, 0, 0, 0, 0);
+                    var getUserEqCrc = new CommandModel((ushort)43, subnetId, (byte)(slaveId + 1), 1, 0, 0, 0, 0);
                     model.StartupAddFeature(8);
-                    getNumChannels.UserFunc = StartupUserEqCrc;
-                    getNumChannels.TargetModel = model;
-                    getNumChannels.Pdu.ObjName = model.Identity.Description;
-                    getNumChannels.Pdu.Description = "get user eq crc";
-                    CommandQueue.Enqueue(getNumChannels, false, false);
+                    getUserEqCrc.UserFunc = StartupUserEqCrc;
+                    getUserEqCrc.TargetModel = model;
+                    getUserEqCrc.Pdu.ObjName = model.Identity.Description;
+                    getUserEqCrc.Pdu.Description = "get user eq crc";
+                    CommandQueue.Enqueue(getUserEqCrc, false, false);
 
                     model.StartupAddFeature(4);
                     var sverb = new CommandModel(7, subnetId, (byte)(slaveId + 1), 1, 1, 0, 0, 0);
@@ -3416,9 +3416,9 @@ namespace NorroVia.ViewModels
                     case ApplicationModel.EApplicationReply.ERROR:
                         // The embedded command code is big-endian in bytes 3 and 4 of the bridge
                         // payload; 0x00, 0x84 gives 0x0084.
-                        var cmd0x100 = (ushort)((cmd.Pdu.data[3] << 8) | (cmd.Pdu.data[4]));
+                        var embeddedCommand = (ushort)((cmd.Pdu.data[3] << 8) | (cmd.Pdu.data[4]));
                         var app = (Application.Current as App);
-                        app.Log.Log("Bridge error ERROR" + ApplicationModel.CommandToString(cmd0x100), KindStringPair.EKind.DEBUG);
+                        app.Log.Log("Bridge error ERROR" + ApplicationModel.CommandToString(embeddedCommand), KindStringPair.EKind.DEBUG);
                         if (cmd.UserFunc != null)
                         {
                             cmd.UserFunc(
@@ -4863,7 +4863,7 @@ namespace NorroVia.ViewModels
         public void RouterUdpStopCmd(CommandModel.UserSessionDelegate del)
         {
             var app = (Application.Current as App);
-            var id = ("udpstopreq message (" + ID.ToString() + ")");
+            var msg = ("udpstopreq message (" + ID.ToString() + ")");
             PDU cmd = new PDU();
             byte addr = 0x01;
             cmd.address = addr; //to router
@@ -4877,9 +4877,9 @@ namespace NorroVia.ViewModels
             CommandQueue.Enqueue(qc, false, false);
             if (!CommandQueue.Success)
             {
-                id += " not enqueued";
+                msg += " not enqueued";
             }
-            app.Log.Log(id, KindStringPair.EKind.DEBUG);
+            app.Log.Log(msg, KindStringPair.EKind.DEBUG);
         }
 
         internal void RouterUdpStop(CommandModel.UserSessionDelegate del)

@@ -2031,8 +2031,8 @@ namespace NorroVia.ViewModels
             if (globalDelete && (prevCustomEqId != null))
             {
                 resetCustomEq(prevCustomEqId);
-                string prevGroupName = getCustomEqName(prevCustomEqId, synopticObject.CustomEqualizer);
-                string strt = "custom eq " + prevGroupName + " reset";
+                string prevCustomEqName = getCustomEqName(prevCustomEqId, synopticObject.CustomEqualizer);
+                string strt = "custom eq " + prevCustomEqName + " reset";
                 App app_current = ((App)App.Current);
                 app_current.Log.Log(strt, KindStringPair.EKind.INFO);
             }
@@ -2858,18 +2858,18 @@ namespace NorroVia.ViewModels
             {
                 if (ContainerViewModel != null)
                 {
-                    IEnumerable<SynopticObjectViewModel> sovm = ContainerViewModel.SynopticObjects.Where(
+                    IEnumerable<SynopticObjectViewModel> members = ContainerViewModel.SynopticObjects.Where(
                         x => (x.CustomEqId == this.CustomEqId)
                             && x.CommStatusFault != true);
                     bool broadcast = false;
                     // Multicast is used only when every healthy member runs no algorithm, shares
                     // the first member's sampling rate, and supports multicast. Otherwise each
                     // member receives its own single send.
-                    if (sovm.Count() > 0)
+                    if (members.Count() > 0)
                     {
                         broadcast = true;
-                        double samplingFreq = sovm.ElementAt(0).GetSamplingFreq();
-                        foreach (SynopticObjectViewModel sovmi in sovm)
+                        double samplingFreq = members.ElementAt(0).GetSamplingFreq();
+                        foreach (SynopticObjectViewModel sovmi in members)
                         {
                             if (sovmi.AlgoList.Count > 0)
                             {
@@ -2913,7 +2913,7 @@ namespace NorroVia.ViewModels
                     }
                     else
                     {
-                        foreach (SynopticObjectViewModel sovm_i in sovm)
+                        foreach (SynopticObjectViewModel sovm_i in members)
                         {
                             sovm_i.SendCustomEq(true, ref safe);
                         }
@@ -3013,15 +3013,15 @@ namespace NorroVia.ViewModels
             {
                 if (ContainerViewModel != null)
                 {
-                    IEnumerable<SynopticObjectViewModel> sovm = ContainerViewModel.SynopticObjects.Where(x => (x.Group == this.Group)
+                    IEnumerable<SynopticObjectViewModel> members = ContainerViewModel.SynopticObjects.Where(x => (x.Group == this.Group)
                         && x.CommStatusFault != true
                         );
                     bool broadcast = false;
-                    if (sovm.Count() > 0)
+                    if (members.Count() > 0)
                     {
                         broadcast = true;
-                        double samplingFreq = sovm.ElementAt(0).GetSamplingFreq();
-                        foreach (SynopticObjectViewModel sovmi in sovm)
+                        double samplingFreq = members.ElementAt(0).GetSamplingFreq();
+                        foreach (SynopticObjectViewModel sovmi in members)
                         {
                             if (sovmi.AlgoList.Count > 0)
                             {
@@ -3067,7 +3067,7 @@ namespace NorroVia.ViewModels
                     }
                     else
                     {
-                        foreach (SynopticObjectViewModel sovm_i in sovm)
+                        foreach (SynopticObjectViewModel sovm_i in members)
                         {
                             sovm_i.SendEq(true, ref safe);
                         }
@@ -3346,8 +3346,8 @@ namespace NorroVia.ViewModels
                 CustomEqualizerModel temp = new CustomEqualizerModel(8, 8);
                 temp.CopyFrom(_src.CustomEqualizer);
                 bool isEqCopied;
-                CustomEqualizerViewModel gvm = getCustomEq(CustomEqId, temp, out isEqCopied);
-                synopticObject.CustomEqualizer = (CustomEqualizerModel)gvm.Model;
+                CustomEqualizerViewModel custeqvm = getCustomEq(CustomEqId, temp, out isEqCopied);
+                synopticObject.CustomEqualizer = (CustomEqualizerModel)custeqvm.Model;
             }
             if (_src.Signal != null)
             {
@@ -4632,46 +4632,46 @@ namespace NorroVia.ViewModels
                 {
                     iconsPanel.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
 
-                    Binding bindingIsEqualizerSynchronized = new Binding();
-                    Binding bindingIsAssociated = new Binding();
+                    Binding binding = new Binding();
+                    Binding ignoreBinding = new Binding();
 
                     ContentControl assocIconMatch = new ContentControl();
                     ContentControl assocIconControl = new ContentControl();
 
                     if (AddMatchIconToImagesPanel)
                     {
-                        bindingIsEqualizerSynchronized.Path = new PropertyPath("Matched");
-                        bindingIsEqualizerSynchronized.Converter = new MatchIconConverter();
-                        assocIconMatch.SetBinding(ContentControl.ContentProperty, bindingIsEqualizerSynchronized);
-                        bindingIsEqualizerSynchronized = new Binding();
-                        bindingIsEqualizerSynchronized.Path = new PropertyPath("MatchedTooltipString");
-                        assocIconMatch.SetBinding(ContentControl.ToolTipProperty, bindingIsEqualizerSynchronized);
+                        binding.Path = new PropertyPath("Matched");
+                        binding.Converter = new MatchIconConverter();
+                        assocIconMatch.SetBinding(ContentControl.ContentProperty, binding);
+                        binding = new Binding();
+                        binding.Path = new PropertyPath("MatchedTooltipString");
+                        assocIconMatch.SetBinding(ContentControl.ToolTipProperty, binding);
                         iconsPanel.Children.Add(assocIconMatch);
                     }
-                    bindingIsEqualizerSynchronized = new Binding();
-                    bindingIsEqualizerSynchronized.Path = new PropertyPath("AlgorithmStatus");
-                    bindingIsEqualizerSynchronized.Converter = new AlgoIconConverter();
-                    assocIconControl.SetBinding(ContentControl.ContentProperty, bindingIsEqualizerSynchronized);
+                    binding = new Binding();
+                    binding.Path = new PropertyPath("AlgorithmStatus");
+                    binding.Converter = new AlgoIconConverter();
+                    assocIconControl.SetBinding(ContentControl.ContentProperty, binding);
                     Thickness th = new Thickness(0, 2, 0, 0);
                     assocIconControl.Margin = th;
                     assocIconControl.ToolTip = "One or more functions applied to this object";
                     iconsPanel.Children.Add(assocIconControl);
 
                     assocIconControl = new ContentControl();
-                    bindingIsEqualizerSynchronized = new Binding();
-                    bindingIsEqualizerSynchronized.Path = new PropertyPath("Ignore");
-                    bindingIsEqualizerSynchronized.Converter = new IgnoreIcon2Converter();
-                    assocIconControl.SetBinding(ContentControl.ContentProperty, bindingIsEqualizerSynchronized);
+                    binding = new Binding();
+                    binding.Path = new PropertyPath("Ignore");
+                    binding.Converter = new IgnoreIcon2Converter();
+                    assocIconControl.SetBinding(ContentControl.ContentProperty, binding);
                     assocIconControl.ToolTip = "Ignored";
                     th = new Thickness(0, -24, 0, 0);
                     assocIconControl.Margin = th;
                     iconsPanel.Children.Add(assocIconControl);
 
                     ContentControl assocIconFirmware = new ContentControl();
-                    bindingIsAssociated = new Binding();
-                    bindingIsAssociated.Path = new PropertyPath("Ignore");
-                    bindingIsAssociated.Converter = new IgnoreIconConverter();
-                    assocIconFirmware.SetBinding(ContentControl.ContentProperty, bindingIsAssociated);
+                    ignoreBinding = new Binding();
+                    ignoreBinding.Path = new PropertyPath("Ignore");
+                    ignoreBinding.Converter = new IgnoreIconConverter();
+                    assocIconFirmware.SetBinding(ContentControl.ContentProperty, ignoreBinding);
                     assocIconFirmware.ToolTip = "Ignored";
                     assocIconFirmware.Width = obj.Width;
                     assocIconFirmware.Height = obj.Height;
@@ -4679,11 +4679,11 @@ namespace NorroVia.ViewModels
                     assocIconFirmware.Margin = th;
 
                     assocIconControl = new ContentControl();
-                    bindingIsEqualizerSynchronized = new Binding();
-                    bindingIsEqualizerSynchronized.Path = new PropertyPath("OverrideStatus");
-                    bindingIsEqualizerSynchronized.Converter = new OverrideIconConverter();
-                    bindingIsEqualizerSynchronized.ConverterParameter = "icon";
-                    assocIconControl.SetBinding(ContentControl.ContentProperty, bindingIsEqualizerSynchronized);
+                    binding = new Binding();
+                    binding.Path = new PropertyPath("OverrideStatus");
+                    binding.Converter = new OverrideIconConverter();
+                    binding.ConverterParameter = "icon";
+                    assocIconControl.SetBinding(ContentControl.ContentProperty, binding);
                     assocIconControl.ToolTip = "Object In Bypass Override";
                     th = new Thickness(0, 2, 0, 0);
                     assocIconControl.Margin = th;
@@ -4704,30 +4704,29 @@ namespace NorroVia.ViewModels
                 object panel = leftMng.FindName("IconsPanel");
                 StackPanel iconsPanel = panel as StackPanel;
                 iconsPanel.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
-                Binding bindingIsEqualizerSynchronized = new Binding();
+                Binding binding = new Binding();
                 ContentControl assocIconControl = new ContentControl();
                 ContentControl assocIconFirmware = new ContentControl();
-                ContentControl tryIonicated = new ContentControl();
                 
-                bindingIsEqualizerSynchronized.Path = new PropertyPath("IsFirmwareUpdated");
-                bindingIsEqualizerSynchronized.Converter = new FirmwareUpgradeIconConverter();
+                binding.Path = new PropertyPath("IsFirmwareUpdated");
+                binding.Converter = new FirmwareUpgradeIconConverter();
 
-                assocIconFirmware.SetBinding(ContentControl.ContentProperty, bindingIsEqualizerSynchronized);
+                assocIconFirmware.SetBinding(ContentControl.ContentProperty, binding);
                 Thickness th = new Thickness(0, 0, 0, 2);
                 assocIconFirmware.Margin = th;
 
-                bindingIsEqualizerSynchronized = new Binding();
-                bindingIsEqualizerSynchronized.Path = new PropertyPath("IsFirmwareUpdated");
-                bindingIsEqualizerSynchronized.Converter = new FirmwareTooltipConverter();
-                assocIconFirmware.SetBinding(ContentControl.ToolTipProperty, bindingIsEqualizerSynchronized);
+                binding = new Binding();
+                binding.Path = new PropertyPath("IsFirmwareUpdated");
+                binding.Converter = new FirmwareTooltipConverter();
+                assocIconFirmware.SetBinding(ContentControl.ToolTipProperty, binding);
 
                 iconsPanel.Children.Add(assocIconFirmware);
                 if (ViewType == null)
                 {
-                    bindingIsEqualizerSynchronized = new Binding();
-                    bindingIsEqualizerSynchronized.Path = new PropertyPath("IsEqualizerSynchronized");
-                    bindingIsEqualizerSynchronized.Converter = new SynchronizedIconConverter();
-                    assocIconControl.SetBinding(ContentControl.ContentProperty, bindingIsEqualizerSynchronized);
+                    binding = new Binding();
+                    binding.Path = new PropertyPath("IsEqualizerSynchronized");
+                    binding.Converter = new SynchronizedIconConverter();
+                    assocIconControl.SetBinding(ContentControl.ContentProperty, binding);
                     assocIconControl.ToolTip = "To Be Synchronized";
                     iconsPanel.Children.Add(assocIconControl);
                 }
@@ -4762,10 +4761,10 @@ namespace NorroVia.ViewModels
                             return child;
                         }
                     }
-                    DependencyObject DescendentText = FindObjCanvas(child);
-                    if (DescendentText != null)
+                    DependencyObject found = FindObjCanvas(child);
+                    if (found != null)
                     {
-                        return DescendentText;
+                        return found;
                     }
                 }
 
@@ -4790,10 +4789,10 @@ namespace NorroVia.ViewModels
                     {
                             return child;
                     }
-                    DependencyObject DescendentText = FindLeftIconManager(child);
-                    if (DescendentText != null)
+                    DependencyObject found = FindLeftIconManager(child);
+                    if (found != null)
                     {
-                        return DescendentText;
+                        return found;
                     }
                 }
 
@@ -4821,10 +4820,10 @@ namespace NorroVia.ViewModels
                             return child;
                         }
                     }
-                    DependencyObject DescendentText = FindRightIconManager(child);
-                    if (DescendentText != null)
+                    DependencyObject found = FindRightIconManager(child);
+                    if (found != null)
                     {
-                        return DescendentText;
+                        return found;
                     }
                 }
 
@@ -5102,15 +5101,15 @@ namespace NorroVia.ViewModels
         {
             LimitedQueue<CommandModel> queue = GetController().CommandQueue;
             {
-                LinkedListNode<CommandModel> aiv = queue.First;
-                while (aiv != null)
+                LinkedListNode<CommandModel> node = queue.First;
+                while (node != null)
                 {
-                    LinkedListNode<CommandModel> aivSuccessor = aiv.Next;
-                    if ((aiv.Value.EmbeddedSlave == this.ID) && (aiv.Value.EmbeddedSubnet == this.Line))
+                    LinkedListNode<CommandModel> next = node.Next;
+                    if ((node.Value.EmbeddedSlave == this.ID) && (node.Value.EmbeddedSubnet == this.Line))
                     {
-                        queue.Remove(aiv);
+                        queue.Remove(node);
                     }
-                    aiv = aivSuccessor;
+                    node = next;
                 }
             }
         }
