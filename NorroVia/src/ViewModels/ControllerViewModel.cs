@@ -1346,7 +1346,7 @@ namespace NorroVia.ViewModels
             // Ethernet.
             var CntrolAlreadyconnected = ((App)Application.Current).svm.DiscoveryVM.ConnectedControllers.FirstOrDefault(x => x != this && x.Mac.SequenceEqual(Mac));
             if (CntrolAlreadyconnected != null)
-                if ((CntrolAlreadyconnected as ControllerViewModel).IsUsbDeviceAttached)
+                if (CntrolAlreadyconnected.IsUsbDeviceAttached)
                 {
                     ((App)Application.Current).Log.Log("Already connected via usb. Unplug it to use ethernet", KindStringPair.EKind.INFO);
                     return;
@@ -3501,7 +3501,6 @@ namespace NorroVia.ViewModels
             // AbortRequested ends an identity walk in progress. Over TCP the stream is stopped
             // first through TCP_REQ_OFFLINE, which ends in STOP_TCP.
             AbortRequested = true;
-            var svm = Application.Current as App;
             var net = Network;
             if (this.ConnectionKind == SubnetModel.EConnectionKind.CON_TCP)
             {

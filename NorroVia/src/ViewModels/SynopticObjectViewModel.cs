@@ -1150,13 +1150,13 @@ namespace NorroVia.ViewModels
                 // Rebuilt on every read by scanning all algorithms. The returned list is the same
                 // instance each time, so callers must not hold it across reads.
                 algoList.Clear();
-                foreach (object model in AlgorithmDataSource.AlgoModelList)
+                foreach (AlgorithmModel model in AlgorithmDataSource.AlgoModelList)
                 {
-                    foreach (object objRef in (model as AlgorithmModel).ObjList)
+                    foreach (ObjRefModel objRef in model.ObjList)
                     {
-                        if ((objRef as ObjRefModel).UniqueId == this.UniqueId)
+                        if (objRef.UniqueId == this.UniqueId)
                         {
-                            algoList.Add((model as AlgorithmModel));
+                            algoList.Add(model);
                         }
                     }
                 }
@@ -2284,7 +2284,6 @@ namespace NorroVia.ViewModels
         public virtual void SetBridge(PDU receive)
         {
             App app_current = ((App)App.Current);
-            App curApp = app_current as App;
             switch (receive.EmbeddedCommand)
             {
                 case 7: //multicast set
@@ -2353,7 +2352,7 @@ namespace NorroVia.ViewModels
                     // file is closed, and the upgrade is restarted from the application.
                     if (receive.data[receive.EmbeddedDataIndex] == 2) //TIMEOUT
                     {
-                        ControllerViewModel controller = curApp.GetController(ControllerID);
+                        ControllerViewModel controller = app_current.GetController(ControllerID);
                         this.GetController().CommandQueue.Clear();
                         if (controller.ConnectionKind == SubnetModel.EConnectionKind.CON_TCP)
                         {
@@ -2366,11 +2365,11 @@ namespace NorroVia.ViewModels
                         fuf.Close();
                         firmwareUpgradeFile.Close();
                         firmwareUpgradeFile.Dispose();
-                        MessageBox.Show("Firmware Upgrade TimeOut! Please Retry", curApp.svm.AppNameByVersion(), MessageBoxButton.OK, MessageBoxImage.Warning);
+                        MessageBox.Show("Firmware Upgrade TimeOut! Please Retry", app_current.svm.AppNameByVersion(), MessageBoxButton.OK, MessageBoxImage.Warning);
                         firmwareUpgradeTotalDelay = (int)NorroVia.Properties.Settings.Default["FirmwareUpgradeTotalDelay"];
                         ((App)App.Current).SetFirmwareUpgradeTotalDelay(DateTime.Now.AddSeconds(firmwareUpgradeTotalDelay));
-                        curApp.svm.FUUnlock();
-                        curApp.svm.FirmwareUpgrade();
+                        app_current.svm.FUUnlock();
+                        app_current.svm.FirmwareUpgrade();
                     }
                     else
                     {
@@ -3541,9 +3540,7 @@ namespace NorroVia.ViewModels
                     max = (Byte)(imax - ptr);
                 }
                 CommandModel cm2 = new CommandModel();
-                Byte timeout2 = 8;
-                int delayCommand2 = 2000;
-                cm2.Embed(this.Line, this.ID, max, 134, rawData, timeout2, ptr, 0, delayCommand2, true, "raw update stream", null, this.ObjectModel.Identity.Description);
+                cm2.Embed(this.Line, this.ID, max, 134, rawData, timeout, ptr, 0, delayCommand, true, "raw update stream", null, this.ObjectModel.Identity.Description);
                 ptr += max;
                 this.GetController().CommandQueue.Enqueue(cm2);
                 count++;
@@ -4025,8 +4022,7 @@ namespace NorroVia.ViewModels
             {
                 return null;
             }
-            SynopticObjectViewModel m = ContainerViewModel.GetObjectByUniqueId(this.Prev);
-            return m;
+            return ContainerViewModel.GetObjectByUniqueId(this.Prev);
         }
 
         internal void PosHierarchy()
@@ -4091,8 +4087,7 @@ namespace NorroVia.ViewModels
             {
                 return null;
             }
-            SynopticObjectViewModel m = ContainerViewModel.GetObjectByUniqueId(this.Next);
-            return m;
+            return ContainerViewModel.GetObjectByUniqueId(this.Next);
         }
 
         internal int parentRecursion;
@@ -4590,7 +4585,7 @@ namespace NorroVia.ViewModels
                 Grid g = gw.Content as Grid;
                 if (g != null)
                 {
-                    EqualizerView3 eqw = new EqualizerView3((EqualizerViewModel)gvm);
+                    EqualizerView3 eqw = new EqualizerView3(gvm);
                     Grid.SetColumn(eqw, 1);
                     Grid.SetRow(eqw, 1);
                     g.Children.Add(eqw);
