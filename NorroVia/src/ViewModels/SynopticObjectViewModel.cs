@@ -2288,7 +2288,7 @@ namespace NorroVia.ViewModels
             {
                 case 7: //multicast set
                     break;
-                case 10: //set logic id
+                case ApplicationModel.CMD_SET_LOGIC_ID:
                     if (LogicID == 0xFFFF)
                     {
                         break;
@@ -2299,20 +2299,20 @@ namespace NorroVia.ViewModels
                     PopupMessage = "Save Logic ID OK ";
                     PopupIsOpen = true;
                     break;
-                case 11://get logic id
+                case ApplicationModel.CMD_GET_LOGIC_ID:
                     // The logic ID is read little-endian from payload offset 5, the first
                     // user-data byte of the reply.
                     LogicID = BitConverter.ToUInt16(receive.data, 5);
                     break;
-                case 12: //set multicast addr
+                case ApplicationModel.CMD_SET_MULTICAST_ADDR:
                     PopupMessage = "Set MCast";
                     PopupIsOpen = true;
                     break;
-                case 16: // set mute mask
+                case ApplicationModel.CMD_SET_MUTE:
                     PopupMessage = "Mute Status OK";
                     PopupIsOpen = true;
                     break;
-                case 55:
+                case ApplicationModel.CMD_READ_LOG:
                     // Counters arrive little-endian, 4 bytes each, packed back to back from offset
                     // 9: 9, 13, 17, 21, 25.
                     nPowerOn = BitConverter.ToUInt32(receive.data, 9);
@@ -2322,7 +2322,7 @@ namespace NorroVia.ViewModels
                     nTimeSignal = BitConverter.ToUInt32(receive.data, 25);
                     OnPropertyChanged("Line");
                     break;
-                case 134: //update
+                case ApplicationModel.CMD_RAW_UPDATE_STREAM:
                     PopupMessage = "Update";
                     PopupIsOpen = true;
                     // Each acknowledged update packet moves the progress count forward and pushes
@@ -2334,7 +2334,7 @@ namespace NorroVia.ViewModels
                     int firmwareUpgradeTotalDelay = (int)NorroVia.Properties.Settings.Default["FirmwareUpgradeTotalDelay"];
                     ((App)App.Current).SetFirmwareUpgradeTotalDelay(DateTime.Now.AddSeconds(firmwareUpgradeTotalDelay));
                     break;
-                case 137: //set hardware
+                case ApplicationModel.CMD_SET_HARDWARE:
                     if ((GetController().State == ControllerViewModel.EState.FIRMWARE_UPGRADE) ||
                         (GetController().State == ControllerViewModel.EState.FIRMWARE_UPGRADE_TCP))
                     {
@@ -2346,7 +2346,7 @@ namespace NorroVia.ViewModels
                         fuErrors = 0;
                     }
                     break;
-                case 132: //init set
+                case ApplicationModel.CMD_RAW_INIT_STREAM:
                     // A payload value of 2 on init-set means the device timed out. The queue is
                     // flushed, the controller is stopped according to its connection kind, the
                     // file is closed, and the upgrade is restarted from the application.
@@ -2382,15 +2382,15 @@ namespace NorroVia.ViewModels
                         InvalidateRevision();
                     }
                     break;
-                case 133: //stream
+                case ApplicationModel.CMD_RAW_OPEN_STREAM:
                     firmwareUpgradeTotalDelay = (int)NorroVia.Properties.Settings.Default["FirmwareUpgradeTotalDelay"];
                     ((App)App.Current).SetFirmwareUpgradeTotalDelay(DateTime.Now.AddSeconds(firmwareUpgradeTotalDelay));
                     break;
-                case 135: //stop
+                case ApplicationModel.CMD_RAW_CLOSE_STREAM:
                     firmwareUpgradeTotalDelay = (int)NorroVia.Properties.Settings.Default["FirmwareUpgradeTotalDelay"];
                     ((App)App.Current).SetFirmwareUpgradeTotalDelay(DateTime.Now.AddSeconds(firmwareUpgradeTotalDelay));
                     break;
-                case 136: //update
+                case ApplicationModel.CMD_RAW_SYSTEM_RESET:
                     if ((GetController().State == ControllerViewModel.EState.FIRMWARE_UPGRADE) ||
                         (GetController().State == ControllerViewModel.EState.FIRMWARE_UPGRADE_TCP))
                     {
@@ -2409,23 +2409,23 @@ namespace NorroVia.ViewModels
                     PopupMessage = "OK";
                     PopupIsOpen = true;
                     break;
-                case 19: //set preset
+                case ApplicationModel.CMD_SET_PRESET:
                     PopupMessage = "Set Preset OK";
                     PopupIsOpen = true;
                     break;
-                case 36: //set user eq crc
+                case ApplicationModel.CMD_SET_USER_EQUALIZER_FILTER_DATA:
                     // The device acknowledged the user-eq write, so the confirmed CRC becomes the
                     // requested one and IsEqualizerSynchronized turns true.
                     UserEqCrc = UserEqCrcReq;
                     PopupMessage = "Send User Eq OK";
                     PopupIsOpen = true;
                     break;
-                case 51: //set user eq descr
+                case ApplicationModel.CMD_SET_EQ_FILTER_DATA_DESCR:
                     UserEqCrc = UserEqCrcReq;
                     PopupMessage = "Send User Eq OK";
                     PopupIsOpen = true;
                     break;
-                case 42: //save eq
+                case ApplicationModel.CMD_SAVE_USER_EQ:
                     // Save acknowledged: records the CRCs now held in device flash, which SaveEq
                     // and SaveCustomEq compare against to skip redundant saves.
                     UserEqCrcSaved = UserEqCrc;
@@ -2433,31 +2433,31 @@ namespace NorroVia.ViewModels
                     PopupMessage = "Save User/Custom Eq OK";
                     PopupIsOpen = true;
                     break;
-                case 43: //get user eq crc
+                case ApplicationModel.CMD_GET_CRC_USER_EQ:
                     // The CRC is big-endian in payload bytes 5 and 6. For example, 0x12 followed
                     // by 0x34 gives 0x1234. The cast to Int16 keeps values of 0x8000 and above as
                     // negative numbers.
                     UserEqCrc = (Int16)((receive.data[0 + 5] << 8) | (receive.data[1 + 5]));
                     break;
-                case 52: //get eq
+                case ApplicationModel.CMD_GET_EQ_FILTER_DATA_DESCR:
                     GetEqUnpack(receive);
                     PopupMessage = "Get User Eq OK";
                     PopupIsOpen = true;
                     break;
-                case 53: //set custom eq
+                case ApplicationModel.CMD_SET_CUSTOM_EQ_FILTER_DATA_DESCR:
                     CustomEqCrc = CustomEqCrcReq;
                     PopupMessage = "Send Custom Eq OK";
                     PopupIsOpen = true;
                     break;
-                case 54: //get custom eq
+                case ApplicationModel.CMD_GET_CUSTOM_EQ_FILTER_DATA_DESCR:
                     GetCustomEqUnpack(receive);
                     PopupMessage = "Get Custom Eq OK";
                     PopupIsOpen = true;
                     break;
-                case 213: //get custom eq crc
+                case ApplicationModel.CMD_GET_CRC_CUSTOM_EQ:
                     CustomEqCrc = (Int16)((receive.data[0 + 5] << 8) | (receive.data[1 + 5]));
                     break;
-                case 211: //set custom eq
+                case ApplicationModel.CMD_SET_CUSTOM_EQUALIZER_FILTER_DATA:
                     CustomEqCrc = CustomEqCrcReq;
                     PopupMessage = "Send Custom Eq OK";
                     PopupIsOpen = true;
@@ -2478,15 +2478,15 @@ namespace NorroVia.ViewModels
             {
                 default:
                     break;
-                case 0X0b:
+                case ApplicationModel.CMD_GET_LOGIC_ID:
                     // Errors on set or get logic ID turn off logic-ID support across the whole
                     // application, not only for this device.
                     curApp.svm.LogicIdSupported = false;
                     return true;
-                case 0X0a:
+                case ApplicationModel.CMD_SET_LOGIC_ID:
                     curApp.svm.LogicIdSupported = false;
                     return true;
-                case 0x86: //update
+                case ApplicationModel.CMD_RAW_UPDATE_STREAM:
                     // Update-packet errors count toward MAX_FU_ERRORS. Below the limit this
                     // device's queued packets are dropped and re-queued from the saved progress.
                     // Above it the upgrade is stopped and restarted from the application.
@@ -2512,10 +2512,10 @@ namespace NorroVia.ViewModels
                         FirmwareUpgradePrepare();
                     }
                     break;
-                case 0x84:
-                case 0x85:
-                case 0x87:
-                case 0x89:
+                case ApplicationModel.CMD_RAW_INIT_STREAM:
+                case ApplicationModel.CMD_RAW_OPEN_STREAM:
+                case ApplicationModel.CMD_RAW_CLOSE_STREAM:
+                case ApplicationModel.CMD_SET_HARDWARE:
                     if ((GetController().State == ControllerViewModel.EState.FIRMWARE_UPGRADE) ||
                         (GetController().State == ControllerViewModel.EState.FIRMWARE_UPGRADE_TCP))
                     {
@@ -2542,7 +2542,7 @@ namespace NorroVia.ViewModels
                         }
                     }
                     break;
-                case 0x88:
+                case ApplicationModel.CMD_RAW_SYSTEM_RESET:
                     if ((GetController().State == ControllerViewModel.EState.FIRMWARE_UPGRADE) ||
                         (GetController().State == ControllerViewModel.EState.FIRMWARE_UPGRADE_TCP))
                     {
@@ -2557,22 +2557,22 @@ namespace NorroVia.ViewModels
                     }
                     return true;
 
-                case 0x2b: //get user eq crc
+                case ApplicationModel.CMD_GET_CRC_USER_EQ:
                     // A failed CRC read or save marks the device as forced-faulty. CommStatusFault
                     // then reads true, which blocks further eq sends.
                     this.ForceError = true;
                     return true;
 
-                case 0xd5: //get custom eq crc
+                case ApplicationModel.CMD_GET_CRC_CUSTOM_EQ:
                     this.ForceError = true;
                     return true;
 
-                case 0x2a: //save eq
+                case ApplicationModel.CMD_SAVE_USER_EQ:
                     this.ForceError = true;
                     return true;
 
 
-                case 0x0c: //set multicast addr
+                case ApplicationModel.CMD_SET_MULTICAST_ADDR:
                         string msg = "ERROR set mcast to" + synopticObject.GetByProjectCoordinate();
                         curApp.Log.Log(msg, KindStringPair.EKind.DEBUG);
                         PopupMessage = "ERROR Set MCast";
@@ -2708,9 +2708,9 @@ namespace NorroVia.ViewModels
             {
                 avm.Apply(eqViewModel);
             }
-            // 6000 is the delay ceiling. The result is the headroom left after algorithms. For
+            // The result is the headroom left under the delay ceiling after algorithms. For
             // example, an applied delay of 1500 gives 4500.
-            return 6000 - eqViewModel.Delay;
+            return EqualizerModel.MAX_DELAY_SAMPLES - eqViewModel.Delay;
         }
 
         public bool CheckDelay()
@@ -2723,7 +2723,7 @@ namespace NorroVia.ViewModels
             {
                 avm.Apply(eqViewModel);
             }
-            return eqViewModel.UnlimitedDelay < 6000;
+            return eqViewModel.UnlimitedDelay < EqualizerModel.MAX_DELAY_SAMPLES;
         }
 
         private bool IsAlgorithmed
@@ -2844,11 +2844,11 @@ namespace NorroVia.ViewModels
                 CommandModel cm = new CommandModel();
                 if (ObjectModel.Identity.CustomEqDescr)
                 {
-                    cm.Embed(this.Line, this.ID, (byte)c, 53, pDU.data, 20, 0, 3, 1600, true);
+                    cm.Embed(this.Line, this.ID, (byte)c, ApplicationModel.CMD_SET_CUSTOM_EQ_FILTER_DATA_DESCR, pDU.data, 20, 0, 3, 1600, true);
                 }
                 else
                 {
-                    cm.Embed(this.Line, this.ID, (byte)c, 211, pDU.data, 20, 0, 3, 1600, true);
+                    cm.Embed(this.Line, this.ID, (byte)c, ApplicationModel.CMD_SET_CUSTOM_EQUALIZER_FILTER_DATA, pDU.data, 20, 0, 3, 1600, true);
                 }
             
                 this.GetController().CommandQueue.Enqueue(cm);
@@ -2900,11 +2900,11 @@ namespace NorroVia.ViewModels
                             CommandModel cm = new CommandModel();
                             if (ObjectModel.Identity.CustomEqDescr)
                             {
-                                cm.Embed(this.Line, this.ID, (byte)c, 53, pDU.data, 20, 0, 3, 1600, true);
+                                cm.Embed(this.Line, this.ID, (byte)c, ApplicationModel.CMD_SET_CUSTOM_EQ_FILTER_DATA_DESCR, pDU.data, 20, 0, 3, 1600, true);
                             }
                             else
                             {
-                                cm.Embed(this.Line, this.ID, (byte)c, 211, pDU.data, 20, 0, 3, 1600, true);
+                                cm.Embed(this.Line, this.ID, (byte)c, ApplicationModel.CMD_SET_CUSTOM_EQUALIZER_FILTER_DATA, pDU.data, 20, 0, 3, 1600, true);
                             }
                             cm.IsGeneric = true;
                             ContainerViewModel.SendMulticast(cm.ToMulticast(getCustomEqMulticastAddress(CustomEqId, null)));
@@ -2999,11 +2999,11 @@ namespace NorroVia.ViewModels
                 cm.Pdu.UserDataLog = UserEqCrcReq.ToString("X");
                 if (ObjectModel.Identity.EqDescr)
                 {
-                    cm.Embed(this.Line, this.ID, (byte)c, 51, pDU.data, 20, 0, 3, 1600, true);
+                    cm.Embed(this.Line, this.ID, (byte)c, ApplicationModel.CMD_SET_EQ_FILTER_DATA_DESCR, pDU.data, 20, 0, 3, 1600, true);
                 }
                 else
                 {
-                    cm.Embed(this.Line, this.ID, (byte)c, 36, pDU.data, 20, 0, 3, 1600, true);
+                    cm.Embed(this.Line, this.ID, (byte)c, ApplicationModel.CMD_SET_USER_EQUALIZER_FILTER_DATA, pDU.data, 20, 0, 3, 1600, true);
                 }
             
                 this.GetController().CommandQueue.Enqueue(cm);
@@ -3052,11 +3052,11 @@ namespace NorroVia.ViewModels
                             CommandModel cm = new CommandModel();
                             if (ObjectModel.Identity.EqDescr)
                             {
-                                cm.Embed(this.Line, this.ID, (byte)c, 51, pDU.data, 20, 0, 3, 1600, true);
+                                cm.Embed(this.Line, this.ID, (byte)c, ApplicationModel.CMD_SET_EQ_FILTER_DATA_DESCR, pDU.data, 20, 0, 3, 1600, true);
                             }
                             else
                             {
-                                cm.Embed(this.Line, this.ID, (byte)c, 36, pDU.data, 20, 0, 3, 1600, true);
+                                cm.Embed(this.Line, this.ID, (byte)c, ApplicationModel.CMD_SET_USER_EQUALIZER_FILTER_DATA, pDU.data, 20, 0, 3, 1600, true);
                             }
                             cm.IsGeneric = true;
                             cm.Pdu.UserDataLog = UserEqCrcReq.ToString("X");
@@ -3078,13 +3078,13 @@ namespace NorroVia.ViewModels
         public void GetCustomEqSend()
         {
             CommandModel cm = new CommandModel();
-            cm.Embed(this.Line, this.ID, 0, 54, null, 20, 0, 3, 1600, true);
+            cm.Embed(this.Line, this.ID, 0, ApplicationModel.CMD_GET_CUSTOM_EQ_FILTER_DATA_DESCR, null, 20, 0, 3, 1600, true);
         }
 
         public void GetEqSend()
         {
             CommandModel cm = new CommandModel();
-            cm.Embed(this.Line, this.ID, 0, 52, null, 20, 0, 3, 1600, true);
+            cm.Embed(this.Line, this.ID, 0, ApplicationModel.CMD_GET_EQ_FILTER_DATA_DESCR, null, 20, 0, 3, 1600, true);
         }
 
         public void GetCustomEqUnpack(PDU receive)
@@ -3211,7 +3211,7 @@ namespace NorroVia.ViewModels
         private void launchSaveEqCommand(Byte subnetid, Byte slaveid)
         {
             CommandModel cm = new CommandModel();
-            cm.Embed(subnetid, slaveid, (byte)1, (UInt16)42, new byte[1], 20, 0, 3, 1600, true);
+            cm.Embed(subnetid, slaveid, (byte)1, (UInt16)ApplicationModel.CMD_SAVE_USER_EQ, new byte[1], 20, 0, 3, 1600, true);
             GetController().CommandQueue.Enqueue(cm);
         }
 
@@ -3220,7 +3220,7 @@ namespace NorroVia.ViewModels
             if (CustomEqId == null)
             {
                 CommandModel cm = new CommandModel();
-                cm.Embed(this.Line, this.ID, (byte)1, (UInt16)213, new byte[1], 20, 0, 3, 1600, true);
+                cm.Embed(this.Line, this.ID, (byte)1, (UInt16)ApplicationModel.CMD_GET_CRC_CUSTOM_EQ, new byte[1], 20, 0, 3, 1600, true);
                 GetController().CommandQueue.Enqueue(cm);
             }
             else
@@ -3230,7 +3230,7 @@ namespace NorroVia.ViewModels
                     if (sobjm.CustomEqId == CustomEqId)
                     {
                         CommandModel cm = new CommandModel();
-                        cm.Embed(sobjm.SlaveLine, sobjm.SlaveID, (byte)1, (UInt16)213, new byte[1], 20, 0, 3, 1600, true);
+                        cm.Embed(sobjm.SlaveLine, sobjm.SlaveID, (byte)1, (UInt16)ApplicationModel.CMD_GET_CRC_CUSTOM_EQ, new byte[1], 20, 0, 3, 1600, true);
                         GetController().CommandQueue.Enqueue(cm);
                     }
                 }
@@ -3242,7 +3242,7 @@ namespace NorroVia.ViewModels
             if (Group == 0)
             {
                 CommandModel cm = new CommandModel();
-                cm.Embed(this.Line, this.ID, (byte)1, (UInt16)43, new byte[1], 20, 0, 3, 1600, true);
+                cm.Embed(this.Line, this.ID, (byte)1, (UInt16)ApplicationModel.CMD_GET_CRC_USER_EQ, new byte[1], 20, 0, 3, 1600, true);
                 GetController().CommandQueue.Enqueue(cm);
             }
             else
@@ -3252,7 +3252,7 @@ namespace NorroVia.ViewModels
                     if (sobjm.Group == Group)
                     {
                         CommandModel cm = new CommandModel();
-                        cm.Embed(sobjm.SlaveLine, sobjm.SlaveID, (byte)1, (UInt16)43, new byte[1], 20, 0, 3, 1600, true);
+                        cm.Embed(sobjm.SlaveLine, sobjm.SlaveID, (byte)1, (UInt16)ApplicationModel.CMD_GET_CRC_USER_EQ, new byte[1], 20, 0, 3, 1600, true);
                         GetController().CommandQueue.Enqueue(cm);
                     }
                 }
@@ -3443,7 +3443,7 @@ namespace NorroVia.ViewModels
                     }
                     CommandModel cm;
                     cm = new CommandModel();
-                    cm.Embed(this.Line, this.ID, 0, 136, null, 20, 0, 3, 1600, true);
+                    cm.Embed(this.Line, this.ID, 0, ApplicationModel.CMD_RAW_SYSTEM_RESET, null, 20, 0, 3, 1600, true);
                     this.GetController().CommandQueue.Enqueue(cm);
                     fuf.Close();
                     firmwareUpgradeFile.Close();
@@ -3513,7 +3513,7 @@ namespace NorroVia.ViewModels
             userData[ptr++] = stSt[1];
             userData[ptr++] = stSt[2];
             userData[ptr++] = stSt[3];
-            cm.Embed(this.Line, this.ID, 12, 132, userData, 20, 0, 3, 1600, true);
+            cm.Embed(this.Line, this.ID, 12, ApplicationModel.CMD_RAW_INIT_STREAM, userData, 20, 0, 3, 1600, true);
             this.GetController().CommandQueue.Enqueue(cm);
             ptr = 0;
             Byte[] stLn = BitConverter.GetBytes(len);
@@ -3525,7 +3525,7 @@ namespace NorroVia.ViewModels
             CommandModel cm1 = new CommandModel();
             Byte timeout = 8;
             int delayCommand = 2000;
-            cm1.Embed(this.Line, this.ID, 4, 133, userData, timeout, 0, 3, delayCommand, true, "raw open stream", null, this.ObjectModel.Identity.Description);
+            cm1.Embed(this.Line, this.ID, 4, ApplicationModel.CMD_RAW_OPEN_STREAM, userData, timeout, 0, 3, delayCommand, true, "raw open stream", null, this.ObjectModel.Identity.Description);
             this.GetController().CommandQueue.Enqueue(cm1);
             int imax = rawData.Length;
             byte max = 245;
@@ -3540,17 +3540,17 @@ namespace NorroVia.ViewModels
                     max = (Byte)(imax - ptr);
                 }
                 CommandModel cm2 = new CommandModel();
-                cm2.Embed(this.Line, this.ID, max, 134, rawData, timeout, ptr, 0, delayCommand, true, "raw update stream", null, this.ObjectModel.Identity.Description);
+                cm2.Embed(this.Line, this.ID, max, ApplicationModel.CMD_RAW_UPDATE_STREAM, rawData, timeout, ptr, 0, delayCommand, true, "raw update stream", null, this.ObjectModel.Identity.Description);
                 ptr += max;
                 this.GetController().CommandQueue.Enqueue(cm2);
                 count++;
                 fuPacketsToSend++;
             }
             CommandModel cm3 = new CommandModel();
-            cm3.Embed(this.Line, this.ID, 0, 135, null, timeout, 0, 3, delayCommand, true, "raw close stream", null, this.ObjectModel.Identity.Description);
+            cm3.Embed(this.Line, this.ID, 0, ApplicationModel.CMD_RAW_CLOSE_STREAM, null, timeout, 0, 3, delayCommand, true, "raw close stream", null, this.ObjectModel.Identity.Description);
             this.GetController().CommandQueue.Enqueue(cm3);
             CommandModel cm4 = new CommandModel();
-            cm4.Embed(this.Line, this.ID, 10, 137, hardwareSet, 20, 0, 3, 1600, true, "set hardware", null, this.ObjectModel.Identity.Description);
+            cm4.Embed(this.Line, this.ID, 10, ApplicationModel.CMD_SET_HARDWARE, hardwareSet, 20, 0, 3, 1600, true, "set hardware", null, this.ObjectModel.Identity.Description);
             this.GetController().CommandQueue.Enqueue(cm4);
             FirmwareUpgradeViewVisible = true;
             if (ContainerViewModel != null)
@@ -3759,7 +3759,7 @@ namespace NorroVia.ViewModels
                 userData[2] = 0xff;
                 userData[3] = 0xff;
             }
-            CommandModel cm = new CommandModel(Line, ID, 4, 16, userData, 4, 0, 3, 1000, true, "set mute", null, this.ObjectModel.Identity.Description);
+            CommandModel cm = new CommandModel(Line, ID, 4, ApplicationModel.CMD_SET_MUTE, userData, 4, 0, 3, 1000, true, "set mute", null, this.ObjectModel.Identity.Description);
             cm.IsGeneric = true;
             GetController().CommandQueue.Enqueue(cm);
         }
@@ -3849,7 +3849,7 @@ namespace NorroVia.ViewModels
                     firstVerbose = false;
                     if ((detailMode != EDetailMode.ModeExpand) || (ExpansionVisibility != System.Windows.Visibility.Visible))
                     {
-                        GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 1, 7, new byte[] { 1 }, 4, 0, 3, 1000, true, "set verbose status", null, this.ObjectModel.Identity.Description));
+                        GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 1, ApplicationModel.CMD_SET_VERBOSE_STATUS, new byte[] { 1 }, 4, 0, 3, 1000, true, "set verbose status", null, this.ObjectModel.Identity.Description));
                     }
                 }
             }
@@ -3956,7 +3956,7 @@ namespace NorroVia.ViewModels
         public void LogicIdSave()
         {
             Byte[] userData = BitConverter.GetBytes(LogicID);
-            CommandModel cm = new CommandModel(Line, ID, 2, 10, userData, 4, 0, 3, 1000, true, "set logic ID", null, this.ObjectModel.Identity.Description);
+            CommandModel cm = new CommandModel(Line, ID, 2, ApplicationModel.CMD_SET_LOGIC_ID, userData, 4, 0, 3, 1000, true, "set logic ID", null, this.ObjectModel.Identity.Description);
             cm.IsGeneric = true;
             GetController().AddCommand(cm);
             String msg = "savelogic id " + LogicID.ToString() + " to:" + GetStringId();
@@ -3998,14 +3998,14 @@ namespace NorroVia.ViewModels
         {
             uint mask = 0;
             Byte[] userData = BitConverter.GetBytes(mask);
-            GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, 16, userData, 4, 0, 3, 1000, true, "set mute", null, this.ObjectModel.Identity.Description));
+            GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, ApplicationModel.CMD_SET_MUTE, userData, 4, 0, 3, 1000, true, "set mute", null, this.ObjectModel.Identity.Description));
         }
 
         public virtual void EnableMute()
         {
             uint mask = 0xFFFFFFFF;
             Byte[] userData = BitConverter.GetBytes(mask);
-            GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, 16, userData, 4, 0, 3, 1000, true, "set mute", null, this.ObjectModel.Identity.Description));
+            GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, ApplicationModel.CMD_SET_MUTE, userData, 4, 0, 3, 1000, true, "set mute", null, this.ObjectModel.Identity.Description));
         }
 
         public virtual bool ElectronicFault
@@ -4292,7 +4292,7 @@ namespace NorroVia.ViewModels
             }
             String msg = "mcast set address " + address.ToString() + " to " + synopticObject.GetByProjectCoordinate();
             ((App)App.Current).Log.Log(msg, KindStringPair.EKind.DEBUG);
-            CommandModel cm = new CommandModel(Line, ID, 25, 12, mask, 4, 0, 3, 1000, true, "set multicast addr", null, this.ObjectModel.Identity.Description);
+            CommandModel cm = new CommandModel(Line, ID, 25, ApplicationModel.CMD_SET_MULTICAST_ADDR, mask, 4, 0, 3, 1000, true, "set multicast addr", null, this.ObjectModel.Identity.Description);
             cm.IsGeneric = true;
             GetController().CommandQueue.Enqueue(cm);
             if (this.GetController().CommandQueue.Success)
@@ -4362,9 +4362,8 @@ namespace NorroVia.ViewModels
             m.CustomEqCrc = crc;
             SynopticObjectModel n = SynopticDataSource.GetModel(subnetid, slaveid, ControllerID, false);
             n.CustomEqCrc = crc;
-            // Clears the pending startup feature bit. 8 means CRC, 2 means descriptor, and 4 means
-            // status, matching StartupAddFeature in Startup.
-            n.StartupResetFeature(8);
+            // Clears the pending startup feature bit, matching StartupAddFeature in Startup.
+            n.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_CUSTOM_CRC);
         }
 
         private void StartupCustomEqDesc(ApplicationModel.EApplicationReply i, PDU receive, ControllerViewModel sender, SynopticObjectModel target)
@@ -4387,7 +4386,7 @@ namespace NorroVia.ViewModels
                 app_current.Log.Log(str, KindStringPair.EKind.DEBUG);
             }
             SynopticObjectModel n = SynopticDataSource.GetModel(subnetid, slaveid, ControllerID, false);
-            n.StartupResetFeature(2);
+            n.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_CUSTOM_EQDESC);
         }
         private void StartupUserEqCrc(ApplicationModel.EApplicationReply i, PDU receive, ControllerViewModel sender, SynopticObjectModel target)
         {
@@ -4404,7 +4403,7 @@ namespace NorroVia.ViewModels
             som.UserEqCrc = crc;
             SynopticObjectModel soms = SynopticDataSource.GetModel(subnetid, slaveid, ControllerID, false);
             soms.UserEqCrc = crc;
-            soms.StartupResetFeature(8);
+            soms.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_CRC);
         }
 
         private void StartupEqDesc(ApplicationModel.EApplicationReply i, PDU receive, ControllerViewModel sender, SynopticObjectModel target)
@@ -4433,7 +4432,7 @@ namespace NorroVia.ViewModels
                 app_current.Log.Log(str, KindStringPair.EKind.WARNING);
             }
             SynopticObjectModel soms = SynopticDataSource.GetModel(subnetid, slaveid, ControllerID, false);
-            soms.StartupResetFeature(2);
+            soms.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_EQDESC);
         }
         private void StartupSetVerbose(ApplicationModel.EApplicationReply i, PDU receive, ControllerViewModel sender, SynopticObjectModel target)
         {
@@ -4464,11 +4463,11 @@ namespace NorroVia.ViewModels
                 svmodel = som.ViewModelCreate(null);
                 svmodel.SetStatus(newData);
                 SynopticObjectModel soms = SynopticDataSource.GetModel(subnetid, slaveid, ControllerID, false);
-                soms.StartupResetFeature(4);
+                soms.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_EXTENDED_STATE);
                 if (svmodel.detailMode != SynopticObjectViewModel.EDetailMode.ModeExpand ||
                     (svmodel.ExpansionVisibility != Visibility.Visible))
                 {
-                    CommandModel cm = new CommandModel(slaveid, subnetid, 1, 7, new byte[1], 4, 0, 3, 1000, true, "set verbose status", null, this.ObjectModel.Identity.Description);
+                    CommandModel cm = new CommandModel(slaveid, subnetid, 1, ApplicationModel.CMD_SET_VERBOSE_STATUS, new byte[1], 4, 0, 3, 1000, true, "set verbose status", null, this.ObjectModel.Identity.Description);
                     cm.UserFunc = StartupSetVerbose;
                     GetController().CommandQueue.Enqueue(cm);
                 }
@@ -4496,35 +4495,35 @@ namespace NorroVia.ViewModels
         internal void Startup()
         {
             CommandModel cm = new CommandModel();
-            ObjectModel.StartupAddFeature(8);
-            cm.Embed(this.Line, this.ID, 1, 43, new byte[1], 20, 0, 3, 1600, true, "get user eq crc", null, ObjectModel.Identity.Description);
+            ObjectModel.StartupAddFeature(SynopticObjectModel.STARTUP_FEATURE_CRC);
+            cm.Embed(this.Line, this.ID, 1, ApplicationModel.CMD_GET_CRC_USER_EQ, new byte[1], 20, 0, 3, 1600, true, "get user eq crc", null, ObjectModel.Identity.Description);
             cm.UserFunc = StartupUserEqCrc;
             GetController().CommandQueue.Enqueue(cm);
             if (ObjectModel.Identity.EqDescr)
             {
-                ObjectModel.StartupAddFeature(2);
+                ObjectModel.StartupAddFeature(SynopticObjectModel.STARTUP_FEATURE_EQDESC);
                 cm = new CommandModel();
-                cm.Embed(this.Line, this.ID, 1, 52, new byte[1], 20, 0, 3, 1600, true, "get eq filter", null, ObjectModel.Identity.Description);
+                cm.Embed(this.Line, this.ID, 1, ApplicationModel.CMD_GET_EQ_FILTER_DATA_DESCR, new byte[1], 20, 0, 3, 1600, true, "get eq filter", null, ObjectModel.Identity.Description);
                 cm.UserFunc = StartupEqDesc;
                 GetController().CommandQueue.Enqueue(cm);
             }
             if (ObjectModel.Identity.CustomEq)
             {
                 byte[] customEqPayload = { 0x00, 0x00, 0x00, 0x01 };
-                GetController().RequireSpecificCrc(ObjectModel, this.Line, this.ID, (byte)customEqPayload.Length, customEqPayload, ObjectModel.Identity.CustomEqDescr, 8, 2, 213, 54, StartupCustomEqCrc, StartupCustomEqDesc);
+                GetController().RequireSpecificCrc(ObjectModel, this.Line, this.ID, (byte)customEqPayload.Length, customEqPayload, ObjectModel.Identity.CustomEqDescr, SynopticObjectModel.STARTUP_FEATURE_CUSTOM_CRC, SynopticObjectModel.STARTUP_FEATURE_CUSTOM_EQDESC, ApplicationModel.CMD_GET_CRC_CUSTOM_EQ, ApplicationModel.CMD_GET_CUSTOM_EQ_FILTER_DATA_DESCR, StartupCustomEqCrc, StartupCustomEqDesc);
             }
-            ObjectModel.StartupAddFeature(4);
-            cm = new CommandModel(Line, ID, 1, 7, new byte[] { 1 }, 4, 0, 3, 1000, true, "set verbose status", null, this.ObjectModel.Identity.Description);
+            ObjectModel.StartupAddFeature(SynopticObjectModel.STARTUP_FEATURE_EXTENDED_STATE);
+            cm = new CommandModel(Line, ID, 1, ApplicationModel.CMD_SET_VERBOSE_STATUS, new byte[] { 1 }, 4, 0, 3, 1000, true, "set verbose status", null, this.ObjectModel.Identity.Description);
             cm.UserFunc = StartupSetVerbose;
             GetController().CommandQueue.Enqueue(cm);
-            cm = new CommandModel(Line, ID, 0, 1, null, 4, 0, 3, 1000, true, "get status", null, this.ObjectModel.Identity.Description);
+            cm = new CommandModel(Line, ID, 0, ApplicationModel.CMD_GET_STATUS, null, 4, 0, 3, 1000, true, "get status", null, this.ObjectModel.Identity.Description);
             cm.UserFunc = StartupExtendedStatus;
             GetController().CommandQueue.Enqueue(cm);
         }
 
         public virtual void GetVerboseStatus(byte level = 1)
         {
-            GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 1, 7, new byte[] { level }, 4, 0, 3, 1000, true, "set verbose status", null, this.ObjectModel.Identity.Description));
+            GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 1, ApplicationModel.CMD_SET_VERBOSE_STATUS, new byte[] { level }, 4, 0, 3, 1000, true, "set verbose status", null, this.ObjectModel.Identity.Description));
         }
 
         public ushort UniqueId
@@ -4913,7 +4912,7 @@ namespace NorroVia.ViewModels
                 return false;
             }
             CommandModel cm = new CommandModel();
-            cm.Embed(this.Line, this.ID, 1, 19, new Byte[] { _preset }, timeout, 0, 3, 1600, true, "set preset", null, this.ObjectModel.Identity.Description);
+            cm.Embed(this.Line, this.ID, 1, ApplicationModel.CMD_SET_PRESET, new Byte[] { _preset }, timeout, 0, 3, 1600, true, "set preset", null, this.ObjectModel.Identity.Description);
             this.GetController().CommandQueue.Enqueue(cm);
             if (this.GetController().CommandQueue.Success)
             {
@@ -4931,7 +4930,7 @@ namespace NorroVia.ViewModels
         public void SystemResetSend()
         {
             CommandModel cm = new CommandModel();
-            cm.Embed(this.Line, this.ID, 0, 136, null, 20, 0, 3, 1600, true, "raw system reset", null, this.ObjectModel.Identity.Description);
+            cm.Embed(this.Line, this.ID, 0, ApplicationModel.CMD_RAW_SYSTEM_RESET, null, 20, 0, 3, 1600, true, "raw system reset", null, this.ObjectModel.Identity.Description);
             GetController().AddCommand(cm);
         }
 
@@ -4953,7 +4952,7 @@ namespace NorroVia.ViewModels
         internal void UpdateCrc()
         {
             CommandModel cm = new CommandModel();
-            cm.Embed(this.Line, this.ID, 1, 43, new byte[1], 20, 0, 3, 1600, true, "get user eq crc", null, this.ObjectModel.Identity.Description);
+            cm.Embed(this.Line, this.ID, 1, ApplicationModel.CMD_GET_CRC_USER_EQ, new byte[1], 20, 0, 3, 1600, true, "get user eq crc", null, this.ObjectModel.Identity.Description);
             GetController().CommandQueue.Enqueue(cm);
         }
 
@@ -4964,7 +4963,7 @@ namespace NorroVia.ViewModels
                 return;
             }
             CommandModel cm = new CommandModel();
-            cm.Embed(this.Line, this.ID, 1, 213, new byte[1], 20, 0, 3, 1600, true, "get custom eq crc", null, this.ObjectModel.Identity.Description);
+            cm.Embed(this.Line, this.ID, 1, ApplicationModel.CMD_GET_CRC_CUSTOM_EQ, new byte[1], 20, 0, 3, 1600, true, "get custom eq crc", null, this.ObjectModel.Identity.Description);
             GetController().CommandQueue.Enqueue(cm);
         }
 
@@ -5168,7 +5167,7 @@ namespace NorroVia.ViewModels
                 mask = muteMask;
             }
             Byte[] userData = BitConverter.GetBytes(mask);
-            GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, 16, userData, 4, 0, 3, 1000, true, "set mute", null, this.ObjectModel.Identity.Description));
+            GetController().CommandQueue.Enqueue(new CommandModel(Line, ID, 4, ApplicationModel.CMD_SET_MUTE, userData, 4, 0, 3, 1000, true, "set mute", null, this.ObjectModel.Identity.Description));
         }
 
         public void Fire(string p)
@@ -5221,7 +5220,7 @@ namespace NorroVia.ViewModels
                 userData[userDataIndex++] = c[2];
                 userData[userDataIndex++] = c[3];
             }
-            cm.Embed(this.Line, this.ID, (Byte)userData.Length, 62, userData, 20, 0, 3, 1600, true);
+            cm.Embed(this.Line, this.ID, (Byte)userData.Length, ApplicationModel.CMD_SET_FIR1, userData, 20, 0, 3, 1600, true);
             GetController().AddCommand(cm);
         }
     }
