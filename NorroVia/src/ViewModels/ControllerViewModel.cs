@@ -53,7 +53,7 @@ namespace NorroVia.ViewModels
         private void RouterIdentify()
         {
             var cmd = new CommandModel();
-            cmd.Pdu.command = 0x0f;
+            cmd.Pdu.command = ApplicationModel.HOST_CMD_ROUTER_IDENTIFY;
             cmd.Pdu.length = 0;
             cmd.Pdu.retry = 0;
             cmd.IsGeneric = true;
@@ -106,7 +106,7 @@ namespace NorroVia.ViewModels
         private void RouterSetLog(byte param)
         {
             var cmd = new CommandModel();
-            cmd.Pdu.command = 23;
+            cmd.Pdu.command = ApplicationModel.HOST_CMD_ROUTER_SET_LOG;
             cmd.Pdu.length = 1;
             cmd.Pdu.data[0] = param;
             cmd.Pdu.retry = 0;
@@ -202,27 +202,27 @@ namespace NorroVia.ViewModels
         private CommandModel CreateMuteCommand(bool isMute)
         {
             var cmd = new CommandModel();
-            cmd.Data[0] = 0x00;
-            cmd.Data[1] = 0xff;
-            cmd.Data[2] = 0x00;
-            cmd.Data[3] = 0x00;
-            cmd.Data[4] = 0x10;
-            // Bytes 5 to 8 are all 0xFF to mute and all zero to unmute.
+            cmd.Data[(int)CommandModel.DatagramEnum.P] = 0x00;
+            cmd.Data[(int)CommandModel.DatagramEnum.SUB] = 0xff;
+            cmd.Data[(int)CommandModel.DatagramEnum.Controller] = 0x00;
+            cmd.Data[(int)CommandModel.DatagramEnum.Counter] = 0x00;
+            cmd.Data[(int)CommandModel.DatagramEnum.Cmd] = ApplicationModel.CMD_SET_MUTE;
+            // The four argument bytes are all 0xFF to mute and all zero to unmute.
             if (isMute)
             {
-                cmd.Data[5] = 0xff;
-                cmd.Data[6] = 0xff;
-                cmd.Data[7] = 0xff;
-                cmd.Data[8] = 0xff;
+                cmd.Data[(int)CommandModel.DatagramEnum.Arg1] = 0xff;
+                cmd.Data[(int)CommandModel.DatagramEnum.Arg2] = 0xff;
+                cmd.Data[(int)CommandModel.DatagramEnum.Arg3] = 0xff;
+                cmd.Data[(int)CommandModel.DatagramEnum.Arg4] = 0xff;
             }
             else
             {
-                cmd.Data[5] = 0x00;
-                cmd.Data[6] = 0x00;
-                cmd.Data[7] = 0x00;
-                cmd.Data[8] = 0x00;
+                cmd.Data[(int)CommandModel.DatagramEnum.Arg1] = 0x00;
+                cmd.Data[(int)CommandModel.DatagramEnum.Arg2] = 0x00;
+                cmd.Data[(int)CommandModel.DatagramEnum.Arg3] = 0x00;
+                cmd.Data[(int)CommandModel.DatagramEnum.Arg4] = 0x00;
             }
-            cmd.Pdu.command = 13;
+            cmd.Pdu.command = ApplicationModel.CMD_SEND_MULTICAST;
             cmd.Pdu.length = 9;
             cmd.Pdu.retry = 1;
             cmd.Pdu.pcSendTimeout = 1000;
@@ -303,7 +303,7 @@ namespace NorroVia.ViewModels
                 var svm = ((App)Application.Current).svm;
                 svm.WaitCountInc();
 
-                var stopThenMuteCmd = new CommandModel(8, 0, 0, 0, 0, 0, 0, 0);
+                var stopThenMuteCmd = new CommandModel(ApplicationModel.HOST_CMD_SYSTEM_RESTART, 0, 0, 0, 0, 0, 0, 0);
                 stopThenMuteCmd.Pdu.address = 1;
                 stopThenMuteCmd.IsGeneric = true;
                 stopThenMuteCmd.UserFunc = BackFromRestart;
@@ -398,7 +398,7 @@ namespace NorroVia.ViewModels
             PDU cmd = new PDU();
             byte addr = 0x01;
             cmd.address = addr; //to router
-            cmd.command = 0x0c;
+            cmd.command = ApplicationModel.HOST_CMD_GET_SYS_PARAMS;
             cmd.length = 0;
             cmd.pcSendTimeout = 1000;
             var qc = new CommandModel(cmd);
@@ -972,7 +972,7 @@ namespace NorroVia.ViewModels
             PDU cmd = new PDU();
             byte addr = 0x01;
             cmd.address = addr; //to router
-            cmd.command = 0x13;
+            cmd.command = ApplicationModel.HOST_CMD_EVAC_READ;
             var qc = new CommandModel(cmd);
             qc.IsGeneric = true;
             qc.UserFunc = EvacReadCallback;
@@ -987,7 +987,7 @@ namespace NorroVia.ViewModels
             PDU cmd = new PDU();
             byte addr = 0x01;
             cmd.address = addr; //to router
-            cmd.command = 0x12;
+            cmd.command = ApplicationModel.HOST_CMD_EVAC_WRITE;
             cmd.length = 1;
             cmd.data[0] = on;
             var qc = new CommandModel(cmd);
@@ -1003,7 +1003,7 @@ namespace NorroVia.ViewModels
             PDU cmd = new PDU();
             byte addr = 0x01;
             cmd.address = addr; //to router
-            cmd.command = 0x14;
+            cmd.command = ApplicationModel.HOST_CMD_EVAC_STORE;
             var qc = new CommandModel(cmd);
             qc.IsGeneric = true;
             qc.Pdu.Description = "host evac store";
@@ -1019,7 +1019,7 @@ namespace NorroVia.ViewModels
             byte addr = 0x01;
             cmd.length = 1;
             cmd.address = addr; //to router
-            cmd.command = 0x15;
+            cmd.command = ApplicationModel.HOST_CMD_SET_UDP_BW;
             cmd.data[0] = bytes[0];
             cmd.data[1] = bytes[1];
             var qc = new CommandModel(cmd);
@@ -1977,7 +1977,7 @@ namespace NorroVia.ViewModels
             var cmdQ = new PDU();
             var rxPdu = new PDU();
             cmdQ.length = 0;
-            cmdQ.command = 0x08;
+            cmdQ.command = ApplicationModel.HOST_CMD_SYSTEM_RESTART;
             cmdQ.pcSendTimeout = 2500;
 
             var end = false;
@@ -2077,7 +2077,7 @@ namespace NorroVia.ViewModels
             var cmdQ = new PDU();
             var rxPdu = new PDU();
             cmdQ.length = 1;
-            cmdQ.command = 0x01;
+            cmdQ.command = ApplicationModel.HOST_CMD_GET_NUM_NODES;
             cmdQ.pcSendTimeout = 1500;
             while (!end)
             {
@@ -2298,11 +2298,11 @@ namespace NorroVia.ViewModels
                     if (i == ApplicationModel.EApplicationReply.OK)
                     {
                         model.CustomEqCrc = CRC;
-                        model.StartupResetFeature(8);
+                        model.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_CUSTOM_CRC);
                     }
                     if (i == ApplicationModel.EApplicationReply.NOTIMPLEMENTED)
                     {
-                        model.StartupResetFeature(8);
+                        model.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_CUSTOM_CRC);
                     }
                 }
                 else
@@ -2318,7 +2318,7 @@ namespace NorroVia.ViewModels
                 SynopticObjectModel obj = SynopticDataSource.GetModel(slave, line, ID, true);
                 if (obj != null)
                 {
-                    obj.StartupResetFeature(8);
+                    obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_CUSTOM_CRC);
                     obj.ComError = true;
                 }
             }
@@ -2351,11 +2351,11 @@ namespace NorroVia.ViewModels
                     if (i == ApplicationModel.EApplicationReply.OK)
                     {
                         model.UserEqCrc = CRC;
-                        model.StartupResetFeature(8);
+                        model.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_CRC);
                     }
                     if (i == ApplicationModel.EApplicationReply.NOTIMPLEMENTED)
                     {
-                        model.StartupResetFeature(8);
+                        model.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_CRC);
                     }
                 }
                 else
@@ -2369,7 +2369,7 @@ namespace NorroVia.ViewModels
 
                 if (obj != null)
                 {
-                    obj.StartupResetFeature(8);
+                    obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_CRC);
                     obj.ForceError = true;
                 }
             }
@@ -2388,7 +2388,7 @@ namespace NorroVia.ViewModels
 
                 obj.CustomEqualizer = new CustomEqualizerModel(8, 8);
                 obj.CustomEqualizer.FromBuffer(receive.data, obj.SamplingFreq);
-                obj.StartupResetFeature(2);
+                obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_CUSTOM_EQDESC);
                 string msg = "";
                 if (!obj.CustomEqualizer.Validate(ref msg))
                 {
@@ -2415,7 +2415,7 @@ namespace NorroVia.ViewModels
                 case ApplicationModel.EApplicationReply.OK:
                     obj.Equalizer = new EqualizerModel(8, 8);
                     obj.Equalizer.FromBuffer(receive.data, obj.SamplingFreq);
-                    obj.StartupResetFeature(2);
+                    obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_EQDESC);
                     string msg = "";
                     // An equalizer that fails validation is replaced by a flat one. Validation
                     // messages are logged even when it passes.
@@ -2432,13 +2432,13 @@ namespace NorroVia.ViewModels
                     }
                     break;
                 case ApplicationModel.EApplicationReply.NOTIMPLEMENTED:
-                    obj.StartupResetFeature(2);
+                    obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_EQDESC);
                     break;
                 case ApplicationModel.EApplicationReply.BUSY:
                 case ApplicationModel.EApplicationReply.ERROR:
                 default:
                     obj.ForceError = true;
-                    obj.StartupResetFeature(2);
+                    obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_EQDESC);
                     break;
             }
         }
@@ -2455,21 +2455,21 @@ namespace NorroVia.ViewModels
                     byte line = receive.data[0];
                     // The capability data start after the 5-byte header.
                     obj.Identity.FromBufferAdv(receive.data, 5);
-                    obj.StartupResetFeature(16);
+                    obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_ADV_CAP);
                     break;
                 case ApplicationModel.EApplicationReply.NOTIMPLEMENTED:
-                    obj.StartupResetFeature(16);
+                    obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_ADV_CAP);
                     ((App)Application.Current).Log.Log("startupadvcap not implemented (" + obj.GetStringId() + ")", KindStringPair.EKind.DEBUG);
                     break;
                 case ApplicationModel.EApplicationReply.ERROR:
                     ((App)Application.Current).Log.Log("startupadvcap error (" + obj.GetStringId() + ")", KindStringPair.EKind.DEBUG);
                     obj.ForceError = true;
-                    obj.StartupResetFeature(16);
+                    obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_ADV_CAP);
                     break;
                 default:
                     ((App)Application.Current).Log.Log("startupadvcap unsupported answer (" + obj.GetStringId() + ")", KindStringPair.EKind.DEBUG);
                     obj.ForceError = true;
-                    obj.StartupResetFeature(16);
+                    obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_ADV_CAP);
                     break;
             }
         }
@@ -2494,22 +2494,22 @@ namespace NorroVia.ViewModels
                     obj.LogicID = System.BitConverter.ToUInt16(receive.data, 5);
                     string str = "startup get logicid:" + obj.GetStringId() + ":" + obj.LogicID.ToString();
                     ((App)Application.Current).Log.Log(str, KindStringPair.EKind.DEBUG);
-                    obj.StartupResetFeature(1);
+                    obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_LOGICID);
                     break;
                 case ApplicationModel.EApplicationReply.NOTIMPLEMENTED:
                     // A single slave without logic ids turns them off for the whole system.
-                    obj.StartupResetFeature(1);
+                    obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_LOGICID);
                     ((App)Application.Current).svm.LogicIdSupported = false;
                     break;
                 case ApplicationModel.EApplicationReply.ERROR:
                     ((App)Application.Current).Log.Log("getlogicid error (" + i.ToString() + ")", KindStringPair.EKind.DEBUG);
                     obj.ForceError = true;
-                    obj.StartupResetFeature(1);
+                    obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_LOGICID);
                     break;
                 default:
                     ((App)Application.Current).Log.Log("getlogicid unsupported answer (" + i.ToString() + ")", KindStringPair.EKind.DEBUG);
                     obj.ForceError = true;
-                    obj.StartupResetFeature(1);
+                    obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_LOGICID);
                     break;
             }
         }
@@ -2539,7 +2539,7 @@ namespace NorroVia.ViewModels
                 ((App)Application.Current).Log.Log("startup set verbose result: " + i.ToString() + " - removing feature", KindStringPair.EKind.DEBUG);
 
                 obj.ForceError = true;
-                obj.StartupResetFeature(4);
+                obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_EXTENDED_STATE);
             }
         }
 
@@ -2592,8 +2592,8 @@ namespace NorroVia.ViewModels
                 if (obj == null)
                     throw new Exception("null object in StartupExtendedStatus");
 
-                // Reached after 15 re-reads. Feature bit 4 is cleared so startup can finish
-                // without this status.
+                // Reached after 15 re-reads. The status feature bit is cleared so startup can
+                // finish without this status.
                 if (obj.ExtendedStatusErrorCount == EXTENDED_STATUS_MAX_ERRORS)
                 {
                     if (!(target.NeedsExtendedStatusOnStartup()))
@@ -2606,7 +2606,7 @@ namespace NorroVia.ViewModels
                         ((App)Application.Current).Log.Log("cannot read extended status " + obj.GetStringId(), KindStringPair.EKind.DEBUG);
                         this.MessageBoxShow("Cannot read extended status " + obj.GetStringId() + " - removing feature");
                     }
-                    obj.StartupResetFeature(4);
+                    obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_EXTENDED_STATE);
                 }
 
                 if (!(target.NeedsExtendedStatusOnStartup()))
@@ -2621,7 +2621,7 @@ namespace NorroVia.ViewModels
                             var current = obj.ViewModelCreate();
                             current.InitStatus();
                             current.SetStatus(status);
-                            obj.StartupResetFeature(4);
+                            obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_EXTENDED_STATE);
                             break;
                         default:
 
@@ -2633,11 +2633,11 @@ namespace NorroVia.ViewModels
                                 CommandModel q;
                                 if (ConnectionKind == SubnetModel.EConnectionKind.CON_RS232)
                                 {
-                                    q = new CommandModel(0x01, line, slave, 0x00, 0x00, 0, 0, 0);
+                                    q = new CommandModel(ApplicationModel.CMD_GET_STATUS, line, slave, 0x00, 0x00, 0, 0, 0);
                                 }
                                 else
                                 {
-                                    q = new CommandModel(line, slave, 0x00, 0x01, null, 0x04, 0, 3, 1000);
+                                    q = new CommandModel(line, slave, 0x00, ApplicationModel.CMD_GET_STATUS, null, 0x04, 0, 3, 1000);
                                 }
                                 q.UserFunc = StartupExtendedStatus;
                                 q.TargetModel = obj;
@@ -2659,7 +2659,7 @@ namespace NorroVia.ViewModels
                             var current = obj.ViewModelCreate();
                             current.InitStatus();
                             current.SetStatus(status);
-                            obj.StartupResetFeature(4);
+                            obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_EXTENDED_STATE);
 
                             SynopticObjectViewModel shownObject = ((App)Application.Current).svm.GetObjectById(slave, line, ID);
                             if (shownObject != null)
@@ -2673,7 +2673,7 @@ namespace NorroVia.ViewModels
                             // it is set back to 0x00 once the extended status has arrived.
                             if (ConnectionKind == SubnetModel.EConnectionKind.CON_RS232)
                             {
-                                var sverb = new CommandModel(0x0007, line, slave, 0x01, 0x00, 0, 0, 0);
+                                var sverb = new CommandModel(ApplicationModel.CMD_SET_VERBOSE_STATUS, line, slave, 0x01, 0x00, 0, 0, 0);
                                 sverb.UserFunc = StartupSetVerbose;
                                 sverb.TargetModel = obj;
                                 sverb.Pdu.ObjName = obj.Identity.Description;
@@ -2682,7 +2682,7 @@ namespace NorroVia.ViewModels
                             }
                             else
                             {
-                                var sverb = new CommandModel(line, slave, 0x01, 0x0007, new byte[] { 0x00 }, 4, 0, 3, 1000);
+                                var sverb = new CommandModel(line, slave, 0x01, ApplicationModel.CMD_SET_VERBOSE_STATUS, new byte[] { 0x00 }, 4, 0, 3, 1000);
                                 sverb.UserFunc = StartupSetVerbose;
                                 sverb.TargetModel = obj;
                                 sverb.Pdu.ObjName = obj.Identity.Description;
@@ -2699,11 +2699,11 @@ namespace NorroVia.ViewModels
                                 CommandModel model;
                                 if (ConnectionKind == SubnetModel.EConnectionKind.CON_RS232)
                                 {
-                                    model = new CommandModel(0x01, line, slave, 0x00, 0x00, 0, 0, 0);
+                                    model = new CommandModel(ApplicationModel.CMD_GET_STATUS, line, slave, 0x00, 0x00, 0, 0, 0);
                                 }
                                 else
                                 {
-                                    model = new CommandModel(line, slave, 0x00, 0x01, null, 0x04, 0, 3, 1000);
+                                    model = new CommandModel(line, slave, 0x00, ApplicationModel.CMD_GET_STATUS, null, 0x04, 0, 3, 1000);
                                 }
                                 model.UserFunc = StartupExtendedStatus;
                                 model.TargetModel = obj;
@@ -2726,7 +2726,7 @@ namespace NorroVia.ViewModels
                 ((App)Application.Current).Log.Log("timeout reading extended status " + obj.GetStringId() + " - removing feature", KindStringPair.EKind.DEBUG);
 
                 // the request has timeouted, remove the feature and the Slave from the list
-                obj.StartupResetFeature(4);
+                obj.StartupResetFeature(SynopticObjectModel.STARTUP_FEATURE_EXTENDED_STATE);
                 obj.ForceError = true;
             }
         }
@@ -2777,8 +2777,7 @@ namespace NorroVia.ViewModels
         /// <summary>
         /// Queues the startup reads for a newly identified slave, and does nothing unless the
         /// applied state is GET_ID. Each read sets a feature bit with StartupAddFeature before it
-        /// is queued, and its callback clears the same bit on every outcome: 1 logic id, 2
-        /// equalizer description, 4 status, 8 CRC, 16 advanced capability. Slaves are 1-based on
+        /// is queued, and its callback clears the same bit on every outcome. Slaves are 1-based on
         /// the wire, so slaveId 0 is address 1.
         /// </summary>
         private void RouterGetIdentityContinue(IdentityModel identityModel, byte slaveId, byte subnetId, ApplicationModel.EApplicationReply lastRes)
@@ -2799,23 +2798,23 @@ namespace NorroVia.ViewModels
                 if (ConnectionKind == SubnetModel.EConnectionKind.CON_RS232)
                 {
                     #region rs232
-                    var getUserEqCrc = new CommandModel((ushort)43, subnetId, (byte)(slaveId + 1), 1, 0, 0, 0, 0);
-                    model.StartupAddFeature(8);
+                    var getUserEqCrc = new CommandModel((ushort)ApplicationModel.CMD_GET_CRC_USER_EQ, subnetId, (byte)(slaveId + 1), 1, 0, 0, 0, 0);
+                    model.StartupAddFeature(SynopticObjectModel.STARTUP_FEATURE_CRC);
                     getUserEqCrc.UserFunc = StartupUserEqCrc;
                     getUserEqCrc.TargetModel = model;
                     getUserEqCrc.Pdu.ObjName = model.Identity.Description;
                     getUserEqCrc.Pdu.Description = "get user eq crc";
                     CommandQueue.Enqueue(getUserEqCrc, false, false);
 
-                    model.StartupAddFeature(4);
-                    var sverb = new CommandModel(7, subnetId, (byte)(slaveId + 1), 1, 1, 0, 0, 0);
+                    model.StartupAddFeature(SynopticObjectModel.STARTUP_FEATURE_EXTENDED_STATE);
+                    var sverb = new CommandModel(ApplicationModel.CMD_SET_VERBOSE_STATUS, subnetId, (byte)(slaveId + 1), 1, 1, 0, 0, 0);
                     sverb.UserFunc = StartupSetVerbose;
                     sverb.TargetModel = model;
                     sverb.Pdu.ObjName = model.Identity.Description;
                     sverb.Pdu.Description = "set verbose status";
                     CommandQueue.Enqueue(sverb, false, false);
 
-                    var q = new CommandModel(0x01, subnetId, (byte)(slaveId + 1), 0x00, 0x00, 0, 0, 0);
+                    var q = new CommandModel(ApplicationModel.CMD_GET_STATUS, subnetId, (byte)(slaveId + 1), 0x00, 0x00, 0, 0, 0);
                     model.ExtendedStatusErrorCount = 0;
                     q.UserFunc = StartupExtendedStatus;
                     q.TargetModel = model;
@@ -2832,8 +2831,8 @@ namespace NorroVia.ViewModels
                 {
                     CommandModel q;
                     var cmd = new CommandModel();
-                    model.StartupAddFeature(8);
-                    cmd.Embed(subnetId, (byte)(slaveId + 1), 1, (ushort)43, new byte[] { 0 }, 20, 0, 3, 1600);
+                    model.StartupAddFeature(SynopticObjectModel.STARTUP_FEATURE_CRC);
+                    cmd.Embed(subnetId, (byte)(slaveId + 1), 1, (ushort)ApplicationModel.CMD_GET_CRC_USER_EQ, new byte[] { 0 }, 20, 0, 3, 1600);
                     cmd.UserFunc = StartupUserEqCrc;
                     cmd.TargetModel = model;
                     cmd.Pdu.ObjName = model.Identity.Description;
@@ -2842,8 +2841,8 @@ namespace NorroVia.ViewModels
                     cmd = new CommandModel();
                     if (identityModel.EqDescr)
                     {
-                        model.StartupAddFeature(2);
-                        cmd.Embed(subnetId, (byte)(slaveId + 1), 1, (ushort)52, new byte[] { 0 }, 20, 0, 3, 1600);
+                        model.StartupAddFeature(SynopticObjectModel.STARTUP_FEATURE_EQDESC);
+                        cmd.Embed(subnetId, (byte)(slaveId + 1), 1, (ushort)ApplicationModel.CMD_GET_EQ_FILTER_DATA_DESCR, new byte[] { 0 }, 20, 0, 3, 1600);
                         cmd.UserFunc = StartupEqDesc;
                         cmd.TargetModel = model;
                         cmd.Pdu.ObjName = model.Identity.Description;
@@ -2854,8 +2853,8 @@ namespace NorroVia.ViewModels
                     if (identityModel.HasAdvancedCapability)
                     {
                         cmd = new CommandModel();
-                        model.StartupAddFeature(16);
-                        cmd.Embed(subnetId, (byte)(slaveId + 1), 1, (ushort)224, new byte[] { 0 }, 20, 0, 3, 1600);
+                        model.StartupAddFeature(SynopticObjectModel.STARTUP_FEATURE_ADV_CAP);
+                        cmd.Embed(subnetId, (byte)(slaveId + 1), 1, (ushort)ApplicationModel.CMD_GET_FEATURE_ADV_CAP, new byte[] { 0 }, 20, 0, 3, 1600);
                         cmd.UserFunc = StartupAdvCap;
                         cmd.TargetModel = model;
                         cmd.Pdu.ObjName = model.Identity.Description;
@@ -2869,9 +2868,9 @@ namespace NorroVia.ViewModels
                         RequireSpecificCrc(model, subnetId, (byte)(slaveId + 1),
                             (byte)buf.Length, buf,
                             identityModel.CustomEqDescr,
-                            8,
-                            2,
-                            0xd5, 0x36,
+                            SynopticObjectModel.STARTUP_FEATURE_CUSTOM_CRC,
+                            SynopticObjectModel.STARTUP_FEATURE_CUSTOM_EQDESC,
+                            ApplicationModel.CMD_GET_CRC_CUSTOM_EQ, ApplicationModel.CMD_GET_CUSTOM_EQ_FILTER_DATA_DESCR,
                             StartupCustomEqCrc,
                             StartupCustomEqDesc);
                     }
@@ -2880,13 +2879,13 @@ namespace NorroVia.ViewModels
                     // are put in error so commands to them are refused.
                     if (model.GetType() != typeof(SynopticObjectModel))
                     {
-                        model.StartupAddFeature(4);
+                        model.StartupAddFeature(SynopticObjectModel.STARTUP_FEATURE_EXTENDED_STATE);
 
                         // Verbose on is queued ahead of the status read; StartupExtendedStatus
                         // turns it off again once an extended status arrives.
                         if (model.NeedsExtendedStatusOnStartup())
                         {
-                            CommandModel sv = new CommandModel(subnetId, (byte)(slaveId + 1), 0x01, 0x0007, new byte[] { 0x01 }, 4, 0, 3, 1000);
+                            CommandModel sv = new CommandModel(subnetId, (byte)(slaveId + 1), 0x01, ApplicationModel.CMD_SET_VERBOSE_STATUS, new byte[] { 0x01 }, 4, 0, 3, 1000);
                             sv.UserFunc = StartupSetVerbose;
                             sv.TargetModel = model;
                             sv.Pdu.ObjName = model.Identity.Description;
@@ -2895,7 +2894,7 @@ namespace NorroVia.ViewModels
                         }
 
                         model.ExtendedStatusErrorCount = 0;
-                        q = new CommandModel(subnetId, (byte)(slaveId + 1), 0, 0x01, null, 4, 0, 3, 1000);
+                        q = new CommandModel(subnetId, (byte)(slaveId + 1), 0, ApplicationModel.CMD_GET_STATUS, null, 4, 0, 3, 1000);
                         q.UserFunc = StartupExtendedStatus;
                         q.TargetModel = model;
                         q.Pdu.ObjName = model.Identity.Description;
@@ -2910,8 +2909,8 @@ namespace NorroVia.ViewModels
                     // A single slave without logic ids clears the global LogicIdSupported flag.
                     if (identityModel.LogicId)
                     {
-                        model.StartupAddFeature(1);
-                        q = new CommandModel(subnetId, (byte)(slaveId + 1), 0, 0x0b, new byte[1] { 0 }, 4, 0, 3, 1000);
+                        model.StartupAddFeature(SynopticObjectModel.STARTUP_FEATURE_LOGICID);
+                        q = new CommandModel(subnetId, (byte)(slaveId + 1), 0, ApplicationModel.CMD_GET_LOGIC_ID, new byte[1] { 0 }, 4, 0, 3, 1000);
                         q.UserFunc = StartupGetLogicId;
                         q.TargetModel = model;
                         q.Pdu.ObjName = model.Identity.Description;
@@ -3162,7 +3161,7 @@ namespace NorroVia.ViewModels
             var cmdQ = new PDU();
             var rxPdu = new PDU();
             cmdQ.length = 0;
-            cmdQ.command = 0x05;
+            cmdQ.command = ApplicationModel.HOST_CMD_GET_REGISTERING_STATUS;
             cmdQ.pcSendTimeout = 10000;
 
             var end = false;
@@ -3208,7 +3207,7 @@ namespace NorroVia.ViewModels
             {
                 // Bridge commands are checked again on every retry, so a slave disabled in the
                 // meantime ends the loop with no callback at all.
-                if ((cmd.Command == 0x100) && (!(IsEnabled(cmd.EmbeddedSubnet, cmd.EmbeddedSlave))))
+                if ((cmd.Command == ApplicationModel.HOST_CMD_BRIDGE) && (!(IsEnabled(cmd.EmbeddedSubnet, cmd.EmbeddedSlave))))
                 {
                     string str = (this.ID + 1).ToString() + "." + (cmd.EmbeddedSubnet + 1).ToString() + "." + cmd.EmbeddedSlave.ToString() +
                         ", not enabled, aborting command " + ApplicationModel.CommandToString(cmd.EmbeddedCommand);
@@ -3318,16 +3317,16 @@ namespace NorroVia.ViewModels
             State = EState.IDLE;
             switch (savedCommand)
             {
-                case 36://Eq84_SetUser
-                case 51://Eq84_SetUserSetDescription
+                case ApplicationModel.CMD_SET_USER_EQUALIZER_FILTER_DATA:
+                case ApplicationModel.CMD_SET_EQ_FILTER_DATA_DESCR:
                     var svs1 = from x in ((App)Application.Current).svm.SynopticObjects
                                where x.IsMulticast(saveAddress) && x.ControllerID == this.ID
                                select x;
                     foreach (var som in svs1)
                         som.UserEqCrc = som.UserEqCrcReq;
                     break;
-                case 53://Filtronic_SetCRCRequirement&Description
-                case 211:// Set Custom EQ
+                case ApplicationModel.CMD_SET_CUSTOM_EQ_FILTER_DATA_DESCR:
+                case ApplicationModel.CMD_SET_CUSTOM_EQUALIZER_FILTER_DATA:
                     var svs2 = from x in ((App)Application.Current).svm.SynopticObjects
                                where x.IsMulticast(saveAddress) && x.ControllerID == this.ID
                                select x;
@@ -3438,18 +3437,18 @@ namespace NorroVia.ViewModels
                         end = true;
                         break;
                     case ApplicationModel.EApplicationReply.BUSY:
-                        // Only embedded commands 0x84 and 0x85 may answer BUSY, and they are
+                        // Only the raw init and open stream commands may answer BUSY, and they are
                         // retried. Once FirmwareUpgradeTotalTimer has passed, each busy reply is
                         // also passed on as a timed-out packet. Any other busy bridge reply
                         // throws.
                         var cmdCode = cmdQ.EmbeddedCommand;
                         switch (cmdCode)
                         {
-                            case 0x84:
+                            case ApplicationModel.CMD_RAW_INIT_STREAM:
                                 if (FirmwareUpgradeTotalTimer < DateTime.Now)
                                     ((App)Application.Current).svm.SetBridge(cmdQ, ID, cmd.TargetModel);// Timeouted Packet
                                 break;
-                            case 0x85:
+                            case ApplicationModel.CMD_RAW_OPEN_STREAM:
                                 if (FirmwareUpgradeTotalTimer < DateTime.Now)
                                     ((App)Application.Current).svm.SetBridge(cmdQ, ID, cmd.TargetModel);// Timeouted Packet
                                 break;
@@ -3547,7 +3546,7 @@ namespace NorroVia.ViewModels
             }
             else // USB
             {
-                var restartCmd = new CommandModel(8, 0, 0, 0, 0, 0, 0, 0);
+                var restartCmd = new CommandModel(ApplicationModel.HOST_CMD_SYSTEM_RESTART, 0, 0, 0, 0, 0, 0, 0);
 
                 // STOP only executes generic commands, so the scheduler is moved to IDLE first for
                 // the non-generic restart. WaitForState gives the main loop up to 1 s to apply it.
@@ -3629,7 +3628,7 @@ namespace NorroVia.ViewModels
                 var cmd = CommandQueue.Dequeue();
                 switch (cmd.Command)
                 {
-                    case 0x03: // message is not binded to source
+                    case ApplicationModel.HOST_CMD_REGISTER_NET: // message is not binded to source
                         regFound = true;
                         RegisterChunk(cmd.SubnetId);
                         break;
@@ -3696,7 +3695,7 @@ namespace NorroVia.ViewModels
                 }
                 else
                 {
-                    var restartCmd = new CommandModel(8, 0, 0, 0, 0, 0, 0, 0);
+                    var restartCmd = new CommandModel(ApplicationModel.HOST_CMD_SYSTEM_RESTART, 0, 0, 0, 0, 0, 0, 0);
                     if (target != null)
                     {
                         restartCmd.Pdu.Description = "host restart";
@@ -3717,7 +3716,7 @@ namespace NorroVia.ViewModels
                         }
                         else
                         {
-                            var restartCmd = new CommandModel(8, 0, 0, 0, 0, 0, 0, 0);
+                            var restartCmd = new CommandModel(ApplicationModel.HOST_CMD_SYSTEM_RESTART, 0, 0, 0, 0, 0, 0, 0);
                             if (target != null)
                             {
                                 restartCmd.Pdu.Description = "host restart";
@@ -3732,7 +3731,7 @@ namespace NorroVia.ViewModels
                         break;
                     case SynopticViewModel.ERegisterForceMode.REGISTER:
                     {
-                        var restartCmd = new CommandModel(8, 0, 0, 0, 0, 0, 0, 0);
+                        var restartCmd = new CommandModel(ApplicationModel.HOST_CMD_SYSTEM_RESTART, 0, 0, 0, 0, 0, 0, 0);
                         if (target != null)
                         {
                             restartCmd.Pdu.Description = "host restart";
@@ -3789,7 +3788,7 @@ namespace NorroVia.ViewModels
             PDU cmd = new PDU();
             byte addr = 0x01;
             cmd.address = addr; //to router
-            cmd.command = 0x0c;
+            cmd.command = ApplicationModel.HOST_CMD_GET_SYS_PARAMS;
             cmd.length = 0;
             cmd.pcSendTimeout = 15000;
             var qc = new CommandModel(cmd);
@@ -3996,7 +3995,7 @@ namespace NorroVia.ViewModels
                                 {
                                     switch (cmd.Command)
                                     {
-                                        case 0x100: // bridge
+                                        case ApplicationModel.HOST_CMD_BRIDGE:
                                             if (Network.connectionKind == SubnetModel.EConnectionKind.CON_RS232)
                                             {
                                                 CommandModel cmd2 = cmd.ToUnembedded();
@@ -4209,7 +4208,7 @@ namespace NorroVia.ViewModels
                                 {
                                     switch (cmd.Command)
                                     {
-                                        case 0x100: // bridge
+                                        case ApplicationModel.HOST_CMD_BRIDGE:
                                             if (Network.connectionKind == SubnetModel.EConnectionKind.CON_RS232)
                                             {
                                                 CommandModel cmd2 = cmd.ToUnembedded();
@@ -4257,7 +4256,7 @@ namespace NorroVia.ViewModels
                                 {
                                     switch (cmd.Command)
                                     {
-                                        case 0x100: // bridge
+                                        case ApplicationModel.HOST_CMD_BRIDGE:
                                             BridgeChunk(cmd);
                                             break;
                                     }
@@ -4314,10 +4313,10 @@ namespace NorroVia.ViewModels
                                     var cmd = CommandQueue.Dequeue();
                                     if (cmd.IsGeneric)
                                     {
-                                        // Command 13 is the mute multicast from CreateMuteCommand.
+                                        // A send multicast is the mute from CreateMuteCommand.
                                         // Its acknowledgement is followed in CHECK_MULTICAST for
                                         // up to 2 s.
-                                        if(cmd.Command==13)
+                                        if(cmd.Command==ApplicationModel.CMD_SEND_MULTICAST)
                                         {
                                             State = EState.CHECK_MULTICAST;
                                             cmd.MulticastTimeout = DateTime.Now.AddMilliseconds(2000);
@@ -4332,24 +4331,24 @@ namespace NorroVia.ViewModels
                                         // svm.SchedulerActive, and the loop ends.
                                         switch (cmd.Command)
                                         {
-                                            case 0x03:// register
+                                            case ApplicationModel.HOST_CMD_REGISTER_NET:
                                                 State = EState.START;
                                                 throw new NotImplementedException();
-                                            case 0x04:// unregister
+                                            case ApplicationModel.HOST_CMD_UNREGISTER_NET:
                                                 throw new NotImplementedException();
-                                            case 0x05:// getregstatus
+                                            case ApplicationModel.HOST_CMD_GET_REGISTERING_STATUS:
                                                 break;
                                             case 0x06:// getnumnodeson1
                                                 break;
-                                            case 0x07:// set slave verbose
+                                            case ApplicationModel.CMD_SET_VERBOSE_STATUS:
                                                 throw new NotImplementedException();
-                                            case 0x08: // system restart
+                                            case ApplicationModel.HOST_CMD_SYSTEM_RESTART:
                                                 app.Log.Log(GetStringID() + " calling system restart", KindStringPair.EKind.DEBUG);
                                                 RouterRestartChunk();
                                                 // RouterRestartChunk returns only after OK or ERROR.
                                                 State = EState.WAIT_FOR_REGISTRATION;
                                                 break;
-                                            case 0x10: // mute
+                                            case ApplicationModel.CMD_SET_MUTE:
                                                 {
                                                     var mute = new byte[4];
                                                     mute[0] = cmd.Param0;
@@ -4363,24 +4362,24 @@ namespace NorroVia.ViewModels
                                                     SetMuteChunk(cmd.SubnetId, cmd.Target, mute);
                                                 }
                                                 break;
-                                            case 0x13:// evac read
+                                            case ApplicationModel.HOST_CMD_EVAC_READ:
                                                 throw new NotImplementedException();
-                                            case 0x24: // seteq
+                                            case ApplicationModel.CMD_SET_USER_EQUALIZER_FILTER_DATA:
                                                 var eqstr = "set eq cmd:" + cmd.SubnetId.ToString() + "-" + cmd.Target.ToString();
                                                 app.Log.Log(eqstr, KindStringPair.EKind.DEBUG);
                                                 throw new NotImplementedException();
-                                            case 0x33: // set eq + descr
+                                            case ApplicationModel.CMD_SET_EQ_FILTER_DATA_DESCR:
                                                 app.Log.Log("set eq + descr cmd:" + cmd.SubnetId.ToString() + "-" + cmd.Target.ToString(), KindStringPair.EKind.DEBUG);
                                                 throw new NotImplementedException();
                                             case 0x34:
                                                 break;
-                                            case 0x35: // set custom eq + descr
+                                            case ApplicationModel.CMD_SET_CUSTOM_EQ_FILTER_DATA_DESCR:
                                                 app.Log.Log("set custom eq + descr cmd:" + cmd.SubnetId.ToString() + "-" + cmd.Target.ToString(), KindStringPair.EKind.DEBUG);
                                                 throw new NotImplementedException();
-                                            case 0xd3: // set custom eq
+                                            case ApplicationModel.CMD_SET_CUSTOM_EQUALIZER_FILTER_DATA:
                                                 app.Log.Log("set custom eq cmd:" + cmd.SubnetId.ToString() + "-" + cmd.Target.ToString(), KindStringPair.EKind.DEBUG);
                                                 throw new NotImplementedException();
-                                            case 0x100: // bridge
+                                            case ApplicationModel.HOST_CMD_BRIDGE:
                                                 if (!IsEnabled(cmd.EmbeddedSubnet, cmd.EmbeddedSlave))
                                                     break;
                                                 CommandModel cmd2;
@@ -4445,7 +4444,7 @@ namespace NorroVia.ViewModels
                                 {
                                     switch (cmd.Command)
                                     {
-                                        case 0x100: // bridge
+                                        case ApplicationModel.HOST_CMD_BRIDGE:
                                             if (!IsEnabled(cmd.EmbeddedSubnet, cmd.EmbeddedSlave))
                                                 break;
                                             CommandModel cmd2;
@@ -4482,7 +4481,7 @@ namespace NorroVia.ViewModels
                                     {
                                         switch (cmd.Command)
                                         {
-                                            case 0x100: // bridge
+                                            case ApplicationModel.HOST_CMD_BRIDGE:
                                                 if (!IsEnabled(cmd.EmbeddedSubnet, cmd.EmbeddedSlave))
                                                     break;
                                                 CommandModel cmd2;
@@ -4572,7 +4571,7 @@ namespace NorroVia.ViewModels
                                 var cmd = CommandQueue.Dequeue();
                                 switch (cmd.Command)
                                 {
-                                    case 0x100: // bridge
+                                    case ApplicationModel.HOST_CMD_BRIDGE:
                                         BridgeChunk(cmd);
                                         break;
                                 }
@@ -4701,7 +4700,7 @@ namespace NorroVia.ViewModels
                     app.svm.RouterFirmwareUpgrade.FirmwareUpgradeSentPackets++;
                     switch (receive.command)
                     {
-                        case 0x80:
+                        case ApplicationModel.CMD_ERASE_UPDATE_TABLE:
                             // Direct field write: the pause takes effect at once, without
                             // StateUpdate's log or property change.
                             state = EState.ROUTER_FIRMWARE_UPGRADE_PAUSE;
@@ -4715,12 +4714,12 @@ namespace NorroVia.ViewModels
                                 MessageBoxShow("Please Disconnect and Reconnect the USB cable");
                             app.svm.RouterFirmwareUpgrade.Start();
                             break;
-                        case 0x83:
+                        case ApplicationModel.CMD_STOP_UPDATE:
                             app.svm.RouterFirmwareUpgrade.Done = true;
                             State = EState.STOP;
                             MessageBoxShow("Please Disconnect and Reconnect the USB cable");
                             break;
-                        case 0x81:
+                        case ApplicationModel.CMD_START_UPDATE:
                             app.svm.RouterFirmwareUpgrade.Continue();
                             break;
                     }
@@ -4728,19 +4727,19 @@ namespace NorroVia.ViewModels
             }
             switch (receive.command)
             {
-                case 0x100://bridge
+                case ApplicationModel.HOST_CMD_BRIDGE:
                     app.svm.SetBridge(receive, ID, null);
                     break;
-                case 0x84:
-                case 0x85:
-                case 0x86:
-                case 0x87:
-                case 0x89:
+                case ApplicationModel.CMD_RAW_INIT_STREAM:
+                case ApplicationModel.CMD_RAW_OPEN_STREAM:
+                case ApplicationModel.CMD_RAW_UPDATE_STREAM:
+                case ApplicationModel.CMD_RAW_CLOSE_STREAM:
+                case ApplicationModel.CMD_SET_HARDWARE:
                     FirmwareUpgradeSentPackets++;
                     OnPropertyChanged("FirmwareUpgradeSentPackets");
                     break;
-                case 0x0A://keep alive ack
-                case 0x88:
+                case ApplicationModel.HOST_CMD_TCP_CLIENT_ALIVE:
+                case ApplicationModel.CMD_RAW_SYSTEM_RESET:
                     break;
 
 
@@ -4759,7 +4758,7 @@ namespace NorroVia.ViewModels
         internal CommandModel MultiCastGetStatus()
         {
             var command = new CommandModel();
-            command.Pdu.command = 0x0e;
+            command.Pdu.command = ApplicationModel.CMD_READ_MULTICAST;
             command.Pdu.length = 0;
             command.Pdu.retry = 0;
             command.Pdu.pcSendTimeout = 2000;
@@ -4808,15 +4807,15 @@ namespace NorroVia.ViewModels
                 case EState.IDLE:
                     break;
                 case EState.ROUTER_FIRMWARE_UPGRADE:
-                    // During a router upgrade only errors on 0x81, retried through Restart, and on
-                    // 0x83 are tolerated. Any other error throws out of MainTask.
+                    // During a router upgrade only errors on start update, retried through Restart,
+                    // and on stop update are tolerated. Any other error throws out of MainTask.
                     switch (receive.command)
                     {
-                        case 0x81:
+                        case ApplicationModel.CMD_START_UPDATE:
                             if (!app.svm.RouterFirmwareUpgrade.Restart())
                                 throw new Exception("router FU failed");
                             break;
-                        case 0x83:
+                        case ApplicationModel.CMD_STOP_UPDATE:
                             ((App)Application.Current).Log.Log("Warning, stop update timeout (firmware upgrade should work anyway)", KindStringPair.EKind.WARNING);
                             app.svm.RouterFirmwareUpgrade.Done = true;
                             State = EState.STOP;
@@ -4831,12 +4830,12 @@ namespace NorroVia.ViewModels
             }
             switch (receive.command)
             {
-                case 0x0a:// keep alive error
+                case ApplicationModel.HOST_CMD_TCP_CLIENT_ALIVE:
                     ((App)Application.Current).Log.Log("the router didn't answer to keep alive packet, I will TCP req disconnect", KindStringPair.EKind.DEBUG);
                     // A missed keep alive drops the connection through TCP_REQ_DISCONNECT.
                     State = EState.TCP_REQ_DISCONNECT;
                     break;
-                case 0x100://bridge
+                case ApplicationModel.HOST_CMD_BRIDGE:
                     app.svm.SetBridgeError(receive, ID, null);
                     break;
                 default:
@@ -4849,7 +4848,7 @@ namespace NorroVia.ViewModels
             PDU cmd = new PDU();
             byte addr = 0x01;
             cmd.address = addr; //to router
-            cmd.command = 0x09;
+            cmd.command = ApplicationModel.HOST_CMD_UDP_STREAM_SET;
             cmd.length = 1;
             cmd.data[0] = 1;
             cmd.retry = 0;
@@ -4866,7 +4865,7 @@ namespace NorroVia.ViewModels
             PDU cmd = new PDU();
             byte addr = 0x01;
             cmd.address = addr; //to router
-            cmd.command = 0x09;
+            cmd.command = ApplicationModel.HOST_CMD_UDP_STREAM_SET;
             cmd.length = 1;
             cmd.data[0] = 0;
             var qc = new CommandModel(cmd);
@@ -4890,7 +4889,7 @@ namespace NorroVia.ViewModels
             PDU cmd = new PDU();
             byte addr = 0x01;
             cmd.address = addr; //to router
-            cmd.command = 0x09;
+            cmd.command = ApplicationModel.HOST_CMD_UDP_STREAM_SET;
             cmd.length = 1;
             cmd.data[0] = 0;
             var qc = new CommandModel(cmd);
@@ -4908,7 +4907,7 @@ namespace NorroVia.ViewModels
             PDU cmd = new PDU();
             byte addr = 0x01;
             cmd.address = addr; //to router
-            cmd.command = 0x64;
+            cmd.command = ApplicationModel.HOST_CMD_GET_USB_DIAG;
             cmd.length = 0;
             var qc = new CommandModel(cmd);
             qc.IsGeneric = true;
@@ -5443,7 +5442,7 @@ namespace NorroVia.ViewModels
             cmd.length = (byte)Math.Min(19, arr.Length);
 
             cmd.address = addr; //to router
-            cmd.command = 0x10;
+            cmd.command = ApplicationModel.HOST_CMD_SET_ROUTER_NAME;
             byte i;
             for (i = 0; i < cmd.length; i++)
                 cmd.data[i] = arr[i];
@@ -5462,7 +5461,7 @@ namespace NorroVia.ViewModels
             byte addr = 0x01;
             cmd.length = 0;
             cmd.address = addr; //to router
-            cmd.command = 17;
+            cmd.command = ApplicationModel.HOST_CMD_GET_ROUTER_NAME;
             var qc = new CommandModel(cmd);
             qc.IsGeneric = true;
             qc.UserFunc = userFunc;
@@ -5559,7 +5558,7 @@ namespace NorroVia.ViewModels
 
         internal void Restart()
         {
-            CommandModel cmd = new CommandModel(0x08, 0, 0, 0, 0, 0, 0, 0);
+            CommandModel cmd = new CommandModel(ApplicationModel.HOST_CMD_SYSTEM_RESTART, 0, 0, 0, 0, 0, 0, 0);
             cmd.IsGeneric = true;
             cmd.Pdu.address = 1;
             cmd.Pdu.Description = "host restart";
@@ -5608,7 +5607,7 @@ namespace NorroVia.ViewModels
         #region setupmode
         internal void HostCmdSetSystemRestartRetry(byte numRetries)
         {
-            CommandModel cmd = new CommandModel(0x16, 0, 0, 1, numRetries, 0, 0, 0);
+            CommandModel cmd = new CommandModel(ApplicationModel.HOST_CMD_SET_SYSTEM_RESTART_RETRY, 0, 0, 1, numRetries, 0, 0, 0);
             cmd.IsGeneric = true;
             cmd.Pdu.address = 1;
             cmd.Pdu.Description = "host system restart retry";
