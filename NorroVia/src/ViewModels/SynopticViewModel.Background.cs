@@ -204,7 +204,7 @@ namespace NorroVia.ViewModels
             // never checked, because the first and last are treated as end points.
             foreach (var el in AlgorithmDataSource.AlgoModelList)
             {
-                bool vm = true;
+                bool consistent = true;
                 // prima e ultima vista come partenza ok da algoritmo
                 if (Selection.Contains(GetObjectByUniqueId(el.ObjList[0].UniqueId)))
                 {
@@ -214,7 +214,7 @@ namespace NorroVia.ViewModels
                     {
                         if (!Selection.Contains(GetObjectByUniqueId(el.ObjList[num].UniqueId)))
                         {
-                            vm = false;
+                            consistent = false;
                             num = el.ObjList.Count;
                         }
 
@@ -222,11 +222,11 @@ namespace NorroVia.ViewModels
                     // Fully selected algorithms are collected here and deleted after the loop,
                     // because deleting them now would change AlgoModelList while it is being
                     // iterated.
-                    if (vm == true) AlgoVMToRemove.Add(AlgorithmDataSource.AlgoViewModelList.FirstOrDefault(x => x.Name == el.Name));
+                    if (consistent == true) AlgoVMToRemove.Add(AlgorithmDataSource.AlgoViewModelList.FirstOrDefault(x => x.Name == el.Name));
                     // cancellazione non fatta perchè ciclo su AlgoModelList
                     // se ok sono sicuro di cancellare in blocco on cancellerò nel ciclo di cancellazione
                     // quello che ricancello...
-                    if (vm == true)
+                    if (consistent == true)
                         continue;
                     MessageBox.Show("Some algorithm elements not selected", (Application.Current as App).svm.AppNameByVersion(), MessageBoxButton.OK, MessageBoxImage.Stop);
                     return;
@@ -238,11 +238,11 @@ namespace NorroVia.ViewModels
                     {
                         if (Selection.Contains(GetObjectByUniqueId(el.ObjList[num].UniqueId)))
                         {
-                            vm = false;
+                            consistent = false;
                             num = el.ObjList.Count;
                         }
                     }
-                    if (!vm)
+                    if (!consistent)
                     {
                         MessageBox.Show("Some algorithm elements not selected", (Application.Current as App).svm.AppNameByVersion(), MessageBoxButton.OK, MessageBoxImage.Stop);
                         return;
@@ -386,7 +386,7 @@ namespace NorroVia.ViewModels
         private static bool CmSummaryView(LayoutAnchorable p) { return p.ContentId == "Summary"; }
         private static bool CmAddObjView(LayoutAnchorable p) { return p.ContentId == "AddObject"; }
         private static bool CmMsgView(LayoutAnchorable p) { return p.ContentId == "commMsgListView"; }
-        private static bool CmMulticastView(LayoutAnchorable p) { return p.ContentId == "outWindowView"; }
+        private static bool CmOutWindowView(LayoutAnchorable p) { return p.ContentId == "outWindowView"; }
         private static bool CmPropView(LayoutAnchorable p) { return p.ContentId == "Properties"; }
 
         private void PropertiesShowExeceuted(Object sender, ExecutedRoutedEventArgs e)

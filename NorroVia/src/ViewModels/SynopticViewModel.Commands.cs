@@ -544,24 +544,24 @@ namespace NorroVia.ViewModels
                 {
                      // The address is rebuilt from the reply because target is null here, so there
                      // is no model to name. Subnet and controller ID are shown 1-based (stored
-                     // value + 1); the line comes raw from EmbeddedTargetSlave. For example,
-                     // subnet 0 and controller ID 2 print as "3-1-line". The byte casts wrap, so a
-                     // stored 255 would print as 0.
-                     byte line = receive.EmbeddedTargetSlave;
+                     // value + 1); the slave is shown as received. For example, subnet 0 and
+                     // controller ID 2 print as "3-1-slave". The byte casts wrap, so a stored 255
+                     // would print as 0.
+                     byte slave = receive.EmbeddedTargetSlave;
                      byte subnet = (byte)(receive.EmbeddedTargetSubnet + 1);
                      byte id =(byte)(sender.ID + 1);
-                     mess = "saved logic id, matched plus, object not found " + id.ToString() + "-" + subnet.ToString() + "-" + line.ToString();
+                     mess = "saved logic id, matched plus, object not found " + id.ToString() + "-" + subnet.ToString() + "-" + slave.ToString();
                 }
                 (Application.Current as App).Log.Log(mess, KindStringPair.EKind.DEBUG);
             }
             else
             {
                 // Every non-OK reply is logged with the reply kind and the same 1-based
-                // id-subnet-line address, built the same way as in the not-found branch above.
-                byte line = receive.EmbeddedTargetSlave;
+                // id-subnet-slave address, built the same way as in the not-found branch above.
+                byte slave = receive.EmbeddedTargetSlave;
                 byte subnet = (byte)(receive.EmbeddedTargetSubnet + 1);
                 byte id =(byte)(sender.ID + 1);
-                mess = "setlogicid error (" + i.ToString()+"): " + id.ToString() + "-" + subnet.ToString() + "-" + line.ToString();
+                mess = "setlogicid error (" + i.ToString()+"): " + id.ToString() + "-" + subnet.ToString() + "-" + slave.ToString();
                 (Application.Current as App).Log.Log(mess, KindStringPair.EKind.DEBUG);
             }
         }
@@ -1206,9 +1206,9 @@ namespace NorroVia.ViewModels
             string assemblylocation = Assembly.GetExecutingAssembly().Location;
             FileInfo f = new FileInfo(assemblylocation);
 
-            string pdfLocation = "file:///" + f.DirectoryName + Path.DirectorySeparatorChar + "docs" + Path.DirectorySeparatorChar + "NorroViaHelp.html";
+            string helpLocation = "file:///" + f.DirectoryName + Path.DirectorySeparatorChar + "docs" + Path.DirectorySeparatorChar + "NorroViaHelp.html";
 
-            Process.Start(new ProcessStartInfo(pdfLocation) { UseShellExecute = true });
+            Process.Start(new ProcessStartInfo(helpLocation) { UseShellExecute = true });
         }
 
         private void HelpEthConnection()

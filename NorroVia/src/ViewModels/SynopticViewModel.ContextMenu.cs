@@ -498,10 +498,10 @@ namespace NorroVia.ViewModels
             MenuItem mi_funcassign = null;
             MenuItem mi_funcremove = null;
             Separator sep = null;
-            // kindAlgoList, kindAlgoOnseroeCnverter, b_klinst and b_selection are set up here but
+            // kindAlgoList, kindAlgoOnSelectionConverter, b_klinst and b_selection are set up here but
             // never attached to any item.
             KindAlgoInListConverter kindAlgoList = new KindAlgoInListConverter();
-            KindAlgoOnSelectionConverter kindAlgoOnseroeCnverter = new KindAlgoOnSelectionConverter();
+            KindAlgoOnSelectionConverter kindAlgoOnSelectionConverter = new KindAlgoOnSelectionConverter();
             AlgoCustomListNameMultiConverter algoCustomNameConverter = new AlgoCustomListNameMultiConverter();
             CheckAlgoFilterConverter checkAlgoFilterConverter = new CheckAlgoFilterConverter();
             Binding b_enabled = new Binding();
@@ -518,7 +518,7 @@ namespace NorroVia.ViewModels
             Binding b_selection = new Binding();
             b_selection.Source = this;
             b_selection.Path = new PropertyPath("Selection");
-            b_selection.Converter = kindAlgoOnseroeCnverter;
+            b_selection.Converter = kindAlgoOnSelectionConverter;
             b_selection.ConverterParameter = algoKind;
 
             Binding b_hasitems = null;

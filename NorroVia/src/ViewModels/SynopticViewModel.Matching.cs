@@ -636,7 +636,7 @@ namespace NorroVia.ViewModels
 
         public void OutWindowShow()
         {
-            PaneShow(CmMulticastView, "outWindowView", "Output", () => new OutputWindowView { DataContext = this });
+            PaneShow(CmOutWindowView, "outWindowView", "Output", () => new OutputWindowView { DataContext = this });
         }
 
         public void UICommLogOpen()

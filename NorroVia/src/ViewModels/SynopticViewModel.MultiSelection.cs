@@ -402,7 +402,7 @@ namespace NorroVia.ViewModels
         #region operators
 
 
-        internal void RotuForEacherUdpStop(CommandModel.UserSessionDelegate del)
+        internal void RouterUdpStop(CommandModel.UserSessionDelegate del)
         {
             if (discoveryViewModel != null)
                 discoveryViewModel.RouterUdpStop(del);
@@ -649,17 +649,17 @@ namespace NorroVia.ViewModels
 
         #region output
 
-        public void InsertOutputMessage(string soVm, KindStringPair.EKind kind = KindStringPair.EKind.DEBUG)
+        public void InsertOutputMessage(string message, KindStringPair.EKind kind = KindStringPair.EKind.DEBUG)
         {
             if ((Application.Current.Dispatcher.CheckAccess()))
             {
-                UIInsertOutputMessage(soVm, kind);
+                UIInsertOutputMessage(message, kind);
             }
             else
             {
                 // BeginInvoke does not wait, so the caller carries on and the message appears
                 // later on the UI thread. The re-entered call then takes the CheckAccess branch.
-                Application.Current.Dispatcher.BeginInvoke(new Action<string, KindStringPair.EKind>(InsertOutputMessage), soVm, kind);
+                Application.Current.Dispatcher.BeginInvoke(new Action<string, KindStringPair.EKind>(InsertOutputMessage), message, kind);
             }
         }
 
@@ -667,9 +667,9 @@ namespace NorroVia.ViewModels
         /// Must run on the UI thread. The newest message goes to index 0, and only the listed kinds
         /// are counted.
         /// </summary>
-        public void UIInsertOutputMessage(string soVm, KindStringPair.EKind kind = KindStringPair.EKind.DEBUG)
+        public void UIInsertOutputMessage(string message, KindStringPair.EKind kind = KindStringPair.EKind.DEBUG)
         {
-            outputWindowMessages.Insert(0, new KindStringPair(kind, soVm));
+            outputWindowMessages.Insert(0, new KindStringPair(kind, message));
             switch (kind)
             {
                 case KindStringPair.EKind.FAULT:
@@ -834,11 +834,11 @@ namespace NorroVia.ViewModels
             // before the DataContext is dropped.
             if (Selection.Count == 0)
             {
-                SynopticObjectViewModel lastMultiObreaded = multiSelectionView.DataContext as SynopticObjectViewModel;
+                SynopticObjectViewModel lastMultiObject = multiSelectionView.DataContext as SynopticObjectViewModel;
 
-                if (lastMultiObreaded != null)
+                if (lastMultiObject != null)
                 {
-                    lastMultiObreaded.StopListeningTo(multiManager);
+                    lastMultiObject.StopListeningTo(multiManager);
                 }
 
                 multiSelectionView.DataContext = null;
@@ -864,11 +864,11 @@ namespace NorroVia.ViewModels
 
             #region multimanager
 
-            SynopticObjectViewModel multiObrj = new SynopticObjectViewModel(new SynopticObjectModel());
+            SynopticObjectViewModel multiObject = new SynopticObjectViewModel(new SynopticObjectModel());
 
             bool selectedTypeSelected = SelectedType;
             int i = multiSelectionViewVisibleElementsCount();
-            SynopticObjectViewModel previousMultiObreaded, previousMultiObreaded1;
+            SynopticObjectViewModel previousMultiObject, previousMultiObject1;
 
             switch (i)
             {
@@ -885,35 +885,35 @@ namespace NorroVia.ViewModels
 
                     multiSelectionViewShowSpecificElement(typeof(SynopticObjectMultiView));
 
-                    #region multiObrj initialization selectedTypeSelected?listening objs:standard multiselection
+                    #region multiObject initialization selectedTypeSelected?listening objs:standard multiselection
 
                     if (selectedTypeSelected)
                     {
-                        multiObrj = GetProperSelectionObject(); //serve per mettere multiObrjInstantiated.Type correttamente e fargli mettere isMultiEnable a true
+                        multiObject = GetProperSelectionObject(); //serve per mettere multiObrjInstantiated.Type correttamente e fargli mettere isMultiEnable a true
                     }
                     else
                     {
-                        multiObrj = new SynopticObjectViewModel(new SynopticObjectModel());
+                        multiObject = new SynopticObjectViewModel(new SynopticObjectModel());
                     }
 
                     #endregion
 
                     #region multiObrjInitialazion
 
-                    multiObrj.Signal.MuteOverride = true;
-                    multiObrj.Line = 255;
-                    multiObrj.MultiViewSelectionEnable = true;
+                    multiObject.Signal.MuteOverride = true;
+                    multiObject.Line = 255;
+                    multiObject.MultiViewSelectionEnable = true;
 
                     #endregion
 
-                    multiSelectionView.DataContext = multiObrj;
+                    multiSelectionView.DataContext = multiObject;
 
-                    #region multiObrj managment
+                    #region multiObject managment
 
-                    multiObrj.ListenTo(multiManager);
+                    multiObject.ListenTo(multiManager);
 
 
-                    multiObrj.MultiSelectionUpdate();
+                    multiObject.MultiSelectionUpdate();
 
                     #endregion
 
@@ -928,29 +928,29 @@ namespace NorroVia.ViewModels
 
                     if (selectedTypeSelected)
                     {
-                        multiObrj = GetProperSelectionObject(); //serve per impostare multiObrj.Type correttamente
+                        multiObject = GetProperSelectionObject(); //serve per impostare multiObject.Type correttamente
                     }
                     else
                     {
-                        multiObrj = new SynopticObjectViewModel(new SynopticObjectModel());
+                        multiObject = new SynopticObjectViewModel(new SynopticObjectModel());
                     }
                     #region multiObrjInitialazion
-                    multiObrj.Signal.MuteOverride = true;
-                    multiObrj.Line = 255;
-                    multiObrj.MultiViewSelectionEnable = true;
+                    multiObject.Signal.MuteOverride = true;
+                    multiObject.Line = 255;
+                    multiObject.MultiViewSelectionEnable = true;
 
                     #endregion
 
-                    previousMultiObreaded = multiSelectionView.DataContext as SynopticObjectViewModel;
-                    if (previousMultiObreaded != null)
-                        previousMultiObreaded.StopListeningTo(multiManager);
+                    previousMultiObject = multiSelectionView.DataContext as SynopticObjectViewModel;
+                    if (previousMultiObject != null)
+                        previousMultiObject.StopListeningTo(multiManager);
 
-                    multiSelectionView.DataContext = multiObrj;
+                    multiSelectionView.DataContext = multiObject;
 
-                    #region multiObrj managment
+                    #region multiObject managment
 
-                    multiObrj.ListenTo(multiManager);
-                    multiObrj.MultiSelectionUpdate();
+                    multiObject.ListenTo(multiManager);
+                    multiObject.MultiSelectionUpdate();
 
                     #endregion
 
@@ -968,29 +968,29 @@ namespace NorroVia.ViewModels
 
                     if (selectedTypeSelected)
                     {
-                        multiObrj = GetProperSelectionObject(); //serve per impostare multiObrj.Type correttamente
+                        multiObject = GetProperSelectionObject(); //serve per impostare multiObject.Type correttamente
                     }
                     else
                     {
-                        multiObrj = new SynopticObjectViewModel(new SynopticObjectModel());
+                        multiObject = new SynopticObjectViewModel(new SynopticObjectModel());
                     }
                     #region multiObrjInitialazion
-                    multiObrj.Signal.MuteOverride = true;
-                    multiObrj.Line = 255;
-                    multiObrj.MultiViewSelectionEnable = true;
+                    multiObject.Signal.MuteOverride = true;
+                    multiObject.Line = 255;
+                    multiObject.MultiViewSelectionEnable = true;
 
                     #endregion
 
-                    previousMultiObreaded1 = multiSelectionView.DataContext as SynopticObjectViewModel;
-                    if (previousMultiObreaded1 != null)
-                        previousMultiObreaded1.StopListeningTo(multiManager);
+                    previousMultiObject1 = multiSelectionView.DataContext as SynopticObjectViewModel;
+                    if (previousMultiObject1 != null)
+                        previousMultiObject1.StopListeningTo(multiManager);
 
-                    multiSelectionView.DataContext = multiObrj;
+                    multiSelectionView.DataContext = multiObject;
 
-                    #region multiObrj managment
+                    #region multiObject managment
 
-                    multiObrj.ListenTo(multiManager);
-                    multiObrj.MultiSelectionUpdate();
+                    multiObject.ListenTo(multiManager);
+                    multiObject.MultiSelectionUpdate();
 
                     #endregion
 

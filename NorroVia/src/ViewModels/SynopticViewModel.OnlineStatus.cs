@@ -38,8 +38,8 @@ namespace NorroVia.ViewModels
             {
                 // Each access searches the docking layout for the panel by its ContentId. The
                 // getter reports false when that panel is absent from the layout.
-                var va = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
-                LayoutAnchorable la = va.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
+                var dockManager = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
+                LayoutAnchorable la = dockManager.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
                    p => p.ContentId == "Summary");
                 if (la != null)
                     return la.IsVisible;
@@ -53,8 +53,8 @@ namespace NorroVia.ViewModels
                     DockingSummaryCreate();
                 else
                 {
-                    var va = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
-                    LayoutAnchorable la = va.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
+                    var dockManager = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
+                    LayoutAnchorable la = dockManager.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
                        p => p.ContentId == "Summary");
                     if (la != null)
                         la.Hide(true);
@@ -66,8 +66,8 @@ namespace NorroVia.ViewModels
         {
             get
             {
-                var va = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
-                LayoutAnchorable la = va.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
+                var dockManager = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
+                LayoutAnchorable la = dockManager.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
                    p => p.ContentId == "controllersView");
                 if (la != null)
                     return la.IsVisible;
@@ -79,8 +79,8 @@ namespace NorroVia.ViewModels
                     ControllerListShow();
                 else
                 {
-                    var va = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
-                    LayoutAnchorable la = va.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
+                    var dockManager = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
+                    LayoutAnchorable la = dockManager.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
                        p => p.ContentId == "controllersView");
                     if (la != null)
                         la.Hide(true);
@@ -92,8 +92,8 @@ namespace NorroVia.ViewModels
         {
             get
             {
-                var va = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
-                LayoutAnchorable la = va.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
+                var dockManager = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
+                LayoutAnchorable la = dockManager.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
                    p => p.ContentId == "Properties");
                 if (la != null)
                     return la.IsVisible;
@@ -105,8 +105,8 @@ namespace NorroVia.ViewModels
                         MultiSelectionViewOpen();
                 else
                 {
-                    var va = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
-                    LayoutAnchorable la = va.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
+                    var dockManager = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
+                    LayoutAnchorable la = dockManager.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
                        p => p.ContentId == "Properties");
                     if (la != null)
                         la.Hide(true);
@@ -118,8 +118,8 @@ namespace NorroVia.ViewModels
         {
             get
             {
-                var va = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
-                LayoutAnchorable la = va.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
+                var dockManager = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
+                LayoutAnchorable la = dockManager.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
                    p => p.ContentId == "Funcview");
                 if (la != null)
                     return la.IsVisible;
@@ -131,8 +131,8 @@ namespace NorroVia.ViewModels
                     AlgoViewShow(null);
                 else
                 {
-                    var va = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
-                    LayoutAnchorable la = va.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
+                    var dockManager = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
+                    LayoutAnchorable la = dockManager.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
                        p => p.ContentId == "Funcview");
                     if (la != null)
                         la.Hide(true);
@@ -144,8 +144,8 @@ namespace NorroVia.ViewModels
         {
             get
             {
-                var va = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
-                LayoutAnchorable la = va.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
+                var dockManager = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
+                LayoutAnchorable la = dockManager.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
                    p => p.ContentId == "Groups");
                 if (la != null)
                     return la.IsVisible;
@@ -157,8 +157,8 @@ namespace NorroVia.ViewModels
                     GroupListShow();
                 else
                 {
-                    var va = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
-                    LayoutAnchorable la = va.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
+                    var dockManager = ((App)Application.Current).MainWindow.FindName("DockManager") as DockingManager;
+                    LayoutAnchorable la = dockManager.Layout.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(
                        p => p.ContentId == "Groups");
                     if (la != null)
                         la.Hide(true);

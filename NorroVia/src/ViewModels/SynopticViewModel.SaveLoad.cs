@@ -379,10 +379,10 @@ namespace NorroVia.ViewModels
 
         private void Exit()
         {
-            App vm = Application.Current as App;
-            if( vm != null )
+            App app = Application.Current as App;
+            if( app != null )
             {
-                vm.MainWindow.Close();
+                app.MainWindow.Close();
             }
         }
 
@@ -536,8 +536,8 @@ namespace NorroVia.ViewModels
                                     return;
                                 }
                             }
-                            NorroVia.Utils.FirmwareUpgradeManager rdux = new NorroVia.Utils.FirmwareUpgradeManager();
-                            rdux.FirmwareUpgrade( firmwareUpgradeFileName );
+                            NorroVia.Utils.FirmwareUpgradeManager mng = new NorroVia.Utils.FirmwareUpgradeManager();
+                            mng.FirmwareUpgrade( firmwareUpgradeFileName );
 
                             // Every controller is first set to wait for reset. The loop below then
                             // clears this flag and starts the upgrade only on controllers that own
@@ -566,7 +566,7 @@ namespace NorroVia.ViewModels
                             foreach( SynopticObjectViewModel s in fu_selectionCopy )
                             {
                                 s.FirmwareUpgradeInit();
-                                s.FirmwareUpgradePrepare( rdux );
+                                s.FirmwareUpgradePrepare( mng );
                             }
                             OnPropertyChanged( "RequestRefresh" );
                         }
@@ -638,7 +638,7 @@ namespace NorroVia.ViewModels
                 // Each tick, every 150 ms, advances every synoptic object by one demo step.
                 // Repeated calls reuse the same timer, so the handler is attached only once.
                 demoTimer.Interval = TimeSpan.FromMilliseconds( 150 );
-                demoTimer.Tick += ( object soVm, EventArgs a ) =>
+                demoTimer.Tick += ( object sender, EventArgs a ) =>
                 {
                     foreach( SynopticObjectViewModel s in SynopticObjects )
                     {
@@ -710,11 +710,10 @@ namespace NorroVia.ViewModels
             {
                 return;
             }
-            // The object address is taken from the first two data bytes: byte 1 is the id and byte
-            // 0 is the line.
-            byte high = receive.data[ 1 ];
-            byte low = receive.data[ 0 ];
-            SynopticObjectViewModel foundObj = GetObjectById( high, low, controllerID );
+            // The object address is taken from the first two data bytes.
+            byte slave = receive.data[ 1 ];
+            byte line = receive.data[ 0 ];
+            SynopticObjectViewModel foundObj = GetObjectById( slave, line, controllerID );
             if( foundObj != null )
             {
                 foundObj.SetBridge( receive );
@@ -722,7 +721,7 @@ namespace NorroVia.ViewModels
             else
             {
                 // Gestione setbridge obj 0.
-                if(high == 0 && low == 0 && controller.ConnectionKind != SubnetModel.EConnectionKind.CON_RS232)
+                if(slave == 0 && line == 0 && controller.ConnectionKind != SubnetModel.EConnectionKind.CON_RS232)
                 {
                     IdentityModel id = new IdentityModel();
                     id.FromBuffer(receive.data, 5);
@@ -744,7 +743,7 @@ namespace NorroVia.ViewModels
                     {
                         // The log shows the controller and line numbered from 1, while the id is
                         // shown as sent.
-                        string s = "setbridge oggetto non trovato " + ( controllerID + 1 ).ToString() + "." + ( low + 1 ).ToString() + "." + high.ToString();
+                        string s = "setbridge oggetto non trovato " + ( controllerID + 1 ).ToString() + "." + ( line + 1 ).ToString() + "." + slave.ToString();
                         app.Log.Log( s, KindStringPair.EKind.DEBUG );
                     }
                 }
@@ -754,9 +753,9 @@ namespace NorroVia.ViewModels
         public void SetBridgeNotImplemented(PDU receive, byte controllerID, SynopticObjectModel targetModel)
         {
             ControllerViewModel controller = GetController(controllerID);
-            byte high = receive.data[ 1 ];
-            byte low = receive.data[ 0 ];
-            SynopticObjectViewModel foundObj = GetObjectById( high, low, controllerID );
+            byte slave = receive.data[ 1 ];
+            byte line = receive.data[ 0 ];
+            SynopticObjectViewModel foundObj = GetObjectById( slave, line, controllerID );
             if( foundObj != null )
             {
                 foundObj.SetBridgeNotimplemented( receive );

@@ -22,10 +22,10 @@ namespace NorroVia.ViewModels
             get
             {
                 // Selection is recomputed only when the number of selected objects differs from
-                // the cached Length. If one object is deselected and another selected in the same
+                // the cached selectionCount. If one object is deselected and another selected in the same
                 // step, the count stays equal and the old cached list is returned.
                 int tot = SynopticObjects.Count(x => x.Selected);
-                if (tot != Length)
+                if (tot != selectionCount)
                 {
                     // The rebuilt list is kept in tempListForSort, so callers get the same list
                     // instance until the selected count changes again.
@@ -33,7 +33,7 @@ namespace NorroVia.ViewModels
                     // Sorted with ObjVisualComparer: descending X first, then descending Y for
                     // equal X.
                     tempListForSort.Sort(ObjVisualComparer);
-                    Length = tempListForSort.Count;
+                    selectionCount = tempListForSort.Count;
                 }
                 return tempListForSort;
             }
@@ -559,39 +559,38 @@ namespace NorroVia.ViewModels
         /// </summary>
         public void SynchronizeWithDataSource()
         {
-            bool found;
-            foreach (var vm in SynopticDataSource.ObjList)
+            bool missing;
+            foreach (var model in SynopticDataSource.ObjList)
             {
-                // Despite its name, "found" is true when no view model exists yet for this model.
-                found = true;
+                missing = true;
                 foreach (SynopticObjectViewModel sovm in synopticObjects)
                 {
-                    if (sovm.ObjectModel == vm)
+                    if (sovm.ObjectModel == model)
                     {
-                        found = false;
+                        missing = false;
                         break;
                     }
                 }
-                if (found)
+                if (missing)
                 {
-                    SynopticObjectViewModel vw = vm.ViewModelCreate(this);
+                    SynopticObjectViewModel sovm = model.ViewModelCreate(this);
                     // ViewModelCreate may return null. A plain SynopticObjectViewModel is used
                     // then.
-                    if (vw == null) vw = new SynopticObjectViewModel(vm);
+                    if (sovm == null) sovm = new SynopticObjectViewModel(model);
                     // The CRCs are aligned with the requested values before the handler is
                     // attached, so the initial assignment does not mark the document Changed.
-                    vw.UserEqCrc=vw.UserEqCrcReq;
-                    vw.CustomEqCrc=vw.CustomEqCrcReq;
-                    synopticObjects.Add(vw);
+                    sovm.UserEqCrc=sovm.UserEqCrcReq;
+                    sovm.CustomEqCrc=sovm.CustomEqCrcReq;
+                    synopticObjects.Add(sovm);
                     // ZOrder is computed after Add, so GetZOrder sees the new object in the
                     // collection.
-                    vw.ZOrder = GetZOrder(vw);
-                    vw.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(sovm_PropertyChanged);
+                    sovm.ZOrder = GetZOrder(sovm);
+                    sovm.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(sovm_PropertyChanged);
                     // 65535 means there is no previous object. Otherwise the previous object
                     // refreshes its string id, since its label depends on what follows it.
-                    if (vw.Prev != 65535)
+                    if (sovm.Prev != 65535)
                     {
-                        SynopticObjectViewModel x = GetObjectByUniqueId(vw.Prev);
+                        SynopticObjectViewModel x = GetObjectByUniqueId(sovm.Prev);
                         if (x != null)
                         {
                             x.FireStringID();
@@ -608,9 +607,9 @@ namespace NorroVia.ViewModels
             foreach (SynopticObjectViewModel sovm in synopticObjects)
             {
                 present = false;
-                foreach (var vm in SynopticDataSource.ObjList)
+                foreach (var model in SynopticDataSource.ObjList)
                 {
-                    if (sovm.ObjectModel == vm)
+                    if (sovm.ObjectModel == model)
                     {
                         present = true;
                         break;

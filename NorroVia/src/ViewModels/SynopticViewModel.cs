@@ -219,10 +219,9 @@ namespace NorroVia.ViewModels
         bool MultiViewUpdateSuspended;
 
         /// <summary>
-        /// Save the fwRelease Length. This is set to -1 when the scan is done and will open firmware option
-        /// This gets set to 0 after this option is opened.
+        /// The number of selected objects when the Selection list was last rebuilt.
         /// </summary>
-        int Length;
+        int selectionCount;
 
         /// <summary>
         /// copy of the complete list of objects, put aside to be able to reconstruct the moved selection
