@@ -205,10 +205,10 @@ namespace NorroVia.ViewModels
                             AddDataSource.Add(TypeDataSource.DataSource[i]);
                             string assemblyPath = Assembly.GetExecutingAssembly().Location;
                             string exePath = Path.GetDirectoryName(assemblyPath);
-                            string aP = exePath + Path.DirectorySeparatorChar + assemblyName;
+                            string assemblyFile = exePath + Path.DirectorySeparatorChar + assemblyName;
                             // Assemblies are loaded from the folder of the running executable, so
                             // every type's assembly has to be deployed next to it.
-                            Assembly assembly = Assembly.LoadFile(aP);
+                            Assembly assembly = Assembly.LoadFile(assemblyFile);
                             string modelName = TypeDataSource.GetModelName(newValue, TypeDataSource.DataSource[i].TypeID);
                             Type objModelType = assembly.GetType(modelName);
 

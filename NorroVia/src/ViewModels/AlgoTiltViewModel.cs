@@ -110,11 +110,11 @@ namespace NorroVia.ViewModels
             d += plustop;
 
             // [INFO] Speed 
-            double speedPerSec = 96000;
+            double samplingRate = 96000;
             ushort speedOfSound = (Application.Current as App).Options2.SoundSpeed;
             // Metres divided by speed of sound (m/s) times 96000 gives samples; 1 m at 343 m/s is
             // about 279. The cast truncates.
-            uint dly = (uint)(d / (double)speedOfSound * speedPerSec);
+            uint dly = (uint)(d / (double)speedOfSound * samplingRate);
             if (Disabled == true)
             {
                 // A disabled algorithm still adds 0 so any delay it set before is cleared.

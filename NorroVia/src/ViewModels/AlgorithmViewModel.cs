@@ -90,15 +90,15 @@ namespace NorroVia.ViewModels
                 return "";
             }
         }
-        public bool selectedTest = false;
+        public bool selected = false;
         public bool Selected
         {
-            get { return selectedTest; }
+            get { return selected; }
             set
             {
-                if (value != selectedTest)
+                if (value != selected)
                 {
-                    selectedTest = value;
+                    selected = value;
                     OnPropertyChanged("Selected");
                 }
             }
@@ -305,17 +305,17 @@ namespace NorroVia.ViewModels
         protected float[] GetGmin()
         {
             App App = (Application.Current as App);
-            Single MaxFreq = 10.0f;
-            Single MaxDelMeters = -90.0f;
+            Single minGain = 10.0f;
+            Single maxGain = -90.0f;
             foreach (ObjRefViewModel objRefViewModel in ObjList)
             {
                 SynopticObjectViewModel obj = App.svm.GetObjectByUniqueId(objRefViewModel.UniqueId);
                 float tmp;
                 tmp = obj.GetGmin();
-                MaxFreq = Math.Min(MaxFreq, tmp);
-                MaxDelMeters = Math.Max(MaxDelMeters, tmp);
+                minGain = Math.Min(minGain, tmp);
+                maxGain = Math.Max(maxGain, tmp);
             }
-            return new float[] { MaxFreq, MaxDelMeters };
+            return new float[] { minGain, maxGain };
         }
         /// <summary>
         /// The result is the smallest member value, capped at 6000. An empty group returns 6000.

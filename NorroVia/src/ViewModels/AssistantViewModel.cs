@@ -76,13 +76,12 @@ namespace NorroVia.ViewModels
 
         void vm_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            const bool NEED_SHOW = true;
             if (e.PropertyName == "IsConnected")
             {
-                bool flag = (sender as SynopticViewModel).IsConnected;
+                bool isConnected = (sender as SynopticViewModel).IsConnected;
                 // Only a disconnect resets the status; a connect is reported through
                 // ConnectionKind.
-                if (flag == NEED_SHOW)
+                if (isConnected)
                 {
                     return;
                 }

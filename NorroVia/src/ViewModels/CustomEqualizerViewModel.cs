@@ -112,7 +112,6 @@ namespace NorroVia.ViewModels
                 }
                 mod = true;
             }
-            bool draw2 = false;
             bool freqModifieldFlag = false;
             // A frequency change recalculates every filter and redraws the whole graph instead of
             // only the changed filter.
@@ -122,7 +121,6 @@ namespace NorroVia.ViewModels
                 UpdateCurrentFilter(fvmChanged);
                 RecalcAllFilters();
                 freqModifieldFlag = true;
-                draw2 = true;
                 mod = true;
             }
             if (e.PropertyName == "Gain" || e.PropertyName == "Bw" || e.PropertyName == "Q")
@@ -131,7 +129,7 @@ namespace NorroVia.ViewModels
                 UpdateCurrentFilter(fvmChanged);
                 // When Freq already triggered a full recalculation, the single-filter Calc and
                 // draw are skipped.
-                if (draw2 == false && fvmChanged != null)
+                if (freqModifieldFlag == false && fvmChanged != null)
                 {
                     fvmChanged.Calc();
                     needDraw = true;

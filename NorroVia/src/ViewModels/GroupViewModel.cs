@@ -173,18 +173,18 @@ namespace NorroVia.ViewModels
         /// </summary>
         private void AlgoNew(AlgorithmDataSource.EAlgoKind kind)
         {
-            var idList = new List<SynopticObjectViewModel>();
+            var members = new List<SynopticObjectViewModel>();
             var algo = AlgorithmDataSource.CreateAlgo(kind);
             foreach (var item in (Application.Current as App).svm.SynopticObjects)
             {
                 if (item.Group == this.GroupID)
-                    idList.Add(item);
+                    members.Add(item);
             }
             AlgorithmDataSource.AlgoAdd(algo);
-            // idList[0] throws when the group is empty; the CanExecute methods return false in
+            // members[0] throws when the group is empty; the CanExecute methods return false in
             // that case, so this is reached through the commands only with members.
-            algo.SetDefault(idList[0]);
-            idList.ForEach(x =>
+            algo.SetDefault(members[0]);
+            members.ForEach(x =>
                 {
                     algo.AddObject(x);
                     x.FireAlgoList();
@@ -222,29 +222,29 @@ namespace NorroVia.ViewModels
         /// </summary>
         private bool CheckAlgoFilter(AlgorithmDataSource.EAlgoKind akind)
         {
-            var idList = new List<SynopticObjectViewModel>();
+            var members = new List<SynopticObjectViewModel>();
             foreach (var item in (Application.Current as App).svm.SynopticObjects)
             {
                 if (item.Group == this.GroupID)
-                    idList.Add(item);
+                    members.Add(item);
             }
 
-            // An empty group can never get a function, which keeps idList[0] in AlgoNew from
+            // An empty group can never get a function, which keeps members[0] in AlgoNew from
             // throwing.
-            if (idList.Count == 0)
+            if (members.Count == 0)
                 return false;
 
             if (akind == AlgorithmDataSource.EAlgoKind.CURVE || akind == AlgorithmDataSource.EAlgoKind.TILT)
             {
                 // Filter the objects that are not SUB and read/write
-                foreach (var item in idList)
+                foreach (var item in members)
                     if (!item.IsSub || !item.RWflag)
                         return false;
                 return true;
             }
 
             // Filter the objests that are not read/write
-            foreach (var item in idList)
+            foreach (var item in members)
                 if (!item.RWflag)
                     return false;
             return true;
@@ -503,11 +503,11 @@ namespace NorroVia.ViewModels
             }
             else
             {
-                var ns = true;
+                var allSelected = true;
                 foreach (var item in ol)
                     if (!item.Selected)
-                        ns = false;
-                selectObjects = ns;
+                        allSelected = false;
+                selectObjects = allSelected;
             }
             OnPropertyChanged("SelectObjects");
             OnPropertyChanged("SelectButtonText");

@@ -67,9 +67,9 @@ namespace NorroVia.ViewModels
             // The selection is cleared first, so the routing object ends up as the only selected
             // object, or nothing is selected when it is not found.
             app.svm.SelectionClear();
-            var item2 = app.svm.GetObjectByUniqueId(UniqueId);
-            if (item2 != null)
-                app.svm.Select(item2, true, true);
+            var target = app.svm.GetObjectByUniqueId(UniqueId);
+            if (target != null)
+                app.svm.Select(target, true, true);
         }
 
         #region Properties
