@@ -188,7 +188,7 @@ namespace NorroVia.ViewModels
                 if (newValue != lastValue)
                     lastValue = newValue;
 
-                string assemblyName = TypeDataSource.GetAssemblyName(newValue, TypeDataSource.DataSource[i].TypeID) as string;
+                string assemblyName = TypeDataSource.GetAssemblyName(newValue, TypeDataSource.DataSource[i].TypeID);
 
                 if (assemblyName != null)
                 {
@@ -217,8 +217,7 @@ namespace NorroVia.ViewModels
                             // would throw.
                             kinds.Add(objModelType.Name.Remove(objModelType.Name.Length - 5));
                             SynopticObjectModel objModel = (SynopticObjectModel)Activator.CreateInstance(objModelType);
-                            IdentityModel objID = TypeDataSource.DataSource[i].ToIdentityModel();
-                            objModel.Identity = objID;
+                            objModel.Identity = TypeDataSource.DataSource[i].ToIdentityModel();
                             SynopticObjectViewModel viewModel = objModel.ViewModelCreate(null);
                             if (objModel.ViewType != null)
                             {
@@ -328,8 +327,7 @@ namespace NorroVia.ViewModels
         /// <param name="prevLine">Vecchia linea seriale.</param>
         private void UpdateNextDevicePos(byte prevCid, byte prevLine)
         {
-            var win = Application.Current.MainWindow;
-            var sw = win as IShowNextDevicePos;
+            var sw = Application.Current.MainWindow as IShowNextDevicePos;
             // Nothing happens unless the main window implements IShowNextDevicePos.
             if (sw != null)
                 sw.UpdateNextDevicePos(prevCid, prevLine, CurrentControllerID, CurrentLine);

@@ -38,7 +38,7 @@ namespace NorroVia.ViewModels
         private void CalcRadius()
         {
             double sideLength = Distance * ObjList.Count / GroupBy;
-            radius = (double)sideLength / 2 / Math.Sin(Angle * Math.PI / 360);
+            radius = sideLength / 2 / Math.Sin(Angle * Math.PI / 360);
         }
         /// <summary>
         /// One axis per group of GroupBy, with a partial group counted as a full one. The offsets

@@ -314,8 +314,7 @@ namespace NorroVia.ViewModels
       
             // Rebuilds the MAC tail as uppercase two-digit hex, for example bytes 10, 27, 44
             // become "0A:1B:2C". This is the form ToBuffer splits on colons.
-            String macString = mac0.ToString("X2") + ":" + mac1.ToString("X2") + ":" + mac2.ToString("X2");
-            MacAddress = macString;
+            MacAddress = mac0.ToString("X2") + ":" + mac1.ToString("X2") + ":" + mac2.ToString("X2");
 
             String ip;
             BytesToIp(data, ref index, out ip);

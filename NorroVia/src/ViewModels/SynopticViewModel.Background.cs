@@ -185,7 +185,7 @@ namespace NorroVia.ViewModels
             foreach (var s in Selection)
             {
                 i.MoveNext();
-                if (s.GetType() == ((SynopticObjectViewModel)i.Current).GetType() )
+                if (s.GetType() == i.Current.GetType() )
                 {
                     pasteOK = true;
                 }

@@ -106,7 +106,7 @@ namespace NorroVia.ViewModels
             // PlacementTarget is set before the submenus are built because each builder receives
             // it as the command target. The routed commands then start at this control and reach
             // the CommandBindings that CommandBindingsUpdate added to it.
-            cm.PlacementTarget = (UIElement)obj;
+            cm.PlacementTarget = obj;
             #region views
             MenuItem mi_v = DBCreateViewsMenuItem(cm.PlacementTarget);
             mi_v.CommandTarget = cm.PlacementTarget;
@@ -168,7 +168,7 @@ namespace NorroVia.ViewModels
             // The control, not its view model, is passed as the parameter, so the properties
             // handler receives the UserControl.
             mi_open.CommandParameter = obj;
-            mi_open.CommandTarget = (UIElement)cm.PlacementTarget;
+            mi_open.CommandTarget = cm.PlacementTarget;
             System.Windows.Controls.Image openicon = new System.Windows.Controls.Image();
             openicon.SetResourceReference(System.Windows.Controls.Image.SourceProperty, "properties");
 

@@ -366,7 +366,7 @@ namespace NorroVia.ViewModels
                     svm.GetController().CommandQueue.Enqueue(command2);
 
                     CommandModel command1 = new CommandModel();
-                    command1.Embed(svm.Line, svm.ID, 1, (ushort)PlusParApplicationProtocolModel.GenericIndexModel.EqParFilterVerbose, new byte[1], 20, 0, 3, 1600, true, "get eq filter", null, svm.ObjectModel.Identity.Description);
+                    command1.Embed(svm.Line, svm.ID, 1, PlusParApplicationProtocolModel.GenericIndexModel.EqParFilterVerbose, new byte[1], 20, 0, 3, 1600, true, "get eq filter", null, svm.ObjectModel.Identity.Description);
                     command1.UserFunc = ReadEqDesc;
                     command1.TargetModel = svm.ObjectModel;
                     svm.GetController().CommandQueue.Enqueue(command1);
@@ -722,7 +722,7 @@ namespace NorroVia.ViewModels
                     view.InsertEqViewIntoObjDetailView(sovm);
                 }
                 object elem;
-                elem = (object)orig.FindName("EqualizerPlaceHolder");
+                elem = orig.FindName("EqualizerPlaceHolder");
                 if (elem != null)
                 {
                     Decorator frame = elem as Decorator;
@@ -930,9 +930,7 @@ namespace NorroVia.ViewModels
             }
 
             // Group sizes are recomputed only when at least one copied object belongs to a group.
-            int temp = group.Sum();
-
-            if (temp != 0)
+            if (group.Sum() != 0)
             {
                 GroupSizeArrayFill();
             }

@@ -451,8 +451,7 @@ namespace NorroVia.ViewModels
         {
             if (discoveryViewModel != null)
             {
-                int col = discoveryViewModel.GetColumn(obj); ;
-                return col;
+                return discoveryViewModel.GetColumn(obj);
             }
             return 0;
         }
@@ -721,8 +720,7 @@ namespace NorroVia.ViewModels
         internal SynopticObjectModel GetMatchedObj(SynopticObjectViewModel sovm)
         {
             // All three of ID, controller and line must match.
-            var foundObj = NorroVia.Models.SynopticDataSource.RegisteredObjects.FirstOrDefault(x => x.SlaveID == sovm.ID && x.SlaveControllerID == sovm.ControllerID && x.SlaveLine == sovm.Line);
-            return foundObj;
+            return NorroVia.Models.SynopticDataSource.RegisteredObjects.FirstOrDefault(x => x.SlaveID == sovm.ID && x.SlaveControllerID == sovm.ControllerID && x.SlaveLine == sovm.Line);
         }
 
         public SynopticObjectViewModel GetObjectByUniqueId(ushort next)
@@ -1024,7 +1022,7 @@ namespace NorroVia.ViewModels
             int numberOfVisibleElements = 0;
             foreach (UIElement element in multiSelectionView.MultiPanel.Children)
             {
-                if ((Visibility)element.Visibility == Visibility.Visible)
+                if (element.Visibility == Visibility.Visible)
                     numberOfVisibleElements++;
             }
 
@@ -1056,7 +1054,7 @@ namespace NorroVia.ViewModels
 
         TextBlock createMultiViewWarnMessage()
         {
-            TextBlock warnedMessage = new TextBlock() 
+            return new TextBlock() 
             {
                 VerticalAlignment = System.Windows.VerticalAlignment.Stretch,
                 HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
@@ -1066,8 +1064,6 @@ namespace NorroVia.ViewModels
                 Foreground = Brushes.White
                 
             };
-
-            return warnedMessage;
         }
         #endregion
 
@@ -1100,10 +1096,8 @@ namespace NorroVia.ViewModels
 
             multiSelectionView.MultiPanel.Orientation = setMultiPanelOrientation(SelectedViewType);
 
-            SynopticObjectViewModel synopticObjectViewModel = (SynopticObjectViewModel)Activator.CreateInstance(SelectedViewModelType,
+            return (SynopticObjectViewModel)Activator.CreateInstance(SelectedViewModelType,
                                 Activator.CreateInstance(SelectedModelType));
-
-            return synopticObjectViewModel;
         }
 
         void MultiselectionViewReset()
@@ -1172,23 +1166,15 @@ namespace NorroVia.ViewModels
         #region mainwindow aspect
         public string AppNameByVersion()
         {
-            string out_AppName;
-
             App app = (Application.Current as App);
-            out_AppName = app.Name;
-
-            return out_AppName;
+            return app.Name;
         }
 
 
         public BitmapFrame AppIconByVersion()
         {
-            string AppIcon = "";
-
             // The icon must be a resource in the application assembly.
-            AppIcon = "pack://application:,,,/dvaNetwork.ico";
-
-            return BitmapFrame.Create(new Uri(AppIcon, UriKind.RelativeOrAbsolute));
+            return BitmapFrame.Create(new Uri("pack://application:,,,/dvaNetwork.ico", UriKind.RelativeOrAbsolute));
         }
         #endregion
 

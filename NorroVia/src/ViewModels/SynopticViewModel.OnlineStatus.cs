@@ -256,7 +256,7 @@ namespace NorroVia.ViewModels
 
              rfuView.DataContext = RouterFirmwareUpgrade;
             
-            rfuView.Owner = Application.Current.MainWindow as Window;
+            rfuView.Owner = Application.Current.MainWindow;
             try
             {
                 rfuView.ShowDialog();
@@ -616,7 +616,7 @@ namespace NorroVia.ViewModels
             byte embaddedtarget = pDU.EmbeddedTargetSlave;
             byte embeddedsubnet = pDU.EmbeddedTargetSubnet;
             ControllerViewModel cvm = GetController(controllerID);
-            SynopticObjectViewModel sovm = GetObjectById((byte)(embaddedtarget), (byte)(embeddedsubnet), controllerID);
+            SynopticObjectViewModel sovm = GetObjectById(embaddedtarget, embeddedsubnet, controllerID);
             if (sovm != null)
             {
                 return sovm.SetBridgeError(pDU);

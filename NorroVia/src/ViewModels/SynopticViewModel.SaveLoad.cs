@@ -251,8 +251,7 @@ namespace NorroVia.ViewModels
 
             CloseWizard();
 
-            string wn = "Restore session: " + date;
-            BusyMessageAdd(wn);
+            BusyMessageAdd("Restore session: " + date);
             // Abort is hidden while restoring, because the restore cannot be cancelled part way.
             // It is shown again once restoreExecute2 finishes.
             ShowAbortButton = false;
