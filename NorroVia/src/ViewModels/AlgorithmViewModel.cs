@@ -325,7 +325,7 @@ namespace NorroVia.ViewModels
         {
             App App = (Application.Current as App);
             UInt32 calc;
-            UInt32 min = 6000;
+            UInt32 min = EqualizerModel.MAX_DELAY_SAMPLES;
             foreach (ObjRefViewModel objRefViewModel in ObjList)
             {
                 SynopticObjectViewModel obj = App.svm.GetObjectByUniqueId(objRefViewModel.UniqueId);

@@ -236,7 +236,7 @@ namespace NorroVia.ViewModels
                     else if (MuteMask != 0)
                     {
                         uint mask = (value == true) ? MuteMask : 0;
-                        owner.GetController().CommandQueue.Enqueue(new CommandModel(owner.Line, owner.ID, 4, 16, BitConverter.GetBytes(mask),
+                        owner.GetController().CommandQueue.Enqueue(new CommandModel(owner.Line, owner.ID, 4, ApplicationModel.CMD_SET_MUTE, BitConverter.GetBytes(mask),
                             4, 0, 3, 1000, true, "set mute", null, owner.ObjectModel.Identity.Description));
                         MuteStartIgnore();
                     }

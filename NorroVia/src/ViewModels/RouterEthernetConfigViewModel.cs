@@ -278,7 +278,7 @@ namespace NorroVia.ViewModels
             ToBuffer(buf, ref length, sender);
             PDU pdu = new PDU();
             pdu.address = 1;// write params to memeory:
-            pdu.command = 11;// WRITE_MEM_SERVERPARAM
+            pdu.command = ApplicationModel.HOST_CMD_SET_SYS_PARAMS;
             pdu.length = length;
             buf.CopyTo(pdu.data, 0);
             CommandModel csm = new CommandModel(pdu);

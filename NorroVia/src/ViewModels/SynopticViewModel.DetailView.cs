@@ -355,10 +355,10 @@ namespace NorroVia.ViewModels
                     // Commands are queued in order: verbose status on, then status read, then the
                     // equalizer read; the equalizer reply opens the comparison window and clears
                     // the wait cursor.
-                    CommandModel command = new CommandModel(svm.Line, svm.ID, (byte)1, (ushort)7, new byte[1] { (byte)1 }, 4, 0, 3, 1000, true, "set verbose status 1", null, svm.ObjectModel.Identity.Description);
+                    CommandModel command = new CommandModel(svm.Line, svm.ID, (byte)AlgoEntryModel.EIndex.VerboseStatus, (ushort)VerboseStatusModel.EIndex.DetailModality, new byte[1] { (byte)1 }, 4, 0, 3, 1000, true, "set verbose status 1", null, svm.ObjectModel.Identity.Description);
                     svm.GetController().CommandQueue.Enqueue(command);
 
-                    CommandModel command2 = new CommandModel(svm.Line, svm.ID, 0, (ushort)1, null, 4, 0, 3, 1000, true, "get status", null, svm.ObjectModel.Identity.Description);
+                    CommandModel command2 = new CommandModel(svm.Line, svm.ID, 0, (ushort)ApplicationModel.CMD_GET_STATUS, null, 4, 0, 3, 1000, true, "get status", null, svm.ObjectModel.Identity.Description);
                     // The retry counter is reset before the status request is queued, so each
                     // comparison starts with five fresh attempts.
                     svm.ObjectModel.ExtendedStatusErrorCount = 0;
@@ -517,7 +517,7 @@ namespace NorroVia.ViewModels
                 // The counter is only increased in the default branch below while it is under 5,
                 // so reaching 5 means five retries already failed; the error is reported once here
                 // and the object is flagged.
-                if (target1.ExtendedStatusErrorCount == 5)
+                if (target1.ExtendedStatusErrorCount == EXTENDED_STATUS_MAX_ERRORS)
                 {
                     ((App)Application.Current).Log.Log("(eqdif) retrieve: cannot read extended status " + target1.GetStringId(), KindStringPair.EKind.DEBUG);
                     var result = MessageBox.Show("(eqdif) retrieve: cannot read extended status " + target1.GetStringId(), ((App)App.Current).svm.AppNameByVersion(), MessageBoxButton.OK, MessageBoxImage.Stop);
@@ -572,7 +572,7 @@ namespace NorroVia.ViewModels
                         break;
 
                     default:
-                        if (target1.ExtendedStatusErrorCount < 5)
+                        if (target1.ExtendedStatusErrorCount < EXTENDED_STATUS_MAX_ERRORS)
                         {
                             ((App)Application.Current).Log.Log("extended status fault, read again", KindStringPair.EKind.DEBUG);
                             target1.ExtendedStatusErrorCount++;
@@ -582,11 +582,11 @@ namespace NorroVia.ViewModels
 
                             if (sender.ConnectionKind == SubnetModel.EConnectionKind.CON_RS232)
                             {
-                                fcommand = new CommandModel((ushort)1, lin, id, 0, 0, 0, 0, 0);
+                                fcommand = new CommandModel((ushort)ApplicationModel.CMD_GET_STATUS, lin, id, 0, 0, 0, 0, 0);
                             }
                             else
                             {
-                                fcommand = new CommandModel(lin, id, 0, (ushort)1, null, 4, 0, 3, 1000, true);
+                                fcommand = new CommandModel(lin, id, 0, (ushort)ApplicationModel.CMD_GET_STATUS, null, 4, 0, 3, 1000, true);
                             }
                             // The retry reuses this handler, so the chain stops at the fifth
                             // failure or on a valid reply.

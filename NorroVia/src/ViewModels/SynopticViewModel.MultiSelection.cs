@@ -492,7 +492,7 @@ namespace NorroVia.ViewModels
                     item.Line,
                     item.ID,
                     25,
-                    (ushort)MAX_MESSAGE,
+                    (ushort)ApplicationModel.CMD_SET_MULTICAST_ADDR,
                     data
                     ));
             }
@@ -511,7 +511,7 @@ namespace NorroVia.ViewModels
                     item.Line,
                     item.ID,
                     25,
-                    (ushort)MAX_MESSAGE,
+                    (ushort)ApplicationModel.CMD_SET_MULTICAST_ADDR,
                     data
                     ));
             }
@@ -554,7 +554,7 @@ namespace NorroVia.ViewModels
                 com.Data[6] = values[1];        //-2dB to +2dB
                 com.Data[7] = values[2];        //-2dB to +2dB
                 com.Data[8] = values[3];        //-2dB to +2dB
-                com.Pdu.command = 0x0D; //command value (Command Set Register) Quodos
+                com.Pdu.command = ApplicationModel.CMD_SEND_MULTICAST; //command value (Command Set Register) Quodos
                 // Length 9 covers Data[0] to Data[8] as filled above.
                 com.Pdu.length = 9;
                 com.Pdu.retry = 0;      //0 to use default value
@@ -577,14 +577,14 @@ namespace NorroVia.ViewModels
         {
             foreach (SynopticObjectViewModel obj in Selection)
             {
-                // Command 56 erases the log table on each selected object; each object's command
-                // goes to its own controller's queue.
+                // The log table is erased on each selected object; each object's command goes to
+                // its own controller's queue.
                 obj.GetController().CommandQueue.Enqueue(
                     new CommandModel(
                     obj.Line,
                     obj.ID,
                     0,
-                    56,
+                    ApplicationModel.CMD_ERASE_LOG,
                     null,
                     4,
                     0,
@@ -626,13 +626,13 @@ namespace NorroVia.ViewModels
 
             foreach (SynopticObjectViewModel obj in Selection)
             {
-                // Command 55 reads the log table, one command per selected object.
+                // The log table is read with one command per selected object.
                 obj.GetController().CommandQueue.Enqueue(
                     new CommandModel(
                     obj.Line,
                     obj.ID,
                     0,
-                    55,
+                    ApplicationModel.CMD_READ_LOG,
                     null,
                     4,
                     0,

@@ -336,15 +336,15 @@ namespace NorroVia.ViewModels
             foreach (ControllerViewModel controller in DiscoveryVM.ConnectedControllers)
             {
                 CommandModel command = new CommandModel();
-                command.Data[0] = 0;
-                // Data[1] set to 0xff filters out spurious multicast messages. Display on uses
-                // code 0x3a with value 0x00 and retries once.
-                command.Data[1] = 0xff;  // Filter out spurious multicast messages
-                command.Data[2] = 0;
-                command.Data[3] = 0;
-                command.Data[4] = 0x3a;
-                command.Data[5] = 0x00;
-                command.Pdu.command = 13;
+                command.Data[(int)CommandModel.DatagramEnum.P] = 0;
+                // SUB set to 0xff filters out spurious multicast messages. Display on sends value
+                // 0x00 and retries once.
+                command.Data[(int)CommandModel.DatagramEnum.SUB] = 0xff;  // Filter out spurious multicast messages
+                command.Data[(int)CommandModel.DatagramEnum.Controller] = 0;
+                command.Data[(int)CommandModel.DatagramEnum.Counter] = 0;
+                command.Data[(int)CommandModel.DatagramEnum.Cmd] = ApplicationModel.CMD_SET_DISPLAY;
+                command.Data[(int)CommandModel.DatagramEnum.Arg1] = 0x00;
+                command.Pdu.command = ApplicationModel.CMD_SEND_MULTICAST;
                 command.Pdu.length = 6;
                 command.Pdu.retry = 1;
                 command.Pdu.pcSendTimeout = 1000;
@@ -360,14 +360,14 @@ namespace NorroVia.ViewModels
             foreach (ControllerViewModel controller in DiscoveryVM.ConnectedControllers)
             {
                 CommandModel command = new CommandModel();
-                command.Data[0] = 0;
-                command.Data[1] = 0xff;  // Filter out spurious multicast messages
-                command.Data[2] = 0;
-                command.Data[3] = 0;
-                command.Data[4] = 0x3a;
+                command.Data[(int)CommandModel.DatagramEnum.P] = 0;
+                command.Data[(int)CommandModel.DatagramEnum.SUB] = 0xff;  // Filter out spurious multicast messages
+                command.Data[(int)CommandModel.DatagramEnum.Controller] = 0;
+                command.Data[(int)CommandModel.DatagramEnum.Counter] = 0;
+                command.Data[(int)CommandModel.DatagramEnum.Cmd] = ApplicationModel.CMD_SET_DISPLAY;
                 // This is the same as display on except that it sends 0x01 and does not retry.
-                command.Data[5] = 0x01;
-                command.Pdu.command = 13;
+                command.Data[(int)CommandModel.DatagramEnum.Arg1] = 0x01;
+                command.Pdu.command = ApplicationModel.CMD_SEND_MULTICAST;
                 command.Pdu.length = 6;
                 command.Pdu.retry = 0;
                 command.Pdu.pcSendTimeout = 1000;
@@ -384,9 +384,9 @@ namespace NorroVia.ViewModels
             foreach (SynopticObjectViewModel synopticObject in Selection)
             {
                 CommandModel command = new CommandModel();
-                // Error off sends 0x01 and error on sends 0x00 to code 0x3d of each selected
-                // module, through the controller that owns that module.
-                command.Embed(synopticObject.Line, synopticObject.ID, 0x01, 0x3d, new byte[] { 0x01 },20,0,3,1600,true,null,null,null);
+                // Error off sends 0x01 and error on sends 0x00 to each selected module, through
+                // the controller that owns that module.
+                command.Embed(synopticObject.Line, synopticObject.ID, 0x01, ApplicationModel.CMD_SET_EVAC_ERR_SIG, new byte[] { 0x01 },20,0,3,1600,true,null,null,null);
                 synopticObject.GetController().CommandQueue.Enqueue(command);
             }
 
@@ -397,7 +397,7 @@ namespace NorroVia.ViewModels
             foreach (SynopticObjectViewModel synopticObject in Selection)
             {
                 CommandModel command = new CommandModel();
-                command.Embed(synopticObject.Line, synopticObject.ID, 0x01, 0x3d, new byte[] { 0x00 },20,0,3,1600, true,null,null,null);
+                command.Embed(synopticObject.Line, synopticObject.ID, 0x01, ApplicationModel.CMD_SET_EVAC_ERR_SIG, new byte[] { 0x00 },20,0,3,1600, true,null,null,null);
                 synopticObject.GetController().CommandQueue.Enqueue(command);
             }
 
@@ -432,9 +432,9 @@ namespace NorroVia.ViewModels
                     synopticObject.DebugSectionVisibility = Visibility.Visible;
 
                     CommandModel command = new CommandModel();
-                    // Debug on writes 0x06 to code 0x07 and debug off writes 0x00. The test log is
+                    // Debug on sets verbose status 0x06 and debug off sets 0x00. The test log is
                     // started after the command is queued.
-                    command.Embed(synopticObject.Line, synopticObject.ID, 0x01, 0x07, new byte[] { 0x06 },20,0,3,1600, true, null, null, null);
+                    command.Embed(synopticObject.Line, synopticObject.ID, 0x01, ApplicationModel.CMD_SET_VERBOSE_STATUS, new byte[] { 0x06 },20,0,3,1600, true, null, null, null);
                     synopticObject.GetController().CommandQueue.Enqueue(command);
                     //start log
                     synopticObject.StartTestLog();
@@ -451,7 +451,7 @@ namespace NorroVia.ViewModels
                     synopticObject.DebugSectionVisibility = Visibility.Collapsed;
 
                     CommandModel command = new CommandModel();
-                    command.Embed(synopticObject.Line, synopticObject.ID, 0x01, 0x07, new byte[] { 0x00 },20,0,3,1600, true, null, null, null);
+                    command.Embed(synopticObject.Line, synopticObject.ID, 0x01, ApplicationModel.CMD_SET_VERBOSE_STATUS, new byte[] { 0x00 },20,0,3,1600, true, null, null, null);
                     synopticObject.GetController().CommandQueue.Enqueue(command);
                     //stop log
                     synopticObject.StopTestLog();
@@ -464,14 +464,14 @@ namespace NorroVia.ViewModels
             foreach (ControllerViewModel controller in DiscoveryVM.ConnectedControllers)
             {
                 CommandModel command = new CommandModel();
-                command.Data[0] = 0;
-                command.Data[1] = 0xff;  // Filter out spurious multicast messages
-                command.Data[2] = 0;
-                command.Data[3] = 0;
-                // The bypass override uses code 0x39. Value 0x01 enables it.
-                command.Data[4] = 0x39;
-                command.Data[5] = 0x01;
-                command.Pdu.command = 13;
+                command.Data[(int)CommandModel.DatagramEnum.P] = 0;
+                command.Data[(int)CommandModel.DatagramEnum.SUB] = 0xff;  // Filter out spurious multicast messages
+                command.Data[(int)CommandModel.DatagramEnum.Controller] = 0;
+                command.Data[(int)CommandModel.DatagramEnum.Counter] = 0;
+                // Value 0x01 enables the bypass override.
+                command.Data[(int)CommandModel.DatagramEnum.Cmd] = ApplicationModel.CMD_OVERRIDE_BYPASS;
+                command.Data[(int)CommandModel.DatagramEnum.Arg1] = 0x01;
+                command.Pdu.command = ApplicationModel.CMD_SEND_MULTICAST;
                 command.Pdu.length = 6;
                 command.Pdu.retry = 0;
                 command.Pdu.pcSendTimeout = 1000;
@@ -484,13 +484,13 @@ namespace NorroVia.ViewModels
             foreach (ControllerViewModel controller in DiscoveryVM.ConnectedControllers)
             {
                 CommandModel command = new CommandModel();
-                command.Data[0] = 0;
-                command.Data[1] = 0xff;  // Filter out spurious multicast messages
-                command.Data[2] = 0;
-                command.Data[3] = 0;
-                command.Data[4] = 0x39;
-                command.Data[5] = 0x00;
-                command.Pdu.command = 13;
+                command.Data[(int)CommandModel.DatagramEnum.P] = 0;
+                command.Data[(int)CommandModel.DatagramEnum.SUB] = 0xff;  // Filter out spurious multicast messages
+                command.Data[(int)CommandModel.DatagramEnum.Controller] = 0;
+                command.Data[(int)CommandModel.DatagramEnum.Counter] = 0;
+                command.Data[(int)CommandModel.DatagramEnum.Cmd] = ApplicationModel.CMD_OVERRIDE_BYPASS;
+                command.Data[(int)CommandModel.DatagramEnum.Arg1] = 0x00;
+                command.Pdu.command = ApplicationModel.CMD_SEND_MULTICAST;
                 command.Pdu.length = 6;
                 command.Pdu.retry = 0;
                 command.Pdu.pcSendTimeout = 1000;

@@ -601,9 +601,9 @@ namespace NorroVia.ViewModels
 
                         // do reset
                         CommandModel cmd = new CommandModel();
-                        // A raw system reset command, 0x88, is queued on the current object's
-                        // controller with the values given here.
-                        cmd.Embed( CurrentObject.Line, CurrentObject.ID, 0, 0x88, null, 20, 0, 3, 1600, true, "raw system reset", null, CurrentObject.ObjectModel.Identity.Description );
+                        // A raw system reset is queued on the current object's controller with
+                        // the values given here.
+                        cmd.Embed( CurrentObject.Line, CurrentObject.ID, 0, ApplicationModel.CMD_RAW_SYSTEM_RESET, null, 20, 0, 3, 1600, true, "raw system reset", null, CurrentObject.ObjectModel.Identity.Description );
                         CurrentObject.GetController().CommandQueue.Enqueue( cmd );
                         CurrentObject = null;
 

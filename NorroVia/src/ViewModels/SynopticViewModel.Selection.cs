@@ -1000,12 +1000,12 @@ namespace NorroVia.ViewModels
             cmd.Data[(int)CommandModel.DatagramEnum.SUB] = multicastAddress;
             cmd.Data[(int)CommandModel.DatagramEnum.Controller] = (byte)0;
             cmd.Data[(int)CommandModel.DatagramEnum.Counter] = (byte)0;
-            cmd.Data[(int)CommandModel.DatagramEnum.Cmd] = (byte)16;
+            cmd.Data[(int)CommandModel.DatagramEnum.Cmd] = (byte)ApplicationModel.CMD_SET_MUTE;
             cmd.Data[(int)CommandModel.DatagramEnum.Arg1] = arg8[0];
             cmd.Data[(int)CommandModel.DatagramEnum.Arg2] = arg8[1];
             cmd.Data[(int)CommandModel.DatagramEnum.Arg3] = arg8[2];
             cmd.Data[(int)CommandModel.DatagramEnum.Arg4] = arg8[3];
-            cmd.Pdu.command = 13;
+            cmd.Pdu.command = ApplicationModel.CMD_SEND_MULTICAST;
             cmd.Pdu.length = 9;
             cmd.Pdu.retry = 0;
             cmd.Pdu.pcSendTimeout = 1000;
