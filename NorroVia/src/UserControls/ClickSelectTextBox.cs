@@ -6,7 +6,7 @@ namespace NorroVia.UserControls {
             AddHandler(System.Windows.UIElement.PreviewMouseLeftButtonDownEvent, new System.Windows.Input.MouseButtonEventHandler(SelectivelyIgnoreMouseButton), true);
             AddHandler(System.Windows.UIElement.GotKeyboardFocusEvent, new System.Windows.RoutedEventHandler(SelectAllText), true);
             AddHandler(System.Windows.Controls.Control.MouseDoubleClickEvent, new System.Windows.RoutedEventHandler(SelectAllText), true);
-            AddHandler(System.Windows.UIElement.PreviewTextInputEvent, new System.Windows.Input.TextCompositionEventHandler(value_tb_PreviewTextInput), true);
+            AddHandler(System.Windows.UIElement.PreviewTextInputEvent, new System.Windows.Input.TextCompositionEventHandler(TextBox_PreviewTextInput), true);
             AddHandler(System.Windows.UIElement.PreviewKeyDownEvent, new System.Windows.Input.KeyEventHandler(TextBox_PreviewKeyDown), true);
         }
         /// <summary>
@@ -33,7 +33,7 @@ namespace NorroVia.UserControls {
                 textBox.SelectAll();
             }
         }
-        private void value_tb_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e) {
+        private void TextBox_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e) {
             // Blocks any typed text with a character other than a digit, '.' or '-'. The order of
             // those characters is not checked, so "1-.2" is accepted.
             e.Handled = !IsTextAllowed(e.Text);

@@ -114,7 +114,7 @@ namespace NorroVia.UserControls
                 string preText = "";
 
 				double loc = 0;
-				double temp = Maximum;
+				double lastTick = Maximum;
 
 				for(double d = Maximum; d >= Minimum; d -= this.TickFrequency)
 				{
@@ -160,10 +160,10 @@ namespace NorroVia.UserControls
                     }
 
 					dc.DrawText(formattedText, new Point(0, loc));
-					temp = d;
+					lastTick = d;
 				}
 
-				if (Math.Abs(temp - Minimum) > TickFrequency / 4)
+				if (Math.Abs(lastTick - Minimum) > TickFrequency / 4)
 				{
 					double d = Minimum ;
                     preText = "";

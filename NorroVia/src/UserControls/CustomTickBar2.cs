@@ -10,7 +10,7 @@ namespace NorroVia.UserControls
 	{
 		protected override void OnRender(DrawingContext dc)
 		{
-			Boolean infVaria = false;
+			Boolean reachedBottom = false;
 			double range = Maximum - Minimum;
 			double spaceing = (this.ActualHeight / range) * TickFrequency;
 			if (Ticks != null && Ticks.Count > 0)
@@ -29,7 +29,7 @@ namespace NorroVia.UserControls
                             preText = "";
                     }
 
-					if (Infinity && infVaria != false)
+					if (Infinity && reachedBottom)
 					{
 						formattedText = new FormattedText("-inf",
 							 System.Globalization.CultureInfo.CurrentUICulture,
@@ -52,7 +52,7 @@ namespace NorroVia.UserControls
 					if (loc > this.ActualHeight - 5 + Offset)
 					{
 						loc = this.ActualHeight - 5 + Offset;
-						infVaria = true;
+						reachedBottom = true;
 					}
 				}
 			}

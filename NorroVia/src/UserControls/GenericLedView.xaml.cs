@@ -67,8 +67,8 @@ namespace NorroVia.UserControls
         private static void OnValuePropertyChanged(DependencyObject source,
                                                    DependencyPropertyChangedEventArgs e)
         {
-            GenericLedView gll = (GenericLedView)source;
-            gll.UpdateColor();
+            GenericLedView led = (GenericLedView)source;
+            led.UpdateColor();
         }
     }
 }

@@ -47,13 +47,10 @@ namespace NorroVia.UserControls
                 }
             }
 
-            /// <summary>
-            /// x is the routed event being raised and y the z-index delivered to handlers.
-            /// </summary>
-            public RoutedEventArgsGrid(RoutedEvent x, int y)
+            public RoutedEventArgsGrid(RoutedEvent routedEvent, int index)
             {
-                RoutedEvent = x;
-                zindex = y;
+                RoutedEvent = routedEvent;
+                zindex = index;
             }
         }
     }
