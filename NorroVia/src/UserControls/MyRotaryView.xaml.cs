@@ -76,12 +76,12 @@ namespace NorroVia.UserControls
                 // turns the dial by 15 degrees.
                 double dy = -pos.Y + startPoint.Y;
                 double dot = dx + dy;
-                double dTheta = startVal + dot;
+                double newAngle = startVal + dot;
                 if (SnapValues.Count > 0)
                 {
                     // Snap mode scales movement by StepAngle/4; with StepAngle 30, 8 px gives 60
                     // degrees before snapping.
-                    dTheta = startVal + dot * StepAngle / 4;
+                    newAngle = startVal + dot * StepAngle / 4;
 
                     double minVal = 360;
                     double minAngle = 0;
@@ -89,17 +89,17 @@ namespace NorroVia.UserControls
                     // never ends; if no step is within 360 degrees the result falls back to 0.
                     for (double i = MinAngle; i < MaxAngle; i += StepAngle)
                     {
-                        var delta = Math.Abs(dTheta - i);
+                        var delta = Math.Abs(newAngle - i);
                         if (delta < minVal)
                         {
                             minVal = delta;
                             minAngle = i;
                         }
                     }
-                    dTheta = minAngle;
+                    newAngle = minAngle;
                 }
 
-                Angle = dTheta;
+                Angle = newAngle;
             }
         }
         /// <summary>
@@ -194,7 +194,7 @@ namespace NorroVia.UserControls
             // outside the dial radius.
             if (SnapToSnapAngle == true)
             {
-                double startVal = MinAngle;
+                double angle = MinAngle;
 
                 int i = 0;
 
@@ -203,10 +203,10 @@ namespace NorroVia.UserControls
                 double width = this.ActualWidth - margin;
                 double height = this.ActualHeight - margin;
 
-                while (startVal < MaxAngle)
+                while (angle < MaxAngle)
                 {
 
-                    var degree = AngleConvert(startVal);
+                    var degree = AngleConvert(angle);
                     // Both offsets use width, so the labels sit on a circle even when height
                     // differs.
                     var offsetX = Math.Cos(Math.PI / 180 * degree) * (width / 2 + 2);
@@ -216,7 +216,7 @@ namespace NorroVia.UserControls
                     double y = height / 2 - offsetY;
 
                     // SnapValues needs one entry per step, or indexing past its end throws.
-                    string val = SnapValues.Count > 0 ? SnapValues[i] : startVal.ToString();
+                    string val = SnapValues.Count > 0 ? SnapValues[i] : angle.ToString();
 
 
                     // the test formated text for width measurement
@@ -242,7 +242,7 @@ namespace NorroVia.UserControls
                     drawingContext.DrawText(formattedText, new Point(x, y));
 
                     // step
-                    startVal += StepAngle;
+                    angle += StepAngle;
                     i++;
 
                 }
@@ -253,8 +253,7 @@ namespace NorroVia.UserControls
 
         protected override Size MeasureOverride(Size constraint)
         {
-            Size desired = base.MeasureOverride(constraint);
-            return desired;
+            return base.MeasureOverride(constraint);
         }
 
         protected override Size ArrangeOverride(Size arrangeBounds)

@@ -163,8 +163,7 @@ namespace NorroVia.UserControls
               
                 // Rotation is added to the angle saved on the previous move, not to the angle at
                 // button down, so each move contributes only its own step.
-                double newAngle = startVal + deltaAngle;
-                Angle = newAngle;
+                Angle = startVal + deltaAngle;
 
                 RaiseDialEvent();
 
@@ -398,8 +397,7 @@ namespace NorroVia.UserControls
 
         protected override Size MeasureOverride(Size constraint)
         {
-            Size s = base.MeasureOverride(constraint);
-            return s;
+            return base.MeasureOverride(constraint);
         }
         protected override Size ArrangeOverride(Size arrangeBounds)
         {
