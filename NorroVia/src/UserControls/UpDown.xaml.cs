@@ -193,18 +193,17 @@ namespace NorroVia.UserControls {
         double t;
         Point now = e.GetPosition(value_tb);
         // Rightward and upward motion both count as positive, so 100 px right plus 50 px up gives
-        // dy = 150; a diagonal down-left drag cancels out.
-        double dy = (now.X - start.X) + ((-now.Y) + (start.Y));
-        // In log mode every 1000 px of drag multiplies the start value by ten, so dy = 150 gives m
+        // drag = 150; a diagonal down-left drag cancels out.
+        double drag = (now.X - start.X) + ((-now.Y) + (start.Y));
+        // In log mode every 1000 px of drag multiplies the start value by ten, so drag = 150 gives m
         // = 10^0.15, about 1.41.
-        double d = dy / 1000.0;
-        double m = Math.Pow(10, d);
+        double m = Math.Pow(10, drag / 1000.0);
         if (isLog) {
           t = startVal * m;
         } else {
-          // In linear mode 100 px of drag moves the value by one Step, so with Step 0.01 a dy of
+          // In linear mode 100 px of drag moves the value by one Step, so with Step 0.01 a drag of
           // 150 adds 0.015.
-          t = startVal + (dy * Step / 100);
+          t = startVal + (drag * Step / 100);
         }
         // Drag results are clamped to MinValue..MaxValue.
         if (t < MinValue) Value = MinValue;

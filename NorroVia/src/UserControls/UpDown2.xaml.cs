@@ -6,6 +6,7 @@ using System.Windows.Data;
 using NorroVia.Utils;
 using System.Windows.Input;
 using NorroVia.Converters;
+using NorroVia.Models;
 using System.Text.RegularExpressions;
 using System.Windows.Media;
 
@@ -136,7 +137,7 @@ namespace NorroVia.UserControls
             // by its own SmallChange and keeps it within its own range.
             if (StepLink != null)
             {
-                Slider slider = StepLink as Slider;
+                Slider slider = StepLink;
                 if (slider != null)
                 {
                     slider.Value = slider.Value + slider.SmallChange;
@@ -157,7 +158,7 @@ namespace NorroVia.UserControls
         {
             if (StepLink != null)
             {
-                Slider slider = StepLink as Slider;
+                Slider slider = StepLink;
                 if (slider != null)
                 {
                     slider.Value = slider.Value - slider.SmallChange;
@@ -214,12 +215,12 @@ namespace NorroVia.UserControls
                 // Screen Y grows downward, so it is negated to make upward drags increase the
                 // value, as rightward drags do.
                 double py = -pos.Y + start.Y;
-                double ip = px + py;
+                double drag = px + py;
                 // Worked example: with Step 0.01, dragging 100 px right and 50 px up gives 150 px,
                 // and 150 * 0.01 / 50 = 0.03, so every 50 px adds one Step. The result is measured
                 // from startVal, so moving the pointer back to the press point restores the
                 // starting value.
-                val = startVal + ip * Step / 50;
+                val = startVal + drag * Step / 50;
                 if (val < MinValue)
                     Value = MinValue;
                 else if (val > MaxValue)
@@ -340,7 +341,7 @@ namespace NorroVia.UserControls
             b.StringFormat = stringFormat;
             b.Converter = converter;
             b.ValidationRules.Add(floatValidation);
-            b.ConverterParameter = -90;
+            b.ConverterParameter = (int)EqualizerModel.GAIN_MIN;
             // A binding cannot change once in use, so a new StringFormat takes effect only by
             // binding again.
             this.value_tb.ClearValue(TextBox.TextProperty);
