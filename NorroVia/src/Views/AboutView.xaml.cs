@@ -25,7 +25,7 @@ namespace NorroVia.Views
         {
             InitializeComponent();
 
-            this.Icon = (ImageSource)(Application.Current as App).svm.AppIconByVersion();
+            this.Icon = (Application.Current as App).svm.AppIconByVersion();
         }
         string[] dirs = null;
         private void Window_Activated(object sender, EventArgs e)

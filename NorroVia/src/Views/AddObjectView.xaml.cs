@@ -13,7 +13,7 @@ namespace NorroVia.Views
         {
             this.InitializeComponent();
             // Requires Application.Current to be App; the icon comes from its svm.
-            this.Icon = (ImageSource)(Application.Current as App).svm.AppIconByVersion();
+            this.Icon = (Application.Current as App).svm.AppIconByVersion();
         }
     }
 }

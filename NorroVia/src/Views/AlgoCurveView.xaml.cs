@@ -28,7 +28,7 @@ namespace NorroVia.Views
             this.ud_distance.SetBinding(UIElement.IsEnabledProperty, condition);
 
 
-            this.Icon = (ImageSource)(Application.Current as App).svm.AppIconByVersion();
+            this.Icon = (Application.Current as App).svm.AppIconByVersion();
         }
 
         /// <summary>

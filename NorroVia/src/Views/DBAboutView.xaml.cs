@@ -33,7 +33,7 @@ namespace NorroVia.Views
         public DBAboutView()
         {
             InitializeComponent();
-            this.Icon = (System.Windows.Media.ImageSource)((App)Application.Current).svm.AppIconByVersion();
+            this.Icon = ((App)Application.Current).svm.AppIconByVersion();
 
         }
 

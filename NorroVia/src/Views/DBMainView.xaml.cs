@@ -94,7 +94,7 @@ namespace NorroVia.Views
         /// </summary>
         void DBMainView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            this.Icon = (System.Windows.Media.ImageSource)((App)Application.Current).svm.AppIconByVersion();
+            this.Icon = ((App)Application.Current).svm.AppIconByVersion();
 
             this.WindowState = WindowState.Maximized;
 
