@@ -27,7 +27,7 @@ namespace NorroVia.Views
 
             this.Icon = (Application.Current as App).svm.AppIconByVersion();
         }
-        string[] dirs = null;
+        string[] photos = null;
         private void Window_Activated(object sender, EventArgs e)
         {
         }
@@ -53,14 +53,14 @@ namespace NorroVia.Views
                         m_image.Opacity = 0;
                         m_image1.Opacity = 1;
                         start = DateTime.Now.AddSeconds(5);
-                        if (dirs != null && dirs.Count() > 0)
+                        if (photos != null && photos.Count() > 0)
                         {
                             // Wraps around the photo list, e.g. with 3 files the indices run 0, 1,
                             // 2, 0.
-                            int si = (cur) % dirs.Count();
+                            int si = (cur) % photos.Count();
                             BitmapImage bi = new BitmapImage();
                             bi.BeginInit();
-                            bi.UriSource = new Uri(dirs[si]);
+                            bi.UriSource = new Uri(photos[si]);
                             bi.EndInit();
 
                             m_image.Stretch = Stretch.Uniform;
@@ -83,12 +83,12 @@ namespace NorroVia.Views
                         m_image1.Opacity = 0;
                         m_image.Opacity = 1;
                         start = DateTime.Now.AddSeconds(5);
-                        if (dirs != null && dirs.Count() > 0)
+                        if (photos != null && photos.Count() > 0)
                         {
-                            int si = (cur) % dirs.Count();
+                            int si = (cur) % photos.Count();
                             BitmapImage bi = new BitmapImage();
                             bi.BeginInit();
-                            bi.UriSource = new Uri(dirs[si]);
+                            bi.UriSource = new Uri(photos[si]);
                             bi.EndInit();
 
                             m_image1.Stretch = Stretch.Uniform;
@@ -111,15 +111,12 @@ namespace NorroVia.Views
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            string sDirB = System.Reflection.Assembly.GetExecutingAssembly().Location;
-
-
-            string sDir = System.IO.Path.GetDirectoryName(sDirB) + @"\SlideShow";
+            string sDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + @"\SlideShow";
             if (Directory.Exists(sDir))
             {
                 // Only .jpg files in a SlideShow folder next to the executable. Without the
-                // folder, dirs stays null and the two images keep fading with no new photos.
-                dirs = System.IO.Directory.GetFiles(sDir, "*.jpg");
+                // folder, photos stays null and the two images keep fading with no new photos.
+                photos = System.IO.Directory.GetFiles(sDir, "*.jpg");
             }
             cur = 0;
             start = DateTime.Now.AddSeconds(5);

@@ -22,9 +22,7 @@ namespace NorroVia.Views
         /// </summary>
         void AddObjectsView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            string name="";
-            name = "Device directly connetected to dvaNetwork by USB cable";
-            usbPanel.ToolTip = name;
+            usbPanel.ToolTip = "Device directly connetected to dvaNetwork by USB cable";
         }
 
         private void VisualizePreview(object sender, SelectionChangedEventArgs e)

@@ -18,7 +18,7 @@ namespace NorroVia.Views
     public partial class DBAboutView : Window
     {
         /// <summary>
-        /// Index of the current picture in dirs; Window_Loaded resets it to zero each time the box
+        /// Index of the current picture in photos; Window_Loaded resets it to zero each time the box
         /// is loaded.
         /// </summary>
         int cur = 0;
@@ -28,7 +28,7 @@ namespace NorroVia.Views
         /// Stays null when the SlideShow folder does not exist, so readers must handle null as well
         /// as an empty array.
         /// </summary>
-        string[] dirs;
+        string[] photos;
 
         public DBAboutView()
         {
@@ -62,7 +62,7 @@ namespace NorroVia.Views
             string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\SlideShow";
             if (Directory.Exists(path))
             {
-                dirs = Directory.GetFiles(path, "*.jpg");
+                photos = Directory.GetFiles(path, "*.jpg");
             }
 
             cur = 0;
