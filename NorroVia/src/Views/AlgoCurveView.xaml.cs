@@ -15,7 +15,7 @@ namespace NorroVia.Views
         {
             this.InitializeComponent();
 
-            this.DataContextChanged += new DependencyPropertyChangedEventHandler(AlgoTiltView_DataContextChanged);
+            this.DataContextChanged += new DependencyPropertyChangedEventHandler(AlgoCurveView_DataContextChanged);
 
             // The binding source is the application, so all three controls follow
             // Option.IsFilterEditable. It is cleared on closing so the application-level source
@@ -36,21 +36,21 @@ namespace NorroVia.Views
         /// with the current view model. Repeated changes therefore stack subscriptions on the same
         /// drag events.
         /// </summary>
-        void AlgoTiltView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        void AlgoCurveView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var tc = this.DataContext as ViewModels.AlgorithmViewModel;
-            if (tc != null)
+            var avm = this.DataContext as ViewModels.AlgorithmViewModel;
+            if (avm != null)
             {
                 this.ud_groupBy.DragStartedEvent += new DragStartedEventHandler(ViewModels.AlgorithmViewModel.dragStarted);
                 this.ud_groupBy.DragCompletedEvent += new DragCompletedEventHandler(ViewModels.AlgorithmViewModel.delayDragCompleted);
-                this.ud_groupBy.Tag = tc;
+                this.ud_groupBy.Tag = avm;
 
                 this.ud_angle.DragStartedEvent += new DragStartedEventHandler(ViewModels.AlgorithmViewModel.dragStarted);
                 this.ud_angle.DragCompletedEvent += new DragCompletedEventHandler(ViewModels.AlgorithmViewModel.delayDragCompleted);
-                this.ud_angle.Tag = tc;
+                this.ud_angle.Tag = avm;
                 this.ud_distance.DragStartedEvent += new DragStartedEventHandler(ViewModels.AlgorithmViewModel.dragStarted);
                 this.ud_distance.DragCompletedEvent += new DragCompletedEventHandler(ViewModels.AlgorithmViewModel.delayDragCompleted);
-                this.ud_distance.Tag = tc;
+                this.ud_distance.Tag = avm;
 
             }
         }

@@ -37,32 +37,32 @@ public partial class AlgoDelayView : Window
         AlgorithmViewModel avm = DataContext as AlgorithmViewModel;
         if (avm != null)
         {
-            Slider equalizer = EqualizerGain as Slider;
-            if (equalizer != null)
+            Slider gainSlider = EqualizerGain;
+            if (gainSlider != null)
             {
                 // Thumb drag events bubble up from the slider's thumb, so a handler on the slider
                 // receives them.
-                equalizer.AddHandler(System.Windows.Controls.Primitives.Thumb.DragStartedEvent,
+                gainSlider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragStartedEvent,
                 new System.Windows.Controls.Primitives.DragStartedEventHandler(
                         AlgorithmViewModel.dragStarted));
-                equalizer.AddHandler(System.Windows.Controls.Primitives.Thumb.DragCompletedEvent,
+                gainSlider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragCompletedEvent,
                 new System.Windows.Controls.Primitives.DragCompletedEventHandler(
                         AlgorithmViewModel.gainDragCompleted));
                 // The Tag holds the current view model on the control that raises the drag events.
-                equalizer.Tag = avm;
+                gainSlider.Tag = avm;
 
             }
 
-            Slider dlEqualizer = EqualizerDelay as Slider;
-            if (dlEqualizer != null)
+            Slider delaySlider = EqualizerDelay;
+            if (delaySlider != null)
             {
-                dlEqualizer.AddHandler(System.Windows.Controls.Primitives.Thumb.DragStartedEvent,
+                delaySlider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragStartedEvent,
                 new System.Windows.Controls.Primitives.DragStartedEventHandler(
                         AlgorithmViewModel.dragStarted));
-                dlEqualizer.AddHandler(System.Windows.Controls.Primitives.Thumb.DragCompletedEvent,
+                delaySlider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragCompletedEvent,
                 new System.Windows.Controls.Primitives.DragCompletedEventHandler(
                         AlgorithmViewModel.delayDragCompleted));
-                dlEqualizer.Tag = avm;
+                delaySlider.Tag = avm;
 
             }
 
