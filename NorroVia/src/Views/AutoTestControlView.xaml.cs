@@ -21,8 +21,7 @@ namespace NorroVia.Views
         /// </summary>
         private void AutoTestClosed(Object sender, EventArgs e)
         {
-            AutoTestViewModel atvm = DataContext as AutoTestViewModel;
-            atvm.Close();
+            (DataContext as AutoTestViewModel).Close();
         }
     }
 }

@@ -18,16 +18,14 @@ namespace NorroVia.Views
             
             // Assumes the grid defines at least five columns; a shorter column list makes this
             // index throw.
-            DataGridColumn wi=CommDataGrid.Columns[4];
-            wi.Width = 400;
+            CommDataGrid.Columns[4].Width = 400;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // Requires DataContext to be the App instance; any other context makes MyApp null
+            // Requires DataContext to be the App instance; any other context makes the cast null
             // here.
-            App MyApp = this.DataContext as App;
-            MyApp.CommMessageClearList();
+            (DataContext as App).CommMessageClearList();
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)

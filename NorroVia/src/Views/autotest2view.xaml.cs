@@ -40,8 +40,7 @@ public partial class AutoTest2View : Window
     private void AutoTestClosed(object sender, EventArgs e)
     {
         this.Owner.Activate();
-        NorroVia.ViewModels.AutoTestViewModel avm = DataContext as NorroVia.ViewModels.AutoTestViewModel;
-        avm.Close();
+        (DataContext as NorroVia.ViewModels.AutoTestViewModel).Close();
     }
 
     private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
