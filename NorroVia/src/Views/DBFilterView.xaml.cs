@@ -43,14 +43,14 @@ namespace NorroVia.Views {
             {
                 NorroVia.UserControls.UpDown ud = sender as NorroVia.UserControls.UpDown;
                 TextBox tb = sender as TextBox;
-                System.Windows.Data.BindingExpression bb = null;
+                System.Windows.Data.BindingExpression be = null;
                 if (ud != null)
-                    bb = ud.TextBox.GetBindingExpression(TextBox.TextProperty);
+                    be = ud.TextBox.GetBindingExpression(TextBox.TextProperty);
                 if (tb != null)
-                    bb = tb.GetBindingExpression(TextBox.TextProperty);
+                    be = tb.GetBindingExpression(TextBox.TextProperty);
                 //update bound property value
-                if(bb != null)
-                    bb.UpdateSource();
+                if(be != null)
+                    be.UpdateSource();
             }
         }
 

@@ -120,23 +120,23 @@ namespace NorroVia.Views
             // "skins\foo_rev00.xaml" becomes "foo_rev00.xaml", then "foo_rev00", then "rev00",
             // which maps to "light".
             string[] words = svm.StartSkin.Split('\\');
-            string fi = words.Last<string>();
-            string [] sneed = fi.Split('.');
-            string f = sneed.First<string>() ;
-            string[] words1 = f.Split('_');
-            string l = words1.Last<string>();
-            if (l.ToUpper() == "rev00".ToUpper())
+            string fileName = words.Last<string>();
+            string [] nameParts = fileName.Split('.');
+            string baseName = nameParts.First<string>() ;
+            string[] words1 = baseName.Split('_');
+            string skinName = words1.Last<string>();
+            if (skinName.ToUpper() == "rev00".ToUpper())
             {
-                l = "light";
+                skinName = "light";
             }
-            else if (l.ToUpper() == "rev00_black".ToUpper())
+            else if (skinName.ToUpper() == "rev00_black".ToUpper())
             {
-                l = "dark";
+                skinName = "dark";
             }
 
             // The resulting name is a MenuItem x:Name (light or dark) for the shipped skins; a
             // skin loaded from another file checks no item.
-            MenuItem m = this.FindName(l) as MenuItem;
+            MenuItem m = this.FindName(skinName) as MenuItem;
             if (m != null)
                 m.IsChecked = true;
 
@@ -230,11 +230,11 @@ namespace NorroVia.Views
                 NorroViaCommands.KindAlgoRemoveFromCommand,
                 svm.DBKindAlgoRemoveFromCommandExecuted));
 
-            MenuItem migf = svm.DBCreateFunctionsMenuItem(Application.Current.MainWindow, true); 
-            migf.SubmenuOpened += new RoutedEventHandler(functions_mi_SubmenuOpened);
+            MenuItem functionsMenu = svm.DBCreateFunctionsMenuItem(Application.Current.MainWindow, true); 
+            functionsMenu.SubmenuOpened += new RoutedEventHandler(functions_mi_SubmenuOpened);
             // Placed immediately after the View menu.
-            int idx = mainMenu.Items.IndexOf((object)view_mi) + 1;
-            mainMenu.Items.Insert(idx, (object)(migf));
+            int idx = mainMenu.Items.IndexOf(view_mi) + 1;
+            mainMenu.Items.Insert(idx, functionsMenu);
         }
 
         private void functions_mi_SubmenuOpened(object sender, RoutedEventArgs e)
@@ -253,12 +253,12 @@ namespace NorroVia.Views
                 NorroViaCommands.DynamicNewGroupCommand,
                 (DataContext as SynopticViewModel).DBDynamicNewGroupCommandExecuted));
 
-            MenuItem migf = (this.DataContext as SynopticViewModel).DBCreateGroupsMenuItem(Application.Current.MainWindow, true);
-            migf.SubmenuOpened += new RoutedEventHandler(groups_mi_SubmenuOpened);
+            MenuItem groupsMenu = (this.DataContext as SynopticViewModel).DBCreateGroupsMenuItem(Application.Current.MainWindow, true);
+            groupsMenu.SubmenuOpened += new RoutedEventHandler(groups_mi_SubmenuOpened);
 
             // +2 because the functions menu already sits at View+1.
-            int idx = mainMenu.Items.IndexOf((object)view_mi) + 2;
-            mainMenu.Items.Insert(idx, (object)(migf));
+            int idx = mainMenu.Items.IndexOf(view_mi) + 2;
+            mainMenu.Items.Insert(idx, groupsMenu);
         }
 
         private void groups_mi_SubmenuOpened(object sender, RoutedEventArgs e)
@@ -270,8 +270,7 @@ namespace NorroVia.Views
 
         private void SelectAllExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            SynopticViewModel vm = (SynopticViewModel)DataContext;
-            vm.SelectAll();
+            ((SynopticViewModel)DataContext).SelectAll();
         }
 
         /// <summary>
@@ -430,7 +429,7 @@ namespace NorroVia.Views
         /// </summary>
         private void MenuItemSkin_Click(object sender, RoutedEventArgs e)
         {
-            foreach (MenuItem mi in ((MenuItem)this.FindName("MenuItemSkin")).Items)
+            foreach (MenuItem mi in MenuItemSkin.Items)
             {
                 mi.IsChecked = false;
             }
