@@ -104,12 +104,10 @@ namespace NorroVia.Views {
             ColorIsCurrentConverter.current = new SolidColorBrush(Colors.Blue);
             ColorIsCurrentConverter.notCurrent = new SolidColorBrush(Colors.Gray);
             if (Application.Current.Resources.Contains("SelectedFilterBrush")) {
-                Brush selectedBrush = (Brush)Application.Current.FindResource("SelectedFilterBrush");
-                ColorIsCurrentConverter.current = selectedBrush;
+                ColorIsCurrentConverter.current = (Brush)Application.Current.FindResource("SelectedFilterBrush");
             }
             if (Application.Current.Resources.Contains("UnselectedFilterBrush")) {
-                Brush unselectedBrush = (Brush)Application.Current.FindResource("UnselectedFilterBrush");
-                ColorIsCurrentConverter.notCurrent = unselectedBrush;
+                ColorIsCurrentConverter.notCurrent = (Brush)Application.Current.FindResource("UnselectedFilterBrush");
             }
             for (int i = 0; i < vm.Filters.Count; i++) {
                 DBFilterView filterView = new DBFilterView();
@@ -200,8 +198,7 @@ namespace NorroVia.Views {
             // Red is only the default for the summed curve; FilterResultBrush replaces it when
             // defined.
             if (Application.Current.Resources.Contains("FilterResultBrush")) {
-                Brush resultBrush = (Brush)Application.Current.FindResource("FilterResultBrush");
-                result.Stroke = resultBrush;
+                result.Stroke = (Brush)Application.Current.FindResource("FilterResultBrush");
             }
             graph.MouseDown += graph_MouseDown;
             CreateHandler();
@@ -345,7 +342,7 @@ namespace NorroVia.Views {
             double phaseStep = (phase - vm.GraphData.Spectrum.PhaseMin) / lineCount;
             double[] phaseLabels = new double[] { 180, 90, 0, -90, -180 };
             double bottom = m_root.ActualHeight - vm.GraphData.Border.Bottom;
-            // y advances 3 * scaleY per 3 dB line, so scaleY is pixels per dB. The extra pixel
+            // y advances gainStep * scaleY per line, so scaleY is pixels per dB. The extra pixel
             // keeps the GainMin line when rounding puts y just past the bottom.
             while (y <= bottom + 1) {
                 Line gainLine = new Line();
@@ -360,7 +357,7 @@ namespace NorroVia.Views {
                 } else {
                     gainLine.Stroke = Brushes.Gray;
                 }
-                y += 3 * scaleY;
+                y += gainStep * scaleY;
                 graph.Children.Add(gainLine);
 
                 Label gainLabel = new Label();
@@ -531,47 +528,27 @@ namespace NorroVia.Views {
         }
 
         private void CreateHandler() {
-            FrameworkElement element = EqualizerDelay;
-            if (element != null) {
-                Slider delaySlider = element as Slider;
-                if (delaySlider != null) {
-                    // A Slider's inner Thumb raises these as bubbling routed events, so the
-                    // handlers are added on the slider itself.
-                    delaySlider.AddHandler(Thumb.DragStartedEvent, new DragStartedEventHandler(dragStarted));
-                    delaySlider.AddHandler(Thumb.DragCompletedEvent, new DragCompletedEventHandler(delayDragCompleted));
-                }
+            if (EqualizerDelay != null) {
+                // A Slider's inner Thumb raises these as bubbling routed events, so the
+                // handlers are added on the slider itself.
+                EqualizerDelay.AddHandler(Thumb.DragStartedEvent, new DragStartedEventHandler(dragStarted));
+                EqualizerDelay.AddHandler(Thumb.DragCompletedEvent, new DragCompletedEventHandler(delayDragCompleted));
             }
-            element = EqualizerGain;
-            if (element != null) {
-                Slider gainSlider = element as Slider;
-                if (gainSlider != null) {
-                    gainSlider.AddHandler(Thumb.DragStartedEvent, new DragStartedEventHandler(dragStarted));
-                    gainSlider.AddHandler(Thumb.DragCompletedEvent, new DragCompletedEventHandler(gainDragCompleted));
-                }
+            if (EqualizerGain != null) {
+                EqualizerGain.AddHandler(Thumb.DragStartedEvent, new DragStartedEventHandler(dragStarted));
+                EqualizerGain.AddHandler(Thumb.DragCompletedEvent, new DragCompletedEventHandler(gainDragCompleted));
             }
-            element = ud_gain;
-            if (element != null) {
-                UpDown2 gainUpDown = element as UpDown2;
-                if (gainUpDown != null) {
-                    gainUpDown.DragStartedEvent += dragStarted;
-                    gainUpDown.DragCompletedEvent += gainDragCompleted;
-                }
+            if (ud_gain != null) {
+                ud_gain.DragStartedEvent += dragStarted;
+                ud_gain.DragCompletedEvent += gainDragCompleted;
             }
-            element = ud_delay;
-            if (element != null) {
-                UpDown delayUpDown = element as UpDown;
-                if (delayUpDown != null) {
-                    delayUpDown.DragStartedEvent += dragStarted;
-                    delayUpDown.DragCompletedEvent += delayDragCompleted;
-                }
+            if (ud_delay != null) {
+                ud_delay.DragStartedEvent += dragStarted;
+                ud_delay.DragCompletedEvent += delayDragCompleted;
             }
-            element = ud_delayMeters;
-            if (element != null) {
-                UpDown delayMetersUpDown = element as UpDown;
-                if (delayMetersUpDown != null) {
-                    delayMetersUpDown.DragStartedEvent += dragStarted;
-                    delayMetersUpDown.DragCompletedEvent += delayDragCompleted;
-                }
+            if (ud_delayMeters != null) {
+                ud_delayMeters.DragStartedEvent += dragStarted;
+                ud_delayMeters.DragCompletedEvent += delayDragCompleted;
             }
         }
 
