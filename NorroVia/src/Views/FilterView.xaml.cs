@@ -37,13 +37,13 @@ namespace NorroVia.Views
         {
             if (e.Key == Key.Return)
             {
-                UpDown tb1 = sender as UpDown;
-                TextBox tb0 = sender as TextBox;
+                UpDown ud = sender as UpDown;
+                TextBox tb = sender as TextBox;
                 System.Windows.Data.BindingExpression be = null;
-                if(tb1 != null)
-                    be = tb1.TextBox.GetBindingExpression(TextBox.TextProperty);
-                if (tb0 != null)
-                    be = tb0.GetBindingExpression(TextBox.TextProperty);
+                if(ud != null)
+                    be = ud.TextBox.GetBindingExpression(TextBox.TextProperty);
+                if (tb != null)
+                    be = tb.GetBindingExpression(TextBox.TextProperty);
                 if(be != null)
                     be.UpdateSource();
             }
@@ -71,11 +71,9 @@ namespace NorroVia.Views
         private void MyRotaryView_Dial(object sender, RoutedEventArgs e)
         {
             Rotary2View rv = (Rotary2View)sender;
-            double x = rv.valoreAttuale;
-            double y = Math.Pow(10, x);
 
             FilterViewModel myVM = (FilterViewModel)DataContext;
-            startFreq = y;
+            startFreq = Math.Pow(10, rv.valoreAttuale);
             myVM.Model.Freq = (int)startFreq;
             myVM.FireFreq();
         }
@@ -103,10 +101,9 @@ namespace NorroVia.Views
         private void MyRotaryView_Dial_1(object sender, RoutedEventArgs e)
         {
             Rotary2View rv = (Rotary2View)sender;
-            double x = rv.valoreAttuale;
 
             FilterViewModel myVM = (FilterViewModel)DataContext;
-            startGain = x;
+            startGain = rv.valoreAttuale;
             myVM.Model.Gain = startGain;
             myVM.FireGain();
         }
@@ -128,12 +125,10 @@ namespace NorroVia.Views
         {
             FilterViewModel myVM = (FilterViewModel)DataContext;
             Rotary2View rv = (Rotary2View)sender;
-            double x = rv.valoreAttuale;
-            startBw = x;
-            double invBw = startBw;
-            if (myVM.Model.Bw != invBw)
+            startBw = rv.valoreAttuale;
+            if (myVM.Model.Bw != startBw)
             {
-                myVM.Model.Bw = invBw;
+                myVM.Model.Bw = startBw;
                 myVM.FireBw();
             }
         }
