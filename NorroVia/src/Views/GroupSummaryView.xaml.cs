@@ -23,12 +23,12 @@ namespace NorroVia.Views
 		/// </summary>
 		private void TextBoxNameEntered(object sender, KeyEventArgs e)
 		{
-			TextBox tb0 = sender as TextBox;
+			TextBox tb = sender as TextBox;
 			System.Windows.Data.BindingExpression be = null;
 			if (e.Key == Key.Return)
 			{
-				if (tb0 != null)
-					be = tb0.GetBindingExpression(TextBox.TextProperty);
+				if (tb != null)
+					be = tb.GetBindingExpression(TextBox.TextProperty);
 				if (be != null)
 					be.UpdateSource();
 			}

@@ -26,22 +26,22 @@ namespace NorroVia.Views
 		/// </summary>
 		internal void DrawFilterLayer()
 		{
-			foreach (UIElement newuc in (Content as Grid).Children)
+			foreach (UIElement element in (Content as Grid).Children)
 			{
-				if (newuc.GetType() == typeof(EqualizerView3))
+				if (element.GetType() == typeof(EqualizerView3))
 				{
-					((newuc as EqualizerView3).DataContext as EqualizerViewModel).DrawFilterLayer((newuc as EqualizerView3).m_filter);
+					((element as EqualizerView3).DataContext as EqualizerViewModel).DrawFilterLayer((element as EqualizerView3).m_filter);
 				}
 			}
 		}
 
 		internal void RemoveFilterLayer()
 		{
-			foreach (UIElement newuc in (Content as Grid).Children)
+			foreach (UIElement element in (Content as Grid).Children)
 			{
-				if (newuc.GetType() == typeof(EqualizerView3))
+				if (element.GetType() == typeof(EqualizerView3))
 				{
-					((newuc as EqualizerView3).DataContext as EqualizerViewModel).RemoveFilterLayer();
+					((element as EqualizerView3).DataContext as EqualizerViewModel).RemoveFilterLayer();
 				}
 			}
 		}
@@ -80,12 +80,12 @@ namespace NorroVia.Views
 		/// </summary>
 		private void TextBoxNameEntered(object sender, KeyEventArgs e)
 		{
-			TextBox tb0 = sender as TextBox;
+			TextBox tb = sender as TextBox;
 			System.Windows.Data.BindingExpression be = null;
 			if (e.Key == Key.Return)
 			{
-				if (tb0 != null)
-					be = tb0.GetBindingExpression(TextBox.TextProperty);
+				if (tb != null)
+					be = tb.GetBindingExpression(TextBox.TextProperty);
 				if (be != null)
 					be.UpdateSource();
 			}

@@ -249,13 +249,13 @@ namespace NorroVia.Views
         /// </summary>
         private void ChooseGroupCommandExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            SynopticObjectGroup id = e.Parameter as SynopticObjectGroup;
-            if (id != null)
+            SynopticObjectGroup group = e.Parameter as SynopticObjectGroup;
+            if (group != null)
             {
                 SynopticViewModel svm = this.DataContext as SynopticViewModel;
                 foreach (SynopticObjectViewModel sovm in svm.Selection)
                 {
-                    sovm.Group = id.Group;
+                    sovm.Group = group.Group;
                 }
             }
         }
@@ -481,8 +481,7 @@ namespace NorroVia.Views
             }
             catch (Exception ec)
             {
-                String msg = "Layout saving problem: " + ec.Message;
-                System.Windows.MessageBox.Show(msg);
+                System.Windows.MessageBox.Show("Layout saving problem: " + ec.Message);
             }
         }
 

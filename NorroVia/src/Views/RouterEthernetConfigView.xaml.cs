@@ -54,14 +54,14 @@ namespace NorroVia.Views
         /// Bytes are written in host byte order. On a little-endian machine, "502" (0x01F6) writes
         /// 0xF6 and then 0x01, and the index moves forward by 2.
         /// </summary>
-        private void ParseU16(string ip, ref byte[] buf, ref Byte startIndex)
+        private void ParseU16(string text, ref byte[] buf, ref Byte startIndex)
         {
-            ushort mu;
+            ushort value;
 
-            if (ushort.TryParse(ip, out mu))
+            if (ushort.TryParse(text, out value))
             {
-                byte[] ipdA = BitConverter.GetBytes(mu);
-                foreach (Byte i in ipdA)
+                byte[] bytes = BitConverter.GetBytes(value);
+                foreach (Byte i in bytes)
                 {
                     buf[startIndex++] = i;
                 }
