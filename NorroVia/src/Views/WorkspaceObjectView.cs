@@ -49,22 +49,22 @@ namespace NorroVia.Views
         }
         private void SoloPopupManagement()
         {
-            FrameworkElement par = (FrameworkElement)this.Template.FindName("soloButton", this);
-            if (par != null)
-                par.ToolTip = "ctrl-click to multi solo, alt-click to group solo";        
+            FrameworkElement soloButton = (FrameworkElement)this.Template.FindName("soloButton", this);
+            if (soloButton != null)
+                soloButton.ToolTip = "ctrl-click to multi solo, alt-click to group solo";        
         }
         private void CreateFaultBinding()
         {
             // The button's Visibility follows its own IsChecked through FaultVisibilityConverter.
-            FrameworkElement par = (FrameworkElement)this.Template.FindName("faultButton", this);
-            if (par != null)
+            FrameworkElement faultButton = (FrameworkElement)this.Template.FindName("faultButton", this);
+            if (faultButton != null)
             {
                 Binding b = new Binding();
-                b.Source = par;
+                b.Source = faultButton;
                 b.Mode = BindingMode.OneWay;
                 b.Path = new PropertyPath("IsChecked");
                 b.Converter = new FaultVisibilityConverter();
-                par.SetBinding(VisibilityProperty,b);
+                faultButton.SetBinding(VisibilityProperty,b);
             }
         }
         private void DropShadowRemove()
@@ -92,8 +92,8 @@ namespace NorroVia.Views
         }
         public virtual void UserControlCreated()
         {
-            SynopticObjectViewModel svm = this.DataContext as SynopticObjectViewModel;
-            if (svm == null)
+            SynopticObjectViewModel sovm = this.DataContext as SynopticObjectViewModel;
+            if (sovm == null)
                 return;
 
             // Measures with no size limit so DesiredSize holds the natural size before the right
@@ -119,8 +119,7 @@ namespace NorroVia.Views
 
                 manager = new UserControls.IconManagerView();
                 manager.Name = "RightIconManager";
-                object par1 = manager.FindName("IconsPanel");
-                StackPanel iconsPanel = par1 as StackPanel;
+                StackPanel iconsPanel = manager.FindName("IconsPanel") as StackPanel;
                 if (iconsPanel != null)
                 {
                     iconsPanel.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
@@ -133,7 +132,7 @@ namespace NorroVia.Views
 
 
                     //Matching Icon
-                    if (svm.AddMatchIconToImagesPanel)
+                    if (sovm.AddMatchIconToImagesPanel)
                     {
                         b.Path = new PropertyPath("Matched");
                         b.Converter = new MatchIconConverter();
@@ -201,8 +200,7 @@ namespace NorroVia.Views
             {
                 manager2 = new UserControls.IconManagerView();
                 manager2.Name = "LeftIconManager";
-                object par1 = manager2.FindName("IconsPanel");
-                StackPanel iconsPanel = par1 as StackPanel;
+                StackPanel iconsPanel = manager2.FindName("IconsPanel") as StackPanel;
                 iconsPanel.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
 
                 Binding b = new Binding();
@@ -255,13 +253,13 @@ namespace NorroVia.Views
         {
             
             // Tag must be null or a SynopticObjectViewModel; with no Tag no menu is created.
-            SynopticObjectViewModel svm = (SynopticObjectViewModel)Tag;
-            if (svm == null)
+            SynopticObjectViewModel sovm = (SynopticObjectViewModel)Tag;
+            if (sovm == null)
                 return;
 
             ContextMenu menu = new ContextMenu ();
             ContextMenu = menu;
-            svm.ObjectContextMenu = menu;
+            sovm.ObjectContextMenu = menu;
             menu.Opened += UpdateContexMenu;
 
             #region CreateMenu
@@ -288,7 +286,7 @@ namespace NorroVia.Views
             MenuItem = new MenuItem ();
             MenuItem.Header = "Show Group Details";
             MenuItem.Command = NorroVia.Commands.NorroViaCommands.OpenGroupDetailCommand;
-            MenuItem.CommandParameter = svm;
+            MenuItem.CommandParameter = sovm;
             MenuItem.SetBinding (MenuItem.CommandTargetProperty, b);
             menu.Items.Add (MenuItem);
 
@@ -326,12 +324,12 @@ namespace NorroVia.Views
                 MenuItem.Command = Commands.NorroViaCommands.ChooseGroupCommand;
                 // Each item carries both the object and its index. IsChecked follows the object's
                 // Group through GroupConverter with i as parameter.
-                MenuItem.CommandParameter = new Utils.SynopticObjectGroup(svm, i);
+                MenuItem.CommandParameter = new Utils.SynopticObjectGroup(sovm, i);
 
                 Binding b2 = new Binding();
                 b2.Converter = new GroupConverter(); 
                 b2.ConverterParameter = i;
-                b2.Source = svm;
+                b2.Source = sovm;
                 b2.Path = new PropertyPath ("Group");
                 MenuItem.SetBinding (MenuItem.IsCheckedProperty, b2);
 
@@ -431,8 +429,7 @@ namespace NorroVia.Views
         {
             // Selection here is the application-wide selection, not just this tile, so the lists
             // reflect every selected object.
-            App app = Application.Current as App;
-            NorroVia.ViewModels.SynopticViewModel svm = app.svm;
+            SynopticViewModel svm = (Application.Current as App).svm;
 
 
             MenuItem addMenuItem = null;
