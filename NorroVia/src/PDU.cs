@@ -110,7 +110,7 @@ namespace NorroVia
         /// </summary>
         public ushort GetCommand()
         {
-            if (command == 0x100)
+            if (command == ApplicationModel.HOST_CMD_BRIDGE)
                 return EmbeddedCommand;
 
             return command;
@@ -125,7 +125,7 @@ namespace NorroVia
             if (Description != null)
                 return Description;
             
-            if (command == 0x100)
+            if (command == ApplicationModel.HOST_CMD_BRIDGE)
                 return "bridged: "+ApplicationModel.CommandToString(EmbeddedCommand)+" (" + (EmbeddedTargetSubnet + 1).ToString() + "-"+EmbeddedTargetSlave.ToString() +") ";
             else if (command == 0xD)
                 return "multicast: " + ApplicationModel.CommandToString(EmbeddedCommand);

@@ -31,7 +31,7 @@ namespace NorroVia.Converters
             }
             else if (int_value < -10.0 * 10)
             {
-                ret = (-10.0 * 10) + ((int_value + GAIN_MAX) * 150.0 / (30.0 * 10));
+                ret = (-10.0 * 10) + ((int_value + 10.0f * 10) * 150.0 / (30.0 * 10));
             }
 
             return (double)ret;

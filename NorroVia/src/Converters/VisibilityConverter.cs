@@ -47,9 +47,8 @@ namespace NorroVia.Converters
         {
             var visibility = (Visibility)value;
 
-            // 0 is Visibility.Visible. Inverse is ignored here, so an inverted binding does not
-            // round-trip.
-            if (visibility == 0)
+            // Inverse is ignored here, so an inverted binding does not round-trip.
+            if (visibility == Visibility.Visible)
             {
                 return true;
             }

@@ -93,7 +93,7 @@ namespace NorroVia.Models
             pdu.data[cnt++] = (byte)(cmd & 0xFF);
             for (int i = 0;i<len;i++)
                 pdu.data[cnt+i] = data[i+offset];
-            pdu.command = 256;
+            pdu.command = ApplicationModel.HOST_CMD_BRIDGE;
             pdu.length = (byte)(len+cnt);
             pdu.retry = retry;
             pdu.log = log;
@@ -124,7 +124,7 @@ namespace NorroVia.Models
             // The send time here is 20, while the embedding constructor defaults to 4.
             byte ctdSendTime = 20;
             CommandModel embCmd = new CommandModel();
-            embCmd.Pdu.command = 256;
+            embCmd.Pdu.command = ApplicationModel.HOST_CMD_BRIDGE;
             embCmd.pdu.data[0] = line;
             embCmd.pdu.data[1] = id;
             embCmd.pdu.data[2] = ctdSendTime;
@@ -143,9 +143,9 @@ namespace NorroVia.Models
         public CommandModel ToMulticast(byte address)
         {
             CommandModel embCmd = new CommandModel();
-            // Command 13 rewraps the payload for a broadcast to the given address, with data[0]
-            // and data[2] cleared.
-            embCmd.Pdu.command = 13;
+            // Rewraps the payload for a broadcast to the given address, with data[0] and data[2]
+            // cleared.
+            embCmd.Pdu.command = ApplicationModel.CMD_SEND_MULTICAST;
 			embCmd.pdu.data[0] = 0x00;
 			embCmd.pdu.data[1] = address;
 			embCmd.pdu.data[2] = 0x00;
@@ -159,7 +159,7 @@ namespace NorroVia.Models
             embCmd.pdu.Description = pdu.Description;
             return embCmd;
         }
-        public bool IsEmbedded { get {return pdu.command == 256;}}
+        public bool IsEmbedded { get {return pdu.command == ApplicationModel.HOST_CMD_BRIDGE;}}
         /// <summary>
         /// Builds an embedded command directly; this() allocates the PDU before Embed writes to it.
         /// </summary>
@@ -227,9 +227,8 @@ namespace NorroVia.Models
         internal void SetRouterFirmwareUpgrade(ushort cmd)
         {
             this.RouterFirmwareUpgradeCommand = cmd;
-            // The real command is kept in RouterFirmwareUpgradeCommand, and the PDU carries
-            // command 250.
-            pdu.command = 250;
+            // The real command is kept in RouterFirmwareUpgradeCommand.
+            pdu.command = ApplicationModel.HOST_CMD_ROUTER_FIRMWARE_UPGRADE;
         }
     }
 }

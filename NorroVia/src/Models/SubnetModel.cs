@@ -283,7 +283,7 @@ namespace NorroVia.Models {
 				}
 				this.sessionStatus = ESessionStatus.OPEN;
 				this.SendTimeout = sendPDU.pcSendTimeout;
-				if (sendPDU.command == 0x100) {
+				if (sendPDU.command == ApplicationModel.HOST_CMD_BRIDGE) {
 					// Example: BridgedTimeout 2.5 gives 250 + 500 = 750 ms as the lower bound for
 					// the reply wait. The cast truncates any fraction.
 					double ddd = (int) (sendPDU.BridgedTimeout * 100);

@@ -322,7 +322,7 @@ namespace NorroVia
         /// </summary>
         public void CommMessageAdd(PDU pdu, CommCommandModel.EFlags flags, byte controllerId)
         {
-            bool bridged = pdu.command == 0x100;
+            bool bridged = pdu.command == ApplicationModel.HOST_CMD_BRIDGE;
             CommCommandModel msg = new CommCommandModel(pdu.GetCommand(),
                 bridged ? pdu.EmbeddedTargetSubnet : (byte)0,
                 bridged ? pdu.EmbeddedTargetSlave : pdu.address,

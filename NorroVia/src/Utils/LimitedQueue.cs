@@ -144,13 +144,13 @@ namespace NorroVia.Utils
                     default:
                         if (cmd != null)        //is command
                         {
-                            if (cmd.Command == 256)    //if embedded
+                            if (cmd.Command == NorroVia.Models.ApplicationModel.HOST_CMD_BRIDGE)    //if embedded
                             {
                                 cmdSub = cmd.EmbeddedCommand;
 
-                                // Only embedded preset commands (sub-command 19) need
-                                // confirmation, and only when the option is on.
-                                if (cmdSub == 19)             //preset command
+                                // Only embedded preset commands need confirmation, and only
+                                // when the option is on.
+                                if (cmdSub == NorroVia.Models.ApplicationModel.CMD_SET_PRESET)
                                 {
                                     if (app.Option.PresetSendConfirm)
                                     {

@@ -201,7 +201,7 @@ namespace NorroVia.Utils
             // platform. Setting the app state here also routes replies to the upgrade flow.
             PDU pdu = new PDU();
             pdu.address = routerAddress;
-            pdu.command = 128;
+            pdu.command = ApplicationModel.CMD_ERASE_UPDATE_TABLE;
             pdu.length = 4;
             UInt32 key = 0xbebaadab;
             byte[] keyBytes = BitConverter.GetBytes(key);
@@ -223,7 +223,7 @@ namespace NorroVia.Utils
         {
             PDU pdu = new PDU();
             pdu.address = routerAddress;
-            pdu.command = 129;
+            pdu.command = ApplicationModel.CMD_START_UPDATE;
             pdu.length = 4;
 
 
@@ -268,7 +268,7 @@ namespace NorroVia.Utils
                 }
 
                 pdu.address = routerAddress;
-                pdu.command = 130;
+                pdu.command = ApplicationModel.CMD_DATA_UPDATE;
                 pdu.length = 255;
                     
                 CommandModel rcm = new CommandModel(pdu);
@@ -286,7 +286,7 @@ namespace NorroVia.Utils
         {
             PDU pdu = new PDU();
             pdu.address = routerAddress;
-            pdu.command = 131;
+            pdu.command = ApplicationModel.CMD_STOP_UPDATE;
             pdu.retry = 1;
             CommandModel rcm = new CommandModel(pdu);
             rcm.IsGeneric = true;
