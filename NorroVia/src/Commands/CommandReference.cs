@@ -70,28 +70,28 @@ namespace NorroVia.Commands
             // the newer value, so no subscription is lost.
             add
             {
-                EventHandler handler2;
+                EventHandler expected;
                 EventHandler canExecuteChanged = _canExecuteChanged;
                 do
                 {
-                    handler2 = canExecuteChanged;
-                    EventHandler handler3 = (EventHandler)Delegate.Combine(handler2, value);
-                    canExecuteChanged = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _canExecuteChanged, handler3, handler2);
+                    expected = canExecuteChanged;
+                    EventHandler updated = (EventHandler)Delegate.Combine(expected, value);
+                    canExecuteChanged = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _canExecuteChanged, updated, expected);
                 }
-                while (canExecuteChanged != handler2);
+                while (canExecuteChanged != expected);
             }
 
             // Same retry loop as add, using Delegate.Remove.
             remove
             {
-                EventHandler handler2;
+                EventHandler expected;
                 EventHandler canExecuteChanged = _canExecuteChanged;
                 do
                 {
-                    handler2 = canExecuteChanged;
-                    EventHandler handler3 = (EventHandler)Delegate.Remove(handler2, value);
-                    canExecuteChanged = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _canExecuteChanged, handler3, handler2);
-                } while (canExecuteChanged != handler2);
+                    expected = canExecuteChanged;
+                    EventHandler updated = (EventHandler)Delegate.Remove(expected, value);
+                    canExecuteChanged = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _canExecuteChanged, updated, expected);
+                } while (canExecuteChanged != expected);
             }
         }
 

@@ -30,9 +30,9 @@ namespace NorroVia.Converters
 
             // The brushes are built on every call, so each returned orange or yellow brush is a
             // new instance.
-            BrushConverter bruch = new BrushConverter();
-            SolidColorBrush orange = (SolidColorBrush)bruch.ConvertFromString("#FF6400");
-            SolidColorBrush yellow = (SolidColorBrush)bruch.ConvertFromString("#FFD20A");
+            BrushConverter brushConverter = new BrushConverter();
+            SolidColorBrush orange = (SolidColorBrush)brushConverter.ConvertFromString("#FF6400");
+            SolidColorBrush yellow = (SolidColorBrush)brushConverter.ConvertFromString("#FFD20A");
 
             ushort faultnumber;
             byte errorstatus;

@@ -35,10 +35,10 @@ namespace NorroVia.Converters
         {
             // The value must be a string or null. Any other type throws on the cast instead of
             // counting as non-empty.
-            bool a = string.IsNullOrEmpty((string)value);
+            bool isNullOrEmpty = string.IsNullOrEmpty((string)value);
 
             // With Inverse set, this becomes a has-text check: "" gives false and "a" gives true.
-            return this.Inverse ? !a : a;
+            return this.Inverse ? !isNullOrEmpty : isNullOrEmpty;
         }
 
         /// <summary>

@@ -24,12 +24,12 @@ namespace NorroVia.Converters
 
         public object ConvertBack(object value, System.Type targetType, object parameter, CultureInfo culture)
         {
-            string presetString = value.ToString();
+            string qText = value.ToString();
             double q = 1.5;
 
             // The starting value 1.5 is overwritten by TryParse, so text that does not parse
             // returns UnsetValue and leaves the source unchanged.
-            if (Double.TryParse(presetString, out q))
+            if (Double.TryParse(qText, out q))
             {
                 // Inverse of Convert, solving for 2^N. Q = 1.414 gives about 2, so the result is
                 // about 1 octave.

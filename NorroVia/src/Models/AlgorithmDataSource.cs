@@ -182,11 +182,11 @@ namespace NorroVia.Models
         /// </summary>
         public static AlgoEqViewModel CreateAlgoEq(CustomEqualizerModel custEq)
         {
-            AlgoEqModel impDl = new AlgoEqModel(custEq);
+            AlgoEqModel eqModel = new AlgoEqModel(custEq);
             int newId = GetNewId();
-            impDl.ID = newId;
-            impDl.Name = "Equalizer " + newId.ToString();
-            AlgoEqViewModel avm = new AlgoEqViewModel(impDl, typeof(AlgoEqView));
+            eqModel.ID = newId;
+            eqModel.Name = "Equalizer " + newId.ToString();
+            AlgoEqViewModel avm = new AlgoEqViewModel(eqModel, typeof(AlgoEqView));
             return avm;
         }
 

@@ -14,7 +14,7 @@ namespace NorroVia.Models
         public ushort SoundSpeed { get; set; }
         /// <summary>
         /// Defaults for a new options object; the serializer skips this constructor, so restored
-        /// objects get their defaults from SetGridDeafault instead.
+        /// objects get their defaults from SetDefaultsOnDeserializing instead.
         /// </summary>
         public Options2Model()
         {
@@ -52,7 +52,7 @@ namespace NorroVia.Models
         /// older files; values present in the file overwrite these.
         /// </summary>
         [OnDeserializing()]
-        void SetGridDeafault(StreamingContext c)
+        void SetDefaultsOnDeserializing(StreamingContext c)
         {
             // GridX and GridY are still zero here, since the constructor did not run, so these
             // always set 80.

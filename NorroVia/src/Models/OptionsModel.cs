@@ -49,7 +49,7 @@ namespace NorroVia.Models
         /// value.
         /// </summary>
         [OnDeserializing()]
-        void setDefaultCountryRegion(StreamingContext c)
+        void SetIsFilterEditableDefault(StreamingContext c)
         {
             if (count == 0) { IsFilterEditable = true; }
             else { IsFilterEditable = false; }

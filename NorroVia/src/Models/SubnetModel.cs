@@ -284,10 +284,7 @@ namespace NorroVia.Models {
 				this.sessionStatus = ESessionStatus.OPEN;
 				this.SendTimeout = sendPDU.pcSendTimeout;
 				if (sendPDU.command == ApplicationModel.HOST_CMD_BRIDGE) {
-					// Example: BridgedTimeout 2.5 gives 250 + 500 = 750 ms as the lower bound for
-					// the reply wait. The cast truncates any fraction.
-					double ddd = (int) (sendPDU.BridgedTimeout * 100);
-					int bridgedTimeout = (int) ddd;
+					int bridgedTimeout = sendPDU.BridgedTimeout * 100;
 					if (this.SendTimeout < (bridgedTimeout + 500)) {
 						this.SendTimeout = bridgedTimeout + 500;
 					}
@@ -603,18 +600,18 @@ namespace NorroVia.Models {
 			}
 		}
 		public void ReadRS232() {
-			byte [] tempo = new byte [1];
+			byte [] readByte = new byte [1];
 			this.serialportdebug++;
 			(Application.Current as App).Log.Log ("rs232 thread starting", KindStringPair.EKind.DEBUG);
 			try {
 				while (this._serialPort.IsOpen) {
 					while (this._serialPort.BytesToRead > 0) {
 						try {
-							this._serialPort.Read (tempo, 0, 1);
+							this._serialPort.Read (readByte, 0, 1);
 						} catch (Exception ex) {
 							throw ex;
 						}
-						this.RSR232ReceivePacket (tempo [0]);
+						this.RSR232ReceivePacket (readByte [0]);
 					}
 					Thread.Sleep (10);
 				}
@@ -728,9 +725,9 @@ namespace NorroVia.Models {
 			this.rxId = 0;
 			short sizer = (short) this.txId;
 			int time = Environment.TickCount;
-			int cici = 0;
+			int spinCount = 0;
 			while (Environment.TickCount < time) {
-				cici++;
+				spinCount++;
 			}
             try {
 				this.writePipe.Write (this.txPacket, 0, sizer);

@@ -511,16 +511,16 @@ namespace NorroVia.Models
             // ids 0, 1 and 3 it returns 2; with 0, 1 and 2 it returns 3; with an empty list it
             // returns 0.
             IEnumerable<SynopticObjectModel> ordered = ObjList.OrderBy(x => x.UniqueId);
-            UInt16 dummy=0;
+            UInt16 freeId=0;
             for (int i = 0; i < ordered.Count(); i++)
             {
                 
-                if (dummy != ordered.ElementAt(i).UniqueId) return dummy;
+                if (freeId != ordered.ElementAt(i).UniqueId) return freeId;
 
-                dummy++;
+                freeId++;
 
             }
-            return dummy;
+            return freeId;
         }
 
 

@@ -522,8 +522,8 @@ namespace NorroVia.Models
             if (!(System.Windows.Application.Current as App).svm.GetController(this.SlaveControllerID).CommandQueue.Success)
                 throw new Exception("logic id not sent2");
 
-            string scope = "savelogic id (mdl)" + this.LogicID.ToString() + " to:" +this.GetByProjectCoordinate();
-            (System.Windows.Application.Current as App).Log.Log(scope, KindStringPair.EKind.DEBUG);
+            string msg = "savelogic id (mdl)" + this.LogicID.ToString() + " to:" +this.GetByProjectCoordinate();
+            (System.Windows.Application.Current as App).Log.Log(msg, KindStringPair.EKind.DEBUG);
         }
 
         public virtual bool WarningCheck()
@@ -545,10 +545,10 @@ namespace NorroVia.Models
             DateTime time = DateTime.Now;
             if (time > this.logStartup)
             {
-                string scope = "startup pending " + GetStringId() + ": " + this.StartupState; ;
+                string msg = "startup pending " + GetStringId() + ": " + this.StartupState; ;
                 if (this.ForceError)
-                    scope += " - (forced error device)";
-                (System.Windows.Application.Current as App).Log.Log(scope, KindStringPair.EKind.DEBUG);
+                    msg += " - (forced error device)";
+                (System.Windows.Application.Current as App).Log.Log(msg, KindStringPair.EKind.DEBUG);
                 this.logStartup = time.AddSeconds(5);
             }
         }

@@ -311,8 +311,7 @@ namespace NorroVia.Models
             if (t1.BrandID < t2.BrandID)
                 return -1;
 
-            int xx = t1.ModelName.CompareTo(t2.ModelName);
-            return xx;
+            return t1.ModelName.CompareTo(t2.ModelName);
         }
 
         public static string GetAssemblyName(byte brand, ushort typeID)
@@ -405,12 +404,12 @@ namespace NorroVia.Models
         /// </summary>
         public static void LoadFwDbFromFile(string filename)
         {
-            DataContractJsonSerializer cereal = new DataContractJsonSerializer(typeof(List<FirmwareVersionModel>));
+            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(List<FirmwareVersionModel>));
             // create a stream from the filepath
             using (FileStream stream = System.IO.File.OpenRead(filename))
             {
                 // deserialize json file
-                fwVersionList = (List<FirmwareVersionModel>)cereal.ReadObject(stream);
+                fwVersionList = (List<FirmwareVersionModel>)serializer.ReadObject(stream);
                 stream.Close();
             }
         }

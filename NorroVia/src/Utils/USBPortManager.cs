@@ -26,7 +26,7 @@ namespace NorroVia.Utils
         public static event USBClass.USBDeviceEventHandler USBDeviceAttached;
         public static event USBClass.USBDeviceEventHandler USBDeviceRemoved;
 
-        private static void notyfyUSBDeviceAttached(object sender, USBClass.USBDeviceEventArgs e)
+        private static void notifyUSBDeviceAttached(object sender, USBClass.USBDeviceEventArgs e)
         {
             if (USBDeviceAttached != null)
             {
@@ -74,7 +74,7 @@ namespace NorroVia.Utils
             (Application.Current as App).Log.Log("port manager: usb device attached", KindStringPair.EKind.DEBUG);
             if (!AutoConnect)
             {
-                notyfyUSBDeviceAttached(sender, e);
+                notifyUSBDeviceAttached(sender, e);
                 return;
             }
             USBCheckDeviceConnectionDelegate del = new USBCheckDeviceConnectionDelegate(USBCheckDeviceConnection);
@@ -83,7 +83,7 @@ namespace NorroVia.Utils
             List<WMIManager.USBPortInfo> portList2 = del();
             if (portList2 == null)
             {
-                notyfyUSBDeviceAttached(sender, e);
+                notifyUSBDeviceAttached(sender, e);
                 return;
             }
                 
@@ -106,7 +106,7 @@ namespace NorroVia.Utils
                     portList.Add(port);
                 }
             }
-            notyfyUSBDeviceAttached(sender, e);
+            notifyUSBDeviceAttached(sender, e);
         }
 
         private static void USBPort_USBDeviceRemoved(object sender, USBClass.USBDeviceEventArgs e)
