@@ -83,7 +83,7 @@ namespace NorroVia
         public byte EmbeddedLen { get { return (byte)(length - 3 - 2); } }
         public byte EmbeddedTargetSubnet { get { return (byte)data[0]; } set { data[0] = value; } }
         public byte EmbeddedTargetSlave { get { return (byte)data[1]; } set { data[1] = value; } }
-        public byte BridgedTimeout { get { return (byte)data[2]; } }
+        public byte BridgedTimeout { get { return data[2]; } }
         /// <summary>
         /// Stored high byte first: 0x1234 gives data[3]=0x12 and data[4]=0x34. Shifts and masks
         /// work on values, so host byte order doesn't matter.

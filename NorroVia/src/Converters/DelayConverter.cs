@@ -25,7 +25,7 @@ namespace NorroVia.Converters
             uint val = (uint)(value as uint?);
             // Samples at 96000 per second are converted to metres. For example, 9600 samples at
             // 340 m/s is 0.1 s, which gives 34 m.
-            return (double)(1.0 * val * sndSpeed / (96000.0));
+            return 1.0 * val * sndSpeed / (96000.0);
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace NorroVia.Converters
             // The value must be a boxed uint; null or another type throws.
             uint val = (uint)(value as uint?);
             // There are 96 samples per millisecond, so 9600 samples gives 100 ms.
-            return (double)(1.0 * val / (96.0));
+            return 1.0 * val / (96.0);
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace NorroVia.Converters
                 ret = (-10.0 * 10) + ((int_value + 10.0f * 10) * 150.0 / (30.0 * 10));
             }
 
-            return (double)ret;
+            return ret;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -43,7 +43,7 @@ namespace NorroVia.Converters
 
             // Slider values at or above -100 map back linearly, e.g. 35 gives 3.5 dB, rounded to
             // one decimal.
-            float dBval = (float) Math.Round((double) slider_int_val / 10, 1);
+            float dBval = (float) Math.Round(slider_int_val / 10, 1);
             if (slider_int_val < -30.0 * 10)
             {
                 dBval = (float)Math.Round(-6.0 * 10 + ((slider_int_val + (30.0 * 10)) * (30.0 / 25.0)), 1);

@@ -17,13 +17,13 @@ namespace NorroVia.Converters
             // short name is used.
             if (param != null)
             {
-                string val = GroupNameManager.GetName((int)group);
+                string val = GroupNameManager.GetName(group);
                 if (val != null)
                 {
                     return val;
                 }
             }
-            return GroupNameManager.GroupToShortName((int)group);
+            return GroupNameManager.GroupToShortName(group);
         }
 
         #region IValueConverter Members

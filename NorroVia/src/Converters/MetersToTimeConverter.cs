@@ -20,7 +20,7 @@ namespace NorroVia.Converters
             // The sound speed is in metres per second, so the result is milliseconds; e.g. 34.3 m
             // at 343 m/s gives 100 ms.
             double c = (System.Windows.Application.Current as App).Options2.SoundSpeed;
-            return (double)(metersValue * 1000.0 / c);
+            return metersValue * 1000.0 / c;
         }//Convert
 
         /// <summary>
@@ -39,12 +39,12 @@ namespace NorroVia.Converters
             int fNew = (int)(meters * 96);
             // Truncation toward zero rather than rounding, e.g. 1.999 becomes 191/96 = 1.98958;
             // negatives move toward zero.
-            meters = (double)(fNew / 96.0);
+            meters = fNew / 96.0;
 
             double c = (System.Windows.Application.Current as App).Options2.SoundSpeed;
             // This multiplies by the speed, so the back conversion treats its input as the time
             // and returns a distance.
-            return (double)(meters * c / 1000.0);
+            return meters * c / 1000.0;
         }
         #endregion
     }//class MetersToTimeConverter

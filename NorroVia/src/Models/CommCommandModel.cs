@@ -67,7 +67,7 @@ namespace NorroVia.Models
         }
         public short Crc
         {
-            get { return (short)crc; }
+            get { return crc; }
         }
         public byte ControllerID
         {

@@ -165,32 +165,32 @@ namespace NorroVia.Models
 			else
 				foreach(var bq in BiQuad)
 			{
-				var b = BitConverter.GetBytes((float)bq.B0);
+				var b = BitConverter.GetBytes(bq.B0);
 				
 				data[index++] = b[0];
 				data[index++] = b[1];
 				data[index++] = b[2];
 				data[index++] = b[3];
 	
-				b = BitConverter.GetBytes((float)bq.B1);
+				b = BitConverter.GetBytes(bq.B1);
 				data[index++] = b[0];
 				data[index++] = b[1];
 				data[index++] = b[2];
 				data[index++] = b[3];
 				
-				b = BitConverter.GetBytes((float)bq.B2);
+				b = BitConverter.GetBytes(bq.B2);
 				data[index++] = b[0];
 				data[index++] = b[1];
 				data[index++] = b[2];
 				data[index++] = b[3];
 	
-				b = BitConverter.GetBytes((float)bq.A1);
+				b = BitConverter.GetBytes(bq.A1);
 				data[index++] = b[0];
 				data[index++] = b[1];
 				data[index++] = b[2];
 				data[index++] = b[3];
 				
-				b = BitConverter.GetBytes((float)bq.A2);
+				b = BitConverter.GetBytes(bq.A2);
 				data[index++] = b[0];
 				data[index++] = b[1];
 				data[index++] = b[2] ;

@@ -453,7 +453,7 @@ namespace NorroVia.Models {
 			for (int index = start, to = len + start; index < to; index++) {
 				crcl = UpdateCRC (crcl, data [index]);
 			}
-			return (short)crcl;
+			return crcl;
 		}
 		private bool SendFrame (byte address, byte length, int command, byte []  data, out short _crc) {
 			int index;

@@ -1180,7 +1180,7 @@ namespace NorroVia.Models
                         mdl.SlaveID = (Byte.Parse(s));
                         // Unique ids are given in the order objects appear in the log, starting at
                         // zero.
-                        mdl.UniqueId = (UInt16)(cntunique++);
+                        mdl.UniqueId = cntunique++;
                         mdl.Identity.Description = vals[5];
                         synopticCopy.Add(mdl);
 

@@ -382,7 +382,7 @@ namespace NorroVia.Models
             if (this.ViewModelType != null)
             {
                 object[] args = new object[1];
-                args[0] = this as SynopticObjectModel;
+                args[0] = this;
                 object o = Activator.CreateInstance(this.ViewModelType, args);
                 NorroVia.ViewModels.SynopticObjectViewModel vm = o as NorroVia.ViewModels.SynopticObjectViewModel;
                 vm.ContainerViewModel = container;
@@ -503,7 +503,7 @@ namespace NorroVia.Models
 
             CommandModel command = new CommandModel(
                 this.SlaveLine, this.SlaveID, 
-                (byte)(byte)ECommandSource.UIT_OUTPUT_NUM, 
+                (byte)ECommandSource.UIT_OUTPUT_NUM, 
                 (ushort)ECommand.LOGIC_ID, 
                 payload, 
                 4, 
