@@ -36,7 +36,6 @@ namespace NorroVia.Converters
 
             ushort faultnumber;
             byte errorstatus;
-            object str;
 
             // values[1] must unbox as a ushort exactly. A null, an unset value or any other boxed
             // type makes the cast throw, and "--" is returned whatever the parameter asks for.
@@ -46,8 +45,7 @@ namespace NorroVia.Converters
             }
             catch (Exception)
             {
-                str = "--";
-                return str;
+                return "--";
             }
 
             switch (parameter.ToString())

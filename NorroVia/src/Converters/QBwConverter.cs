@@ -14,12 +14,9 @@ namespace NorroVia.Converters
         public object Convert(object value, System.Type targetType, object parameter, CultureInfo culture)
         {
             var dblVal = (double)value;
-            double qBandwidthFactor;
 
             // N = 0 makes the divisor zero, and the result is infinity rather than an exception.
-            qBandwidthFactor = (Math.Sqrt(Math.Pow(2, dblVal)) / (Math.Pow(2, dblVal) - 1));
-
-            return qBandwidthFactor;
+            return (Math.Sqrt(Math.Pow(2, dblVal)) / (Math.Pow(2, dblVal) - 1));
         }
 
         public object ConvertBack(object value, System.Type targetType, object parameter, CultureInfo culture)
@@ -34,9 +31,7 @@ namespace NorroVia.Converters
                 // Inverse of Convert, solving for 2^N. Q = 1.414 gives about 2, so the result is
                 // about 1 octave.
                 var tQ = ((2 * q * q) + 1) / (2 * q * q) + Math.Sqrt(Math.Pow(((2 * q * q) + 1) / (q * q), 2) / 4 - 1);
-                var inverseTQ = (Math.Log(tQ) / Math.Log(2)); // log2
-
-                return inverseTQ;
+                return (Math.Log(tQ) / Math.Log(2)); // log2
             }
 
             return DependencyProperty.UnsetValue;

@@ -23,8 +23,7 @@ namespace NorroVia.Converters
         {
             if (Application.Current.Resources.Contains("SelectedColor"))
             {
-                Color theme = (Color)Application.Current.FindResource("SelectedColor");
-                selectedColor = theme;
+                selectedColor = (Color)Application.Current.FindResource("SelectedColor");
             }
         }
 

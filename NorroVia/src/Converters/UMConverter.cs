@@ -14,9 +14,7 @@ namespace NorroVia.Converters
         {
             if (parameter != null)
             {
-                double val = (double)value;
-                string sVal = val.ToString("F2") + (parameter as string);
-                return sVal;
+                return ((double)value).ToString("F2") + (parameter as string);
             }
             else
             {

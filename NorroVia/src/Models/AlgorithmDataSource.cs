@@ -148,8 +148,7 @@ namespace NorroVia.Models
                         int newId = GetNewId();
                         adModel.ID = newId;
                         adModel.Name = "Master " + newId.ToString();
-                        AlgoDelayViewModel avm = new AlgoDelayViewModel(adModel, typeof(AlgoDelayView));
-                        return avm;
+                        return new AlgoDelayViewModel(adModel, typeof(AlgoDelayView));
                     }
                 case EAlgoKind.TILT:
                     {
@@ -157,8 +156,7 @@ namespace NorroVia.Models
                         int newId = GetNewId();
                         adModel.ID = newId;
                         adModel.Name = "Tilt " + newId.ToString();
-                        AlgoTiltViewModel avm = new AlgoTiltViewModel(adModel, typeof(AlgoTiltView));
-                        return avm;
+                        return new AlgoTiltViewModel(adModel, typeof(AlgoTiltView));
                     }
                 case EAlgoKind.CURVE:
                     {
@@ -166,8 +164,7 @@ namespace NorroVia.Models
                         int newId = GetNewId();
                         adModel.ID = newId;
                         adModel.Name = "Curve " + newId.ToString();
-                        AlgoCurveViewModel avm = new AlgoCurveViewModel(adModel, typeof(AlgoCurveView));
-                        return avm;
+                        return new AlgoCurveViewModel(adModel, typeof(AlgoCurveView));
                     }
                 case EAlgoKind.EQ:
                     return CreateAlgoEq(new CustomEqualizerModel(8, 8));                    
@@ -186,8 +183,7 @@ namespace NorroVia.Models
             int newId = GetNewId();
             eqModel.ID = newId;
             eqModel.Name = "Equalizer " + newId.ToString();
-            AlgoEqViewModel avm = new AlgoEqViewModel(eqModel, typeof(AlgoEqView));
-            return avm;
+            return new AlgoEqViewModel(eqModel, typeof(AlgoEqView));
         }
 
         /// <summary>

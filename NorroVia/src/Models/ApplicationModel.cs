@@ -504,8 +504,7 @@ namespace NorroVia.Models
                 send.log = true;
             }
             int byteOfs;
-            int num = subnet.OpenSession(send, receive);
-            switch (num)
+            switch (subnet.OpenSession(send, receive))
             {
                 case 0:
                     return EApplicationReply.CONTINUE;
@@ -567,8 +566,7 @@ namespace NorroVia.Models
         /// </summary>
         public static EApplicationReply RouterRestart(PDU send, PDU receive, SubnetModel subnet, byte address)
         {
-            int num = subnet.OpenSession(send, receive);
-            switch (num)
+            switch (subnet.OpenSession(send, receive))
             {
                 case 0:
                     return EApplicationReply.CONTINUE;

@@ -176,10 +176,9 @@ namespace NorroVia.Models
         /// </summary>
         public virtual void ToBuffer(byte[] data, ref int index)
         {
-            float gain = Gain;
             // Converts dB to a linear factor, e.g. -6 dB gives about 0.501; the sign carries the
             // phase inversion.
-            float linearGain = (float)Math.Pow(10, gain / 20f);
+            float linearGain = (float)Math.Pow(10, Gain / 20f);
             if (InvertedPhase)
             {
                 linearGain = -linearGain;
@@ -236,8 +235,7 @@ namespace NorroVia.Models
                 }
             }
 
-            float gain = Gain;
-            float linearGain = (float)Math.Pow(10, gain / 20f);
+            float linearGain = (float)Math.Pow(10, Gain / 20f);
             if (InvertedPhase)
             {
                 linearGain = -linearGain;
@@ -326,8 +324,7 @@ namespace NorroVia.Models
             }
             catch
             {
-                EqualizerModel em = new EqualizerModel(8, 8);
-                CopyFrom(em);
+                CopyFrom(new EqualizerModel(8, 8));
             }
         }
 
@@ -429,8 +426,7 @@ namespace NorroVia.Models
             }
             catch
             {
-                CustomEqualizerModel em = new CustomEqualizerModel(8, 8);
-                CopyFrom(em);
+                CopyFrom(new CustomEqualizerModel(8, 8));
             }
         }
 

@@ -78,16 +78,13 @@ namespace NorroVia.Models {
 		}
 		private void OpenCommLog()
 		{
-			Action a = null;
-
 			// CommLogOpen must run on the UI thread. From other threads the call is queued there
 			// with BeginInvoke and this method returns immediately.
 			if (Application.Current.Dispatcher.CheckAccess()) {
 				(Application.Current as App).svm.CommLogOpen();
 			}
 			else {
-				Application.Current.Dispatcher.BeginInvoke (a != null ? a : 
-					a = delegate { this.OpenCommLog(); });
+				Application.Current.Dispatcher.BeginInvoke (new Action (delegate { this.OpenCommLog(); }));
 			}
 		}
 		private bool errorNotifyRequest;
@@ -293,8 +290,7 @@ namespace NorroVia.Models {
 				short crc;
 				if (this.SendFrame (this.packetId, sendPDU.length, sendPDU.command, 
 						sendPDU.data, out crc)) {
-					DateTime date = DateTime.Now;
-					this.deadline = date.AddMilliseconds (this.SendTimeout);
+					this.deadline = DateTime.Now.AddMilliseconds (this.SendTimeout);
 					this.communicationState = ECommunicationState.WAIT;
 				}
 				else {

@@ -602,10 +602,9 @@ namespace NorroVia.Models
 
                 ap.Log.Log("tryto createinstance of " + identity.Brand.ToString() + "-" + identity.TypeID.ToString(), KindStringPair.EKind.DEBUG);
 
-                object o = Activator.CreateInstance(t);
                 // An instance that is not a SynopticObjectModel is dropped, and the generic object
                 // below is used instead.
-                obj = o as SynopticObjectModel;
+                obj = Activator.CreateInstance(t) as SynopticObjectModel;
                 if (obj != null)
                 {
                     obj.SlaveID = synopticID;

@@ -383,8 +383,7 @@ namespace NorroVia.Models
             {
                 object[] args = new object[1];
                 args[0] = this;
-                object o = Activator.CreateInstance(this.ViewModelType, args);
-                NorroVia.ViewModels.SynopticObjectViewModel vm = o as NorroVia.ViewModels.SynopticObjectViewModel;
+                NorroVia.ViewModels.SynopticObjectViewModel vm = Activator.CreateInstance(this.ViewModelType, args) as NorroVia.ViewModels.SynopticObjectViewModel;
                 vm.ContainerViewModel = container;
                 return vm;
             }

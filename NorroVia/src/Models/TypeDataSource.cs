@@ -467,8 +467,7 @@ namespace NorroVia.Models
             string startupAsm = Assembly.GetExecutingAssembly().Location;
             string path = System.IO.Path.GetDirectoryName(startupAsm);
             string asmPath = path + System.IO.Path.DirectorySeparatorChar + assemblyName;
-            Assembly asm = Assembly.LoadFile(asmPath);
-            return asm;
+            return Assembly.LoadFile(asmPath);
         }
 
         /// <summary>

@@ -88,8 +88,7 @@ namespace NorroVia.Utils
 
             WebClient c = new WebClient();
             c.DownloadStringCompleted += new DownloadStringCompletedEventHandler(client_DownloadStringCompleted);
-            Uri u = new Uri(checkUrl);
-            c.DownloadStringAsync(u);            
+            c.DownloadStringAsync(new Uri(checkUrl));            
         }
 
         static public void SaveTest()
@@ -119,8 +118,7 @@ namespace NorroVia.Utils
             {
                 List<FirmwareVersionModel> fwList = new List<FirmwareVersionModel>();
 
-                string s = e.Result;
-                byte[] buff = System.Text.Encoding.UTF8.GetBytes(s);
+                byte[] buff = System.Text.Encoding.UTF8.GetBytes(e.Result);
 
                 using (MemoryStream ms = new System.IO.MemoryStream(buff))
                 {

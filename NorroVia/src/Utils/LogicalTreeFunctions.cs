@@ -10,8 +10,7 @@ namespace NorroVia.Utils
         /// </summary>
         public static FrameworkElement UserControlFindElement(DependencyObject uc, string name)
         {
-            object objele = LogicalTreeHelper.FindLogicalNode(uc, name);
-            return objele as FrameworkElement;
+            return LogicalTreeHelper.FindLogicalNode(uc, name) as FrameworkElement;
         }
     }
 }

@@ -58,8 +58,7 @@ namespace NorroVia.Utils
 
         public double ScreenToFreq(double _x, double _y)
         {
-            double freq =  Math.Pow(10, (_x - x0 - border.Left) / ScaleX);
-            return freq;
+            return Math.Pow(10, (_x - x0 - border.Left) / ScaleX);
         }
 
         public double GainToScreen(double gain)
