@@ -240,10 +240,8 @@ namespace UsbBurner.Views
 
             }
 
-            string s1 = "Bootloader: "+_blVerString + " " + _blVerDate;
-            string s2 = "Application: "+_appVerString + " " + _appVerDate;
-            devInfoListBox.Items.Add(s1);
-            devInfoListBox.Items.Add(s2);
+            devInfoListBox.Items.Add("Bootloader: "+_blVerString + " " + _blVerDate);
+            devInfoListBox.Items.Add("Application: "+_appVerString + " " + _appVerDate);
         }
         private void usbManager_OnStatusRecieved(byte[] data)
         {
@@ -533,32 +531,32 @@ namespace UsbBurner.Views
                     // next pass sends the end-of-transfer command.
                     if (_iCurPacket == pktLen)
                     {
-                        string a, b, c, d;
-                        a = b = c = d = "";
+                        string logLine, listLine, message, caption;
+                        logLine = listLine = message = caption = "";
                         switch (_fuState.FuState)
                         {
                             case UsbBurner.Utils.FirmwareUpgradeState.FUState.PROGRAM:
                                 _fuState.FuState = UsbBurner.Utils.FirmwareUpgradeState.FUState.PROGRAM_DONE;
-                                a = "STATE program done";
-                                b = "Programming Completed";
-                                c = "Device Successfully Programmed";
+                                logLine = "STATE program done";
+                                listLine = "Programming Completed";
+                                message = "Device Successfully Programmed";
                                 break;
                             case UsbBurner.Utils.FirmwareUpgradeState.FUState.VERIFY:
                                 _fuState.FuState = UsbBurner.Utils.FirmwareUpgradeState.FUState.VERIFY_DONE;
-                                a = "STATE verify done";
-                                b = "Verify Completed";
-                                c = "Device Successfully Verified";
+                                logLine = "STATE verify done";
+                                listLine = "Verify Completed";
+                                message = "Device Successfully Verified";
                                 break;
                         }
 
                         // messaggio finale alla fine di un programma
-                        if (App.Args.Length > 0) d = winTitle;
-                        else d = appTitle;
+                        if (App.Args.Length > 0) caption = winTitle;
+                        else caption = appTitle;
 
-                        Console.WriteLine(a);
-                        devInfoListBox.Items.Add(b);
+                        Console.WriteLine(logLine);
+                        devInfoListBox.Items.Add(listLine);
 
-                        MessageBox.Show(c, d, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         this.Dispatcher.BeginInvoke
                             (System.Windows.Threading.DispatcherPriority.SystemIdle, (Delegate)(new firmwareUpgradeChunkDelegate(firmwareUpgradeChunk)));
                         break;
@@ -612,9 +610,8 @@ namespace UsbBurner.Views
                                 // The index is incremented before ToBuffer receives it. The packet
                                 // taken is the old index, but the third argument is the new,
                                 // one-based value.
-                                int l2 = _hf.PacketList[_iCurPacket++].ToBuffer(ref _dataBuffer, 2, _iCurPacket);
+                                l = _hf.PacketList[_iCurPacket++].ToBuffer(ref _dataBuffer, 2, _iCurPacket);
                                 buff = _dataBuffer;
-                                l = l2;
                                 tgt = _target;
                                 break;
                         }
