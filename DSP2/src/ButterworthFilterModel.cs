@@ -149,7 +149,7 @@ namespace DSP2
             int r1 = SOS_S.GetLength(0);
             int r2 = SOS_S.GetLength(1);
 
-            double a0, a1;
+            double num0, den0;
             double K = samplingFreq;
 
             // aply bilinear H(s) ==> H(z)
@@ -160,17 +160,16 @@ namespace DSP2
             
             for (int i = 0; i < r1; i++)
             {
-                // a0 here is the raw numerator z^0 term and a1 the denominator z^0 term used to
-                // normalise every coefficient; if a1 is zero the result is infinite.
-                a0 = (4 * SOS_S[i, 2] * K * K + 2 * SOS_S[i, 1] * K + SOS_S[i, 0]);
-                a1 = (4 * SOS_S[i, 5] * K * K + 2 * SOS_S[i, 4] * K + SOS_S[i, 3]);
+                // den0 normalises every coefficient; if it is zero the result is infinite.
+                num0 = (4 * SOS_S[i, 2] * K * K + 2 * SOS_S[i, 1] * K + SOS_S[i, 0]);
+                den0 = (4 * SOS_S[i, 5] * K * K + 2 * SOS_S[i, 4] * K + SOS_S[i, 3]);
 
-                SOS_Z[i, 0] = a0 / a1;
-                SOS_Z[i, 1] = (2.0 * SOS_S[i, 0] - 8.0 * SOS_S[i, 2] * K * K) / a1;
-                SOS_Z[i, 2] = ((4.0 * SOS_S[i, 2] * K * K - 2.0 * SOS_S[i, 1] * K + SOS_S[i, 0])) / a1;
+                SOS_Z[i, 0] = num0 / den0;
+                SOS_Z[i, 1] = (2.0 * SOS_S[i, 0] - 8.0 * SOS_S[i, 2] * K * K) / den0;
+                SOS_Z[i, 2] = ((4.0 * SOS_S[i, 2] * K * K - 2.0 * SOS_S[i, 1] * K + SOS_S[i, 0])) / den0;
                 SOS_Z[i, 3] = 1;
-                SOS_Z[i, 4] = (2.0 * SOS_S[i, 3] - 8.0 * SOS_S[i, 5] * K * K) / a1;
-                SOS_Z[i, 5] = ((4.0 * SOS_S[i, 5] * K * K - 2.0 * SOS_S[i, 4] * K + SOS_S[i, 3])) / a1;
+                SOS_Z[i, 4] = (2.0 * SOS_S[i, 3] - 8.0 * SOS_S[i, 5] * K * K) / den0;
+                SOS_Z[i, 5] = ((4.0 * SOS_S[i, 5] * K * K - 2.0 * SOS_S[i, 4] * K + SOS_S[i, 3])) / den0;
             }
 
             return SOS_Z;

@@ -231,7 +231,7 @@ namespace DSP2
             double A0, A1, A2, B0, B1, B2; // Constants for Analog systems
 
             // calc of sampling period
-            T = (double)1.0 / (double)samplingFreq;
+            T = 1.0 / samplingFreq;
 
             // Design according to Tipo
             // 
@@ -244,65 +244,65 @@ namespace DSP2
             w0 = ((2.0f * Math.PI * f) / samplingFreq);
             // k is the pre-warped analog frequency; it tends to infinity as f approaches fs/2
             // because of the tangent.
-            k = ((double)(2.0 / T) * Math.Tan((w0 / (double)2.0))); // bilinear variable
+            k = ((2.0 / T) * Math.Tan((w0 / 2.0))); // bilinear variable
 
             if (Tipo == FilterModel.EFilterType.LOW_PASS)
             {
                 B0 = 0;
                 B1 = 0;
-                B2 = (double)(Gain * k * k);
+                B2 = Gain * k * k;
                 A0 = 1;
-                A1 = (double)(k / q); 
-                A2 = (double)(k * k); 
+                A1 = k / q; 
+                A2 = k * k; 
             }
             else if (Tipo == FilterModel.EFilterType.BAND_PASS)
             {
                 B0 = 0;
-                B1 = (double)(Gain * k / q);
+                B1 = Gain * k / q;
                 B2 = 0;
                 A0 = 1;
-                A1 = (double)(k / q);
-                A2 = (double)(k * k);
+                A1 = k / q;
+                A2 = k * k;
             }
             else if (Tipo == FilterModel.EFilterType.HIGH_PASS)
             {
-                B0 = (double)(Gain);
+                B0 = Gain;
                 B1 = 0;
                 B2 = 0;
                 A0 = 1;
-                A1 = (double)(k / q);
-                A2 = (double)(k * k);
+                A1 = k / q;
+                A2 = k * k;
             }
             // PEQ
             else if (Tipo == FilterModel.EFilterType.PEQ)
             {
                 B0 = 1;
-                B1 = (double)(Gain * k / q);
-                B2 = (double)(k * k);
+                B1 = Gain * k / q;
+                B2 = k * k;
                 A0 = 1;
-                A1 = (double)(k / q);
-                A2 = (double)(k * k);
+                A1 = k / q;
+                A2 = k * k;
             }
             else  // other types
             {
                 B0 = 1;
                 B1 = 0;
-                B2 = (double)(k * k);
+                B2 = k * k;
                 A0 = 1;
-                A1 = (double)(k / q);
-                A2 = (double)(k * k);
+                A1 = k / q;
+                A2 = k * k;
             }
 
             // H(z) Coefficients
 
-            bz0 = (double)(4.0 * B0 + 2.0 * B1 * T + B2 * T * T);
-            bz1 = (double)(-8 * B0 + 2.0 * B2 * T * T);
-            bz2 = (double)(4.0 * B0 - 2.0 * B1 * T + B2 * T * T);
+            bz0 = 4.0 * B0 + 2.0 * B1 * T + B2 * T * T;
+            bz1 = -8 * B0 + 2.0 * B2 * T * T;
+            bz2 = 4.0 * B0 - 2.0 * B1 * T + B2 * T * T;
             // a0 is the z^0 denominator term; all outputs are divided by it so the section is
             // normalised to a0 = 1.
-            a0 = (double)(4.0 * A0 + 2.0 * A1 * T + A2 * T * T);
-            az1 = (double)(-8 * A0 + 2.0 * A2 * T * T);
-            az2 = (double)(4.0 * A0 - 2.0 * A1 * T + A2 * T * T);
+            a0 = 4.0 * A0 + 2.0 * A1 * T + A2 * T * T;
+            az1 = -8 * A0 + 2.0 * A2 * T * T;
+            az2 = 4.0 * A0 - 2.0 * A1 * T + A2 * T * T;
             bz0 = bz0 / a0;
             bz1 = bz1 / a0;
             bz2 = bz2 / a0;
@@ -522,8 +522,7 @@ namespace DSP2
         private double [,] bilinear(double [,] sos, int n, double fs)
         {
             double[,] sos_z = new double[n, 6];
-            double a0, a1;
-            double K = fs;
+            double num0, den0;
 
             for (int i = 0; i < n; i++)
             {
@@ -534,28 +533,28 @@ namespace DSP2
 
                     //apply bilinear H(s)--->H(z)
                     // H(s)=b0*s^2+b1*s+b2)/(a0*s^2+a1*s+a2)
-                    a0 = 4 * sos[i, 0] * fs * fs + 2 * sos[i, 1] * fs + sos[i, 2];
-                    a1 = 4 * sos[i, 3] * fs * fs + 2 * sos[i, 4] * fs + sos[i, 5];
-                    sos_z[i, 0] = a0 / a1;
-                    sos_z[i, 1] = (2 * sos[i, 2] - 8 * sos[i, 0] * fs * fs) / a1;
-                    sos_z[i, 2] = (4 * sos[i, 0] * fs * fs - 2 * sos[i, 1] * fs + sos[i, 2]) / a1;
+                    num0 = 4 * sos[i, 0] * fs * fs + 2 * sos[i, 1] * fs + sos[i, 2];
+                    den0 = 4 * sos[i, 3] * fs * fs + 2 * sos[i, 4] * fs + sos[i, 5];
+                    sos_z[i, 0] = num0 / den0;
+                    sos_z[i, 1] = (2 * sos[i, 2] - 8 * sos[i, 0] * fs * fs) / den0;
+                    sos_z[i, 2] = (4 * sos[i, 0] * fs * fs - 2 * sos[i, 1] * fs + sos[i, 2]) / den0;
                     sos_z[i, 3] = 1;
-                    sos_z[i, 4] = (2 * sos[i, 5] - 8 * sos[i, 3] * fs * fs) / a1;
-                    sos_z[i, 5] = (4 * sos[i, 3] * fs * fs - 2 * sos[i, 4] * fs + sos[i, 5]) / a1;
+                    sos_z[i, 4] = (2 * sos[i, 5] - 8 * sos[i, 3] * fs * fs) / den0;
+                    sos_z[i, 5] = (4 * sos[i, 3] * fs * fs - 2 * sos[i, 4] * fs + sos[i, 5]) / den0;
                 }
                 else // first order
                 {
-                    a0 = (2 * sos[i, 1] * fs + sos[i, 2]);
-                    a1 = (2 * sos[i, 4] * fs + sos[i, 5]);
+                    num0 = (2 * sos[i, 1] * fs + sos[i, 2]);
+                    den0 = (2 * sos[i, 4] * fs + sos[i, 5]);
 
                     // K1 is the first-order pole, -(a2 - 2fs a1)/(2fs a1 + a2); the section is
                     // widened to second order by multiplying the numerator and denominator by (1 +
                     // K1 z^-1).
-                    double K1 = -1 * (sos[i, 5] -2*K*sos[i,4])/a1;
+                    double K1 = -1 * (sos[i, 5] -2*fs*sos[i,4])/den0;
 
-                    sos_z[i, 0] = a0 / a1;
-                    sos_z[i, 1] = a0 / a1 * K1 + (sos[i, 2] - 2 * fs * sos[i, 1]) / a1;
-                    sos_z[i, 2] = K1 * ((sos[i, 2] - 2 * fs * sos[i, 1]) / a1);
+                    sos_z[i, 0] = num0 / den0;
+                    sos_z[i, 1] = num0 / den0 * K1 + (sos[i, 2] - 2 * fs * sos[i, 1]) / den0;
+                    sos_z[i, 2] = K1 * ((sos[i, 2] - 2 * fs * sos[i, 1]) / den0);
                     sos_z[i, 3] = 1;
                     sos_z[i, 4] = 0;
                     // With the denominator multiplied by (1 + K1 z^-1), a1 should cancel to 0 and
