@@ -59,13 +59,12 @@ namespace RegUtils
                 return -1;
             }
 
-            string sPacked, sName, sGUIDupgr;
+            string sPacked, sName, sProductCode;
             RegistryKey rk;
-            string[] valNames;
 
             sPacked = ToPacket(sCode);
             sName = "";
-            sGUIDupgr = "";
+            sProductCode = "";
             rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UpgradeCodes\" + sPacked);
             if (rk != null)
             {
@@ -81,8 +80,7 @@ namespace RegUtils
                 }
                 // A long value name overrides any subkey name found above, so values win when both
                 // exist.
-                valNames = rk.GetValueNames();
-                foreach (string sv in valNames)
+                foreach (string sv in rk.GetValueNames())
                 {
                     if (sv.Length > 10)
                     {
@@ -92,32 +90,32 @@ namespace RegUtils
                 }
                 if (sName.Length > 0)
                 {
-                    sGUIDupgr = ToPacket(sName);
+                    sProductCode = ToPacket(sName);
                     // Each insert counts the brace and earlier dashes, giving the 8-4-4-4-12
                     // layout inside braces.
-                    sGUIDupgr = sGUIDupgr.Insert(0, "{");
-                    sGUIDupgr = sGUIDupgr.Insert(9, "-");
-                    sGUIDupgr = sGUIDupgr.Insert(14, "-");
-                    sGUIDupgr = sGUIDupgr.Insert(19, "-");
-                    sGUIDupgr = sGUIDupgr.Insert(24, "-");
-                    sGUIDupgr += "}";
+                    sProductCode = sProductCode.Insert(0, "{");
+                    sProductCode = sProductCode.Insert(9, "-");
+                    sProductCode = sProductCode.Insert(14, "-");
+                    sProductCode = sProductCode.Insert(19, "-");
+                    sProductCode = sProductCode.Insert(24, "-");
+                    sProductCode += "}";
 
                 }
             }
 
 
-            if (sGUIDupgr.Length > 0)
+            if (sProductCode.Length > 0)
             {
-                Console.WriteLine("uninstalling " + sGUIDupgr);
+                Console.WriteLine("uninstalling " + sProductCode);
                 string sys = Environment.GetFolderPath(Environment.SpecialFolder.System);
 
                 if (isDry)
                 {
-                    Console.WriteLine("dry run: " + sys + "\\msiexec.exe" + "/x " + sGUIDupgr);
+                    Console.WriteLine("dry run: " + sys + "\\msiexec.exe" + "/x " + sProductCode);
                 }
                 else
                 {
-                    ProcessStartInfo startInfo = new ProcessStartInfo(sys + "\\msiexec.exe", "/x " + sGUIDupgr + " /passive");
+                    ProcessStartInfo startInfo = new ProcessStartInfo(sys + "\\msiexec.exe", "/x " + sProductCode + " /passive");
                     Process process = Process.Start(startInfo);
                     // Loops until the installer exits, since one timed wait may return false.
                     do
