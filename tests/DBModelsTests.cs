@@ -1,5 +1,7 @@
 using System;
 using System.Numerics;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using DBModels.Models;
 using DBModels.ViewModels;
 using NorroVia.Models;
@@ -44,6 +46,20 @@ namespace Tests
             // A 2.5-octave PEQ at 20 kHz sampled at 48 kHz gives |A2| > 1.
             var peq = Filter(NewFilterModel.EFilterType.PEQ, 20000, 2.5);
             Assert.Throws<Exception>(() => peq.CalcCoef(48000));
+        }
+
+        [Fact]
+        public void AStatusRecordLeavesTheChosenSourceAlone()
+        {
+            // The channel's equalizer and compressor need WPF, so the channel is built on its model alone.
+            var channel = (AudioChannelViewModel)RuntimeHelpers.GetUninitializedObject(typeof(AudioChannelViewModel));
+            var model = new AudioChannelModel();
+            typeof(AudioChannelViewModel).GetField("mdl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(channel, model);
+            typeof(NorroVia.ViewModels.AudioSignalViewModel).GetField("model", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(channel, model);
+            channel.Source = 1;
+            int i = 0;
+            channel.SetStatus(new byte[] { 0x08 | 0x04, 0, 0, 0 }, ref i);
+            Assert.Equal((true, true, (byte)1, 4), (channel.Mute, channel.Fault, channel.Source, i));
         }
     }
 }

@@ -206,7 +206,8 @@ namespace DBModels.ViewModels
         /// <summary>
         /// Decodes one 4-byte status record at data[i]..data[i+3], read from the highest byte down,
         /// then advances i by 4. The array must hold at least i+4 bytes or an
-        /// IndexOutOfRangeException is thrown.
+        /// IndexOutOfRangeException is thrown. Every bit of the record is taken by the levels and
+        /// flags, so Source keeps the chosen value.
         /// </summary>
         public void SetStatus(Byte[] data, ref int i)
         {
@@ -233,10 +234,6 @@ namespace DBModels.ViewModels
             GP1 = ((data[pos] & 0x02) == 0x02);//Peak Limit 
 
             GP2 = ((data[pos] & 0x01) == 0x01);//Signal Present
-
-            Byte _source = (byte)((data[pos--] & 0x0C) >> 2);//source -0=None, 1=Analog, 2 =dPCM, 3 =MPEG
-            if (Source != _source)
-                Source = _source;
 
             // Advances the caller's offset to the next record.
             i += 4;
