@@ -198,10 +198,8 @@ namespace NorroVia.ViewModels
                     {
                         if (TypeDataSource.DataSource[i].BrandID != 64 || TypeDataSource.DataSource[i].TypeID != 512)
                         {
-                            // AddDataSource is appended here, before the view is known.
-                            // ControlsList only grows when ViewType is non-null, so the two lists
-                            // drift apart if a model has no view, and then Preview and Add use
-                            // different items for the same SelectedObject.
+                            // AddDataSource is appended here, before the view is known. A model
+                            // with no view gets an empty preview, so the lists stay in step.
                             AddDataSource.Add(TypeDataSource.DataSource[i]);
                             string assemblyPath = Assembly.GetExecutingAssembly().Location;
                             string exePath = Path.GetDirectoryName(assemblyPath);
@@ -241,6 +239,8 @@ namespace NorroVia.ViewModels
                                 uc.LayoutTransform = new ScaleTransform(viewModel.AddObjectLayoutScale, viewModel.AddObjectLayoutScale);
                                 ControlsList.Add(uc);
                             }
+                            else
+                                ControlsList.Add(null);
                         }
                     }
                 }
