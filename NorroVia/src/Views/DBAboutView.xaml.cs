@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using NorroVia.Utils;
 using NorroVia.ViewModels;
@@ -76,8 +77,22 @@ namespace NorroVia.Views
             }
             dispatcherTimer = new DispatcherTimer();
             dispatcherTimer.Interval = TimeSpan.FromMilliseconds(100);
+            dispatcherTimer.Tick += dispatcherTimer_Tick;
             dispatcherTimer.Start();
 
+        }
+
+        /// <summary>
+        /// Once start has passed, shows the next picture and waits five seconds more; after the
+        /// last picture the first comes again.
+        /// </summary>
+        private void dispatcherTimer_Tick(object sender, EventArgs e)
+        {
+            if (photos == null || photos.Length == 0 || DateTime.Now < start)
+                return;
+            m_image.Background = new ImageBrush(new BitmapImage(new Uri(photos[cur])));
+            cur = (cur + 1) % photos.Length;
+            start = DateTime.Now.AddSeconds(5);
         }
 
     }
