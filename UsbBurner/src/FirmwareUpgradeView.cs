@@ -312,9 +312,9 @@ namespace UsbBurner.Views
             devInfoListBox.Items.Clear();
             devInfoListBox.Items.Add(_DEV_ATTACHED + ": " + deviceName);
             
-            // Auto-enabling and the optional notes file apply only in simplified mode, and only
-            // while no file name is displayed.
-            if (App.Args.Length > 0 && string.IsNullOrEmpty((String)fileNameValueLabel.Content))
+            // Auto-enabling and the optional notes file apply only in simplified mode, only
+            // while no file name is displayed, and only when the startup load gave packets.
+            if (App.Args.Length > 0 && string.IsNullOrEmpty((String)fileNameValueLabel.Content) && _hf.EncryptedDataList.Count > 0)
             {
                 programButton.IsEnabled = true;
                 if (txtFile != "")
