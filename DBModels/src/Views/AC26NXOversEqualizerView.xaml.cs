@@ -547,7 +547,17 @@ namespace DBModels.Views
             {
                 vm.PropertyChanged -= vm_PropertyChanged;
                 vm.PropertyChanged += vm_PropertyChanged;
-                ViewModels.XOversEqualizerViewModel vm_tmp = new ViewModels.XOversEqualizerViewModel();
+                // The object's band: the first pair's high pass at MinFreq and, when the object
+                // has one, its low pass at MaxFreq, on this graph's scale.
+                ViewModels.XOversEqualizerViewModel vm_tmp = new ViewModels.XOversEqualizerViewModel(new Models.XOversEqualizerModel(), vm, xosEqVm.Freq);
+                vm_tmp.GraphData.UpdateParameters(m_root.ActualHeight, m_root.ActualWidth);
+                vm_tmp.Filters[0].Freq = vm.MinFreq;
+                vm_tmp.Filters[0].IsActive = true;
+                if (vm.MaxFreq > 0)
+                {
+                    vm_tmp.Filters[1].Freq = vm.MaxFreq;
+                    vm_tmp.Filters[1].IsActive = true;
+                }
                 vm_tmp.RecalcAllFilters();
                 vm_tmp.DrawResult();
                 Polyline result = new Polyline();
